@@ -1,0 +1,89 @@
+using NetTopologySuite.Geometries;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+public sealed class ParcelModel : INotifyPropertyChanged
+{
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    private bool _isSelected;
+
+    public bool IsSelected
+    {
+        get => _isSelected;
+        set
+        {
+            if (_isSelected == value) return;
+            _isSelected = value;
+            OnPropertyChanged(nameof(IsSelected));
+        }
+    }
+
+    public double Area
+    {
+        get => CalculateArea(Parcel.properties.truegeometry.coordinates);
+    }
+
+    public override string ToString()
+    {
+        return Parcel.properties.id ;
+    }
+
+    public ParcelFeature Parcel { get; set; } = new ParcelFeature();
+
+    private void OnPropertyChanged([CallerMemberName] string propertyName = null)
+    {
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+    }
+
+    private bool SetField<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+    {
+        if (EqualityComparer<T>.Default.Equals(field, value)) return false;
+        field = value;
+        OnPropertyChanged(propertyName);
+        return true;
+    }
+
+    private double CalculateArea(List<List<List<double>>> coordinatesInput)
+    {
+        if (coordinatesInput == null) return 0;
+
+        List<Coordinate> coord = new List<Coordinate>();
+
+        foreach (var data in coordinatesInput)
+        {
+            coord.AddRange(data.Select(point => new Coordinate(point[0], point[1])));
+        }
+
+        if (!coord[0].Equals(coord[coord.Count - 1]))
+        {
+            coord.Add(new Coordinate(coord[0].X, coord[0].Y));//loop
+        }
+
+        // Determine UTM zone based on the first coordinate
+        GeographicCoordinateSystem wgs84 = GeographicCoordinateSystem.WGS84;
+        int utmZone = (int)Math.Floor((coord[0].X + 180) / 6) + 1;
+        bool isNorthernHemisphere = coord[0].Y >= 0;
+        ProjectedCoordinateSystem utmProjection = ProjectedCoordinateSystem.WGS84_UTM(utmZone, isNorthernHemisphere);
+
+        CoordinateTransformationFactory ctFactory = new CoordinateTransformationFactory();
+        ICoordinateTransformation transformation = ctFactory.CreateFromCoordinateSystems(wgs84, utmProjection);
+
+        Coordinate[] utmCoordinates = new Coordinate[coord.Count];
+        for (int i = 0; i < coord.Count; i++)
+        {
+            double[] wgs84Coord = new double[] { coord[i].X, coord[i].Y };
+            double[] utmCoord = transformation.MathTransform.Transform(wgs84Coord);
+            utmCoordinates[i] = new Coordinate(utmCoord[0], utmCoord[1]);
+        }
+
+        GeometryFactory geometryFactory = new GeometryFactory();
+
+        return Math.Abs(geometryFactory.CreatePolygon(utmCoordinates).Area);
+    }
+}

@@ -1,0 +1,6 @@
+namespace RentaRa.Mode2d
+{
+    public class DP3_SectionTextInputHolder : SectionTextInputHolder
+    {
+    }
+}

@@ -1,0 +1,53 @@
+using DG.Tweening;
+using RentaRa.Managers;
+using UnityEngine;
+
+namespace RentaRa.UI.Activation
+{
+	public class CanvasActivation : MonoBehaviour
+	{
+		[SerializeField] private LicenseActivationPanel licenseActivationPanel;
+		[SerializeField] private ChooseLanguagePanel chooseLanguagePanel;
+		[SerializeField] private GameObject splashScreenHolder;
+
+		public ChooseLanguagePanel ChooseLanguagePanel { get => chooseLanguagePanel; }
+		public LicenseActivationPanel LicenseActivationPanel { get => licenseActivationPanel; }
+
+		private void Start()
+		{
+		}
+
+		public void ShowChooseLanguagePanel()
+		{
+			chooseLanguagePanel.Show();
+		}
+
+		public void SetSplashScreenState(bool value)
+		{
+			if (value)
+			{
+				this.splashScreenHolder.SetActive(true);
+			}
+			else
+			{
+				this.splashScreenHolder.GetComponent<CanvasGroup>().DOFade(0, 0.25f).OnComplete(() => { this.splashScreenHolder.SetActive(false); });
+			}
+		}
+
+		public void ShowAuthenticationUI(string savedLogin, string savedPassword)
+		{
+			licenseActivationPanel.Show(savedLogin, savedPassword);
+		}
+
+		public void ShowAuthenticationErrorMessage(string messageKey)
+		{
+			this.licenseActivationPanel.gameObject.SetActive(true);
+			this.licenseActivationPanel.ShowErrorHolder(messageKey);
+		}
+
+		public void HideAuthenticationUI()
+		{
+			licenseActivationPanel.Hide();
+		}
+	}
+}

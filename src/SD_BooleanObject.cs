@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class SD_BooleanObject : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+}

@@ -1,0 +1,8 @@
+/*
+ * Declares no members, so a GameObject gets only its presence from it.
+ */
+using UnityEngine;
+
+public class TagSelection : MonoBehaviour
+{
+}

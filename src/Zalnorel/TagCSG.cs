@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Zalnorel
+{ 
+	public class TagCSG : MonoBehaviour 
+	{
+
+	}
+}
