@@ -6,8 +6,8 @@
 using System.Collections.Generic;
 using NetTopologySuite.Geometries;
 using RentaRa.Mode2d.GeoLocation;
-using ProjNET.CoordinateSystems;
-using ProjNET.CoordinateSystems.Transformations;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

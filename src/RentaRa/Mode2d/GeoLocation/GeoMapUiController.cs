@@ -7,8 +7,8 @@
  * the other methods build on.
  */
 using NetTopologySuite.Geometries;
-using ProjNET.CoordinateSystems;
-using ProjNET.CoordinateSystems.Transformations;
+using ProjNet.CoordinateSystems;
+using ProjNet.CoordinateSystems.Transformations;
 using UnityEngine;
 using UnityEngine.UI;
 
