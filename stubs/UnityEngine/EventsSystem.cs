@@ -142,7 +142,6 @@ namespace UnityEngine.EventSystems
             finally { alreadySelecting = false; }
         }
 
-        public bool IsPointerOverGameObject() => RaycastScreen(Input.mousePosition, null).Count > 0;
 
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {

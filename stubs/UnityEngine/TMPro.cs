@@ -1,8 +1,7 @@
 // Stand-in for the Unity engine (TextMesh Pro): only the types and members the project calls.
 // Plain: text is not drawn; its settings are kept and its preferred size is estimated from the
 // characters and the font size. Real: TMP_InputField's text and events (as UnityEngine.UI.InputField
-// in UISelectables.cs, plus onSubmit/onSelect/onDeselect and a custom TMP_InputValidator applied to
-// typed characters), TMP_Dropdown's options, value, caption and event.
+// in UISelectables.cs, plus a TMP_InputValidator applied to typed characters), TMP_Dropdown's options, value, caption and event.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -48,23 +47,15 @@ namespace TMPro
 
     public class TMP_InputField : Selectable, IPointerClickHandler
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SelectionEvent : UnityEvent<string> { }
 
         string value = "";
         int caret, limit;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public SubmitEvent onSubmit { get; set; } = new SubmitEvent();
-        public SelectionEvent onSelect { get; set; } = new SelectionEvent();
-        public SelectionEvent onDeselect { get; set; } = new SelectionEvent();
-        public OnValidateInput onValidateInput { get; set; }
         public TMP_InputValidator inputValidator { get; set; }
-        public ContentType contentType { get; set; }
         public TMP_Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public bool isFocused { get; private set; }
@@ -76,7 +67,6 @@ namespace TMPro
         }
 
         public string text { get => value; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         void SetText(string input, bool sendCallback)
         {
@@ -104,37 +94,23 @@ namespace TMPro
             onEndEdit.Invoke(value);
         }
 
-        public override void OnSelect(BaseEventData eventData)
-        {
-            onSelect.Invoke(value);
-            ActivateInputField();
-        }
-
-        public override void OnDeselect(BaseEventData eventData)
-        {
-            DeactivateInputField();
-            onDeselect.Invoke(value);
-        }
+        public override void OnSelect(BaseEventData eventData) => ActivateInputField();
+        public override void OnDeselect(BaseEventData eventData) => DeactivateInputField();
 
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
 
-        /// <summary>The host types: each character goes through onValidateInput, else the inputValidator (which
-        /// edits the text itself), else the content type's rule, and is inserted at the caret (at the end of the
-        /// text on focus); '\b' erases the one before the caret; '\n' submits (onSubmit, then onEndEdit).</summary>
+        /// <summary>The host types: each character goes through the inputValidator if set (which edits the text
+        /// itself), else is inserted at the caret (at the end of the text on focus); '\b' erases the one before
+        /// the caret; '\n' ends the edit (onEndEdit).</summary>
         public void TypeText(string characters)
         {
             ActivateInputField();
             foreach (var ch in characters)
             {
                 if (!isFocused) return;
-                if (ch == '\n' || ch == '\r')
-                {
-                    onSubmit.Invoke(value);
-                    DeactivateInputField();
-                    continue;
-                }
+                if (ch == '\n' || ch == '\r') { DeactivateInputField(); continue; }
                 if (ch == '\b') { if (caret > 0) { caret--; text = value.Remove(caret, 1); } continue; }
-                if (onValidateInput == null && inputValidator != null)
+                if (inputValidator != null)
                 {
                     string edited = value;
                     int pos = caret;
@@ -143,10 +119,9 @@ namespace TMPro
                     caret = Math.Min(pos, value.Length);
                     continue;
                 }
-                char c = onValidateInput != null ? onValidateInput(value, caret, ch) : CharacterRules.Check((int)contentType, value, caret, ch);
-                if (c == '\0' || (limit > 0 && value.Length >= limit)) continue;
+                if (limit > 0 && value.Length >= limit) continue;
                 int at = caret;
-                text = value.Insert(at, c.ToString());
+                text = value.Insert(at, ch.ToString());
                 caret = at + 1;
             }
         }
@@ -169,7 +144,6 @@ namespace TMPro
         public TMP_Text captionText { get; set; }
 
         public int value { get => current; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
 
         void Set(int input, bool sendCallback)
         {

@@ -1,8 +1,7 @@
 // Stand-in for the Unity engine (UI controls): only the types and members the project calls.
 // Real: the controls' state and events. A click (from the EventSystem) on an interactable Button raises
-// onClick, on a Toggle flips isOn (exclusive in a ToggleGroup); a press or drag on a Slider sets its
-// value from the pointer; values are clamped and events raised as in Unity; the ...WithoutNotify
-// setters raise nothing. Input fields get focus on select and raise onEndEdit when they lose it; the
+// onClick, on a Toggle flips isOn; a press or drag on a Slider sets its value from the pointer;
+// values are clamped and events raised as in Unity. Input fields get focus on select and raise onEndEdit when they lose it; the
 // host types into a focused or unfocused field with TypeText. Drop-down lists are not shown: the
 // host picks an option by setting value. Nothing is drawn.
 using System;
@@ -64,58 +63,23 @@ namespace UnityEngine.UI
         }
     }
 
-    public class ToggleGroup : UIBehaviour
-    {
-        public bool allowSwitchOff { get; set; }
-
-        /// <summary>The active toggles that have this group.</summary>
-        List<Toggle> Toggles() => new List<Toggle>(Array.FindAll(FindObjectsOfType<Toggle>(), t => t.group == this && t.isActiveAndEnabled));
-
-        internal void NotifyToggleOn(Toggle on, bool sendCallback)
-        {
-            foreach (var t in Toggles())
-                if (t != on) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-        }
-
-        public bool AnyTogglesOn() => Toggles().Exists(t => t.isOn);
-    }
-
     public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
 
         bool on;
-        ToggleGroup toggleGroup;
 
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
-        public bool isOn { get => on; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
-
-        public ToggleGroup group
+        public bool isOn
         {
-            get => toggleGroup;
+            get => on;
             set
             {
-                toggleGroup = value;
-                if (value != null && on && IsActive()) value.NotifyToggleOn(this, true);
+                if (on == value) return;
+                on = value;
+                onValueChanged.Invoke(on);
             }
-        }
-
-        void Set(bool value, bool sendCallback)
-        {
-            if (on == value) return;
-            on = value;
-            if (toggleGroup != null && toggleGroup.isActiveAndEnabled && IsActive())
-            {
-                // In a group, the toggle turned on turns the others off; the last one on stays on unless switching off is allowed.
-                if (on || (!toggleGroup.AnyTogglesOn() && !toggleGroup.allowSwitchOff))
-                {
-                    on = true;
-                    toggleGroup.NotifyToggleOn(this, sendCallback);
-                }
-            }
-            if (sendCallback) onValueChanged.Invoke(on);
         }
 
         public virtual void OnPointerClick(PointerEventData eventData)
@@ -143,7 +107,6 @@ namespace UnityEngine.UI
         public bool wholeNumbers { get => whole; set { whole = value; Set(current, true); } }
 
         public float value { get => whole ? Mathf.Round(current) : current; set => Set(value, true); }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
 
         public float normalizedValue
         {
@@ -207,29 +170,8 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>The characters that a content type lets through, as Unity's built-in validation does.</summary>
-    internal static class CharacterRules
-    {
-        // contentType: 2 integer, 3 decimal, 4 alphanumeric, 8 pin (Unity's ContentType numbers); others accept all.
-        internal static char Check(int contentType, string text, int pos, char c)
-        {
-            bool digit = c >= '0' && c <= '9';
-            bool minus = c == '-' && pos == 0 && text.IndexOf('-') < 0;
-            switch (contentType)
-            {
-                case 2: return digit || minus ? c : '\0';
-                case 3: return digit || minus || ((c == '.' || c == ',') && text.IndexOf('.') < 0 && text.IndexOf(',') < 0) ? c : '\0';
-                case 4: return digit || (c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') ? c : '\0';
-                case 8: return digit ? c : '\0';
-                default: return c;
-            }
-        }
-    }
-
     public class InputField : Selectable, IPointerClickHandler
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
@@ -238,8 +180,6 @@ namespace UnityEngine.UI
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public OnValidateInput onValidateInput { get; set; }
-        public ContentType contentType { get; set; }
         public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public bool isFocused { get; private set; }
@@ -251,7 +191,6 @@ namespace UnityEngine.UI
         }
 
         public string text { get => value; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
 
         void SetText(string input, bool sendCallback)
         {
@@ -283,7 +222,7 @@ namespace UnityEngine.UI
         public override void OnDeselect(BaseEventData eventData) => DeactivateInputField();
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
 
-        /// <summary>The host types: each character is validated and inserted at the caret (at the end of the
+        /// <summary>The host types: each character is inserted at the caret (at the end of the
         /// text on focus); '\b' erases the one before the caret; '\n' ends the edit (onEndEdit).</summary>
         public void TypeText(string characters)
         {
@@ -293,10 +232,9 @@ namespace UnityEngine.UI
                 if (!isFocused) return;
                 if (ch == '\n' || ch == '\r') { DeactivateInputField(); continue; }
                 if (ch == '\b') { if (caret > 0) { caret--; text = value.Remove(caret, 1); } continue; }
-                char c = onValidateInput != null ? onValidateInput(value, caret, ch) : CharacterRules.Check((int)contentType, value, caret, ch);
-                if (c == '\0' || (limit > 0 && value.Length >= limit)) continue;
+                if (limit > 0 && value.Length >= limit) continue;
                 int at = caret;
-                text = value.Insert(at, c.ToString());
+                text = value.Insert(at, ch.ToString());
                 caret = at + 1;
             }
         }
@@ -319,7 +257,6 @@ namespace UnityEngine.UI
         public Text captionText { get; set; }
 
         public int value { get => current; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
 
         void Set(int input, bool sendCallback)
         {
