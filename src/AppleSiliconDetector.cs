@@ -10,7 +10,6 @@ using System.Runtime.InteropServices;
 using Zalnorel.Global;
 using Zalnorel.Tools;
 using UnityEngine;
-using Utils.Data;
 
 public class AppleSiliconDetector
 {
@@ -50,7 +49,7 @@ public class AppleSiliconDetector
         var type = SystemInfo.processorType;
         Debug.Log("Mac ProcessorType: " + type);
         return type.StartsWith("Apple", StringComparison.OrdinalIgnoreCase)
-               || type.Contains("ARM", StringComparison.OrdinalIgnoreCase);
+               || type.IndexOf("ARM", StringComparison.OrdinalIgnoreCase) >= 0;
     }
 
     //

@@ -729,7 +729,7 @@ public class ExportDPManager : MonoBehaviour
 
     private void ShowMessageBox(string header, string message)
     {
-        ModalsManager.Instance.ShowInfoModal(header, message, alignment: TextAlignmentOptions.Center);
+        ModalsManager.Instance.ShowInfoModal(header, message, textAlignment: TextAlignmentOptions.Center);
     }
 
     private void SaveBytesToPath(string path, byte[] bytes)

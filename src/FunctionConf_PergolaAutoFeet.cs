@@ -733,7 +733,7 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
         return bayWest;
     }
 
-    public Bay GetBay(int idxW, int idxD, bool onlyActive)
+    public Bay GetBay(int idxW, int idxD, bool onlyActive = true)
     {
         Bay tempBay = new Bay();
         tempBay.PosW = idxW;
@@ -1107,7 +1107,7 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
         StartCoroutine(Generate(reset));
     }
 
-    public void GenerateCR(bool rebuild)
+    public void GenerateCR(bool rebuild = true)
     {
         StartCoroutine(Generate(rebuild));
     }

@@ -1,4 +1,5 @@
 using System.IO;
+using Zalnorel;
 using Zalnorel.Global;
 using UnityEngine;
 

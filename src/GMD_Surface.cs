@@ -1,3 +1,4 @@
+using Zalnorel;
 using Zalnorel.Global;
 using UnityEngine;
 

@@ -7,7 +7,6 @@ using GeographicLib;
 using MaxRev.Gdal.Core;
 using OSGeo.GDAL;
 using UnityEngine;
-using UI.Main;
 using Debug = UnityEngine.Debug;
 
 public class GeoImageModel

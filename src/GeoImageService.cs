@@ -10,7 +10,6 @@ using GeographicLib;
 using MaxRev.Gdal.Core;
 using OSGeo.GDAL;
 using Polly;
-using UI.Main;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -48,7 +48,7 @@ public class Gizmo_Replacer : MonoBehaviour
     {
         OSLibObject objLib = RentaRa.Managers.GameManager.Instance.ObjLibManager.objDictionary[gizmos_array[_index].replacing_Object.name];
         oldGO = Zalnorel.Global.PC.objObjInteraction.SelectedObject;
-        this.StartCoroutine(instantiator.SwapObject(oldGO.transform.position, objLib, oldGO : oldGO, saveSwapped : true));
+        this.StartCoroutine(instantiator.SwapObject(oldGO.transform.position, objLib, oldGO : oldGO, selFab : -1, selTyp1 : -1, selTyp2 : -1, selObj : -1, afterGizmo_Replace : true));
         ReplaceMode = false;
     }
 

@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using Zalnorel.Global;
 using Zalnorel.Tools;
 using UnityEngine;
-using Utils.Data;
 
 public static class ItemSwitcher 
 {

@@ -9,7 +9,6 @@ using System.Collections;
 using Zalnorel.Global;
 using Zalnorel.Tools;
 using UnityEngine;
-using Utils.Data;
 
 public class MemoryController : MonoBehaviour
 {

@@ -70,7 +70,7 @@ public class NewDesignerUI : MonoBehaviour, FunctionUI_OS3D
         return ((MenuBase != null) && ((MenuBase.LowerMenu == null) || !MenuBase.LowerMenu.enabled));
     }
 
-    public bool DoActionUI(GameObject go, FunctionManager.GUIItemV2 item)
+    public bool DoActionUI(GameObject go, GUIItemV2 item)
 	{
 		// The first call runs the start sequence in this order and then enables the component;
 		// later calls only refresh the menus. It always reports the action as handled.
@@ -129,7 +129,7 @@ public class NewDesignerUI : MonoBehaviour, FunctionUI_OS3D
 	{
 	}
 
-	public virtual void ShowDesignerMenus(FunctionManager.GUIItemV2 item)
+	public virtual void ShowDesignerMenus(GUIItemV2 item)
 	{
 		ExecuteAction(NewGUIItemAction.NewSelectedObject);
     }

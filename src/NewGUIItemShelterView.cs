@@ -228,7 +228,7 @@ public class NewGUIItemShelterView : NewGUIItemBase
 					_shelterElementSelectedIndexOld = ShelterElementSelectedIndex;
 					ShelterElementSelectedIndex = CELEM_NONE;
 					if (MenuBase.LowerMenu != null)
-						MenuBase.LowerMenu.ExecuteAction(NewGUIItemAction.MenuClose);
+						MenuBase.LowerMenu.ExecuteAction(NewGUIItemAction.MenuClose, null);
 				}
 				else
 				{

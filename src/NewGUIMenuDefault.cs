@@ -8,6 +8,7 @@
  * rotation applies only the change since the last move.
  */
 using UnityEngine;
+using Zalnorel;
 using Zalnorel.Interface;
 
 public class NewGUIMenuDefault : NewGUIMenuBase

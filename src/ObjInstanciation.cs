@@ -7,6 +7,7 @@ using RentaRa;
 using RentaRa.Managers;
 using RentaRa.UI;
 using RentaRa.UI.Montage;
+using Zalnorel;
 using Zalnorel.Global;
 using Zalnorel.Managers;
 using TMPro;

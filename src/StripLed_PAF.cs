@@ -132,7 +132,7 @@ public class StripLed_PAF : MonoBehaviour, IPergolaAutoFeet
         UpdateState();
 
         GetComponent<FunctionConf_PergolaAutoFeet>()
-            .UpdateLights(Zalnorel.Global.PC.objMontage.GetSM().NightMode ? DayNightModeEnum.night : DayNightModeEnum.day);
+            .UpdateLights(Zalnorel.Global.PC.objMontage.GetSM().NightMode ? DayNightModeEnum.Night : DayNightModeEnum.Day);
 
     }
 

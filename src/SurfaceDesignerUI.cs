@@ -9,6 +9,7 @@ using System.Linq;
 using RentaRa.Managers;
 using RentaRa.UI.Main;
 using RentaRa.UI.Montage;
+using Zalnorel;
 using Zalnorel.Behaviour3D;
 using Zalnorel.Global;
 using Zalnorel.Localization;
@@ -707,7 +708,7 @@ public class SurfaceDesignerUI : MonoBehaviour, FunctionUI_OS3D
     }
 
     #region DESIGNER
-    public bool DoActionUI(GameObject go, GUIItemV2 item)
+    public bool DoActionUI(GameObject go, GUIItemV2 item = null)
     {
         CurrentLevel = GetLevel(go.GetComponent<ObjBehav>().RealHeight);
         StartDesigner(go);

@@ -116,7 +116,7 @@ public class Tab_DP1 : DpShapeSpawner
     {
         headerText.text = $"<b>DP1\r\nPLAN DE SITUATION</b>\r\n\r\n<size=8>Echelle: 1/{geoLocationView.GetCurrentDp1Scale()}</size>";
 
-        if(geoLocationView.GetActiveDpType() == DpType.Map)
+        if(geoLocationView.GetActiveDpType() == GeoLocationView.ActiveDpType.DP1)
         {
             RectTransform rt = geoMapUiController.GetImageRect();
             mapRawImage.rectTransform.sizeDelta = rt.sizeDelta;
@@ -560,7 +560,7 @@ public class Tab_DP1 : DpShapeSpawner
     {
         for (int i = 0; i < pointOfViewData.Length; i++)
         {
-            GameObject spawnedShape = pdfInnerRect.SpawnShape(ShapeType.PointOfView, Color.white, DataContainer.FormatBytesToVector3Static(pointOfViewData[i].position), false);
+            ShapeDP spawnedShape = pdfInnerRect.SpawnShape(ShapeType.PointOfView, Color.white, DataContainer.FormatBytesToVector3Static(pointOfViewData[i].position), false);
 
             PointOfViewObject pointOfViewObject = spawnedShape.GetComponent<PointOfViewObject>();
             if (pointOfViewObject != null)

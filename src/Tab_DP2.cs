@@ -6,7 +6,6 @@ using RentaRa.Mode2d;
 using RentaRa.Mode2d.GeoLocation;
 using RentaRa.UI;
 using TMPro;
-using UI.Valdelin;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

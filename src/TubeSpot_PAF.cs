@@ -194,7 +194,7 @@ public class TubeSpot_PAF : MonoBehaviour, IPergolaAutoFeet {
             }
         }
 
-        _paf.UpdateLights((Zalnorel.Global.PC.objMontage.GetSM().NightMode) ? DayNightModeEnum.NIGHT : DayNightModeEnum.DAY);
+        _paf.UpdateLights((Zalnorel.Global.PC.objMontage.GetSM().NightMode) ? DayNightModeEnum.Night : DayNightModeEnum.Day);
 
     }
 

@@ -173,7 +173,7 @@ public class UserInfo : MonoBehaviour,ISaveLoadInterface
 
     public void Load()
     {
-        (string day, string month, string year, string houseNumber, string postalCode, string clientName, string streetName, string region, string cityName) = DataContainer.GetUserInfo();
+        (string day, string month, string year, string houseNumber, string postalCode, string clientName, string streetName, (string region, string cityName)) = DataContainer.GetUserInfo();
         this.day = day;
         this.month = month;
         this.year = year;

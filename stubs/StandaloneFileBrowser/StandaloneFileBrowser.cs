@@ -7,12 +7,35 @@ namespace SFB
     {
         public static string[] NextPaths;
 
-        public static string[] OpenFolderPanel(string title, string directory, bool multiselect)
+        public static string[] OpenFolderPanel(string title, string directory, bool multiselect) => TakePaths(multiselect);
+
+        public static string[] OpenFilePanel(string title, string directory, ExtensionFilter[] extensions, bool multiselect) => TakePaths(multiselect);
+
+        /// <summary>The path the host set, or an empty string (cancel).</summary>
+        public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
+        {
+            var paths = TakePaths(false);
+            return paths.Length > 0 ? paths[0] : string.Empty;
+        }
+
+        static string[] TakePaths(bool multiselect)
         {
             var paths = NextPaths ?? new string[0];
             NextPaths = null;
             if (!multiselect && paths.Length > 1) paths = new[] { paths[0] };
             return paths;
+        }
+    }
+
+    public struct ExtensionFilter
+    {
+        public string Name;
+        public string[] Extensions;
+
+        public ExtensionFilter(string filterName, params string[] filterExtensions)
+        {
+            Name = filterName;
+            Extensions = filterExtensions;
         }
     }
 }

@@ -44,6 +44,13 @@ namespace UnityEngine
             if (!HasAlpha) Fill(new Color32(0, 0, 0, 255));
         }
 
+        /// <summary>Resizes the texture in place; its pixels are cleared.</summary>
+        public bool Reinitialize(int width, int height)
+        {
+            Allocate(width, height);
+            return true;
+        }
+
         bool HasAlpha => format != TextureFormat.RGB24 && format != TextureFormat.RGB565;
 
         internal void Fill(Color32 c) { for (int i = 0; i < pixels.Length; i++) pixels[i] = c; }

@@ -223,3 +223,15 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>A set of layers, one bit a layer; converts to and from its int value.</summary>
+    public struct LayerMask
+    {
+        public int value;
+
+        public static implicit operator int(LayerMask mask) => mask.value;
+        public static implicit operator LayerMask(int bits) => new LayerMask { value = bits };
+    }
+}

@@ -11,6 +11,7 @@ using DG.Tweening;
 using RentaRa.UI.Montage;
 using Zalnorel;
 using Zalnorel.InputEvents;
+using InputEvents = Zalnorel.InputEvents;
 using Abu;
 
 namespace RentaRa.Tutorial

@@ -15,7 +15,7 @@ namespace RentaRa.UI
 
         [Space]
         [SerializeField] private TMP_Text headerText;
-        [SerializeField] private image headerIcon;
+        [SerializeField] private Image headerIcon;
         [SerializeField] private TMP_Text infoText;
 
         [Space] [SerializeField] private Button firstButton;

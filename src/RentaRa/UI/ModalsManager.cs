@@ -64,7 +64,7 @@ namespace RentaRa.UI
             return settingsModal.IsOpened || pickLibraryPhotoModal.IsOpened || explorerModal.IsOpened;
         }
 
-        public void ShowConfirmCancelModal(string header, string info, System.Action firstAction, System.Action secondAction)
+        public void ShowConfirmCancelModal(string header, string info, System.Action firstAction, System.Action secondAction = null)
         {
             confirmCancelModal.ShowConfirmCancel(header, info, firstAction, secondAction);
         }
@@ -74,7 +74,7 @@ namespace RentaRa.UI
             yesNoModal.ShowYesNoModal(header, info, firstAction, secondAction);
         }
         
-        public void ShowYesNoCancelModal(string header, string info, System.Action firstAction, System.Action secondAction, System.Action thirdAction)
+        public void ShowYesNoCancelModal(string header, string info, System.Action firstAction, System.Action secondAction, System.Action thirdAction = null)
         {
             confirmCancelModal.ShowYesNoCancel(header, info, firstAction, secondAction, thirdAction);
         }

@@ -11,7 +11,7 @@ namespace RentaRa.UI.Activation
 {
 	public class LicenseActivationPanel : MonoBehaviour
 	{
-		private readonly LocalizedStringTable _stringTable = new LocalizedStringTable(StaticStrings.Activation);
+		private readonly LocalizedStringTable _stringTable = new LocalizedStringTable(StaticStrings.Tables.ActivationTable);
 
 		[SerializeField] private GameObject inputContent;
 		[SerializeField] private GameObject errorContent;

@@ -1,4 +1,5 @@
 using MHLab.Patch.Core.Client.IO;
+using RentaRa.Managers;
 using RentaRa.UI.Additional;
 using RentaRa.UI.Common;
 using RentaRa.UI.InGame;

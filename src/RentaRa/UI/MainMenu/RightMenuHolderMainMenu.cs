@@ -4,6 +4,7 @@ using Michsky.MUIP;
 using NativeGalleryNamespace;
 using RentaRa.Managers;
 using RentaRa.Scriptables;
+using RentaRa.UI.Montage;
 using Zalnorel.Tools;
 using TMPro;
 using UnityEngine;
@@ -17,7 +18,7 @@ namespace RentaRa.UI.MainMenu
 {
 	public class RightMenuHolderMainMenu : MonoBehaviour
 	{
-		private readonly LocalizedStringTable _stringTable = new LocalizedStringTable(StaticStrings.MainMenu);
+		private readonly LocalizedStringTable _stringTable = new LocalizedStringTable(StaticStrings.Tables.MainMenuTable);
 
 		[SerializeField] private CanvasGroup canvasGroup;
 		[SerializeField] private RectTransform rectTransform;

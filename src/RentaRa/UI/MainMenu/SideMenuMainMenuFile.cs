@@ -14,7 +14,7 @@ namespace RentaRa.UI.MainMenu
 {
 	public class SideMenuMainMenuFile : SideMenu
 	{
-		private readonly LocalizedStringTable _stringTable = new LocalizedStringTable(StaticStrings.MainMenu);
+		private readonly LocalizedStringTable _stringTable = new LocalizedStringTable(StaticStrings.Tables.MainMenuTable);
 
 		[Space]
 		[SerializeField] private Button loadButton;

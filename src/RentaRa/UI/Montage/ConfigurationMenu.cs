@@ -5,6 +5,7 @@ using DG.Tweening;
 using RentaRa.Managers;
 using RentaRa.Scriptables;
 
+using Zalnorel;
 using Zalnorel.Global;
 
 using UnityEngine;

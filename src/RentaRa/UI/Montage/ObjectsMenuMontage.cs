@@ -36,6 +36,7 @@ namespace RentaRa.UI.Montage
 
         private bool _isOpened;
         private bool _isSubMenuOpened;
+        public bool ColorSelectionIsOpen { get; private set; }
     
         private void Start()
         {
@@ -111,6 +112,7 @@ namespace RentaRa.UI.Montage
         public void SetUp(List<OSLibObject> oSLibObjects, List<int> indexesList)
         {
             ClearMenu();
+            ColorSelectionIsOpen = false;
             var lang =  PlayerPrefs.GetString(StaticStrings.languageSaveId, "en");
 
             foreach (var item in oSLibObjects)
@@ -178,6 +180,7 @@ namespace RentaRa.UI.Montage
             MontageManager.Instance.CanvasMontage.ObjectManipulationPanel.Close();
 
             ClearMenu();
+            ColorSelectionIsOpen = true;
 
             OSLibObject OSLibObject = selectedObject.GetComponent<ObjData>().ObjectModel;
             string lang = PlayerPrefs.GetString(StaticStrings.languageSaveId, "en");

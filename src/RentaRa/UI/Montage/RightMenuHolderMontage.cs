@@ -166,7 +166,7 @@ namespace RentaRa.UI.Montage
         private void ExitToMainMenu()
         {
             PC.objGUIMenuMain.FlushAllObjects();
-            Zalnorel.Global.StartMontageManager.ActivatePostProcessEffects(activate: false);
+            StartMontageManager.ActivatePostProcessEffects(on: false);
             GameManager.Instance.ReturnToMainMenuFromMontage();
         }
 

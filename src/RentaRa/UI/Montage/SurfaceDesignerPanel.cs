@@ -6,7 +6,7 @@ using UnityEngine.Localization.Tables;
 using DG.Tweening;
 using RentaRa.Scriptables;
 using Zalnorel.Global;
-using static RentaRa.UI.Montage.Extensions;
+using static RentaRa.UI.Extensions;
 
 namespace RentaRa.UI.Montage
 {

@@ -725,7 +725,7 @@ namespace RentaRa.UI.Montage.Pergola
                         Dictionary<string, int> rMatConf = rFuncPD.GetMaterialsConfiguration();
                         if (rMatConf == null || !rMatConf.ContainsKey(rFuncPD.FunctionName.ToLower()))
                         {
-                            rMatConf = rFuncPD.GetMaterialsConfiguration(setDefaults: true);
+                            rMatConf = rFuncPD.GetMaterialsConfiguration(rebuild: true);
                         }
 
                         List<Function_PergolaDesigner.PergolaColorData> colorData = rFuncPD.GetColorChart(rData.blindType ? "cristal" : "blind");

@@ -1,9 +1,7 @@
-using RentaRa.UI.Workflows.Montage.PergolaAutoFeet;
 using Zalnorel;
 using UnityEngine;
 using UnityEngine.Events;
-using static RentaRa.UI.Workflows.Montage.PergolaAutoFeet.FunctionConf_PergolaAutoFeet;
-using static RentaRa.UI.Workflows.Montage.PergolaAutoFeet.UiPergolaStringTableKeys;
+using static FunctionConf_PergolaAutoFeet;
 
 namespace RentaRa.UI.Montage.Pergola
 {

@@ -1,4 +1,5 @@
 using RentaRa.Scriptables;
+using Zalnorel;
 using Zalnorel.Global;
 using UnityEngine;
 

@@ -380,7 +380,7 @@ namespace RentaRa.UI.Montage.Pergola
         void OnSliderValueChanged(float value)
         {
             FuncPAF.LightRange = value;
-            FuncPAF.UpdateLights(PC.objMontage.GetSM().NightMode ? DayNightModeEnum.NIGHT : DayNightModeEnum.DAY);
+            FuncPAF.UpdateLights(PC.objMontage.GetSM().NightMode ? DayNightModeEnum.Night : DayNightModeEnum.Day);
         }
 
     }

@@ -284,7 +284,7 @@ namespace RentaRa.UI.Montage.Pergola
         private void OnLightPowerSliderChanged(float value)
         {
             FuncPAF.LightRange = value;
-            FuncPAF.UpdateLights(PC.objMontage.GetSM().NightMode ? DayNightModeEnum.NightMode : DayNightModeEnum.DayMode);
+            FuncPAF.UpdateLights(PC.objMontage.GetSM().NightMode ? DayNightModeEnum.Night : DayNightModeEnum.Day);
         }
 
         private void OnFirstTubeSliderChanged(float value)

@@ -14,8 +14,8 @@ namespace RentaRa.UI.Montage.Pergola
 
         private void Start()
         {
-            positionSlider.SetUp(_Name: this.stringTable.TryGetLocalizedValue(StaticStrings.Position), _Range: new Vector2(0, 1), _Step: StaticStrings.Units.heightUnit, _DefaultValue: 0, _valueDisplayString: "F2", _currentValue: -1);
-            heightSlider.SetUp(_Name: this.stringTable.TryGetLocalizedValue(StaticStrings.Height), _Range: new Vector2(0, 1), _Step: StaticStrings.Units.heightUnit, _DefaultValue: 0, _valueDisplayString: "F2", _currentValue: -1);
+            positionSlider.SetUp(title: this.stringTable.TryGetLocalizedValue(StaticStrings.Position), sliderRange: new Vector2(0, 1), extraSymbol: StaticStrings.Units.heightUnit, snapValue: 0, stringFormat: "F2", sliderStartValue: -1);
+            heightSlider.SetUp(title: this.stringTable.TryGetLocalizedValue(StaticStrings.Height), sliderRange: new Vector2(0, 1), extraSymbol: StaticStrings.Units.heightUnit, snapValue: 0, stringFormat: "F2", sliderStartValue: -1);
         }
 
         private void OnEnable()

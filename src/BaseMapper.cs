@@ -1,0 +1,22 @@
+/*
+ * Base of the texture-coordinate mappers (SurfaceMapper, SidewalkMapper, DispertionMapper):
+ * RecalculateTextureCoordinate writes the UVs of the mesh from its geometry. pz is the mesh the
+ * mapper works on, given to the constructor; a mapper built without one keeps its own.
+ */
+using UnityEngine;
+
+public abstract class BaseMapper
+{
+    protected Mesh pz;
+
+    protected BaseMapper()
+    {
+    }
+
+    protected BaseMapper(Mesh mesh)
+    {
+        pz = mesh;
+    }
+
+    public abstract void RecalculateTextureCoordinate(float scale = 1);
+}
