@@ -1,7 +1,7 @@
 /*
  * Gives the 2D mode the pictures of the montage: the background photo alone (without the pool, for
- * DP6 "before" and DP7) and the montage as the 3D camera sees it over the photo (with the pool,
- * for the DP6 simulation). LaodPhoto asks for them a moment after the DP pages are shown.
+ * DP6 "before" and DP7) and the montage's objects rendered by the 3D camera and laid over the
+ * photo (with the pool, for the DP6 simulation). LaodPhoto asks for them a moment after the DP pages are shown.
  */
 using UnityEngine;
 
@@ -51,8 +51,12 @@ public class TextureSource : MonoBehaviour
             Color32[] above = _textureWithPool.GetPixels32();
             for (int i = 0; i < above.Length; i++)
             {
-                above[i] = Color32.Lerp(below[i], above[i], above[i].a / 255f);
-                above[i].a = 255;
+                float t = above[i].a / 255f;
+                above[i] = new Color32(
+                    (byte)Mathf.RoundToInt(below[i].r + (above[i].r - below[i].r) * t),
+                    (byte)Mathf.RoundToInt(below[i].g + (above[i].g - below[i].g) * t),
+                    (byte)Mathf.RoundToInt(below[i].b + (above[i].b - below[i].b) * t),
+                    255);
             }
             _textureWithPool.SetPixels32(above);
             _textureWithPool.Apply();
