@@ -24,22 +24,22 @@ public class ExportDpDownloadManager : MonoBehaviour
     /// CheckUrlToDownload tries mirrors in list order, so the first entry is used whenever it
     /// answers.
     /// </summary>
-    readonly List<string> _poolDataUrls = new()
+    List<string> _poolDataUrls => new()
     {
-        "https://downloadapps-europe.example/data/pooldata.csv",
-        "https://downloadapps-asia.example/data/pooldata.csv"
+        RentaRa.Managers.AppSettingsLoader.GetAppSetting("Downloads.PoolDataUrl") ?? "https://downloadapps-europe.example/data/pooldata.csv",
+        RentaRa.Managers.AppSettingsLoader.GetAppSetting("Downloads.PoolDataMirrorUrl") ?? "https://downloadapps-asia.example/data/pooldata.csv"
     };
     
-    readonly List<string> _cerfaPdfUrls = new()
+    List<string> _cerfaPdfUrls => new()
     {
-        "https://downloadapps-europe.example/data/cerfa.pdf",
-        "https://downloadapps-asia.example/data/cerfa.pdf"
+        RentaRa.Managers.AppSettingsLoader.GetAppSetting("Downloads.CerfaPdfUrl") ?? "https://downloadapps-europe.example/data/cerfa.pdf",
+        RentaRa.Managers.AppSettingsLoader.GetAppSetting("Downloads.CerfaPdfMirrorUrl") ?? "https://downloadapps-asia.example/data/cerfa.pdf"
     };
     
-    readonly List<string> _cerfaNumberUrls = new()
+    List<string> _cerfaNumberUrls => new()
     {
-        "https://downloadapps-europe.example/data/cerfa_number.csv",
-        "https://downloadapps-asia.example/data/cerfa_number.csv"
+        RentaRa.Managers.AppSettingsLoader.GetAppSetting("Downloads.CerfaNumberUrl") ?? "https://downloadapps-europe.example/data/cerfa_number.csv",
+        RentaRa.Managers.AppSettingsLoader.GetAppSetting("Downloads.CerfaNumberMirrorUrl") ?? "https://downloadapps-asia.example/data/cerfa_number.csv"
     };
 
     /// <summary>

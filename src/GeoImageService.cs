@@ -15,15 +15,15 @@ using Debug = UnityEngine.Debug;
 
 public class GeoImageService
 {
-    private readonly string AppName;
-    private readonly string GeoImageCacheFolder;
-    private readonly int UserGeoImageCacheSize;
-    private string UserDocumentHomeFolder;
+    private readonly string AppName = "Montage";
+    private readonly string GeoImageCacheFolder = "GeoImageCache";
+    private readonly int UserGeoImageCacheSize = 1;
+    private string UserDocumentHomeFolder = Application.persistentDataPath;
     private string _gdalCachePath;
     private int _gdalCacheSize;
     private string _wmsXml;
     private string[] _gdalTranslateOptions;
-    private List<string> CadastreLayerList { get; }
+    private List<string> CadastreLayerList { get; } = new List<string> { "AMORCES_CAD", "LIEUDIT", "CP.CadastralParcel", "SUBFISCAL", "CLOTURE", "DETAIL_TOPO", "HYDRO", "VOIE_COMMUNICATION", "BU.Building", "BORNE_REPERE" };
     private Dataset GeoPortalDatasetSource { get; set; }
     private Dataset ResultDataset { get; set; }
     public List<double> GeoCoordinatesCenter { get; set; }
@@ -288,14 +288,14 @@ public class GeoImageService
         {
             // WMS GeoPlataform
             inputString =
-                "WMS:https://data.geopf.fr/wms-r?SERVICE=WMS&VERSION=1.3.0&REQUEST=GetCapabilities&LAYERS=HR.ORTHOIMAGERY.ORTHOPHOTOS&CRS=EPSG:3857";
+                $"WMS:{RentaRa.Managers.AppSettingsLoader.GetAppSetting("Geo.OrthophotoWmsUrl") ?? "https://data.geopf.fr/wms-r"}?SERVICE=WMS&VERSION=1.3.0&REQUEST=GetCapabilities&LAYERS=HR.ORTHOIMAGERY.ORTHOPHOTOS&CRS=EPSG:3857";
         }
         else
         {
             // WMS Cadastre
             var layers = string.Join(",", CadastreLayerList);
             inputString =
-                $"WMS:https://inspire.cadastre.gouv.fr/scpc/{currentPostalCode}.wms?service=wms&version=1.3&request=GetCapabilities&Layers={layers}&CRS=EPSG:3857";
+                $"WMS:{RentaRa.Managers.AppSettingsLoader.GetAppSetting("Geo.CadastreWmsUrl") ?? "https://inspire.cadastre.gouv.fr/scpc"}/{currentPostalCode}.wms?service=wms&version=1.3&request=GetCapabilities&Layers={layers}&CRS=EPSG:3857";
         }
 
         // Gdal Translate Options

@@ -13,7 +13,7 @@ public class SetLogoInfoText : MonoBehaviour
 
     private void Start()
     {
-        
+        LogoInfo.OnChangedLogoText += ChangeText;
     }
 
     private void ChangeText(string s)
@@ -23,5 +23,6 @@ public class SetLogoInfoText : MonoBehaviour
 
     private void OnDestroy()
     {
+        LogoInfo.OnChangedLogoText -= ChangeText;
     }
 }

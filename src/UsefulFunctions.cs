@@ -10,7 +10,7 @@ using UnityEngine.Networking;
 /// <summary>
 /// Loading of the object libraries' asset bundles, one load at a time through shared state
 /// (callers yield LoadAssetBundle, wait while isLoadingAssetBundle, then read LoadedAssetBundle,
-/// null when the bundle could not be loaded), and licence deactivation through the licence
+/// null when the bundle could not be loaded), and licence activation and deactivation through the licence
 /// service. A bundle asked for again while still in use is shared; it is unloaded when its last
 /// user releases it, keeping the objects made from it.
 /// </summary>
@@ -102,16 +102,7 @@ public static class UsefulFunctions
         }
         else
         {
-            string url = serviceUrl
-                + (serviceUrl.Contains("?") ? "&" : "?")
-                + "action=deactivate"
-                + "&login=" + Uri.EscapeDataString(login)
-                + "&password=" + Uri.EscapeDataString(password)
-                + "&machine=" + Uri.EscapeDataString(Environment.MachineName)
-                + "&version=" + Uri.EscapeDataString(Application.version)
-                + "&editor=" + (editorIsOpening ? "1" : "0");
-
-            using (UnityWebRequest request = UnityWebRequest.Get(url))
+            using (UnityWebRequest request = UnityWebRequest.Get(LicenceUrl(serviceUrl, "deactivate", login, password) + "&editor=" + (editorIsOpening ? "1" : "0")))
             {
                 yield return request.SendWebRequest();
 
@@ -136,6 +127,62 @@ public static class UsefulFunctions
         }
     }
 
+    /// <summary>
+    /// Asks the licence service to activate this machine with the given credentials. When it accepts,
+    /// the credentials are stored, PC.LicenceDateRestDays is set from its "days" and each of its
+    /// "modules" (name: authorized) is fired through ModulesAuthorization; onAnswer then gets null.
+    /// Otherwise onAnswer gets the Login.* key of the refusal.
+    /// </summary>
+    public static IEnumerator Activate(string login, string password, Action<string> onAnswer)
+    {
+        string serviceUrl = AppSettingsLoader.GetAppSetting(LicenceServiceSetting);
+        if (string.IsNullOrEmpty(serviceUrl))
+        {
+            Debug.LogError("[UsefulFunctions] No licence service address (" + LicenceServiceSetting + " in " + StaticStrings.appSettingsFileName + ").");
+            onAnswer(StaticStrings.LoginGeneralError);
+            yield break;
+        }
+
+        using (UnityWebRequest request = UnityWebRequest.Get(LicenceUrl(serviceUrl, "activate", login, password)))
+        {
+            yield return request.SendWebRequest();
+
+            if (request.result != UnityWebRequest.Result.Success)
+            {
+                Debug.LogError("[UsefulFunctions] Licence service unreachable: " + request.error);
+                onAnswer(StaticStrings.LoginCheckInternetConnection);
+            }
+            else if (!IsAccepted(request.downloadHandler.text, out string refusal))
+            {
+                Debug.LogError("[UsefulFunctions] Licence activation refused: " + refusal);
+                onAnswer(refusal);
+            }
+            else
+            {
+                JObject json = JObject.Parse(request.downloadHandler.text);
+                PlayerPrefs.SetString(UsefullData.k_logIn, login);
+                PlayerPrefs.SetString(UsefullData.k_password, password);
+                PlayerPrefs.Save();
+                Zalnorel.Global.PC.LicenceDateRestDays = (int?)json["days"] ?? 0;
+                if (json["modules"] is JObject modules)
+                    foreach (JProperty module in modules.Properties())
+                        ModulesAuthorization.FireAuthorizeModule(module.Name, (bool)module.Value);
+                onAnswer(null);
+            }
+        }
+    }
+
+    private static string LicenceUrl(string serviceUrl, string action, string login, string password)
+    {
+        return serviceUrl
+            + (serviceUrl.Contains("?") ? "&" : "?")
+            + "action=" + action
+            + "&login=" + Uri.EscapeDataString(login)
+            + "&password=" + Uri.EscapeDataString(password)
+            + "&machine=" + Uri.EscapeDataString(Environment.MachineName)
+            + "&version=" + Uri.EscapeDataString(Application.version);
+    }
+
     /// <summary>The service answers {"status":"ok"} on success, else {"status":..., "error":"Login.*"}.</summary>
     private static bool IsAccepted(string answer, out string refusal)
     {
@@ -151,7 +198,8 @@ public static class UsefulFunctions
         }
         catch (Exception e)
         {
-            refusal = StaticStrings.LoginGeneralError + " (" + e.Message + ")";
+            Debug.LogError("[UsefulFunctions] Unreadable licence service answer: " + e.Message);
+            refusal = StaticStrings.LoginGeneralError;
         }
         return false;
     }

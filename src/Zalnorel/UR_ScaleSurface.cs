@@ -27,7 +27,7 @@ public class UR_ScaleSurface : IUndoable
 	} 
 	public bool Undo() 
 	{
-		return Apply(-NewScale);
+		return Apply(2f / (1f + NewScale / 2f) - 2f);
 	}	
 	public bool isUndoable
 	{

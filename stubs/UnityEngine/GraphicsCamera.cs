@@ -63,11 +63,7 @@ namespace UnityEngine
             current = this;
             try
             {
-                if (targetTexture != null)
-                {
-                    var c = backgroundColor;
-                    targetTexture.Fill(Texture2D.To32(new Color(c.r, c.g, c.b, 1f)));
-                }
+                if (targetTexture != null) targetTexture.Fill(Texture2D.To32(backgroundColor));
             }
             finally { current = prev; }
         }

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine
@@ -62,6 +63,9 @@ namespace UnityEngine
         /// <summary>Turns the mouse wheel for the next frame.</summary>
         public static void SetScroll(Vector2 delta) => Input.SetScroll(delta);
 
+        /// <summary>Registers an asset built in code (e.g. a prefab GameObject) under a Resources path (no extension).</summary>
+        public static void RegisterAsset(string path, Object asset) => Resources.AddAsset(path, asset);
+
         /// <summary>Queues a click for the IMGUI buttons of the next frame (GUI pixels, origin at the top left).</summary>
         public static void ClickGUI(Vector2 guiPosition) => GUI.QueueClick(guiPosition);
 
@@ -83,10 +87,35 @@ namespace UnityEngine
             QuitRequested = quitSent = false;
         }
 
+        /// <summary>As Unity's, the main thread's synchronization context: an await's continuation comes back
+        /// to the frame loop and runs after Update.</summary>
+        sealed class MainThreadContext : SynchronizationContext
+        {
+            readonly Queue<(SendOrPostCallback, object)> posted = new Queue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state) { lock (posted) posted.Enqueue((d, state)); }
+
+            internal void RunPosted()
+            {
+                int n;
+                lock (posted) n = posted.Count;
+                for (int i = 0; i < n; i++)
+                {
+                    (SendOrPostCallback d, object state) item;
+                    lock (posted) item = posted.Dequeue();
+                    try { item.Item1(item.Item2); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
+            }
+        }
+
+        static readonly MainThreadContext mainThread = new MainThreadContext();
+
         static void Frame()
         {
             frame++;
             inFrame = true;
+            SynchronizationContext.SetSynchronizationContext(mainThread);
             try
             {
                 Time.Advance(FrameTime);
@@ -99,6 +128,7 @@ namespace UnityEngine
                     Broadcast("FixedUpdate");
                 }
                 Broadcast("Update");
+                mainThread.RunPosted();
                 Scheduler.RunInvokes();
                 Scheduler.RunPass(false);
                 Broadcast("LateUpdate");

@@ -79,7 +79,8 @@ namespace UnityEngine
             string key = (assetName ?? "").Replace('\\', '/').Trim('/');
             string keyFile = Path.GetFileName(key);
             string match = null;
-            foreach (var rel in GetAllAssetNames())
+            foreach (var rel in Directory.GetFiles(folder, "*", SearchOption.AllDirectories)
+                .Select(f => f.Substring(folder.Length).TrimStart('/', '\\').Replace('\\', '/')).OrderBy(f => f, StringComparer.OrdinalIgnoreCase))
             {
                 if (string.Equals(rel, key, StringComparison.OrdinalIgnoreCase)) return Path.Combine(folder, rel);
                 string file = Path.GetFileName(rel);

@@ -130,7 +130,7 @@ namespace RentaRa.UI
             }
             else
             {
-                screenModeIndex = PlayerPrefs.GetInt(StaticStrings.screenModeSaveId, 1);
+                screenModeIndex = PlayerPrefs.GetInt(StaticStrings.screenModeSaveId, 3) - 2;
             }
             
             screenModeSelection.SetUp(new List<string>()

@@ -13,6 +13,8 @@ namespace RentaRa.UI
         private MultiValueSelection autoSaveIntervalSelection;
 
         private readonly LocalizedStringTable _stringTable = new LocalizedStringTable(new TableReference("MainMenu"));
+        // Minutes of each entry of the list below (1 mn, 2 mn, 5 mn, 10 mn, Never)
+        private static readonly float[] AutoSaveMinutes = { 1f, 2f, 5f, 10f, float.PositiveInfinity };
         private void OnEnable()
         {
             autoSaveIntervalSelection.OnValueChanged += OnAutoSaveIntervalValueChanged;
@@ -27,7 +29,7 @@ namespace RentaRa.UI
 
         private void OnAutoSaveIntervalValueChanged(int index)
         {
-            GameManager.Instance.minutesToCallAutoSave = index+1;
+            GameManager.Instance.minutesToCallAutoSave = AutoSaveMinutes[index];
             
             PlayerPrefs.SetInt(StaticStrings.autoSaveIntervalSaveId, index);
             PlayerPrefs.Save();
@@ -69,7 +71,7 @@ namespace RentaRa.UI
                 index = PlayerPrefs.GetInt(StaticStrings.autoSaveIntervalSaveId, 1);
             }
             
-            GameManager.Instance.minutesToCallAutoSave = index+1;
+            GameManager.Instance.minutesToCallAutoSave = AutoSaveMinutes[index];
         }
     }
 }

@@ -12,7 +12,7 @@ namespace RentaRa.Mode2d.GeoLocation
 {
     public class AddressLookUp
     {
-        private readonly string geoAddressSearchUrl = @"https://data.geopf.fr/geocodage";
+        private string geoAddressSearchUrl => RentaRa.Managers.AppSettingsLoader.GetAppSetting("Geo.SearchUrl") ?? @"https://data.geopf.fr/geocodage";
 
         public async Task<List<AddressModel>> GetTownListFromPostalCodeAsync(string postalCode)
         {

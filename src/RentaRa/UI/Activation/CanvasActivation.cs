@@ -15,6 +15,19 @@ namespace RentaRa.UI.Activation
 
 		private void Start()
 		{
+			licenseActivationPanel.OnConnectButtonPressed += (login, password) => StartCoroutine(UsefulFunctions.Activate(login, password, errorKey =>
+			{
+				if (errorKey != null) ShowAuthenticationErrorMessage(errorKey);
+				else GameManager.Instance.LoadMainMenuSceneFromActivation();
+			}));
+			System.Action showLicence = () => ShowAuthenticationUI(PlayerPrefs.GetString(UsefullData.k_logIn, ""), PlayerPrefs.GetString(UsefullData.k_password, ""));
+			SetSplashScreenState(false);
+			if (PlayerPrefs.HasKey(StaticStrings.languageSaveId)) showLicence();
+			else
+			{
+				chooseLanguagePanel.OnContinuePressed += showLicence;
+				ShowChooseLanguagePanel();
+			}
 		}
 
 		public void ShowChooseLanguagePanel()

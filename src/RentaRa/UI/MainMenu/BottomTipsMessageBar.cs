@@ -76,7 +76,7 @@ namespace RentaRa.UI.MainMenu
 
         private IEnumerator InitTips()
         {
-            _url = "http://www.config.example/activationOneshot/00_configs/tips/tips_3.0.5";
+            _url = (Managers.AppSettingsLoader.GetAppSetting("ConfigService.Url") ?? "http://www.config.example/activationOneshot") + "/00_configs/tips/tips_3.0.5";
 
             _url = _url + "_pc" + "_" + PlayerPrefs.GetString(StaticStrings.languageSaveId, "en") + ".txt";
 

@@ -31,8 +31,10 @@ namespace RentaRa.UI.MainMenu
         private string _stringPopupAnnonce = "";
 
         private bool _infoSurpassed30Days;
-        private readonly string UpdateCheckJsonFile = 
+        private string UpdateCheckJsonFile => AppSettingsLoader.GetAppSetting("UpdateService.Url") ??
             "https://downloads.example/oneshot3dapp/patcheswindows/update_index.json";
+
+        private static string ConfigServiceUrl => AppSettingsLoader.GetAppSetting("ConfigService.Url") ?? "http://www.config.example/activationOneshot";
 
         private readonly string 
             UpdateCheckJsonFileMacIntel = "https://downloads.example/oneshot3dapp/update_macintel/update_macintel.json";
@@ -277,7 +279,7 @@ namespace RentaRa.UI.MainMenu
         private IEnumerator GetUpDateNotesForVersion(string versionNumber, Action<string> action)
         {
             string stringPopupMajNew = "";
-            string urlString = "http://www.config.example/activationOneshot/00_configs/maj/maj_" + versionNumber;
+            string urlString = ConfigServiceUrl + "/00_configs/maj/maj_" + versionNumber;
             urlString += "_pc";
 
             urlString = urlString + "_" + PlayerPrefs.GetString("language") + ".txt";
@@ -311,7 +313,7 @@ namespace RentaRa.UI.MainMenu
 
         private IEnumerator InitPopupMaj()
         {
-            _stringPopupMajUrl = "http://www.config.example/activationOneshot/00_configs/maj/maj_3.0.5";
+            _stringPopupMajUrl = ConfigServiceUrl + "/00_configs/maj/maj_3.0.5";
             _stringPopupMajUrl += "_pc";
 
             _stringPopupMajUrl = _stringPopupMajUrl + "_" + PlayerPrefs.GetString("language") + ".txt";
@@ -373,7 +375,7 @@ namespace RentaRa.UI.MainMenu
         
         private IEnumerator InitPopupAnnonce()
         {
-            _stringPopupAnnonceUrl = "http://www.config.example/activationOneshot/00_configs/annonce/annonce_3.0.5";
+            _stringPopupAnnonceUrl = ConfigServiceUrl + "/00_configs/annonce/annonce_3.0.5";
             _stringPopupAnnonceUrl += "_pc";
 
             _stringPopupAnnonceUrl = _stringPopupAnnonceUrl + "_" + PlayerPrefs.GetString("language") + ".txt";

@@ -1,0 +1,317 @@
+using RentaRa;
+using RentaRa.Managers;
+using RentaRa.UI;
+using RentaRa.UI.Activation;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class AppStartTests
+{
+    CanvasActivation activation;
+    ChooseLanguagePanel languagePanel;
+    LicenseActivationPanel licencePanel;
+    Button continueButton, connectButton;
+    TMP_InputField login, password;
+    TMP_Text errorText, activationErrorText;
+    GameObject errorContent;
+
+    static Button NewButton(string name, Transform parent, float x, float y)
+        => TestScene.UI(name, parent, x, y, 160, 40, typeof(Image), typeof(Button)).GetComponent<Button>();
+
+    static TMP_Text NewText(string name, Transform parent, float y)
+        => TestScene.UI(name, parent, 0, y, 400, 40, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+
+    /// <summary>The activation scene: the GameManager with its settings loader and shared data, and the activation canvas with its panels (hidden until shown).</summary>
+    void BuildActivationScene()
+    {
+        var managerGo = new GameObject("GameManager");
+        managerGo.SetActive(false);
+        var manager = managerGo.AddComponent<GameManager>();
+        TestScene.Set(manager, "appSettingsLoader", managerGo.AddComponent<AppSettingsLoader>());
+        TestScene.Set(manager, "usefullData", managerGo.AddComponent<UsefullData>());
+        TestScene.Set(manager, "objLibManager", managerGo.AddComponent<ObjLibManager>());
+        managerGo.SetActive(true);
+
+        var canvas = TestScene.Canvas();
+        var root = TestScene.UI("CanvasActivation", canvas, 0, 0, 1920, 1080);
+        activation = root.AddComponent<CanvasActivation>();
+        var splash = TestScene.UI("Splash", root.transform, 0, 0, 1920, 1080, typeof(CanvasGroup));
+        TestScene.Set(activation, "splashScreenHolder", splash);
+
+        var languageGo = TestScene.UI("ChooseLanguagePanel", root.transform, 0, 0, 800, 600, typeof(CanvasGroup));
+        languageGo.SetActive(false);
+        languagePanel = languageGo.AddComponent<ChooseLanguagePanel>();
+        TestScene.Set(languagePanel, "canvasGroup", languageGo.GetComponent<CanvasGroup>());
+        string[] toggles = { "englishToggle", "frenchToggle", "germanToggle", "italianToggle", "spanishToggle" };
+        for (int i = 0; i < toggles.Length; i++)
+            TestScene.Set(languagePanel, toggles[i], TestScene.UI(toggles[i], languageGo.transform, 0, 200 - 50 * i, 200, 40, typeof(Image), typeof(Toggle)).GetComponent<Toggle>());
+        continueButton = NewButton("Continue", languageGo.transform, 0, -200);
+        TestScene.Set(languagePanel, "continueButton", continueButton);
+        TestScene.Set(activation, "chooseLanguagePanel", languagePanel);
+
+        var licenceGo = TestScene.UI("LicenseActivationPanel", root.transform, 0, 0, 800, 600, typeof(CanvasGroup));
+        licenceGo.SetActive(false);
+        licencePanel = licenceGo.AddComponent<LicenseActivationPanel>();
+        TestScene.Set(licencePanel, "canvasGroup", licenceGo.GetComponent<CanvasGroup>());
+        var input = TestScene.UI("InputContent", licenceGo.transform, 0, 0, 800, 600);
+        errorContent = TestScene.UI("ErrorContent", licenceGo.transform, 0, 0, 800, 600);
+        TestScene.Set(licencePanel, "inputContent", input);
+        TestScene.Set(licencePanel, "errorContent", errorContent);
+        login = TestScene.UI("LicenseNumber", input.transform, 0, 150, 400, 40, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        password = TestScene.UI("Password", input.transform, 0, 100, 400, 40, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+        TestScene.Set(licencePanel, "licenseNumberInputFiled", login);
+        TestScene.Set(licencePanel, "passwordInputFiled", password);
+        TestScene.Set(licencePanel, "pastePasswordButton", NewButton("PastePassword", input.transform, 300, 100));
+        errorText = NewText("ErrorText", input.transform, 50);
+        TestScene.Set(licencePanel, "errorText", errorText);
+        connectButton = NewButton("Connect", input.transform, 0, -100);
+        TestScene.Set(licencePanel, "connectButton", connectButton);
+        var loading = connectButton.gameObject.AddComponent<LoadingButton>();
+        TestScene.Set(loading, "button", connectButton);
+        TestScene.Set(loading, "normalContent", TestScene.UI("Label", connectButton.transform));
+        TestScene.Set(loading, "loadingContent", TestScene.UI("Spinner", connectButton.transform));
+        TestScene.Set(licencePanel, "loadingButton", loading);
+        activationErrorText = NewText("ActivationError", errorContent.transform, 100);
+        TestScene.Set(licencePanel, "activationErrorText", activationErrorText);
+        TestScene.Set(licencePanel, "backButton", NewButton("Back", errorContent.transform, -100, -100));
+        TestScene.Set(licencePanel, "contactUsButton", NewButton("ContactUs", errorContent.transform, 100, -100));
+        TestScene.Set(activation, "licenseActivationPanel", licencePanel);
+    }
+
+    [Fact]
+    public void Start_FirstRunShowsLanguageChoiceThenLicencePanel()
+    {
+        TestScene.Load(BuildActivationScene);
+        EngineHost.RunFrames(30);
+
+        Assert.True(languagePanel.gameObject.activeSelf);
+        Assert.False(licencePanel.gameObject.activeSelf);
+        Assert.Equal("en", PlayerPrefs.GetString("language"));
+        Assert.Equal("Project", TextManager.GetText("Files.TmpName"));
+        Assert.Equal(1, PlayerPrefs.GetInt(StaticStrings.isNewSaveFileImagesModifiedSaveID));
+
+        TestScene.Click(continueButton.gameObject);
+        EngineHost.RunFrames(30);
+
+        Assert.False(languagePanel.gameObject.activeSelf);
+        Assert.True(licencePanel.gameObject.activeSelf);
+        Assert.Equal("en", PlayerPrefs.GetString(StaticStrings.languageSaveId));
+        Assert.Equal("", login.text);
+    }
+
+    [Fact]
+    public void Activate_ConnectSendsCredentialsAndShowsTheRefusalByKey()
+    {
+        using (TestScene.StartServer(out string baseUrl))
+        {
+            TestScene.Load(() => { });
+            TestScene.SetSetting("LicenceService.Url", baseUrl + "/licence");
+            PlayerPrefs.SetString(StaticStrings.languageSaveId, "fr");
+            TestScene.Reload(BuildActivationScene);
+            EngineHost.RunFrames(5);
+            Assert.False(languagePanel.gameObject.activeSelf);
+            Assert.True(licencePanel.gameObject.activeSelf);
+            Assert.Equal("Échelle", TextManager.GetText("GUIMenuRight.Scale"));
+
+            login.TypeText("LIC-0042");
+            password.TypeText("secret");
+            TestScene.Click(connectButton.gameObject);
+
+            // the frames are paced (2 ms each) so that the service answers before the panel's 8.5 s timeout
+            Assert.True(EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(2); return errorContent.activeSelf; }, 500));
+            Assert.Equal("Numéro de licence ou mot de passe erroné.", activationErrorText.text);
+            Assert.Equal(-1, Zalnorel.Global.PC.LicenceDateRestDays);
+            Assert.False(PlayerPrefs.HasKey(UsefullData.k_logIn));
+            Assert.NotEqual(StaticStrings.SceneNames.MainMenu, SceneManager.GetActiveScene().name);
+        }
+    }
+
+    [Fact]
+    public void Activate_EmptyPasswordIsRefusedWithItsMessage()
+    {
+        TestScene.Load(() => { });
+        PlayerPrefs.SetString(StaticStrings.languageSaveId, "en");
+        PlayerPrefs.SetString(UsefullData.k_logIn, "LIC-0042");
+        TestScene.Reload(BuildActivationScene);
+        EngineHost.RunFrames(5);
+        Assert.Equal("LIC-0042", login.text);
+
+        TestScene.Click(connectButton.gameObject);
+
+        Assert.Equal("Please enter your password.", errorText.text);
+        Assert.False(errorContent.activeSelf);
+        Assert.True(connectButton.interactable);
+    }
+
+    /// <summary>Runs frames paced at 2 ms until the condition holds, so that the local services answer.</summary>
+    static bool RunPaced(System.Func<bool> condition, int maxFrames = 500)
+        => EngineHost.RunUntil(() => { System.Threading.Thread.Sleep(2); return condition(); }, maxFrames);
+
+    /// <summary>The GameManager kept from the activation scene, with its settings loader and shared data.</summary>
+    static void BuildSettingsLoader()
+    {
+        var go = new GameObject("GameManager");
+        go.SetActive(false);
+        var manager = go.AddComponent<GameManager>();
+        TestScene.Set(manager, "appSettingsLoader", go.AddComponent<AppSettingsLoader>());
+        TestScene.Set(manager, "usefullData", go.AddComponent<UsefullData>());
+        go.SetActive(true);
+    }
+
+    [Fact]
+    public void Tips_DownloadedCachedAndTypedInTheTicker()
+    {
+        TMP_Text message = null;
+        using (TestScene.StartServer(out string baseUrl))
+        {
+            TestScene.Load(() => { });
+            TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
+            TestScene.Reload(() =>
+            {
+                BuildSettingsLoader();
+                var bar = TestScene.UI("BottomTipsMessageBar", TestScene.Canvas(), 0, -500, 1920, 48, typeof(CanvasGroup));
+                var tips = bar.AddComponent<RentaRa.UI.MainMenu.BottomTipsMessageBar>();
+                TestScene.Set(tips, "canvasGroup", bar.GetComponent<CanvasGroup>());
+                TestScene.Set(tips, "rectTransform", bar.transform);
+                TestScene.Set(tips, "uISettings", new RentaRa.Scriptables.UISettings());
+                message = TestScene.UI("Message", bar.transform, 0, 0, 1800, 40, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+                TestScene.Set(tips, "messageText", message);
+            });
+
+            Assert.True(RunPaced(() => PlayerPrefs.HasKey("tips3")));
+        }
+        EngineHost.RunFrames(120);
+
+        var lines = System.IO.File.ReadAllLines(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Data/config/tips/tips_3.0.5_pc_en.txt"));
+        Assert.Equal(lines[2], PlayerPrefs.GetString("tips3"));
+        Assert.Contains(message.text, lines);
+    }
+
+    UpdateBoxModal updateBox;
+    TMP_Text updateHeader, updateInfo;
+
+    void BuildMainMenu()
+    {
+        BuildSettingsLoader();
+        var canvas = TestScene.Canvas();
+        var modals = new GameObject("ModalsManager");
+        modals.SetActive(false);
+        var manager = modals.AddComponent<ModalsManager>();
+        var box = TestScene.UI("UpdateBoxModal", canvas, 0, 0, 600, 500, typeof(CanvasGroup));
+        box.SetActive(false);
+        updateBox = box.AddComponent<UpdateBoxModal>();
+        var content = TestScene.UI("Content", box.transform, 0, 0, 500, 400);
+        TestScene.Set(updateBox, "uISettings", new RentaRa.Scriptables.UISettings());
+        TestScene.Set(updateBox, "canvasGroup", box.GetComponent<CanvasGroup>());
+        TestScene.Set(updateBox, "contentHolder", content.transform);
+        TestScene.Set(updateBox, "closeButton", NewButton("Close", content.transform, 200, 180));
+        TestScene.Set(updateBox, "downaloadButton", NewButton("Download", content.transform, 0, -180));
+        updateHeader = NewText("Header", content.transform, 180);
+        TestScene.Set(updateBox, "headerText", updateHeader);
+        updateInfo = NewText("Info", content.transform, 0);
+        TestScene.Set(updateBox, "infoText", updateInfo);
+        TestScene.Set(updateBox, "textRect", updateInfo.transform);
+        TestScene.Set(updateBox, "scrollLayoutElement", content.AddComponent<LayoutElement>());
+        TestScene.Set(manager, "updateBoxModal", updateBox);
+        modals.SetActive(true);
+        new GameObject("MainMenuManager").AddComponent<RentaRa.UI.MainMenu.MainMenuManager>();
+    }
+
+    [Fact]
+    public void MainMenu_UpdateNotesAndAnnouncementAreDownloadedAndCached()
+    {
+        using (TestScene.StartServer(out string baseUrl))
+        {
+            TestScene.Load(() => { });
+            TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
+            TestScene.Reload(BuildMainMenu);
+
+            Assert.True(RunPaced(() => PlayerPrefs.HasKey("stringPopupMaj") && PlayerPrefs.HasKey("stringPopupAnnonce")));
+        }
+
+        var menu = RentaRa.UI.MainMenu.MainMenuManager.Instance;
+        Assert.Equal("\nVersion 3.0.5\n- Faster loading of saved projects.\n- New pergola accessories.", menu.GetUpdateNotes());
+        Assert.Equal(menu.GetUpdateNotes(), PlayerPrefs.GetString("stringPopupMaj"));
+        Assert.Equal("\n2026-12-01\nNew pool models are available in the library.", PlayerPrefs.GetString("stringPopupAnnonce"));
+        Assert.NotEqual("", UsefullData.GetConfig("stringPopupAnnonceCRC"));
+    }
+
+    [Fact]
+    public void MainMenu_NewerBuildInTheUpdateIndexShowsTheUpdateBoxWithItsNotes()
+    {
+        using (TestScene.StartServer(out string baseUrl))
+        {
+            TestScene.Load(() => { });
+            TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
+            TestScene.SetSetting("UpdateService.Url", baseUrl + "/patches/update_index.json");
+            TestScene.Reload(BuildMainMenu);
+
+            RentaRa.UI.MainMenu.MainMenuManager.Instance.CheckForUpdates();
+
+            Assert.True(RunPaced(() => updateInfo.text.Contains("Shelter designer")));
+        }
+        EngineHost.RunFrames(30);
+
+        Assert.True(updateBox.IsOpened);
+        Assert.Equal("Update notes 3.1.0", updateHeader.text);
+        Assert.Equal("\nVersion 3.1.0\n- Shelter designer: new fronts.\n- Export of the DP pages in one PDF.", updateInfo.text);
+    }
+
+    [Fact]
+    public void Email_FileIsSentThroughSmtpAndThePanelCloses()
+    {
+        CanvasTypeEmail email = null;
+        TMP_InputField address = null;
+        Button send = null;
+        GameObject content = null;
+        var attachment = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "montage-email-" + System.Guid.NewGuid().ToString("N") + ".pdf");
+        System.IO.File.WriteAllText(attachment, "%PDF-1.4 test");
+        using (var smtp = new Server.SmtpSink())
+        {
+            TestScene.Load(() => { });
+            TestScene.SetSetting("Smtp.Host", "127.0.0.1");
+            TestScene.SetSetting("Smtp.Port", smtp.Port.ToString());
+            TestScene.SetSetting("Smtp.Security", "None");
+            TestScene.Reload(() =>
+            {
+                var go = new GameObject("GameManager");
+                go.SetActive(false);
+                var manager = go.AddComponent<GameManager>();
+                TestScene.Set(manager, "appSettingsLoader", go.AddComponent<AppSettingsLoader>());
+                TestScene.Set(manager, "loadingIndicator", new GameObject("LoadingIndicator"));
+                go.SetActive(true);
+                new GameObject("Montage", typeof(MontageController), typeof(ObjInteraction));
+                var canvas = TestScene.Canvas();
+                var panel = TestScene.UI("CanvasTypeEmail", canvas, 0, 0, 600, 300, typeof(CanvasGroup));
+                email = panel.AddComponent<CanvasTypeEmail>();
+                content = TestScene.UI("Content", panel.transform, 0, 0, 600, 300);
+                TestScene.Set(email, "uISettings", new RentaRa.Scriptables.UISettings());
+                TestScene.Set(email, "canvasGroup", panel.GetComponent<CanvasGroup>());
+                TestScene.Set(email, "contentHolder", content.transform);
+                TestScene.Set(email, "closeButton", NewButton("Close", content.transform, 250, 120));
+                address = TestScene.UI("Address", content.transform, 0, 50, 400, 40, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
+                TestScene.Set(email, "inputField", address);
+                TestScene.Set(email, "errorText", NewText("Error", content.transform, 0));
+                send = NewButton("Send", content.transform, 0, -100);
+                TestScene.Set(email, "sendButton", send);
+            });
+
+            email.ShowEmailInput(attachment);
+            EngineHost.RunFrames(30);
+            Assert.False(Zalnorel.Global.PC.objObjInteraction.enabled);
+            address.TypeText("client@example.com");
+            TestScene.Click(send.gameObject);
+
+            Assert.True(RunPaced(() => !content.activeSelf));
+            Assert.True(Zalnorel.Global.PC.objObjInteraction.enabled);
+            var mail = Assert.Single(smtp.Messages);
+            Assert.Equal("noreply@config.example", mail.From);
+            Assert.Equal(new[] { "client@example.com" }, mail.To);
+            Assert.Contains("filename=" + System.IO.Path.GetFileName(attachment), mail.Data);
+        }
+        System.IO.File.Delete(attachment);
+    }
+}

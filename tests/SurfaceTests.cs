@@ -1,0 +1,334 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SurfaceTests
+{
+    /// <summary>The montage scene's roots the surfaces need (MainWithLibs/MainScene with the designer UI, closed,
+    /// the undo stack and the object interaction; MainNode; the camera) and the flag prefab.</summary>
+    static SurfaceDesignerUI BuildMontageRoots()
+    {
+        var mainWithLibs = new GameObject("MainWithLibs");
+        var mainScene = new GameObject("MainScene");
+        mainScene.transform.SetParent(mainWithLibs.transform, false);
+        new GameObject("lightEffects").transform.SetParent(mainScene.transform, false);
+        var ui = mainScene.AddComponent<SurfaceDesignerUI>();
+        ui.enabled = false;
+        mainScene.AddComponent<UndoRedo>();
+        mainScene.AddComponent<ObjInteraction>();
+        new GameObject("MainNode");
+        var camera = new GameObject("Main Camera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.transform.position = new Vector3(1, 5, -5);
+        camera.transform.rotation = Quaternion.Euler(45, 0, 0);
+
+        var flag = new GameObject("FLAG_VERTEX");
+        var pole = new GameObject("pole", typeof(MeshFilter), typeof(MeshRenderer));
+        pole.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        pole.transform.SetParent(flag.transform, false);
+        flag.SetActive(false);
+        EngineHost.RegisterAsset("SurfaceDesigner/FLAG_VERTEX", flag);
+        Zalnorel.Global.PC.ObjSurfaceDesignerUI = null;
+        SurfaceDesignerUI.IsRebuilding = false; // a static of the fresh application
+        return ui;
+    }
+
+    /// <summary>A surface object as its prefab holds it: a "surface" child with its mesh (and CSG component), the
+    /// function's points (cm).</summary>
+    static GameObject BuildSurface(string name, params Vector2[] points)
+    {
+        var go = new GameObject(name);
+        go.AddComponent<ObjBehav>();
+        var surface = new GameObject("surface", typeof(MeshFilter), typeof(MeshRenderer), typeof(CSGObject));
+        surface.transform.SetParent(go.transform, false);
+        surface.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Zalnorel/Fullmaterial v2"));
+        var fsd = go.AddComponent<Function_SurfaceDesigner>();
+        fsd.PointsData = points.Select(p => new Point2Data { position = p, junctionType = JunctionType.Broken }).ToArray();
+        return go;
+    }
+
+    static readonly Vector2[] Square = { new Vector2(0, 0), new Vector2(200, 0), new Vector2(200, 100), new Vector2(0, 100) };
+
+    [Fact]
+    public void Regenerate_BuildsTheSurfaceMeshWithPlanarUVsAndACollider()
+    {
+        GameObject go = null;
+        TestScene.Load(() => { BuildMontageRoots(); go = BuildSurface("Terrasse", Square); });
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+
+        fsd.ReGenerate();
+
+        Assert.Equal(GameObject.Find("MainNode").transform, go.transform.parent);
+        var mesh = go.transform.Find("surface").GetComponent<MeshFilter>().mesh;
+        Assert.True(mesh.triangles.Length > 0);
+        Assert.Equal(new Vector3(0, -0.015f, 0), mesh.bounds.min);
+        Assert.Equal(new Vector3(2, 0, 1), mesh.bounds.max);
+        // Upper face (its vertices come last): planar projection of x/z halved.
+        var vertices = mesh.vertices;
+        var uv = mesh.uv;
+        int corner = System.Array.FindLastIndex(vertices, v => v == new Vector3(2, 0, 1));
+        Assert.Equal(new Vector2(1, 0.5f), uv[corner]);
+        var collider = go.GetComponent<MeshCollider>();
+        Assert.Equal("collision", collider.sharedMesh.name);
+        Assert.Equal(-0.06f, collider.sharedMesh.bounds.min.y, 4);
+    }
+
+    [Fact]
+    public void Regenerate_CurvedCornerIsRoundedInsideTheSquare()
+    {
+        GameObject go = null;
+        TestScene.Load(() => { BuildMontageRoots(); go = BuildSurface("Terrasse", Square); });
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+        fsd.PointsData[2].junctionType = JunctionType.Curved;
+        fsd.PointsData[2].radius = 50;
+
+        fsd.ReGenerate();
+
+        var vertices = go.transform.Find("surface").GetComponent<MeshFilter>().mesh.vertices;
+        Assert.DoesNotContain(vertices, v => v == new Vector3(2, 0, 1));
+        Assert.Contains(vertices, v => Mathf.Abs(v.x - 1.5f) < 1e-3f && Mathf.Abs(v.z - 1) < 1e-3f);
+        Assert.Contains(vertices, v => Mathf.Abs(v.x - 2) < 1e-3f && Mathf.Abs(v.z - 0.5f) < 1e-3f);
+    }
+
+    [Fact]
+    public void SaveLoad_RoundTripKeepsPointsLevelOrderRotationAndScale()
+    {
+        GameObject a = null, b = null;
+        TestScene.Load(() =>
+        {
+            BuildMontageRoots();
+            a = BuildSurface("A", Square);
+            b = BuildSurface("B", new Vector2(0, 0), new Vector2(10, 0), new Vector2(0, 10));
+        });
+        var source = a.GetComponent<Function_SurfaceDesigner>();
+        source.PointsData[1].junctionType = JunctionType.Curved;
+        source.PointsData[1].radius = 20;
+        source.Level = 1.5f;
+        source.Order = 3;
+        source.UVRotation = 0.5f;
+        source.Scale = 1.25f;
+
+        var stream = new MemoryStream();
+        source.Save(new BinaryWriter(stream));
+        stream.Position = 0;
+        var target = b.GetComponent<Function_SurfaceDesigner>();
+        target.Load(new BinaryReader(stream));
+
+        Assert.Equal(stream.Length, stream.Position);
+        Assert.Equal(4, target.PointsData.Length);
+        Assert.Equal(new Vector2(200, 100), target.PointsData[2].position);
+        Assert.Equal(JunctionType.Curved, target.PointsData[1].junctionType);
+        Assert.Equal(20f, target.PointsData[1].radius);
+        Assert.Equal(1.5f, target.Level);
+        Assert.Equal(3, target.Order);
+        Assert.Equal(source.UVRotation, target.UVRotation, 3);
+        Assert.Equal(1.25f, target.Scale);
+        var material = b.transform.Find("surface").GetComponent<MeshRenderer>().material;
+        Assert.Equal(0.5f * 57.3f, material.GetFloat("_Diffuserotation"), 3);
+        Assert.Equal(2f, b.transform.Find("surface").GetComponent<MeshFilter>().mesh.bounds.max.x, 3);
+    }
+
+    [Fact]
+    public void CatalogueBuilders_ReadModulesAndStairsFromTheXml()
+    {
+        const string xml = @"<?xml version=""1.0""?>
+<bibliotheque id=""7"" nom=""Sols"" version=""3"">
+  <modules marque=""Acme"">
+    <module type=""mod.surface"" nom=""surface"" subindex=""0"">
+      <couleurs><couleur id=""1"" R=""255"" G=""0"" B=""0""><nom><text lang=""fr"" defaut=""true"">Rouge</text></nom></couleur></couleurs>
+    </module>
+    <module type=""mod.margelle"" nom=""margelle"" />
+  </modules>
+  <accessoires>
+    <categorie id=""12"" dependance=""4"">
+      <nom><text lang=""fr"" defaut=""true"">Escaliers</text><text lang=""en"">Stairs</text></nom>
+      <objet id=""5"" type=""roman"" marque=""Acme""><thumbnail fichier=""thumbs/roman.png"" /><nom><text lang=""en"">Roman stair</text></nom></objet>
+      <objet id=""x"" type=""droit"" />
+    </categorie>
+  </accessoires>
+</bibliotheque>";
+        XMLNode document = new XMLParser().Parse(xml);
+        OSLib library = new OSLibBuilder(document.GetNode("bibliotheque>0"), "bundles/sols").GetLibModel();
+
+        var modules = library.GetModulesList().Single();
+        Assert.Equal("Acme", modules.GetBrand());
+        Assert.Equal(new[] { "mod.surface", "mod.margelle" }, modules.GetStandardModuleList().Select(m => m.GetModuleType()));
+        var surface = modules.FindModule("mod.surface");
+        Assert.Equal("Acme", surface.GetBrand());
+        Assert.Equal(new Color(1, 0, 0, 1), surface.GetColorsList().Single().GetColor());
+        Assert.Equal("Rouge", surface.GetColorsList()[0].GetText("en"));
+
+        var stairs = library.GetStairsList().Single();
+        Assert.Equal(12, stairs.GetId());
+        Assert.Equal(4, stairs.GetDependance());
+        Assert.Equal("Stairs", stairs.GetText("en"));
+        Assert.Equal("Escaliers", stairs.GetText("de"));
+        var roman = stairs.GetStairs()[0];
+        Assert.Equal(5, roman.GetId());
+        Assert.Equal("roman", roman.GetStairType());
+        Assert.Equal("Acme", roman.GetBrand());
+        Assert.Equal("thumbs/roman.png", roman.GetThumbnailPath());
+        Assert.Equal("Roman stair", roman.GetText("fr"));
+        // An unreadable id becomes 0; a missing thumbnail an empty path.
+        Assert.Equal(0, stairs.GetStairs()[1].GetId());
+        Assert.Equal("", stairs.GetStairs()[1].GetThumbnailPath());
+    }
+
+    static Mesh SurfaceMesh(GameObject go) => go.transform.Find("surface").GetComponent<MeshFilter>().mesh;
+
+    [Fact]
+    public void Flags_AddMoveUndoRedo_EditThePointsAndTheMesh()
+    {
+        SurfaceDesignerUI ui = null;
+        GameObject go = null;
+        TestScene.Load(() => { ui = BuildMontageRoots(); go = BuildSurface("Terrasse", Square); });
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+        ui.GetLevel(0).AddSurface(fsd); // as ObjInstanciation does for a new surface
+        EngineHost.RunFrames(2);
+        ui.SetSelectedSurface(go);
+        Assert.Equal(4, go.transform.Find("flags").childCount);
+
+        // A flag added on the edge between points 1 and 2, as the designer records it.
+        var undo = Zalnorel.Global.PC.objUndoRedo;
+        undo.AddCommand(new Zalnorel.UR_CreateFlag { SurfaceToConfigure = go, IndexFlag = 1, CurrentPosition = new Vector2(200, 50) });
+        undo.Do();
+        EngineHost.RunFrames(2);
+        Assert.Equal(5, fsd.PointsData.Length);
+        Assert.Equal(new Vector2(200, 50), fsd.PointsData[2].position);
+        Assert.Equal("groundFlag 002", ui.FlagToConfigure.name);
+        Assert.Equal(2, ui.FlagToConfigureIndex);
+
+        // Dragged outwards by 50 cm.
+        var flag = go.transform.Find("flags").Find("groundFlag 002");
+        undo.AddCommand(new Zalnorel.UR_MoveFlag { SurfaceToConfigure = go, IndexFlag = 2, OldPosition = flag.position, NewPosition = new Vector3(2.5f, 0, 0.5f) });
+        undo.Do();
+        EngineHost.RunFrames(2);
+        Assert.Equal(new Vector2(250, 50), fsd.PointsData[2].position);
+        Assert.Equal(2.5f, SurfaceMesh(go).bounds.max.x, 3);
+
+        undo.Undo();
+        EngineHost.RunFrames(2);
+        Assert.Equal(new Vector2(200, 50), fsd.PointsData[2].position);
+        Assert.Equal(2f, SurfaceMesh(go).bounds.max.x, 3);
+        undo.Undo();
+        EngineHost.RunFrames(2);
+        Assert.Equal(4, fsd.PointsData.Length);
+        Assert.Null(ui.FlagToConfigure);
+        undo.Do();
+        undo.Do();
+        EngineHost.RunFrames(2);
+        Assert.Equal(new Vector2(250, 50), fsd.PointsData[2].position);
+        Assert.False(undo.HasDoable());
+    }
+
+    [Fact]
+    public void ScaleAndMoveSurface_AreAppliedAndUndone()
+    {
+        SurfaceDesignerUI ui = null;
+        GameObject go = null;
+        TestScene.Load(() => { ui = BuildMontageRoots(); go = BuildSurface("Terrasse", Square); });
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+        ui.GetLevel(0).AddSurface(fsd);
+        EngineHost.RunFrames(2);
+
+        // The scale slider asks for an absolute scale of 1.5, about the points' centre (100, 50).
+        fsd.ScalePointsDataAbsolute(1.5f);
+        EngineHost.RunFrames(2);
+        Assert.Equal(1.5f, fsd.Scale, 4);
+        Assert.Equal(-50f, fsd.PointsData[0].position.x, 3);
+        Assert.Equal(125f, fsd.PointsData[2].position.y, 3);
+        Assert.Equal(2.5f, SurfaceMesh(go).bounds.max.x, 3);
+
+        var undo = Zalnorel.Global.PC.objUndoRedo;
+        undo.AddCommand(new Zalnorel.UR_MoveSurface { SurfaceToConfigure = go, OldPosition = go.transform.position, NewPosition = new Vector3(3, 0, 1), NewRotation = new Vector3(0, 90, 0) });
+        undo.Do();
+        EngineHost.RunFrames(2);
+        Assert.Equal(new Vector3(3, 0, 1), go.transform.position);
+        Assert.Equal(90f, go.transform.eulerAngles.y, 3);
+
+        undo.Undo();
+        undo.Undo();
+        EngineHost.RunFrames(2);
+        Assert.Equal(Vector3.zero, go.transform.position);
+        Assert.Equal(1f, fsd.Scale, 4);
+        Assert.Equal(new Vector2(0, 0), fsd.PointsData[0].position);
+        Assert.Equal(new Vector2(200, 100), fsd.PointsData[2].position);
+    }
+
+    [Fact]
+    public void CsgRebuild_EachSurfaceIsCutByTheSurfacesAboveAndTheCutters()
+    {
+        SurfaceDesignerUI ui = null;
+        GameObject lower = null, upper = null, cutter = null;
+        TestScene.Load(() =>
+        {
+            ui = BuildMontageRoots();
+            lower = BuildSurface("Gazon", Square);
+            upper = BuildSurface("Dallage", new Vector2(50, 20), new Vector2(150, 20), new Vector2(100, 80));
+            var pool = new GameObject("Abri", typeof(Zalnorel.TagCSG));
+            cutter = new GameObject("bool", typeof(MeshFilter), typeof(MeshRenderer), typeof(CSGObject));
+            cutter.transform.SetParent(pool.transform, false);
+            var hidden = new GameObject("hidden", typeof(MeshFilter), typeof(MeshRenderer), typeof(CSGObject));
+            hidden.GetComponent<MeshRenderer>().enabled = false;
+            hidden.transform.SetParent(pool.transform, false);
+        });
+        var level = ui.GetLevel(0);
+        level.AddSurface(lower.GetComponent<Function_SurfaceDesigner>());
+        level.AddSurface(upper.GetComponent<Function_SurfaceDesigner>());
+        EngineHost.RunFrames(3);
+
+        var lowerCsg = lower.transform.Find("surface").GetComponent<CSGObject>();
+        Assert.Equal(CsgOperation.ECsgOperation.CsgOper_Subtractive, lowerCsg.LastOperation);
+        Assert.Equal(new[] { upper.transform.Find("surface").gameObject, cutter }, lowerCsg.Operands);
+        Assert.Equal(new[] { cutter }, upper.transform.Find("surface").GetComponent<CSGObject>().Operands);
+        Assert.Equal(1, upper.GetComponent<Function_SurfaceDesigner>().Order);
+        Assert.True(SurfaceMesh(upper).triangles.Length > 0);
+    }
+
+    [Fact]
+    public void ChangeMaterial_ColourOfTheSurfaceModuleIsAppliedAndUndone()
+    {
+        SurfaceDesignerUI ui = null;
+        GameObject go = null, border = null;
+        TestScene.Load(() =>
+        {
+            ui = BuildMontageRoots();
+            go = BuildSurface("Terrasse", Square);
+            border = new GameObject("bordure", typeof(MeshFilter), typeof(MeshRenderer));
+            border.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+            border.transform.SetParent(go.transform.Find("surface"), false);
+            const string xml = @"<modules marque=""Acme""><module type=""mod.surface"" nom=""surface""><couleurs>
+                <couleur id=""1"" R=""255"" G=""255"" B=""255"" />
+                <couleur id=""2"" R=""0"" G=""0"" B=""255"" type2=""bordure"" R2=""255"" G2=""0"" B2=""0"" />
+              </couleurs></module></modules>";
+            var modules = new OSLibModulesBuilder(new XMLParser().Parse(xml).GetNode("modules>0")).GetLibModel();
+            go.AddComponent<ObjData>().ObjectModel = new OSLibObject(1, "sol", "Acme", "", null, null, modules, null, false);
+        });
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+        ui.GetLevel(0).AddSurface(fsd);
+        EngineHost.RunFrames(2);
+
+        var undo = Zalnorel.Global.PC.objUndoRedo;
+        undo.AddCommand(new Zalnorel.UR_ChangeMaterialSurface { CurrentFunction = fsd, OldIndex = 0, NewIndex = 1 });
+        undo.Do();
+        var surfaceMaterial = go.transform.Find("surface").GetComponent<MeshRenderer>().material;
+        Assert.Equal(new Color(0, 0, 1, 1), surfaceMaterial.color);
+        Assert.Equal(new Color(1, 0, 0, 1), border.GetComponent<MeshRenderer>().material.color);
+        Assert.Equal(go, ui.SurfaceToConfigure);
+
+        undo.Undo();
+        Assert.Equal(new Color(1, 1, 1, 1), surfaceMaterial.color);
+    }
+
+    [Fact]
+    public void SurfaceWithoutPoints_LosesItsFunction()
+    {
+        GameObject go = null;
+        TestScene.Load(() => { BuildMontageRoots(); go = BuildSurface("Vide"); });
+        EngineHost.RunFrames(1);
+
+        Assert.Null(go.GetComponent<Function_SurfaceDesigner>());
+        Assert.NotNull(go.transform.Find("surface").GetComponent<DynamicMapper>());
+    }
+}
