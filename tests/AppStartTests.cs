@@ -260,6 +260,99 @@ public class AppStartTests
         Assert.Equal("\nVersion 3.1.0\n- Shelter designer: new fronts.\n- Export of the DP pages in one PDF.", updateInfo.text);
     }
 
+    RentaRa.UI.MainMenu.RightMenuHolderMainMenu rightMenu;
+    Button licenceButton, changeLicenceButton;
+    TMP_Text remainingDaysText, confirmInfo;
+    ConfirmCancelModal confirmModal;
+    Button confirmButton;
+
+    static RentaRa.UI.SideMenu NewSideMenu(string name, Transform parent, params string[] buttons)
+    {
+        var go = TestScene.UI(name, parent, 0, -300, 300, 200, typeof(CanvasGroup), typeof(LayoutElement));
+        go.SetActive(false);
+        var menu = go.AddComponent<RentaRa.UI.SideMenu>();
+        TestScene.Set(menu, "settings", new RentaRa.Scriptables.UISettings());
+        TestScene.Set(menu, "canvasGroup", go.GetComponent<CanvasGroup>());
+        TestScene.Set(menu, "layoutElement", go.GetComponent<LayoutElement>());
+        for (int i = 0; i < buttons.Length; i++) NewButton(buttons[i], go.transform, 0, -40 * i);
+        go.SetActive(true);
+        return menu;
+    }
+
+    /// <summary>The main menu's right-hand menu with its side menus (New, File, Message, Licence).</summary>
+    void BuildRightMenu()
+    {
+        BuildSettingsLoader();
+        var canvas = TestScene.Canvas();
+        var holder = TestScene.UI("RightMenuHolder", canvas, 700, 0, 400, 1000, typeof(CanvasGroup));
+        rightMenu = holder.AddComponent<RentaRa.UI.MainMenu.RightMenuHolderMainMenu>();
+        TestScene.Set(rightMenu, "canvasGroup", holder.GetComponent<CanvasGroup>());
+        TestScene.Set(rightMenu, "rectTransform", holder.transform);
+        TestScene.Set(rightMenu, "uISettings", new RentaRa.Scriptables.UISettings());
+        TestScene.Set(rightMenu, "sideMenuScroll", holder.AddComponent<RentaRa.UI.Montage.SideMenuScroll>());
+        string[] main = { "continueButton", "newButton", "fileButton", "tutorialButton", "optionsButton", "messageButton", "licenceButton", "contactUsButton", "exitButton" };
+        for (int i = 0; i < main.Length; i++) TestScene.Set(rightMenu, main[i], NewButton(main[i], holder.transform, 0, 450 - 50 * i));
+        licenceButton = (Button)typeof(RentaRa.UI.MainMenu.RightMenuHolderMainMenu).GetField("licenceButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rightMenu);
+        var newMenu = NewSideMenu("NewSideMenu", holder.transform, "loadPictureButton", "libraryButton", "takePhotoButton");
+        TestScene.Set(rightMenu, "newSideMenu", newMenu);
+        foreach (var b in newMenu.GetComponentsInChildren<Button>(true)) TestScene.Set(rightMenu, b.name, b);
+        TestScene.Set(rightMenu, "fileSideMenu", NewSideMenu("FileSideMenu", holder.transform));
+        var messageMenu = NewSideMenu("MessageSideMenu", holder.transform, "informationButton", "updateNotesButton");
+        TestScene.Set(rightMenu, "messageSideMenu", messageMenu);
+        foreach (var b in messageMenu.GetComponentsInChildren<Button>(true)) TestScene.Set(rightMenu, b.name, b);
+        var licenceMenu = NewSideMenu("LicenseSideMenu", holder.transform, "licenseDetailsButton", "changeLicenseButton", "deactivateButton");
+        TestScene.Set(rightMenu, "licenseSideMenu", licenceMenu);
+        foreach (var b in licenceMenu.GetComponentsInChildren<Button>(true)) TestScene.Set(rightMenu, b.name, b);
+        changeLicenceButton = licenceMenu.transform.Find("changeLicenseButton").GetComponent<Button>();
+        remainingDaysText = NewText("RemainingDays", licenceMenu.transform, 60);
+        TestScene.Set(rightMenu, "remainingDaysText", remainingDaysText);
+
+        var modals = new GameObject("ModalsManager");
+        modals.SetActive(false);
+        var go = TestScene.UI("ConfirmCancelModal", canvas, 0, 0, 600, 400, typeof(Animator));
+        go.SetActive(false);
+        confirmModal = go.AddComponent<ConfirmCancelModal>();
+        TestScene.Set(confirmModal, "animator", go.GetComponent<Animator>());
+        TestScene.Set(confirmModal, "headerText", NewText("Header", go.transform, 150));
+        confirmInfo = NewText("Info", go.transform, 50);
+        TestScene.Set(confirmModal, "infoText", confirmInfo);
+        foreach (var name in new[] { "first", "second", "third" })
+        {
+            var button = NewButton(name, go.transform, name == "first" ? -150 : name == "second" ? 0 : 150, -150);
+            TestScene.Set(confirmModal, name + "Button", button);
+            TestScene.Set(confirmModal, name + "ButtonText", NewText("Text", button.transform, 0));
+        }
+        confirmButton = go.transform.Find("first").GetComponent<Button>();
+        TestScene.Set(modals.AddComponent<ModalsManager>(), "confirmCancelModal", confirmModal);
+        modals.SetActive(true);
+    }
+
+    [Fact]
+    public void Licence_ChangeMovesTheCredentialsAndLoadsTheActivationScene()
+    {
+        TestScene.Load(() => { });
+        PlayerPrefs.SetString(StaticStrings.languageSaveId, "en");
+        PlayerPrefs.SetString(UsefullData.k_logIn, "LIC-0042");
+        PlayerPrefs.SetString(UsefullData.k_password, "secret");
+        EngineHost.RegisterScene(StaticStrings.SceneNames.Activation, BuildActivationScene);
+        TestScene.Reload(BuildRightMenu);
+        EngineHost.RunFrames(5);
+        Assert.Equal("Your licence has expired", remainingDaysText.text);
+
+        TestScene.Click(licenceButton.gameObject);
+        EngineHost.RunFrames(30);
+        TestScene.Click(changeLicenceButton.gameObject);
+        EngineHost.RunFrames(5);
+
+        Assert.Equal("LIC-0042", PlayerPrefs.GetString(UsefullData.k_lastLogIn));
+        Assert.Equal("secret", PlayerPrefs.GetString(UsefullData.k_lastPassword));
+        Assert.False(PlayerPrefs.HasKey(UsefullData.k_logIn));
+        Assert.False(PlayerPrefs.HasKey(UsefullData.k_password));
+        Assert.Equal(StaticStrings.SceneNames.Activation, SceneManager.GetActiveScene().name);
+        Assert.True(licencePanel.gameObject.activeSelf);
+        Assert.Equal("", login.text);
+    }
+
     [Fact]
     public void Email_FileIsSentThroughSmtpAndThePanelCloses()
     {

@@ -236,4 +236,86 @@ public class DpTests
         Assert.Same(images["pdf1"].texture, images["pdf8"].texture);
         Assert.NotSame(images["pdf1"].texture, images["introPage"].texture);
     }
+
+    // F7: the DP project's save/load controller above its parts (here the logo text part), with the "new DP" button and its Yes/No modal.
+    static SaveLoadDataController BuildSaveLoad(out Button newDp, out YesNoModal modal, out InputField logo, out Mode2D mode2D)
+    {
+        var canvas = TestScene.Canvas();
+        mode2D = new GameObject("Mode2D").AddComponent<Mode2D>();
+        modal = Modal<YesNoModal>(canvas, "YesNo");
+        TestScene.Set(modal, "headerText", TestScene.UI("Header", modal.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
+        var text = TestScene.UI("Info", modal.transform, components: typeof(TextMeshProUGUI));
+        TestScene.Set(modal, "infoText", text.GetComponent<TMP_Text>());
+        TestScene.Set(modal, "textRect", text.transform);
+        TestScene.Set(modal, "scrollLayoutElement", modal.gameObject.AddComponent<LayoutElement>());
+        TestScene.Set(modal, "yesButton", TestScene.UI("Yes", modal.transform, -100, -150, 80, 40, typeof(Image), typeof(Button)).GetComponent<Button>());
+        TestScene.Set(modal, "noButton", TestScene.UI("No", modal.transform, 100, -150, 80, 40, typeof(Image), typeof(Button)).GetComponent<Button>());
+        var root = TestScene.UI("Mode2DPages", canvas, width: 1000, height: 800);
+        root.SetActive(false);
+        var controller = root.AddComponent<SaveLoadDataController>();
+        newDp = TestScene.UI("NewDp", root.transform, -400, 350, 100, 40, typeof(Image), typeof(Button)).GetComponent<Button>();
+        TestScene.Set(controller, "newDpButton", newDp);
+        TestScene.Set(controller, "yesNoModal", modal);
+        var logoInfo = TestScene.UI("LogoInfo", root.transform, 0, 0, 300, 40);
+        logo = TestScene.UI("LogoInput", logoInfo.transform, 0, 0, 300, 40, typeof(Image), typeof(InputField)).GetComponent<InputField>();
+        TestScene.Set(logoInfo.AddComponent<LogoInfo>(), "logoIF", logo);
+        root.SetActive(true);
+        return controller;
+    }
+
+    [Fact]
+    public void NewDp_YesClearsThePartsAndDeletesTheAutoSave()
+    {
+        Button newDp = null;
+        YesNoModal modal = null;
+        InputField logo = null;
+        Mode2D mode2D = null;
+        TestScene.Load(() => BuildSaveLoad(out newDp, out modal, out logo, out mode2D));
+        logo.text = "Piscine Dupont";
+        string autoSave = Application.persistentDataPath + "/AutoSaveDP.cubdp";
+        File.WriteAllBytes(autoSave, new byte[] { 1, 2, 3 });
+        int cleared = 0;
+        System.Action onClear = () => cleared++;
+        SaveLoadDataController.OnClearData += onClear;
+        try
+        {
+            TestScene.Click(newDp.gameObject);
+            EngineHost.RunFrames(30);
+            Assert.True(modal.gameObject.activeSelf);
+            Assert.True(File.Exists(autoSave));
+
+            TestScene.Click(modal.transform.Find("Yes").gameObject);
+            EngineHost.RunFrames(30);
+
+            Assert.False(File.Exists(autoSave));
+            Assert.Equal("", logo.text);
+            Assert.Equal("", LogoInfo.GetLogoInfo());
+            Assert.Equal(1, cleared);
+        }
+        finally { SaveLoadDataController.OnClearData -= onClear; }
+    }
+
+    [Fact]
+    public void OpenMode2D_WithoutAutoSaveLoadsNothing()
+    {
+        Button newDp = null;
+        YesNoModal modal = null;
+        InputField logo = null;
+        Mode2D mode2D = null;
+        TestScene.Load(() => BuildSaveLoad(out newDp, out modal, out logo, out mode2D));
+        logo.text = "Piscine Dupont";
+        int loaded = 0;
+        System.Action onLoad = () => loaded++;
+        SaveLoadDataController.OnLoadData += onLoad;
+        try
+        {
+            mode2D.OpenMode2D();
+            EngineHost.RunFrames(5);
+
+            Assert.True(mode2D.Mode2DState);
+            Assert.Equal(0, loaded);
+            Assert.Equal("Piscine Dupont", logo.text);
+        }
+        finally { SaveLoadDataController.OnLoadData -= onLoad; }
+    }
 }

@@ -29,6 +29,7 @@ public class MontageTests : IDisposable
         indicator.transform.SetParent(go.transform);
         TestScene.Set(gm, "loadingIndicator", indicator);
         TestScene.Set(gm, "objLibManager", go.AddComponent<ObjLibManager>());
+        TestScene.Set(gm, "libraryLoaderManager", go.AddComponent<LibraryLoaderManager>());
         go.SetActive(true);
         return gm;
     }
@@ -37,11 +38,11 @@ public class MontageTests : IDisposable
     private static void BuildMontageScene()
     {
         var main = new GameObject("MainWithLibs");
-        var scene = new GameObject("MainScene") { tag = "MainScene" };
+        var scene = new GameObject("MainScene", typeof(PleaseWaitUI)) { tag = "MainScene" };
         scene.transform.SetParent(main.transform);
         var pivot = new GameObject("camPivot");
         pivot.transform.SetParent(scene.transform);
-        var cam = new GameObject("mainCam", typeof(Camera), typeof(MainCamManager));
+        var cam = new GameObject("mainCam", typeof(Camera), typeof(MainCamManager)) { tag = "MainCamera" };
         cam.transform.SetParent(pivot.transform);
         var effects = new GameObject("lightEffects");
         effects.transform.SetParent(scene.transform);
@@ -80,6 +81,7 @@ public class MontageTests : IDisposable
         var montage = new GameObject("Montage");
         montage.SetActive(false);
         montage.AddComponent<MontageController>();
+        montage.AddComponent<MemoryController>();
         montage.AddComponent<SceneControl>();
         montage.AddComponent<LightConfiguration>();
         montage.AddComponent<GUIMenuMain>();
@@ -329,5 +331,55 @@ public class MontageTests : IDisposable
         GameManager.Instance.LoadSavedCubFileFromPath(StaticStrings.saveFolderPath + "Garden.cub", true, false);
         EngineHost.RunFrames(60);
         Assert.Equal(25f, PC.objSceneControl.GetTilt(), 3);
+    }
+
+    /// <summary>The shipped sample library, loaded as the main menu does; its sun lounger.</summary>
+    private static OSLibObject LoadSampleLibrary()
+    {
+        var loader = GameManager.Instance.GetComponent<LibraryLoaderManager>();
+        loader.LoadLibraries();
+        Assert.True(EngineHost.RunUntil(() => !loader.IsLoading, 50));
+        return GameManager.Instance.ObjLibManager.objDictionary["lounger"];
+    }
+
+    [Fact]
+    public void AddObject_FromTheLibrary_PlacesItUnderMainNodeWithItsData_Selected()
+    {
+        TestScene.Load(() => BuildGameManager());
+        TestScene.Reload(BuildMontageScene);
+        var lounger = LoadSampleLibrary();
+        Assert.NotNull(lounger.GetThumbnail());
+
+        PC.objObjInstanciation.AddObject(lounger);
+        EngineHost.RunFrames(30);
+
+        var mainNode = GameObject.Find("MainNode").transform;
+        Assert.Equal(1, mainNode.childCount);
+        var placed = mainNode.GetChild(0).gameObject;
+        Assert.Same(lounger, placed.GetComponent<ObjData>().ObjectModel);
+        Assert.NotNull(placed.GetComponent<ObjBehav>());
+        Assert.Same(placed, PC.objObjInteraction.SelectedObject);
+        Assert.Single(PC.objObjInstanciation.GetInstantiatedObjects());
+    }
+
+    [Fact]
+    public void SaveInGame_WithAPlacedObject_ReopensWithTheObject()
+    {
+        TestScene.Load(() => BuildGameManager());
+        EngineHost.RegisterScene(StaticStrings.SceneNames.Montage, BuildMontageScene);
+        TestScene.Reload(BuildMontageScene);
+        var lounger = LoadSampleLibrary();
+        PC.objObjInstanciation.AddObject(lounger);
+        EngineHost.RunFrames(30);
+
+        PC.objMontage.StartCoroutine(PC.objMontage.SaveInGame("Garden"));
+        EngineHost.RunFrames(3);
+        GameManager.Instance.LoadSavedCubFileFromPath("Garden", false, false);
+        Assert.True(EngineHost.RunUntil(() => GameManager.Instance.appState == AppState.Montage, 200));
+        Assert.True(EngineHost.RunUntil(() => !PC.objMontage.IsLoadingObjects, 200));
+
+        var mainNode = GameObject.Find("MainNode").transform;
+        Assert.Equal(1, mainNode.childCount);
+        Assert.Same(lounger, mainNode.GetChild(0).GetComponent<ObjData>().ObjectModel);
     }
 }

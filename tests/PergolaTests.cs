@@ -248,4 +248,75 @@ public class PergolaTests
         Assert.Equal(0, root.childCount);
         Assert.False(fanlight.GetFanlightData(bay, FunctionConf_PergolaAutoFeet.NorthSide).Active);
     }
+
+    [Fact]
+    public void Blind_OnOneSideBuiltAndSavedWithThePergola()
+    {
+        Blind_PAF blind = null;
+        TestScene.Load(() =>
+        {
+            BuildScene();
+            foreach (var p in new[] { first, second })
+            {
+                var b = p.gameObject.AddComponent<Blind_PAF>();
+                b.meshRef = Part("blind", 1f); b.extensionRef = Part("box"); b.ballastRef = Part("ballast");
+                b.trackIntRef = Part("trackInt"); b.trackExtRef = Part("trackExt");
+                b.meshRef.SetActive(true);
+                b.MatBlind = new Material(Shader.Find("Standard")) { name = "matBlind" };
+                b.unwinderH = 0.2f; b.widthMax = 6; b.widthMinT = 0.5f; b.widthMinC = 0.5f; b.heightMax = 3;
+                p.gameObject.AddComponent<Function_PergolaDesigner>().FunctionName = "Blind";
+                if (p == first) blind = b;
+            }
+        });
+        EngineHost.RunFrames(3);
+        var bay = first.GetBayByIndex(0);
+        blind.SetBlindData(bay, FunctionConf_PergolaAutoFeet.SouthSide, new Blind_PAF.PergolaBlindData { Active = true, Opening = 0.5f });
+        first.GenerateCR(true);
+        EngineHost.RunFrames(3);
+
+        var panel = first.RootPivot.Find("blind").Find(bay.Name + "_S");
+        Assert.NotNull(panel);
+        Assert.Equal((first.Height - 0.2f) * 0.5f, panel.localScale.y, 3);
+
+        var stream = new MemoryStream();
+        first.Save(new BinaryWriter(stream));
+        stream.Position = 0;
+        second.Load(new BinaryReader(stream));
+        EngineHost.RunFrames(3);
+        var bay2 = second.GetBayByIndex(0);
+        Assert.True(second.GetComponent<Blind_PAF>().GetBlindData(bay2, FunctionConf_PergolaAutoFeet.SouthSide).Active);
+        Assert.NotNull(second.RootPivot.Find("blind").Find(bay2.Name + "_S"));
+    }
+
+    [Fact]
+    public void TubeSpots_SwitchedOnWithTheNightMode()
+    {
+        TubeSpot_PAF spots = null;
+        TestScene.Load(() =>
+        {
+            BuildScene();
+            new GameObject("Montage", typeof(MontageController), typeof(SceneControl));
+            var blades = first.gameObject.AddComponent<Blade_PAF>();
+            blades.meshRefS = Part("bladeS");
+            blades.meshRefP = Part("bladeP");
+            blades.bladeS = 4.5f; blades.bladeP = 4.5f; blades.bladeW = 0.2f;
+            spots = first.gameObject.AddComponent<TubeSpot_PAF>();
+            spots.MeshBeam = Part("tube");
+            spots.MeshSpot = Part("spot");
+            spots.MeshSpot.SetActive(true);
+            new GameObject("light", typeof(Light)).transform.parent = spots.MeshSpot.transform;
+        });
+        EngineHost.RunFrames(3);
+        var bay = first.GetBayByIndex(0);
+        spots.SetTubeSpotData(bay, new TubeSpot_PAF.PergolaTubeSpotData { Active = true });
+        first.GenerateCR(true);
+        EngineHost.RunFrames(3);
+
+        var lights = spots.RootTubeSpot.GetComponentsInChildren<Light>(true);
+        Assert.Equal(3, lights.Length);
+        Assert.All(lights, l => Assert.False(l.enabled));
+
+        UsefullEvents.FireNightMode(true);
+        Assert.All(lights, l => Assert.True(l.enabled));
+    }
 }

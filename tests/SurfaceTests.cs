@@ -1,6 +1,11 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using TMPro;
+using RentaRa.Managers;
+using RentaRa.UI.Montage;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class SurfaceTests
@@ -49,6 +54,131 @@ public class SurfaceTests
     }
 
     static readonly Vector2[] Square = { new Vector2(0, 0), new Vector2(200, 0), new Vector2(200, 100), new Vector2(0, 100) };
+
+    /// <summary>The Montage scene's objects the designer works with (as MontageTests builds them; the designer UI on
+    /// MainScene), with the canvas's surface designer panel and objects menu, and the flag prefab.</summary>
+    static void BuildDesignerScene()
+    {
+        var main = new GameObject("MainWithLibs");
+        var scene = new GameObject("MainScene") { tag = "MainScene" };
+        scene.transform.SetParent(main.transform);
+        var pivot = new GameObject("camPivot");
+        pivot.transform.SetParent(scene.transform);
+        var cam = new GameObject("mainCam", typeof(Camera), typeof(MainCamManager)) { tag = "MainCamera" };
+        cam.transform.SetParent(pivot.transform);
+        var effects = new GameObject("lightEffects");
+        effects.transform.SetParent(scene.transform);
+        new GameObject("floorShadows").transform.SetParent(effects.transform);
+        new GameObject("SpecLight", typeof(Light));
+        new GameObject("MainNode");
+        scene.SetActive(false);
+        scene.AddComponent<SurfaceDesignerUI>().enabled = false;
+        scene.SetActive(true);
+
+        var canvas = TestScene.Canvas();
+        TestScene.UI("backgroundImage", canvas, width: 1920, height: 1080, components: new[] { typeof(RawImage), typeof(BgImgManager) });
+        var montageUi = TestScene.UI("CanvasMontage", canvas, width: 1920, height: 1080);
+        montageUi.SetActive(false);
+        var cm = montageUi.AddComponent<CanvasMontage>();
+        TestScene.Set(cm, "canvas", canvas.GetComponent<Canvas>());
+        TestScene.Set(cm, "uiBlockerObject", TestScene.UI("UiBlocker", montageUi.transform));
+        TestScene.Set(cm, "buttonsHolder", montageUi.AddComponent<CanvasGroup>());
+
+        var panel = TestScene.UI("SurfaceDesignerPanel", montageUi.transform, 0, -400, 800, 200);
+        panel.SetActive(false);
+        var sdp = panel.AddComponent<SurfaceDesignerPanel>();
+        TestScene.Set(sdp, "sliderControllerRotation", AddSlider(panel.transform));
+        TestScene.Set(sdp, "confirmButton", TestScene.UI("confirmButton", panel.transform, -350, 0, 60, 60, typeof(Image), typeof(Button)).GetComponent<Button>());
+        Fill(sdp);
+        TestScene.Set(cm, "surfaceDesignerPanel", sdp);
+        var menu = TestScene.UI("ObjectsMenu", montageUi.transform, 500, 0, 300, 600);
+        menu.SetActive(false);
+        var omm = menu.AddComponent<ObjectsMenuMontage>();
+        Fill(omm);
+        menu.SetActive(true);
+        TestScene.Set(cm, "objectsMenuMontage", omm);
+
+        new GameObject("Interaction", typeof(ObjInteraction));
+        var montage = new GameObject("Montage");
+        montage.SetActive(false);
+        montage.AddComponent<UndoRedo>();
+        montage.AddComponent<LightConfiguration>();
+        montage.AddComponent<GUIMenuMain>();
+        montage.AddComponent<MontageManager>();
+        montageUi.SetActive(true);
+        montage.SetActive(true);
+
+        var flag = new GameObject("FLAG_VERTEX");
+        var pole = new GameObject("pole", typeof(MeshFilter), typeof(MeshRenderer));
+        pole.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+        pole.transform.SetParent(flag.transform, false);
+        flag.SetActive(false);
+        EngineHost.RegisterAsset("SurfaceDesigner/FLAG_VERTEX", flag);
+        SurfaceDesignerUI.IsRebuilding = false;
+    }
+
+    static SliderController AddSlider(Transform parent)
+    {
+        var sc = TestScene.UI("SliderRotation", parent, 0, 0, 600, 40).AddComponent<SliderController>();
+        Fill(sc);
+        foreach (var arrow in new[] { "leftButton", "rightButton" })
+            ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sc)).gameObject.AddComponent<ArrowSliderButton>();
+        return sc;
+    }
+
+    /// <summary>Gives each empty UI field of a component its own object, as the prefab does (as in MontageTests).</summary>
+    static void Fill(Component c)
+    {
+        for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.GetValue(c) is object v && !(v is UnityEngine.Object o && o == null)) continue;
+                var ft = f.FieldType;
+                object value = null;
+                if (ft == typeof(RentaRa.Scriptables.UISettings)) value = new RentaRa.Scriptables.UISettings();
+                else if (ft == typeof(CanvasGroup)) value = c.gameObject.GetComponent<CanvasGroup>() ?? c.gameObject.AddComponent<CanvasGroup>();
+                else if (ft == typeof(LayoutElement)) value = c.gameObject.GetComponent<LayoutElement>() ?? c.gameObject.AddComponent<LayoutElement>();
+                else if (ft == typeof(RectTransform)) value = c.transform;
+                else if (ft == typeof(Button)) value = TestScene.UI(f.Name, c.transform, 0, 0, 40, 40, typeof(Image), typeof(Button)).GetComponent<Button>();
+                else if (ft == typeof(Slider)) value = TestScene.UI(f.Name, c.transform, 0, 0, 300, 20, typeof(Slider)).GetComponent<Slider>();
+                else if (ft == typeof(TMP_Text)) value = TestScene.UI(f.Name, c.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
+                else if (ft == typeof(Image) || ft == typeof(AspectRatioFitter)) value = TestScene.UI(f.Name, c.transform, components: ft).GetComponent(ft);
+                else if (ft == typeof(GameObject)) value = TestScene.UI(f.Name, c.transform);
+                if (value != null) f.SetValue(c, value);
+            }
+    }
+
+    [Fact]
+    public void Designer_DoActionOpensThePanelWithFlags_ConfirmLeavesIt()
+    {
+        GameObject go = null;
+        TestScene.Load(() => { BuildDesignerScene(); go = BuildSurface("Terrasse", Square); });
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+        var ui = Zalnorel.Global.PC.ObjSurfaceDesignerUI;
+        ui.GetLevel(0).AddSurface(fsd); // as ObjInstanciation does for a new surface
+        EngineHost.RunFrames(2);
+        var panel = MontageManager.Instance.CanvasMontage.SurfaceDesignerPanel;
+
+        Assert.True(fsd.DoAction(null));
+        EngineHost.RunFrames(30); // the panel's fade-in
+        Assert.True(ui.enabled);
+        Assert.True(panel.IsOpened());
+        Assert.NotNull(ui.GetComponent<GMD_Surface>());
+        Assert.Equal(go, ui.SurfaceToConfigure);
+        Assert.Equal(4, go.transform.Find("flags").childCount);
+        Assert.Equal(27, go.transform.Find("surface").gameObject.layer);
+        Assert.False(Zalnorel.Global.PC.objObjInteraction.Active);
+
+        TestScene.Click(panel.ConfirmButton.gameObject);
+        EngineHost.RunFrames(2);
+        Assert.False(ui.enabled);
+        Assert.False(panel.IsOpened());
+        Assert.Null(ui.GetComponent<GMD_Surface>());
+        Assert.Null(go.transform.Find("flags"));
+        Assert.Equal(9, go.transform.Find("surface").gameObject.layer);
+        Assert.True(go.GetComponent<ObjBehav>().Lock);
+        Assert.True(Zalnorel.Global.PC.objObjInteraction.Active);
+    }
 
     [Fact]
     public void Regenerate_BuildsTheSurfaceMeshWithPlanarUVsAndACollider()
