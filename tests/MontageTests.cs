@@ -132,7 +132,7 @@ public class MontageTests : IDisposable
     }
 
     /// <summary>Gives each empty UI field of a component (buttons, texts, slider, canvas group...) its own object, as the prefab does.</summary>
-    private static void Fill(Component c)
+    internal static void Fill(Component c)
     {
         for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
             foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))

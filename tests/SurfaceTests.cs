@@ -89,12 +89,12 @@ public class SurfaceTests
         var sdp = panel.AddComponent<SurfaceDesignerPanel>();
         TestScene.Set(sdp, "sliderControllerRotation", AddSlider(panel.transform));
         TestScene.Set(sdp, "confirmButton", TestScene.UI("confirmButton", panel.transform, -350, 0, 60, 60, typeof(Image), typeof(Button)).GetComponent<Button>());
-        Fill(sdp);
+        MontageTests.Fill(sdp);
         TestScene.Set(cm, "surfaceDesignerPanel", sdp);
         var menu = TestScene.UI("ObjectsMenu", montageUi.transform, 500, 0, 300, 600);
         menu.SetActive(false);
         var omm = menu.AddComponent<ObjectsMenuMontage>();
-        Fill(omm);
+        MontageTests.Fill(omm);
         menu.SetActive(true);
         TestScene.Set(cm, "objectsMenuMontage", omm);
 
@@ -120,32 +120,10 @@ public class SurfaceTests
     static SliderController AddSlider(Transform parent)
     {
         var sc = TestScene.UI("SliderRotation", parent, 0, 0, 600, 40).AddComponent<SliderController>();
-        Fill(sc);
+        MontageTests.Fill(sc);
         foreach (var arrow in new[] { "leftButton", "rightButton" })
             ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sc)).gameObject.AddComponent<ArrowSliderButton>();
         return sc;
-    }
-
-    /// <summary>Gives each empty UI field of a component its own object, as the prefab does (as in MontageTests).</summary>
-    static void Fill(Component c)
-    {
-        for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (f.GetValue(c) is object v && !(v is UnityEngine.Object o && o == null)) continue;
-                var ft = f.FieldType;
-                object value = null;
-                if (ft == typeof(RentaRa.Scriptables.UISettings)) value = new RentaRa.Scriptables.UISettings();
-                else if (ft == typeof(CanvasGroup)) value = c.gameObject.GetComponent<CanvasGroup>() ?? c.gameObject.AddComponent<CanvasGroup>();
-                else if (ft == typeof(LayoutElement)) value = c.gameObject.GetComponent<LayoutElement>() ?? c.gameObject.AddComponent<LayoutElement>();
-                else if (ft == typeof(RectTransform)) value = c.transform;
-                else if (ft == typeof(Button)) value = TestScene.UI(f.Name, c.transform, 0, 0, 40, 40, typeof(Image), typeof(Button)).GetComponent<Button>();
-                else if (ft == typeof(Slider)) value = TestScene.UI(f.Name, c.transform, 0, 0, 300, 20, typeof(Slider)).GetComponent<Slider>();
-                else if (ft == typeof(TMP_Text)) value = TestScene.UI(f.Name, c.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-                else if (ft == typeof(Image) || ft == typeof(AspectRatioFitter)) value = TestScene.UI(f.Name, c.transform, components: ft).GetComponent(ft);
-                else if (ft == typeof(GameObject)) value = TestScene.UI(f.Name, c.transform);
-                if (value != null) f.SetValue(c, value);
-            }
     }
 
     [Fact]
