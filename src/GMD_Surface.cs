@@ -182,7 +182,7 @@ public class GMD_Surface : MonoBehaviour, GUIInterface
         if (surfaceDesignerPanel != null)
         {
             surfaceDesignerPanel.UpdateButtonStats();
-            surfaceDesignerPanel.SetLock(CurrentFunction.GetComponent<ObjBehav>().Lock);
+            surfaceDesignerPanel.SetLock(CurrentFunction.GetComponent<ObjBehav>().LockInDesignerMode);
         }
     }
 

@@ -88,7 +88,9 @@ public class SurfaceTests
         panel.SetActive(false);
         var sdp = panel.AddComponent<SurfaceDesignerPanel>();
         TestScene.Set(sdp, "sliderControllerRotation", AddSlider(panel.transform));
-        TestScene.Set(sdp, "confirmButton", TestScene.UI("confirmButton", panel.transform, -350, 0, 60, 60, typeof(Image), typeof(Button)).GetComponent<Button>());
+        var x = -350;
+        foreach (var button in new[] { "confirmButton", "undoButton", "redoButton", "lockUnlockButton", "deleteButton" })
+            TestScene.Set(sdp, button, TestScene.UI(button, panel.transform, x += 70, 60, 60, 60, typeof(Image), typeof(Button)).GetComponent<Button>());
         MontageTests.Fill(sdp);
         TestScene.Set(cm, "surfaceDesignerPanel", sdp);
         var menu = TestScene.UI("ObjectsMenu", montageUi.transform, 500, 0, 300, 600);
@@ -104,6 +106,7 @@ public class SurfaceTests
         montage.AddComponent<UndoRedo>();
         montage.AddComponent<LightConfiguration>();
         montage.AddComponent<GUIMenuMain>();
+        montage.AddComponent<GUIMenu>();
         montage.AddComponent<MontageManager>();
         montageUi.SetActive(true);
         montage.SetActive(true);
@@ -121,6 +124,16 @@ public class SurfaceTests
     {
         var sc = TestScene.UI("SliderRotation", parent, 0, 0, 600, 40).AddComponent<SliderController>();
         MontageTests.Fill(sc);
+        var slider = ((Slider)typeof(SliderController).GetField("slider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sc)).gameObject;
+        slider.AddComponent<Image>(); // its background, which takes the pointer
+        var trigger = slider.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+        foreach (var (id, call) in new (UnityEngine.EventSystems.EventTriggerType, UnityEngine.Events.UnityAction<UnityEngine.EventSystems.BaseEventData>)[]
+            { (UnityEngine.EventSystems.EventTriggerType.BeginDrag, sc.OnBeginDragSlider), (UnityEngine.EventSystems.EventTriggerType.EndDrag, sc.OnEndDragSlider) })
+        {
+            var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = id };
+            entry.callback.AddListener(call);
+            trigger.triggers.Add(entry);
+        }
         foreach (var arrow in new[] { "leftButton", "rightButton" })
             ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sc)).gameObject.AddComponent<ArrowSliderButton>();
         return sc;
@@ -157,6 +170,137 @@ public class SurfaceTests
         Assert.True(go.GetComponent<ObjBehav>().Lock);
         Assert.True(Zalnorel.Global.PC.objObjInteraction.Active);
     }
+
+    static void Mouse(Vector3 world, int button, bool pressed)
+    {
+        EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(world));
+        EngineHost.SetMouseButton(button, pressed);
+        EngineHost.RunFrames(1);
+    }
+
+    /// <summary>Drags with the left button from one ground point to another, in steps; with grabFlag, by the flag's
+    /// picture, drawn 75 px above its point.</summary>
+    static void Drag(Vector3 from, Vector3 to, bool grabFlag)
+    {
+        var lift = new Vector3(0, grabFlag ? 75 : 0);
+        Vector3 a = Camera.main.WorldToScreenPoint(from) + lift, b = Camera.main.WorldToScreenPoint(to) + lift;
+        EngineHost.SetMousePosition(a);
+        EngineHost.RunFrames(1);
+        EngineHost.SetMouseButton(0, true);
+        for (int i = 0; i <= 5; i++) { EngineHost.SetMousePosition(a + (b - a) * (i / 5f)); EngineHost.RunFrames(1); }
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.RunFrames(1);
+    }
+
+    [Fact]
+    public void Designer_MouseAddsAndDragsAFlag_PanelUndoRedo()
+    {
+        GameObject go = null;
+        TestScene.Load(() => { BuildDesignerScene(); go = BuildSurface("Terrasse", Square); });
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+        var ui = Zalnorel.Global.PC.ObjSurfaceDesignerUI;
+        ui.GetLevel(0).AddSurface(fsd);
+        var cam = Camera.main.transform;
+        cam.position = new Vector3(1, 5, -4);
+        cam.rotation = Quaternion.Euler(60, 0, 0);
+        EngineHost.RunFrames(2);
+        fsd.DoAction(null);
+        EngineHost.RunFrames(30);
+
+        // A click just inside the far edge, between points 1 and 2 (x = 2 m), adds a flag on it.
+        Mouse(new Vector3(1.98f, 0, 0.5f), 0, false);
+        Mouse(new Vector3(1.98f, 0, 0.5f), 0, true);
+        Mouse(new Vector3(1.98f, 0, 0.5f), 0, false);
+        Assert.Equal(5, fsd.PointsData.Length);
+        Assert.Equal(200, fsd.PointsData[2].position.x, 0);
+        Assert.Equal(50, fsd.PointsData[2].position.y, 0);
+
+        // Dragged by the mouse 50 cm outwards.
+        Drag(new Vector3(2, 0, 0.5f), new Vector3(2.5f, 0, 0.5f), true);
+        Assert.Equal(5, fsd.PointsData.Length);
+        Assert.Equal(250, fsd.PointsData[2].position.x, 0);
+        Assert.Equal(2.5f, SurfaceMesh(go).bounds.max.x, 2);
+
+        var panel = MontageManager.Instance.CanvasMontage.SurfaceDesignerPanel;
+        TestScene.Click(Button(panel, "undoButton"));
+        EngineHost.RunFrames(2);
+        Assert.Equal(200, fsd.PointsData[2].position.x, 0);
+        TestScene.Click(Button(panel, "redoButton"));
+        EngineHost.RunFrames(2);
+        Assert.Equal(250, fsd.PointsData[2].position.x, 0);
+
+        // A right drag turns the surface about its flags' centre; undone from the panel.
+        var start = Camera.main.WorldToScreenPoint(new Vector3(1, 0, 0.5f));
+        EngineHost.SetMousePosition(start);
+        EngineHost.SetMouseButton(1, true);
+        for (int i = 1; i <= 4; i++) { EngineHost.SetMousePosition(start + new Vector3(50 * i, 0)); EngineHost.RunFrames(1); }
+        EngineHost.SetMouseButton(1, false);
+        EngineHost.RunFrames(1);
+        var turned = go.transform.eulerAngles.y;
+        Assert.NotEqual(0f, turned, 1);
+        TestScene.Click(Button(panel, "undoButton"));
+        Assert.Equal(0f, go.transform.eulerAngles.y, 1);
+        TestScene.Click(Button(panel, "redoButton"));
+        Assert.Equal(turned, go.transform.eulerAngles.y, 1);
+
+        // The wheel scales the points about their centre.
+        EngineHost.SetScroll(new Vector2(0, 1));
+        EngineHost.RunFrames(1);
+        EngineHost.SetScroll(Vector2.zero);
+        EngineHost.RunFrames(1);
+        Assert.Equal(1.05f, fsd.Scale, 3);
+    }
+
+    [Fact]
+    public void Panel_LockKeepsTheSurfaceInPlace_DeleteRemovesTheFlag_SliderTurnsTheTexture()
+    {
+        GameObject go = null;
+        TestScene.Load(() => { BuildDesignerScene(); go = BuildSurface("Terrasse", Square); });
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+        Zalnorel.Global.PC.ObjSurfaceDesignerUI.GetLevel(0).AddSurface(fsd);
+        Camera.main.transform.position = new Vector3(1, 5, -4);
+        Camera.main.transform.rotation = Quaternion.Euler(60, 0, 0);
+        EngineHost.RunFrames(2);
+        fsd.DoAction(null);
+        EngineHost.RunFrames(30);
+        var panel = MontageManager.Instance.CanvasMontage.SurfaceDesignerPanel;
+
+        // Locked, a drag on the surface does not move it; a flag still moves, and the lock stays shown.
+        TestScene.Click(Button(panel, "lockUnlockButton"));
+        Assert.True(go.GetComponent<ObjBehav>().LockInDesignerMode);
+        Drag(new Vector3(1, 0, 0.5f), new Vector3(1, 0, 1), false);
+        Assert.Equal(Vector3.zero, go.transform.position);
+        Drag(new Vector3(2, 0, 1), new Vector3(2.3f, 0, 1), true);
+        Assert.Equal(4, fsd.PointsData.Length);
+        Assert.Equal(230, fsd.PointsData[2].position.x, 0);
+        Assert.True(panel.GetLockState());
+
+        // The selected flag is deleted from the panel.
+        TestScene.Click(Button(panel, "deleteButton"));
+        Assert.Equal(3, fsd.PointsData.Length);
+        Assert.Equal(new Vector2(0, 100), fsd.PointsData[2].position);
+
+        // The rotation slider (0..180 degrees) dragged to near its middle turns the texture; undone from the panel.
+        var slider = Button(panel.SliderControllerRotation, "slider");
+        var corners = new Vector3[4];
+        ((RectTransform)slider.transform).GetWorldCorners(corners);
+        EngineHost.SetMousePosition(corners[0] + new Vector3(0, 10)); // the handle, at 0
+        EngineHost.SetMouseButton(0, true);
+        EngineHost.RunFrames(1);
+        for (float t = 0.1f; t < 0.55f; t += 0.1f) { EngineHost.SetMousePosition(corners[0] + (corners[2] - corners[0]) * t); EngineHost.RunFrames(1); }
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.RunFrames(2);
+        // The test shader has no _UVRotation: the angle goes to the other rotations, times 57.3.
+        var material = go.transform.Find("surface").GetComponent<MeshRenderer>().material;
+        var degrees = panel.SliderControllerRotation.CurrentValue;
+        Assert.InRange(degrees, 60f, 100f);
+        Assert.Equal(degrees * Mathf.PI / 180 * 57.3f, material.GetFloat("_Diffuserotation"), 2);
+        TestScene.Click(Button(panel, "undoButton"));
+        Assert.Equal(0f, material.GetFloat("_Diffuserotation"), 2);
+    }
+
+    static GameObject Button(Component c, string field) =>
+        ((Component)c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c)).gameObject;
 
     [Fact]
     public void Regenerate_BuildsTheSurfaceMeshWithPlanarUVsAndACollider()
