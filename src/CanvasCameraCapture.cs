@@ -5,7 +5,8 @@
  * for the current landscape side and disables StartMontageManager. While the preview runs, Update
  * keeps the mirror and the remembered orientation in step with the device. The capture button runs
  * TakePhoto, which scales the frame and turns it 180° for LandscapeRight. It then writes the PNG,
- * releases the camera, restores StartMontageManager and deactivates the object.
+ * releases the camera, opens a new montage on the photo (GameManager.LoadMontageFromImageTexture),
+ * restores StartMontageManager and deactivates the object.
  */
 using System;
 using UnityEngine;
@@ -233,7 +234,8 @@ public class CanvasCameraCapture : MonoBehaviour
         // Destroy the WebCamTexture to free up camera resources
         webCamTexture.Stop();
         Destroy(webCamTexture);
-        Destroy(photo);
+        // The photo becomes the background of a new montage.
+        RentaRa.Managers.GameManager.Instance.LoadMontageFromImageTexture(photo);
         webCamTexture = null;
         // The flag is cleared so that Update stops, and deactivation comes last.
         _GUIStart.enabled = true;

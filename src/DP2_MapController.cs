@@ -35,8 +35,8 @@ public class DP2_MapController : MonoBehaviour
     [SerializeField] private Texture2D mouseIcon;
 
     /// <summary>
-    /// Map size at zoom factor 1; zooming multiplies both localScale and sizeDelta by the current
-    /// factor, and ResetSize restores this size.
+    /// Map size at zoom factor 1; zooming multiplies sizeDelta by the current factor, and ResetSize
+    /// restores this size.
     /// </summary>
     private Vector2 defaultImageSize = new Vector2(552.7f, 596.5f);
     
@@ -190,7 +190,6 @@ public class DP2_MapController : MonoBehaviour
 
                 this.currentScaleValue = scaleValue;
 
-                this.mapRect.localScale = Vector3.one * this.currentScaleValue;
                 this.mapRect.sizeDelta = this.defaultImageSize * this.currentScaleValue;
 
                 // Edges are clamped again with the new size so zooming out cannot leave a gap

@@ -195,8 +195,7 @@ public class DataContainer : MonoBehaviour
     static byte[] customImageDP1;
 
     /// <summary>
-    /// Start does not create this array, so SetPointOfViewDP1 must have stored one (an empty array
-    /// is enough) before saving, because the writer reads its Length.
+    /// Start creates it empty; SetPointOfViewDP1 replaces it.
     /// </summary>
     static PointOfViewData[] pointOfViewDP1;
 
@@ -206,8 +205,7 @@ public class DataContainer : MonoBehaviour
     static int lengthPDF2;
     static byte[] pdf2;
     /// <summary>
-    /// Annotation lists for DP2. Start creates none of them, so each must be set through its
-    /// setter, with an empty array allowed, before FormatDataToBinary reads their Length.
+    /// Annotation lists for DP2. Start creates them empty; their setters replace them.
     /// </summary>
     static FloatingTextData[] floatingTextsDP2;
     static StandardShapeData[] circleShapesDP2;
@@ -243,8 +241,7 @@ public class DataContainer : MonoBehaviour
     static string areaTextDP3 = "", tn1FrontDP3 = "", tn2FrontDP3 = "", tn1SideDP3 = "", tn2SideDP3 = "";
     static string bottomTextFrontDp3 = "", bottomTextSideDp3 = "";
     /// <summary>
-    /// Floating texts for the front and side views of DP3. Both must be set before saving, because
-    /// the writer reads their Length.
+    /// Floating texts for the front and side views of DP3; Start creates them empty.
     /// </summary>
     static FloatingTextData[] floatingTextsFrontDP3, floatingTextsSideDP3;
 
@@ -1074,8 +1071,9 @@ public class DataContainer : MonoBehaviour
     #region Initialization
     /// <summary>
     /// Runs when Unity starts this component and overwrites the shared static state with defaults,
-    /// so an instance that starts later resets anything entered or loaded earlier. The shape, text,
-    /// point-of-view and extra-page lists are left as they are.
+    /// so an instance that starts later resets anything entered or loaded earlier. Every default
+    /// writes and reads back: placeholder images are one byte with length 1, vectors 12 bytes and
+    /// lists empty.
     /// </summary>
     void Start()
     {
@@ -1092,33 +1090,44 @@ public class DataContainer : MonoBehaviour
         // Default label shown with the logo until the user types one.
         logoText = "Nom de la piscine";
         dropdown2 = 0;
-        lengthLogo = 0;
+        lengthLogo = 1;
         logo = new byte[1];
+        geoPostalCode = parcelSection = parcelNumber = "";
 
-        lengthPDF1 = 0;
+        lengthPDF1 = 1;
         pdf1 = new byte[1];
         sliderCircleDP1 = 0f;
-        positionCircleDP1 = new byte[1];
+        positionCircleDP1 = FormatVector3ToBytes(Vector3.zero);
         customImageToggleDP1 = true;
 
-        customImageLengthDP1 = 0;
+        customImageLengthDP1 = 1;
         customImageDP1 = new byte[1];
 
-        mapPositionDp1 = new byte[1];
-        mapPositionDp2 = new byte[1];
+        mapPositionDp1 = FormatVector3ToBytes(Vector3.zero);
+        mapPositionDp2 = FormatVector3ToBytes(Vector3.zero);
 
-        lengthPDF2 = 0;
+        lengthPDF2 = 1;
         pdf2 = new byte[1];
+        pointOfViewDP1 = pointOfViewDP2 = new PointOfViewData[0];
+        floatingTextsDP2 = floatingTextsFrontDP3 = floatingTextsSideDP3 = floatingTextsDP6 = floatingTextsDP7 = floatingTextsDP8 = new FloatingTextData[0];
+        circleShapesDP2 = new StandardShapeData[0];
+        rectangleShapesDP2 = new RectangleShapeData[0];
+        lineShapesDP2 = new LineShapeData[0];
+        freeFormShapesDP2 = new FreeFormShapeData[0];
+        measuringArrowDP2 = new MeasuringArrowData[0];
+        additionalPageDataDP3 = additionalPageDataDP6 = additionalPageDataDP7 = additionalPageDataDP8 = new AdditionalPageData[0];
+        simulationImageDP6 = photoOriginalImageDP6 = imageDP7 = imageDP8 = new byte[1];
+        simulationImageLengthDP6 = photoOriginalImageLengthDP6 = imageLengthDP7 = imageLengthDP8 = 1;
 
         togglePoolDP2 = false;
         sliderPoolDP2 = 0f;
-        positionPoolDP2 = new byte[1];
+        positionPoolDP2 = FormatVector3ToBytes(Vector3.zero);
         // The pool rotation defaults to the zero vector packed as 12 bytes, so it can be written
         // and read back before SetPoolObjDP2 runs.
         rotationPoolDP2 = FormatVector3ToBytes(new Vector3(0, 0, 0));
 
         customImageToggleDP2 = true;
-        customImageLengthDP2 = 0;
+        customImageLengthDP2 = 1;
         customImageDP2 = new byte[1];
 
         compassDp2 = new CompassDp2Data();

@@ -3,7 +3,7 @@
  * left button paints a mask under the cursor: in hide mode the painted parts of the photo are
  * put back over the 3D objects (they are hidden there), in unhide mode the mask is wiped so the
  * objects show again. The mask (MaskTexture, alpha 1 = photo on top) is what the eraser overlay
- * (EraserV2) shows; resetEraserV2 clears it. A right click ends the tool.
+ * (EraserV2) shows; resetEraserV2 clears it. A right click ends the tool and gives the montage buttons back.
  */
 using System;
 using UnityEngine;
@@ -42,6 +42,12 @@ public class GUISubTools : MonoBehaviour
         IsErasing = false;
         enabled = false;
         if (PC.objObjInteraction != null) PC.objObjInteraction.Active = true;
+        // The retouching menu closed the right menu and hid the montage buttons when the tool started.
+        if (RentaRa.Managers.MontageManager.Instance != null && RentaRa.Managers.MontageManager.Instance.CanvasMontage != null)
+        {
+            RentaRa.Managers.MontageManager.Instance.CanvasMontage.EnableRightMenuButton();
+            RentaRa.Managers.MontageManager.Instance.CanvasMontage.ShowButtonsHolder();
+        }
     }
 
     /// <summary>Starts the eraser: hide = paint the photo over the objects, else wipe it away.</summary>

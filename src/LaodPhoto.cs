@@ -110,8 +110,8 @@ public class LaodPhoto: MonoBehaviour, ISaveLoadInterface
         deleteLogoButton.onClick.AddListener(() =>
         {
             ResizeLogoMini(startLogoMiniTexture2D);
-            ResizeLogo(startLogoMiniTexture2D);
-            SaveLogoImage(startLogoMiniTexture2D);
+            ResizeLogo(startLogoTexture2D);
+            SaveLogoImage(startLogoTexture2D);
         });
         //Load logo image
         imageSaveDataPath = Path.Combine(Application.persistentDataPath, "LogoImageDP.png");
@@ -606,9 +606,31 @@ public class LaodPhoto: MonoBehaviour, ISaveLoadInterface
 
     public void Load()
     {
+        byte[] logoBytes = DataContainer.GetLogo();
+        if (logoBytes.Length > 1)
+        {
+            Texture2D tex = new Texture2D(2, 2);
+            tex.LoadImage(logoBytes);
+            ResizeLogo(tex);
+            ResizeLogoMini(tex);
+        }
+        byte[][] pdfBytes = { DataContainer.GetDPF1(), DataContainer.GetDPF2() };
+        for (int i = 0; i < pdfBytes.Length; i++)
+        {
+            if (pdfBytes[i].Length > 1)
+            {
+                Texture2D tex = new Texture2D(2, 2);
+                tex.LoadImage(pdfBytes[i]);
+                listPDFToRepalce[i].texture = tex;
+            }
+        }
     }
 
     public void Clear()
     {
+        ResizeLogoMini(startLogoMiniTexture2D);
+        ResizeLogo(startLogoTexture2D);
+        SaveLogoImage(startLogoTexture2D);
+        OnClearData?.Invoke();
     }
 }

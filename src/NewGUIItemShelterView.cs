@@ -343,7 +343,7 @@ public class NewGUIItemShelterView : NewGUIItemBase
 					if (!shelterElement.LockedToNext || Mathf.Approximately(shelterElement.Opening, 1.0f))
 					{
 						GUI.DrawTexture(rectButtonSizeM, shelterElement.LockedToNext ? _texLockActive : _texLockIdle);
-						if (Zalnorel.Global.PC.In.CursorOnUI(rectButtonSizeM) && Event.current.type == EventType.Layout)
+						if (Zalnorel.Global.PC.In.CursorOnUI(rectButtonSizeM) && Zalnorel.Global.PC.In.Click1Down() && Event.current.type == EventType.Layout)
 						{
 							shelterElement.LockedToNext = !shelterElement.LockedToNext;
 							shelterElement2.LockedToPrevious = shelterElement.LockedToNext;

@@ -72,7 +72,7 @@ public class ObjData : MonoBehaviour
         int patt = objIdStr.IndexOf("(Clone)");
         if (patt > -1)
         {
-            objIdStr = objIdStr.Remove(patt);
+            objIdStr = objIdStr.Remove(patt, "(Clone)".Length);
         }
         buf.Write(objIdStr);
 

@@ -86,7 +86,8 @@ public class ObjInteraction : MonoBehaviour
 
     private static bool IsPointerOverUI()
     {
-        return PC.In.CursorOnUIObject();
+        return PC.In.CursorOnUIObject()
+            || (PC.ObjNewShelterDesignerUi != null && PC.ObjNewShelterDesignerUi.enabled && PC.ObjNewShelterDesignerUi.IsCursorOnGUI());
     }
 
     private void OnPress(Camera cam)
@@ -199,6 +200,9 @@ public class ObjInteraction : MonoBehaviour
 
         SelectedObject = go;
         SelectedSubObject = go;
+        // The selected object is the one its light panel and configuration act on.
+        ObjBehav selected = go != null ? go.GetComponent<ObjBehav>() : null;
+        if (selected != null) selected._isActive = true;
         ObjData data = go != null ? go.GetComponent<ObjData>() : null;
         SelectedOSLibObj = data != null ? data.ObjectModel : null;
 
@@ -209,6 +213,7 @@ public class ObjInteraction : MonoBehaviour
     private void UpdateInteractionMenu(bool visible)
     {
         if (MontageManager.Instance == null || MontageManager.Instance.CanvasMontage == null) return;
+        UpdateManipulationPanel(visible);
         var menu = MontageManager.Instance.CanvasMontage.InteractionMenu;
         if (menu == null) return;
         bool multi = ObjsSelection.Count > 0;
@@ -222,6 +227,22 @@ public class ObjInteraction : MonoBehaviour
         else if (SelectedObject == null)
         {
             menu.SetVisibility(false);
+        }
+    }
+
+    /// <summary>The move/rotate/scale sliders follow the selection: opened on the selected object(s), closed when nothing is selected.</summary>
+    private void UpdateManipulationPanel(bool visible)
+    {
+        var panel = MontageManager.Instance.CanvasMontage.ObjectManipulationPanel;
+        if (panel == null) return;
+        panel.CheckWhichModeToActivate();
+        if (visible || ObjsSelection.Count > 0)
+        {
+            panel.Open();
+        }
+        else if (SelectedObject == null && panel.IsOpened())
+        {
+            panel.Close();
         }
     }
 
@@ -242,9 +263,10 @@ public class ObjInteraction : MonoBehaviour
             AddToMultipleSelection(go);
         }
 
-        SelectedObject = ObjsSelection.Count > 0 ? ObjsSelection[ObjsSelection.Count - 1] : null;
-        SelectedSubObject = SelectedObject;
-        UpdateInteractionMenu(SelectedObject != null);
+        // Several objects selected: no single selected object (the sliders then move them all).
+        SelectedObject = null;
+        SelectedSubObject = null;
+        UpdateInteractionMenu(ObjsSelection.Count > 0);
         OnObjectSelect?.Invoke();
     }
 
@@ -275,9 +297,10 @@ public class ObjInteraction : MonoBehaviour
         {
             AddToMultipleSelection(go);
         }
-        SelectedObject = ObjsSelection.Count > 0 ? ObjsSelection[ObjsSelection.Count - 1] : null;
-        SelectedSubObject = SelectedObject;
-        UpdateInteractionMenu(SelectedObject != null);
+        // Several objects selected: no single selected object (the sliders then move them all).
+        SelectedObject = null;
+        SelectedSubObject = null;
+        UpdateInteractionMenu(ObjsSelection.Count > 0);
         OnObjectSelect?.Invoke();
     }
 
@@ -344,16 +367,10 @@ public class ObjInteraction : MonoBehaviour
         }
     }
 
-    /// <summary>Leaves the configuration of the selected object; showMenu re-opens its interaction menu.</summary>
+    /// <summary>Leaves the configuration of the selected object (its menus are re-opened by the caller).</summary>
     public void EndConfiguring(bool showMenu = true)
     {
         IsConfiguring = false;
-        if (SelectedObject != null)
-        {
-            ObjBehav behav = SelectedObject.GetComponent<ObjBehav>();
-            if (behav != null) behav._isActive = false;
-            if (showMenu) UpdateInteractionMenu(true);
-        }
     }
 
     public void SwappingMode(bool swapping)
@@ -425,6 +442,14 @@ public class ObjInteraction : MonoBehaviour
 
         GameObject clone = Instantiate(source, source.transform.parent);
         clone.name = source.name + "_copy";
+        ObjData sourceData = source.GetComponent<ObjData>();
+        ObjData cloneData = clone.GetComponent<ObjData>();
+        if (sourceData != null && cloneData != null)
+        {
+            // The model and the material choices are no serialized fields: the clone takes them from its source.
+            cloneData.ObjectModel = sourceData.ObjectModel;
+            foreach (KeyValuePair<string, int> entry in sourceData.GetCurrentConfiguration()) cloneData.SetConfigurationId(entry.Key, entry.Value);
+        }
         Bounds b = ObjBehav.CalculateBoundingBox(source, false, false);
         float offset = Mathf.Max(b.size.x, 1f) * 1.1f;
         clone.transform.position = source.transform.position + Camera.main.transform.right * offset;

@@ -1,7 +1,7 @@
 /*
  * The free-form pool designer panel of the montage. Open/Close raise OnPoolDesign (CanvasMontage
  * hides its buttons while a pool is designed). StartSavingCustomPool saves the selected pool's
- * outline as a custom pool, <persistentDataPath>/CustomPools/<name>.bin, that the library lists
+ * outline as a custom pool, StaticStrings.customPoolSaveFilePath (<persistentDataPath>/CustomPools/)<name>.bin, that the library lists
  * and places again (ObjectsMenuMontage, CustomPoolObjectHolder): the saved-file header (version,
  * kind), the context block with its thumbnail (ContextDataModel), then the outline points.
  */
@@ -40,7 +40,7 @@ public class PoolDesignerUI : MonoBehaviour
 
     public static string GetCustomPoolPath(string name)
     {
-        return Path.Combine(Application.persistentDataPath, CustomPoolFolder, name + CustomPoolExtension);
+        return Path.Combine(RentaRa.StaticStrings.customPoolSaveFilePath, name + CustomPoolExtension);
     }
 
     /// <summary>Saves the selected pool's outline under name (at the end of the frame, after the UI is drawn).</summary>

@@ -56,10 +56,9 @@ public class Tab_DP6 : MonoBehaviour
         {
             loadPhoto.ChangeImage(beforeSimulationImage, value =>
             {
-                beforeSimulationToggle.isOn = false;
-
                 if (value)
                 {
+                    beforeSimulationToggle.isOn = false;
                     viewPage1.onClick?.Invoke();
                 }
             }, imageWithoutPoolRefrenceRect);

@@ -189,7 +189,7 @@ public class Tab_DpAdditionalPage : MonoBehaviour
     public (string bottomText, DataContainer.FloatingTextData[] floatingTexts) GetSaveDataPage1(int index = 0)
     {
         var saveHolder = sectionTextInputHolder.GetHoldersWithIndex(index);
-        ReSizableInputTextRect[] floatingTexts = saveHolder.Item1.GetComponentsInChildren<ReSizableInputTextRect>();
+        ReSizableInputTextRect[] floatingTexts = saveHolder.Item1.GetComponentsInChildren<ReSizableInputTextRect>(true);
         DataContainer.FloatingTextData[] floatingTextsData = new DataContainer.FloatingTextData[floatingTexts.Length];
         for (int i = 0; i < floatingTexts.Length; i++)
         {
@@ -216,7 +216,7 @@ public class Tab_DpAdditionalPage : MonoBehaviour
         pageData[0].imageLength = imageBytes2.Length;
         pageData[0].image = imageBytes2;
 
-        ReSizableInputTextRect[] floatingTexts2 = floatingTextHolderPage2.GetComponentsInChildren<ReSizableInputTextRect>();
+        ReSizableInputTextRect[] floatingTexts2 = floatingTextHolderPage2.GetComponentsInChildren<ReSizableInputTextRect>(true);
         pageData[0].floatingTexts = new DataContainer.FloatingTextData[floatingTexts2.Length];
         for (int i = 0; i < floatingTexts2.Length; i++)
         {
@@ -230,7 +230,7 @@ public class Tab_DpAdditionalPage : MonoBehaviour
         pageData[1].imageLength = imageBytes3.Length;
         pageData[1].image = imageBytes3;
 
-        ReSizableInputTextRect[] floatingTexts3 = floatingTextHolderPage3.GetComponentsInChildren<ReSizableInputTextRect>();
+        ReSizableInputTextRect[] floatingTexts3 = floatingTextHolderPage3.GetComponentsInChildren<ReSizableInputTextRect>(true);
         pageData[1].floatingTexts = new DataContainer.FloatingTextData[floatingTexts3.Length];
         for (int i = 0; i < floatingTexts3.Length; i++)
         {

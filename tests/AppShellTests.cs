@@ -248,6 +248,7 @@ public class AppShellTests
 
     static void BuildSettingsScene()
     {
+        cell = 0;
         BuildGameManager();
         var canvas = TestScene.Canvas();
         var manager = new GameObject("ModalsManager").AddComponent<ModalsManager>();
@@ -308,6 +309,7 @@ public class AppShellTests
 
     static void BuildExplorerScene()
     {
+        cell = 0;
         BuildGameManager();
         var canvas = TestScene.Canvas();
         var manager = new GameObject("ModalsManager").AddComponent<ModalsManager>();
@@ -407,5 +409,356 @@ public class AppShellTests
         Assert.Equal("Please enter a file name.", window.Find("saveHeaderText").GetComponent<TMP_Text>().text);
         Assert.True(window.Find("inputBorderObject").gameObject.activeSelf);
         Assert.True(ModalsManager.Instance.ExplorerWindow.IsOpened);
+    }
+    [Fact]
+    public void CameraCapture_PhotoIsSavedAndOpensANewMontageInScaleEditing()
+    {
+        // a tablet: camera and gyroscope
+        Environment.SetEnvironmentVariable("UNITY_SUPPORTS_GYROSCOPE", "1");
+        try { CameraCaptureOnATablet(); } finally { Environment.SetEnvironmentVariable("UNITY_SUPPORTS_GYROSCOPE", null); }
+    }
+
+    void CameraCaptureOnATablet()
+    {
+        CanvasCameraCapture capture = null;
+        Button shoot = null;
+        TestScene.Load(() =>
+        {
+            var gm = MontageTests.BuildGameManager();
+            TestScene.Set(gm, "gyroAttitudeProvider", gm.gameObject.AddComponent<GyroAttitudeProvider>());
+            new GameObject("StartMontage").AddComponent<StartMontageManager>();
+            var canvas = TestScene.Canvas();
+            var go = TestScene.UI("CanvasCameraCapture", canvas, 0, 0, 1920, 1080);
+            go.SetActive(false);
+            capture = go.AddComponent<CanvasCameraCapture>();
+            TestScene.Set(capture, "rawImage", TestScene.UI("Preview", go.transform, 0, 0, 1920, 1080, typeof(RawImage)).GetComponent<RawImage>());
+            TestScene.Set(capture, "canvas", canvas.gameObject.AddComponent<CanvasScaler>());
+            shoot = TestScene.UI("Capture", go.transform, 0, -450, 120, 120, typeof(Image), typeof(Button)).GetComponent<Button>();
+            TestScene.Set(capture, "captureButton", shoot);
+        });
+        EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.Montage, () =>
+        {
+            MontageTests.BuildMontageScene();
+            GameObject.Find("camPivot").AddComponent<GyroControl>();
+        });
+
+        capture.StartCamera();
+        EngineHost.RunFrames(2);
+        Assert.True(capture.gameObject.activeSelf);
+        Assert.False(UnityEngine.Object.FindObjectOfType<StartMontageManager>().enabled);
+        TestScene.Click(shoot.gameObject);
+        Assert.True(EngineHost.RunUntil(() => GameManager.Instance.appState == AppState.Montage, 300));
+        EngineHost.RunFrames(30);
+
+        var photo = new Texture2D(1, 1);
+        photo.LoadImage(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "photo.png")));
+        Assert.Equal(883, photo.width);
+        Assert.Equal(496, photo.height);
+        Assert.Equal(883, MontageController.sm.Background.width);
+        Assert.Equal(496, MontageController.sm.Background.height);
+        Assert.Equal(RentaRa.UI.Montage.RightMenuMontageActions.Scale, MontageManager.Instance.CanvasMontage.RightMenuHolderMontage.rightMenuMontageActions);
+        Assert.False(Input.gyro.enabled);
+    }
+    /// <summary>The tutorial's canvas (message, Next button, click hand, video, mouse icon), above the other canvases.</summary>
+    static RentaRa.Tutorial.CanvasTutorial AddCanvasTutorial(GameObject root)
+    {
+        root.AddComponent<Canvas>().sortingOrder = 10;
+        root.AddComponent<GraphicRaycaster>();
+        var tutorial = root.AddComponent<RentaRa.Tutorial.CanvasTutorial>();
+        TestScene.Set(tutorial, "tutorialFadeImage", Cell("FadeImage", root.transform).AddComponent<Abu.TutorialFadeImage>());
+        var video = Cell("VideoPlayerHolder", root.transform, typeof(RawImage), typeof(UnityEngine.Video.VideoPlayer));
+        var player = video.AddComponent<RentaRa.Tutorial.VideoPlayerHolder>();
+        TestScene.Set(player, "videoPlayer", video.GetComponent<UnityEngine.Video.VideoPlayer>());
+        TestScene.Set(player, "videoRawImage", video.GetComponent<RawImage>());
+        TestScene.Set(tutorial, "videoPlayerHolder", player);
+        var mouse = Cell("ClickingMouseIcon", root.transform, typeof(Image));
+        var icon = mouse.AddComponent<RentaRa.Tutorial.ClickingMouseIcon>();
+        TestScene.Set(icon, "clickingMouseImage", mouse.GetComponent<Image>());
+        TestScene.Set(tutorial, "clickingMouseIcon", icon);
+        return Fill(tutorial);
+    }
+
+    static RentaRa.UI.SideMenu AddSideMenu(string name, Transform parent, params string[] buttons)
+    {
+        var go = Cell(name, parent, typeof(LayoutElement));
+        go.SetActive(false);
+        var menu = go.AddComponent<RentaRa.UI.SideMenu>();
+        var content = TestScene.UI("Buttons", go.transform, 0, 0, 100, 40, typeof(CanvasGroup));
+        foreach (var b in buttons) Cell(b, content.transform, typeof(Image), typeof(Button));
+        TestScene.Set(menu, "settings", new UISettings());
+        TestScene.Set(menu, "canvasGroup", content.GetComponent<CanvasGroup>());
+        TestScene.Set(menu, "layoutElement", go.GetComponent<LayoutElement>());
+        go.SetActive(true);
+        return menu;
+    }
+
+    /// <summary>The main menu scene: its canvas (right menu with each side menu after its button, tips bar, loading bar),
+    /// the main menu manager and the modals (yes/no, library photos).</summary>
+    static YesNoModal mainMenuYesNo;
+
+    static void BuildMainMenuScene()
+    {
+        cell = 0;
+        var canvas = TestScene.Canvas();
+        canvas.gameObject.AddComponent<CanvasScaler>();
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        var modals = new GameObject("ModalsManager");
+        modals.SetActive(false);
+        var manager = modals.AddComponent<ModalsManager>();
+        var yesNo = TestScene.UI("YesNoModal", canvas, 0, 0, 600, 400, typeof(CanvasGroup));
+        yesNo.SetActive(false);
+        var yesNoModal = mainMenuYesNo = yesNo.AddComponent<YesNoModal>();
+        TestScene.Set(yesNoModal, "scrollLayoutElement", yesNo.AddComponent<LayoutElement>());
+        TestScene.Set(manager, "yesNoModal", Fill(yesNoModal));
+        var pick = TestScene.UI("PickLibraryPhotoModal", canvas, 0, 0, 1600, 900, typeof(CanvasGroup));
+        pick.SetActive(false);
+        var pickModal = pick.AddComponent<PickLibraryPhotoModal>();
+        var photoButton = Cell("LibraryImageButton", prefabs.transform, typeof(RawImage), typeof(Button));
+        TestScene.Set(photoButton.AddComponent<LibraryImageButton>(), "image", photoButton.GetComponent<RawImage>());
+        TestScene.Set(pickModal, "libraryImageButton", photoButton.GetComponent<LibraryImageButton>());
+        TestScene.Set(manager, "pickLibraryPhotoModal", Fill(pickModal));
+        modals.SetActive(true);
+
+        var root = TestScene.UI("CanvasMainMenu", canvas, 0, 0, 1920, 1080);
+        root.SetActive(false);
+        var canvasMainMenu = root.AddComponent<RentaRa.UI.MainMenu.CanvasMainMenu>();
+        var holder = TestScene.UI("RightMenuHolder", root.transform, 0, 0, 1920, 1080, typeof(CanvasGroup));
+        var rightMenu = holder.AddComponent<RentaRa.UI.MainMenu.RightMenuHolderMainMenu>();
+        var scroll = holder.AddComponent<RentaRa.UI.Montage.SideMenuScroll>();
+        TestScene.Set(scroll, "rectTransform", holder.transform);
+        TestScene.Set(scroll, "uISettings", new UISettings());
+        TestScene.Set(rightMenu, "sideMenuScroll", scroll);
+        rightMenu.newButton = Cell("newButton", holder.transform, typeof(Image), typeof(Button)).GetComponent<Button>();
+        var newMenu = AddSideMenu("NewSideMenu", holder.transform, "loadPictureButton", "libraryButton", "takePhotoButton");
+        TestScene.Set(rightMenu, "newSideMenu", newMenu);
+        foreach (var b in newMenu.GetComponentsInChildren<Button>(true)) TestScene.Set(rightMenu, b.name, b);
+        TestScene.Set(rightMenu, "fileSideMenu", AddSideMenu("FileSideMenu", holder.transform));
+        TestScene.Set(rightMenu, "messageSideMenu", AddSideMenu("MessageSideMenu", holder.transform));
+        TestScene.Set(rightMenu, "licenseSideMenu", AddSideMenu("LicenseSideMenu", holder.transform));
+        Fill(rightMenu);
+        TestScene.Set(canvasMainMenu, "rightMenuHolderMainMenu", rightMenu);
+        TestScene.Set(canvasMainMenu, "bottomTipsMessageBar", Fill(Cell("BottomTipsMessageBar", root.transform, typeof(CanvasGroup), typeof(RentaRa.UI.MainMenu.BottomTipsMessageBar)).GetComponent<RentaRa.UI.MainMenu.BottomTipsMessageBar>()));
+        TestScene.Set(canvasMainMenu, "loadingBar", Fill(Cell("LoadingBar", root.transform, typeof(RentaRa.UI.MainMenu.LoadingBar)).GetComponent<RentaRa.UI.MainMenu.LoadingBar>()));
+        root.SetActive(true);
+        var menuManager = new GameObject("MainMenuManager");
+        menuManager.SetActive(false);
+        TestScene.Set(menuManager.AddComponent<RentaRa.UI.MainMenu.MainMenuManager>(), "canvasMainMenu", canvasMainMenu);
+        menuManager.SetActive(true);
+    }
+
+    /// <summary>The persistent GameManager, with the main menu tutorial prefab.</summary>
+    static void BuildGameManagerWithTutorial()
+    {
+        cell = 0;
+        var gm = MontageTests.BuildGameManager();
+        gm.gameObject.AddComponent<AppSettingsLoader>();
+        TestScene.Set(gm, "appSettingsLoader", gm.GetComponent<AppSettingsLoader>());
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(prefabs);
+        var tutorial = new GameObject("TutorialMainMenu", typeof(RectTransform));
+        tutorial.transform.SetParent(prefabs.transform, false);
+        TestScene.Set(tutorial.AddComponent<RentaRa.Tutorial.TutorialMainMenuManger>(), "canvasTutorial", AddCanvasTutorial(tutorial));
+        TestScene.Set(gm, "tutorialMainMenuPrefab", tutorial);
+    }
+
+    /// <summary>The tutorial scene: the montage scene with the tutorial's canvas, sequence and manager.</summary>
+    static void BuildTutorialScene()
+    {
+        MontageTests.BuildMontageScene();
+        GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
+        var canvasMontage = MontageManager.Instance != null ? MontageManager.Instance.CanvasMontage : UnityEngine.Object.FindObjectOfType<RentaRa.UI.Montage.CanvasMontage>();
+        var lightUi = Cell("AdjustingLightUI", canvasMontage.transform, typeof(CanvasGroup));
+        lightUi.SetActive(false);
+        TestScene.Set(canvasMontage, "adjustingLightUI", Fill(lightUi.AddComponent<RentaRa.UI.Montage.AdjustingLightUI>()));
+        var leftMenu = Cell("LeftMenuHolder", canvasMontage.transform, typeof(CanvasGroup));
+        leftMenu.SetActive(false);
+        TestScene.Set(canvasMontage, "leftMenuHolderMontage", Fill(leftMenu.AddComponent<RentaRa.UI.Montage.LeftMenuHolderMontage>()));
+
+        var go = new GameObject("CanvasTutorial", typeof(RectTransform));
+        go.SetActive(false);
+        var canvasTutorial = AddCanvasTutorial(go);
+        var sequence = go.AddComponent<RentaRa.Tutorial.TutorialMontageSequence>();
+        var manager = go.AddComponent<RentaRa.Tutorial.TutorialMontageManger>();
+        TestScene.Set(sequence, "canvasTutorial", canvasTutorial);
+        TestScene.Set(sequence, "montageManger", manager);
+        foreach (var list in new[] { "gridTiltSteps", "scaleSteps", "leftMenuSteps", "poolSteps", "poolMaterialsSteps", "surfaceSpawnSteps", "spawnObjectsSteps", "atmosphereLuminositySteps", "hideShowSteps", "saveSteps", "endSteps" })
+            TestScene.Set(sequence, list, new List<RentaRa.Tutorial.SequenceStep>());
+        TestScene.Set(manager, "canvasTutorial", canvasTutorial);
+        TestScene.Set(manager, "tutorialSequence", sequence);
+        TestScene.Set(manager, "rightMenuHolderMontage", canvasMontage.RightMenuHolderMontage);
+        TestScene.Set(manager, "leftMenuHolderMontage", canvasMontage.LeftMenuHolderMontage);
+        TestScene.Set(manager, "rightMenuItems", new GameObject("RightMenuItems"));
+        var target = new GameObject("AvatarTarget");
+        // the figure and its mark, on the ground in front of the camera once the grid is set (pan 57.5°)
+        target.transform.position = new Vector3(75.9f, 0f, 48.3f);
+        GameObject.Find("_avatar").transform.position = new Vector3(59.0f, 0f, 37.6f);
+        target.SetActive(false);
+        TestScene.Set(manager, "avatarTargetPos", target.transform);
+        GameObject.Find("_avatar").AddComponent<BoxCollider>().size = new Vector3(0.5f, 1.75f, 0.5f);
+        TestScene.Set(manager, "gridControl", UnityEngine.Object.FindObjectOfType<GridControl>());
+        TestScene.Set(manager, "mainNode", GameObject.Find("MainNode").transform);
+        go.SetActive(true);
+    }
+
+    /// <summary>The library photos: photo 0 (the tutorial's) with its thumbnail.</summary>
+    static void WritePhototheque()
+    {
+        var folder = Path.Combine(TestScene.DataPath, "Resources", "phototheque");
+        Directory.CreateDirectory(Path.Combine(folder, "thumbs"));
+        File.WriteAllBytes(Path.Combine(folder, "pool_garden.png"), MontageTests.Photo(64, 48).EncodeToPNG());
+        File.WriteAllBytes(Path.Combine(folder, "thumbs", "pool_garden.png"), MontageTests.Photo(16, 12).EncodeToPNG());
+    }
+
+    [Fact]
+    public void Tutorial_MainMenuPartGuidesToTheLibraryAndOpensTheMontageTutorial()
+    {
+        using (TestScene.StartServer(out string baseUrl))
+        {
+            TestScene.Load(() => { });
+            TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
+            TestScene.SetSetting("UpdateService.Url", baseUrl + "/none");
+            WritePhototheque();
+            TestScene.Reload(BuildGameManagerWithTutorial);
+            EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.MainMenu, BuildMainMenuScene);
+            EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.Tutorial, BuildTutorialScene);
+
+            // after the activation: the libraries load, then the main menu offers the tutorial on the first run
+            GameManager.Instance.LoadMainMenuSceneFromActivation();
+            Assert.True(EngineHost.RunUntil(() => mainMenuYesNo != null && mainMenuYesNo.IsOpened, 300));
+            var yesNo = mainMenuYesNo;
+            Assert.Equal(1, PlayerPrefs.GetInt(RentaRa.StaticStrings.isFirstTimeOpenSaveId));
+            EngineHost.RunFrames(30);
+            TestScene.Click(yesNo.transform.Find("yesButton").gameObject);
+            EngineHost.RunFrames(30);
+        }
+        var tutorial = RentaRa.Tutorial.TutorialMainMenuManger.Instance;
+        var canvas = tutorial.GetComponent<RentaRa.Tutorial.CanvasTutorial>();
+        TMP_Text Message() => canvas.transform.Find("messageText").GetComponent<TMP_Text>();
+        var hand = canvas.transform.Find("clickHandButton");
+        Assert.Equal("Welcome! This tutorial shows you how to make your first photo montage.", Message().text);
+
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        var newButton = RentaRa.UI.MainMenu.MainMenuManager.Instance.CanvasMainMenu.RightMenuHolderMainMenu.newButton;
+        Assert.Equal("From the main menu you start a new montage from a photo.", Message().text);
+        Assert.True(hand.gameObject.activeSelf);
+        Assert.Equal(newButton.transform.position, hand.position);
+
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(60);
+        var library = newButton.transform.parent.Find("NewSideMenu/Buttons/libraryButton");
+        Assert.True(((RentaRa.UI.SideMenu)library.parent.parent.GetComponent<RentaRa.UI.SideMenu>()).MenuOpened);
+        Assert.Equal("Pick a photo from the library to start.", Message().text);
+        Assert.Equal(library.position, hand.position);
+        Assert.NotNull(library.GetComponent<Abu.TutorialHighlight>());
+
+        TestScene.Click(hand.gameObject);
+        Assert.True(EngineHost.RunUntil(() => RentaRa.Tutorial.TutorialMontageManger.Instance != null, 300));
+        EngineHost.RunFrames(30);
+
+        Assert.Equal(RentaRa.StaticStrings.SceneNames.Tutorial, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("pool_garden", MontageController.sm.Background.name);
+        Assert.Equal(64, MontageController.sm.Background.width);
+        var montageCanvas = RentaRa.Tutorial.TutorialMontageManger.Instance.GetComponent<RentaRa.Tutorial.CanvasTutorial>();
+        Assert.Equal("Welcome to the montage. Let's place a pool on this photo.", montageCanvas.transform.Find("messageText").GetComponent<TMP_Text>().text);
+    }
+    [Fact]
+    public void Tutorial_MontagePartWaitsForTheUsersCalibrationOfTheScene()
+    {
+        using (TestScene.StartServer(out string baseUrl))
+        {
+            TestScene.Load(() => { });
+            TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
+            TestScene.SetSetting("UpdateService.Url", baseUrl + "/none");
+            WritePhototheque();
+            TestScene.Reload(BuildGameManagerWithTutorial);
+            EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.Tutorial, BuildTutorialScene);
+            TestScene.Reload(BuildMainMenuScene);
+            EngineHost.RunFrames(5);
+        }
+        // the end of the main menu part
+        GameManager.Instance.LoadTutorialScene();
+        Assert.True(EngineHost.RunUntil(() => RentaRa.Tutorial.TutorialMontageManger.Instance != null, 300));
+        EngineHost.RunFrames(30);
+        var canvas = RentaRa.Tutorial.TutorialMontageManger.Instance.GetComponent<RentaRa.Tutorial.CanvasTutorial>();
+        string Message() => canvas.transform.Find("messageText").GetComponent<TMP_Text>().text;
+        var hand = canvas.transform.Find("clickHandButton");
+        var cm = MontageManager.Instance.CanvasMontage;
+        Assert.Equal(18f, Zalnorel.Global.PC.objSceneControl.GetTilt(), 3);
+
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Adjust the tilt of the grid to the ground.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("First, match the grid to the ground of the photo.", Message());
+        Assert.Equal(cm.rightMenuButton.transform.position, hand.position);
+
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal(cm.RightMenuHolderMontage.threeDButton.transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(30);
+        var tiltButton = ((RentaRa.UI.Montage.SideMenu3D)cm.RightMenuHolderMontage.threeDSideMenu).tiltButton;
+        Assert.True(cm.RightMenuHolderMontage.threeDSideMenu.MenuOpened);
+        Assert.Equal(tiltButton.transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Open the tilt setting.", Message());
+
+        // the step waits until the user lays the grid on the ground
+        var tilt = cm.ObjectManipulationPanel.SliderController2.GetComponentInChildren<Slider>();
+        EngineHost.RunFrames(30);
+        Assert.Equal("Open the tilt setting.", Message());
+        tilt.value = 0.1f;
+        EngineHost.RunFrames(60);
+        Assert.Equal(0.95f, Zalnorel.Global.PC.objSceneControl.GetTilt(), 3);
+        Assert.Equal("Move the slider until the grid lies on the ground.", Message());
+
+        var rotation = cm.ObjectManipulationPanel.SliderController1.GetComponentInChildren<Slider>();
+        rotation.value = 0.8f;
+        EngineHost.RunFrames(60);
+        // the scale part starts from the rotation the user reached, at most 57.5°
+        Assert.Equal(57.5f, Zalnorel.Global.PC.objSceneControl.GetPan(), 3);
+        Assert.Equal("Adjust the scale of the scene.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Now set the scale of the scene.", Message());
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Well done: the scene is calibrated.", Message());
+
+        // the user drags the figure to the marked place
+        var avatar = MontageManager.Instance.GetAvatar().transform;
+        var target = GameObject.Find("AvatarTarget").transform;
+        Vector2 from = Camera.main.WorldToScreenPoint(avatar.position + Vector3.up * 0.5f);
+        Vector2 to = Camera.main.WorldToScreenPoint(target.position + Vector3.up * 0.5f);
+        EngineHost.SetMousePosition(from);
+        EngineHost.SetMouseButton(0, true);
+        EngineHost.RunFrames(1);
+        for (int k = 1; k <= 10; k++)
+        {
+            EngineHost.SetMousePosition(Vector2.Lerp(from, to, k / 10f));
+            EngineHost.RunFrames(1);
+        }
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Open the scale setting.", Message());
+        Assert.True(Vector3.Distance(avatar.position, target.position) < 2f);
+        Assert.False(target.gameObject.activeSelf);
+
+        // then until the user enlarges the scene to 1.13 at least
+        EngineHost.RunFrames(30);
+        Assert.Equal("Open the scale setting.", Message());
+        cm.ObjectManipulationPanel.SliderController1.GetComponentInChildren<Slider>().value = 0.5f;
+        EngineHost.RunFrames(30);
+        // the last step of the calibration: the figure is locked and the OK button is shown to the user
+        Assert.Equal("Increase the scale with the slider.", Message());
+        Assert.True(Zalnorel.Global.PC.objSceneControl.GetScale() >= 1.13f);
+        Assert.True(avatar.GetComponent<ObjBehav>().Lock);
+        Assert.True(cm.ObjectManipulationPanel.OkButton.gameObject.activeSelf);
+        Assert.Equal(cm.ObjectManipulationPanel.OkButton.transform.position, hand.position);
     }
 }

@@ -227,6 +227,7 @@ public class AppStartTests
         {
             TestScene.Load(() => { });
             TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
+            TestScene.SetSetting("UpdateService.Url", baseUrl + "/patches/update_index.json");
             TestScene.Reload(BuildMainMenu);
 
             Assert.True(RunPaced(() => PlayerPrefs.HasKey("stringPopupMaj") && PlayerPrefs.HasKey("stringPopupAnnonce")));
@@ -248,8 +249,6 @@ public class AppStartTests
             TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
             TestScene.SetSetting("UpdateService.Url", baseUrl + "/patches/update_index.json");
             TestScene.Reload(BuildMainMenu);
-
-            RentaRa.UI.MainMenu.MainMenuManager.Instance.CheckForUpdates();
 
             Assert.True(RunPaced(() => updateInfo.text.Contains("Shelter designer")));
         }
@@ -289,7 +288,11 @@ public class AppStartTests
         TestScene.Set(rightMenu, "canvasGroup", holder.GetComponent<CanvasGroup>());
         TestScene.Set(rightMenu, "rectTransform", holder.transform);
         TestScene.Set(rightMenu, "uISettings", new RentaRa.Scriptables.UISettings());
-        TestScene.Set(rightMenu, "sideMenuScroll", holder.AddComponent<RentaRa.UI.Montage.SideMenuScroll>());
+        canvas.gameObject.AddComponent<CanvasScaler>();
+        var scroll = holder.AddComponent<RentaRa.UI.Montage.SideMenuScroll>();
+        TestScene.Set(scroll, "rectTransform", holder.transform);
+        TestScene.Set(scroll, "uISettings", new RentaRa.Scriptables.UISettings());
+        TestScene.Set(rightMenu, "sideMenuScroll", scroll);
         string[] main = { "continueButton", "newButton", "fileButton", "tutorialButton", "optionsButton", "messageButton", "licenceButton", "contactUsButton", "exitButton" };
         for (int i = 0; i < main.Length; i++) TestScene.Set(rightMenu, main[i], NewButton(main[i], holder.transform, 0, 450 - 50 * i));
         licenceButton = (Button)typeof(RentaRa.UI.MainMenu.RightMenuHolderMainMenu).GetField("licenceButton", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(rightMenu);
@@ -320,7 +323,7 @@ public class AppStartTests
         {
             var button = NewButton(name, go.transform, name == "first" ? -150 : name == "second" ? 0 : 150, -150);
             TestScene.Set(confirmModal, name + "Button", button);
-            TestScene.Set(confirmModal, name + "ButtonText", NewText("Text", button.transform, 0));
+            TestScene.Set(confirmModal, name + "ButtonText", TestScene.UI("Text", button.transform, 0, 0, 120, 40, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
         }
         confirmButton = go.transform.Find("first").GetComponent<Button>();
         TestScene.Set(modals.AddComponent<ModalsManager>(), "confirmCancelModal", confirmModal);
@@ -351,6 +354,43 @@ public class AppStartTests
         Assert.Equal(StaticStrings.SceneNames.Activation, SceneManager.GetActiveScene().name);
         Assert.True(licencePanel.gameObject.activeSelf);
         Assert.Equal("", login.text);
+    }
+
+    [Fact]
+    public void Licence_DeactivateAndExitGoToTheLicenceServiceAfterConfirm()
+    {
+        var log = new System.IO.StringWriter();
+        var console = System.Console.Out;
+        System.Console.SetOut(log);
+        using (TestScene.StartServer(out string baseUrl))
+        try
+        {
+            TestScene.Load(() => { });
+            TestScene.SetSetting("LicenceService.Url", baseUrl + "/licence");
+            PlayerPrefs.SetString(StaticStrings.languageSaveId, "en");
+            PlayerPrefs.SetString(UsefullData.k_logIn, "LIC-0042");
+            PlayerPrefs.SetString(UsefullData.k_password, "secret");
+            TestScene.Reload(BuildRightMenu);
+            EngineHost.RunFrames(5);
+
+            TestScene.Click(licenceButton.gameObject);
+            EngineHost.RunFrames(30);
+            TestScene.Click(rightMenu.transform.Find("LicenseSideMenu/deactivateButton").gameObject);
+            EngineHost.RunFrames(2);
+            Assert.Equal("Do you want to deactivate your licence on this computer?", confirmInfo.text);
+            TestScene.Click(confirmButton.gameObject);
+            Assert.True(RunPaced(() => log.ToString().Contains("Licence deactivation refused: Login.CredentialsError")));
+            Assert.False(EngineHost.QuitRequested);
+            Assert.Equal("LIC-0042", PlayerPrefs.GetString(UsefullData.k_logIn));
+
+            TestScene.Click(rightMenu.transform.Find("exitButton").gameObject);
+            EngineHost.RunFrames(2);
+            Assert.True(GameManager.Instance.InExitRequest);
+            TestScene.Click(confirmButton.gameObject);
+            Assert.True(RunPaced(() => EngineHost.QuitRequested));
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(log.ToString(), "Licence deactivation refused").Count);
+        }
+        finally { System.Console.SetOut(console); }
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using RentaRa;
@@ -20,7 +21,7 @@ public class MontageTests : IDisposable
     }
 
     /// <summary>The persistent GameManager (the activation scene's), with its loading indicator and library manager.</summary>
-    private static GameManager BuildGameManager()
+    internal static GameManager BuildGameManager()
     {
         var go = new GameObject("GameManager");
         go.SetActive(false);
@@ -35,10 +36,13 @@ public class MontageTests : IDisposable
     }
 
     /// <summary>The Montage scene's objects, as its scene file holds them.</summary>
-    private static void BuildMontageScene()
+    internal static void BuildMontageScene()
     {
         var main = new GameObject("MainWithLibs");
         var scene = new GameObject("MainScene", typeof(PleaseWaitUI)) { tag = "MainScene" };
+        scene.SetActive(false);
+        scene.AddComponent<SurfaceDesignerUI>().enabled = false;
+        scene.SetActive(true);
         scene.transform.SetParent(main.transform);
         var pivot = new GameObject("camPivot");
         pivot.transform.SetParent(scene.transform);
@@ -61,11 +65,12 @@ public class MontageTests : IDisposable
         var autoSave = TestScene.UI("AutoSaveIndicator", montageUi.transform);
         autoSave.SetActive(false);
         TestScene.Set(cm, "autoSaveIndicator", autoSave);
-        TestScene.Set(cm, "buttonsHolder", montageUi.AddComponent<CanvasGroup>());
+        var buttons = TestScene.UI("ButtonsHolder", montageUi.transform, width: 1920, height: 1080);
+        TestScene.Set(cm, "buttonsHolder", buttons.AddComponent<CanvasGroup>());
         int i = 0;
         foreach (var button in new[] { "helpButton", "saveButton", "dayNightButton", "rightMenuButton", "leftMenuButton", "mode2DButton" })
-            TestScene.Set(cm, button, TestScene.UI(button, montageUi.transform, 900, 500 - 60 * i++, 50, 50, typeof(Image), typeof(Button)).GetComponent<Button>());
-        TestScene.Set(cm, "dayNightImage", cm.transform.Find("dayNightButton").GetComponent<Image>());
+            TestScene.Set(cm, button, TestScene.UI(button, buttons.transform, 900, 500 - 60 * i++, 50, 50, typeof(Image), typeof(Button)).GetComponent<Button>());
+        TestScene.Set(cm, "dayNightImage", buttons.transform.Find("dayNightButton").GetComponent<Image>());
 
         BuildRightMenu(montageUi.transform, cm);
         var loupe = new GameObject("LoupeCam", typeof(Camera));
@@ -73,10 +78,6 @@ public class MontageTests : IDisposable
         new GameObject("_avatar", typeof(Avatar));
         new GameObject("Grid", typeof(GridControl));
         new GameObject("Interaction", typeof(ObjInteraction));
-        var designer = new GameObject("SurfaceDesigner");
-        designer.SetActive(false);
-        designer.AddComponent<SurfaceDesignerUI>().enabled = false;
-        designer.SetActive(true);
 
         var montage = new GameObject("Montage");
         montage.SetActive(false);
@@ -85,6 +86,8 @@ public class MontageTests : IDisposable
         montage.AddComponent<SceneControl>();
         montage.AddComponent<LightConfiguration>();
         montage.AddComponent<GUIMenuMain>();
+        montage.AddComponent<GUIMenu>();
+        montage.AddComponent<UndoRedo>();
         montage.AddComponent<ObjInstanciation>();
         montage.AddComponent<MontageManager>();
         montageUi.SetActive(true);
@@ -105,7 +108,10 @@ public class MontageTests : IDisposable
         TestScene.Set(cm, "rightMenuHolderMontage", holder);
         TestScene.Set(cm, "showHideObjects", AddSideMenu<ShowHideObjects>(ui, "ShowHideObjects"));
 
-        var panel = TestScene.UI("ObjectManipulationPanel", ui, 0, -400, 800, 200);
+        var panel = TestScene.UI("ObjectManipulationPanel", ui, 0, 0, 800, 200);
+        var panelRect = (RectTransform)panel.transform;
+        panelRect.anchorMin = panelRect.anchorMax = panelRect.pivot = new Vector2(0.5f, 1f);
+        panelRect.anchoredPosition = new Vector2(0f, 232f);
         panel.SetActive(false);
         var omp = panel.AddComponent<ObjectManipulationPanel>();
         for (int n = 1; n <= 3; n++)
@@ -117,6 +123,8 @@ public class MontageTests : IDisposable
             TestScene.Set(omp, "sliderController" + n, sc);
         }
         Fill(omp);
+        TestScene.Set(omp, "_gameObjectToConfigure", null);
+        TestScene.Set(omp, "_localSO", null);
         panel.SetActive(true);
         TestScene.Set(cm, "objectManipulationPanel", omp);
     }
@@ -153,7 +161,7 @@ public class MontageTests : IDisposable
             }
     }
 
-    private static Texture2D Photo(int width, int height)
+    internal static Texture2D Photo(int width, int height)
     {
         var tex = new Texture2D(width, height);
         var pixels = new Color[width * height];
@@ -334,7 +342,7 @@ public class MontageTests : IDisposable
     }
 
     /// <summary>The shipped sample library, loaded as the main menu does; its sun lounger.</summary>
-    private static OSLibObject LoadSampleLibrary()
+    internal static OSLibObject LoadSampleLibrary()
     {
         var loader = GameManager.Instance.GetComponent<LibraryLoaderManager>();
         loader.LoadLibraries();
@@ -381,5 +389,425 @@ public class MontageTests : IDisposable
         var mainNode = GameObject.Find("MainNode").transform;
         Assert.Equal(1, mainNode.childCount);
         Assert.Same(lounger, mainNode.GetChild(0).GetComponent<ObjData>().ObjectModel);
+    }
+
+    /// <summary>The sample library's lounger as its bundle holds it: a model with a box collider.</summary>
+    private static void RegisterLoungerModel()
+    {
+        var bundle = new GameObject("sampleBundle");
+        bundle.SetActive(false);
+        var lounger = new GameObject("lounger", typeof(BoxCollider));
+        lounger.transform.SetParent(bundle.transform, false);
+        lounger.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
+        lounger.GetComponent<BoxCollider>().size = new Vector3(2f, 1f, 1f);
+        var backrest = Part("backrest", lounger.transform, 4);
+        var swapper = lounger.AddComponent<Function_itemSwapper>();
+        swapper.objName = "backrest";
+        swapper.swapType = Function_itemSwapper.SwapType.InstanceSwapper;
+        swapper.privateNames = new System.Collections.Generic.List<string>();
+        swapper.replaceObjs = new System.Collections.Generic.List<SwapObjStruct>
+        {
+            new SwapObjStruct { replaceObj = Part("upright", bundle.transform, 4), en = "Upright", childrenObjs = new System.Collections.Generic.List<GameObject>() },
+            new SwapObjStruct { replaceObj = Part("flat", bundle.transform, 8), en = "Flat", childrenObjs = new System.Collections.Generic.List<GameObject>() },
+        };
+        swapper.replaceObjs[1].replaceObj.transform.localRotation = Quaternion.Euler(80f, 0f, 0f);
+        EngineHost.RegisterAsset("sample/lounger", lounger);
+    }
+
+    /// <summary>A model part: a mesh of n vertices, drawn.</summary>
+    private static GameObject Part(string name, Transform parent, int vertices)
+    {
+        var part = new GameObject(name, typeof(MeshFilter), typeof(MeshRenderer));
+        part.transform.SetParent(parent, false);
+        part.GetComponent<MeshFilter>().sharedMesh = new Mesh { name = name, vertices = new Vector3[vertices] };
+        return part;
+    }
+
+    /// <summary>A montage with the camera tilted 60° (it looks at the ground 8.66 m ahead) and n loungers placed from the
+    /// library, set side by side across that spot.</summary>
+    private static GameObject[] MontageWithLoungers(int n)
+    {
+        TestScene.Load(() => BuildGameManager());
+        TestScene.Reload(() => { BuildMontageScene(); RegisterLoungerModel(); });
+        GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
+        var lounger = LoadSampleLibrary();
+        PC.objSceneControl.SetTiltAbsolute(60f);
+        var placed = new GameObject[n];
+        for (int i = 0; i < n; i++)
+        {
+            PC.objObjInstanciation.AddObject(lounger);
+            EngineHost.RunFrames(30);
+            placed[i] = PC.objObjInstanciation.GetInstantiatedObjects()[i];
+            placed[i].transform.position = new Vector3(-3f + 6f * i, 0f, 8.66f);
+        }
+        return placed;
+    }
+
+    /// <summary>The screen point of an object's middle (half a metre above its base).</summary>
+    private static Vector2 OnScreen(GameObject go) => Camera.main.WorldToScreenPoint(go.transform.position + new Vector3(0f, 0.5f, 0f));
+
+    /// <summary>A left press at from, the pointer moved to to over a few frames, and the release.</summary>
+    private static void Drag(Vector2 from, Vector2 to)
+    {
+        EngineHost.SetMousePosition(from);
+        EngineHost.SetMouseButton(0, true);
+        EngineHost.RunFrames(1);
+        for (int k = 1; k <= 4; k++)
+        {
+            EngineHost.SetMousePosition(Vector2.Lerp(from, to, k / 4f));
+            EngineHost.RunFrames(1);
+        }
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.RunFrames(1);
+    }
+
+    private static void ClickAt(Vector2 at, bool shift = false)
+    {
+        if (shift) EngineHost.SetKey(KeyCode.LeftShift, true);
+        Drag(at, at);
+        if (shift) EngineHost.SetKey(KeyCode.LeftShift, false);
+    }
+
+    [Fact]
+    public void Objects_SelectedByClick_DraggedAndSlid_OneOrSeveral()
+    {
+        var objs = MontageWithLoungers(2);
+        var a = objs[0];
+        var b = objs[1];
+        var panel = MontageManager.Instance.CanvasMontage.ObjectManipulationPanel;
+
+        ClickAt(new Vector2(400f, 700f));
+        Assert.Null(PC.objObjInteraction.SelectedObject);
+
+        Vector2 start = OnScreen(a);
+        Drag(start, start + new Vector2(100f, 0f));
+        Assert.Same(a, PC.objObjInteraction.SelectedObject);
+        Assert.True(a.transform.position.x > -2.5f);
+        Assert.Equal(8.66f, a.transform.position.z, 1);
+        Assert.True(panel.IsOpened());
+
+        panel.SliderController1.SetValueFromRange(1.2f);
+        panel.SliderController2.SetValueFromRange(90f);
+        panel.SliderController3.SetValueFromRange(2f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(1.2f, a.GetComponent<ObjBehav>().RealHeight, 3);
+        Assert.Equal(1.2f, a.transform.position.y, 3);
+        Assert.Equal(90f, a.transform.eulerAngles.y, 1);
+        Assert.Equal(2f, a.transform.localScale.x, 3);
+
+        ClickAt(OnScreen(b), shift: true);
+        Assert.Equal(new[] { a, b }, PC.objObjInteraction.ObjsSelection);
+        Vector3 aPos = a.transform.position, bPos = b.transform.position;
+        panel.SliderController1.SetValueFromRange(0.5f);
+        panel.SliderController3.SetValueFromRange(1.5f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(1.7f, a.GetComponent<ObjBehav>().RealHeight, 3);
+        Assert.Equal(0.5f, b.GetComponent<ObjBehav>().RealHeight, 3);
+        Assert.Equal(3f, a.transform.localScale.x, 3);
+        Assert.Equal(1.5f, b.transform.localScale.x, 3);
+
+        panel.SliderController2.SetValueFromRange(180f);
+        EngineHost.RunFrames(1);
+        Vector3 centre = (aPos + bPos) / 2f;
+        Assert.Equal(2f * centre.x - aPos.x, a.transform.position.x, 2);
+        Assert.Equal(2f * centre.x - bPos.x, b.transform.position.x, 2);
+    }
+
+    /// <summary>The montage's object menus, as the Montage scene holds them: the interaction (context) menu, the
+    /// configuration menu with its button prefab, the thumbnails menu and the light panel.</summary>
+    private static void BuildObjectMenus()
+    {
+        var canvas = GameObject.Find("Canvas");
+        canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
+        var ui = GameObject.Find("CanvasMontage").transform;
+        var cm = ui.GetComponent<CanvasMontage>();
+        var prefabs = new GameObject("Prefabs");
+        prefabs.SetActive(false);
+
+        var interaction = AddSideMenu<InteractionMenu>(ui, "InteractionMenu");
+        Dock(interaction.transform, 0f, 200f, 600f);
+        Column(interaction.transform);
+        TestScene.Set(cm, "interactionMenu", interaction);
+
+        var button = TestScene.UI("ConfigurationButton", prefabs.transform, 0, 0, 250, 40).AddComponent<ConfigurationButton>();
+        Fill(button);
+        var icons = new RentaRa.Scriptables.IconsData();
+        icons.labelIcons = new System.Collections.Generic.List<RentaRa.Scriptables.IconsData.LabelIcons> { new RentaRa.Scriptables.IconsData.LabelIcons() };
+        var configGo = TestScene.UI("ConfigurationMenu", ui, 0, 0, 250, 600);
+        Dock(configGo.transform, 1f, 250f, 600f);
+        configGo.SetActive(false);
+        var config = configGo.AddComponent<RentaRa.UI.Montage.ConfigurationMenu>();
+        TestScene.Set(config, "configurationButtonPrefab", button);
+        TestScene.Set(config, "iconsData", icons);
+        Fill(config);
+        TestScene.Set(config, "buttonsSpawnParent", (RectTransform)config.transform);
+        configGo.SetActive(true);
+        TestScene.Set(cm, "configurationMenu", config);
+
+        var objects = AddSideMenu<ObjectsMenuMontage>(ui, "ObjectsMenu");
+        Place(objects.transform, -400f, -150f, 500f, 150f);
+        TestScene.Set(cm, "objectsMenuMontage", objects);
+
+        var lightGo = TestScene.UI("AdjustingLightUI", ui, 0, 0, 600, 150);
+        var lightRect = (RectTransform)lightGo.transform;
+        lightRect.anchorMin = lightRect.anchorMax = lightRect.pivot = new Vector2(0.5f, 1f);
+        lightRect.anchoredPosition = new Vector2(0f, 182f);
+        lightGo.SetActive(false);
+        var lightUi = lightGo.AddComponent<AdjustingLightUI>();
+        var power = TestScene.UI("PowerSlider", lightGo.transform, 0, 40, 500, 30).AddComponent<SliderController>();
+        Fill(power);
+        foreach (var arrow in new[] { "leftButton", "rightButton" })
+            ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(power)).gameObject.AddComponent<ArrowSliderButton>();
+        TestScene.Set(lightUi, "sliderControllerLightPower", power);
+        var picker = TestScene.UI("ColorPicker", lightGo.transform, 0, 0, 500, 30).AddComponent<ColorPickerSlider>();
+        Fill(picker);
+        TestScene.Set(picker, "colorTexture", HueTexture());
+        TestScene.Set(lightUi, "colorPickerSlider", picker);
+        Fill(lightUi);
+        Place(lightUi.transform.Find("okButton"), 250f, -50f, 40f, 40f);
+        lightGo.SetActive(true);
+        TestScene.Set(cm, "adjustingLightUI", lightUi);
+    }
+
+    /// <summary>The colour picker's strip: red to blue from left to right, 2 pixels high.</summary>
+    private static Texture2D HueTexture()
+    {
+        var tex = new Texture2D(100, 2);
+        for (int x = 0; x < 100; x++)
+            for (int y = 0; y < 2; y++)
+                tex.SetPixel(x, y, new Color(1f - x / 99f, 0f, x / 99f, 1f));
+        tex.Apply();
+        return tex;
+    }
+
+    /// <summary>Docks a menu to the left (0) or right (1) edge, vertically centred: it slides in to x = 0.</summary>
+    private static void Dock(Transform t, float side, float width, float height)
+    {
+        var rt = (RectTransform)t;
+        rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(side, 0.5f);
+        rt.sizeDelta = new Vector2(width, height);
+        rt.anchoredPosition = Vector2.zero;
+    }
+
+    private static void Place(Transform t, float x, float y, float width, float height)
+    {
+        var rt = (RectTransform)t;
+        rt.anchoredPosition = new Vector2(x, y);
+        rt.sizeDelta = new Vector2(width, height);
+    }
+
+    /// <summary>Lays out a menu's buttons in a column, as its layout group does.</summary>
+    private static void Column(Transform menu)
+    {
+        int i = 0;
+        foreach (Transform child in menu)
+            if (child.gameObject.activeSelf && (child.GetComponent<Button>() != null || child.GetComponent<ConfigurationButton>() != null))
+                ((RectTransform)child).anchoredPosition = new Vector2(0f, 250f - 45f * i++);
+    }
+
+    /// <summary>The sample library's lamp as its bundle holds it: its light, the switch and range functions.</summary>
+    private static void RegisterLampModel()
+    {
+        var bundle = new GameObject("sampleLampBundle");
+        bundle.SetActive(false);
+        var lamp = new GameObject("lamp", typeof(Light), typeof(BoxCollider));
+        lamp.transform.SetParent(bundle.transform, false);
+        var light = new GameObject("light", typeof(Light));
+        light.transform.SetParent(lamp.transform, false);
+        light.GetComponent<Light>().range = 4f;
+        lamp.AddComponent<Function_SwitchLight>();
+        lamp.AddComponent<Function_AdjustLightRange>();
+        EngineHost.RegisterAsset("sample/lamp", lamp);
+    }
+
+    /// <summary>A montage with its object menus, where the user has placed the library object of that name (it is selected).</summary>
+    private static GameObject PlacedWithMenus(string name)
+    {
+        TestScene.Load(() => BuildGameManager());
+        TestScene.Reload(() => { BuildMontageScene(); BuildObjectMenus(); RegisterLoungerModel(); RegisterLampModel(); });
+        GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
+        LoadSampleLibrary();
+        PC.objSceneControl.SetTiltAbsolute(60f);
+        PC.objObjInstanciation.AddObject(GameManager.Instance.ObjLibManager.objDictionary[name]);
+        EngineHost.RunFrames(30);
+        return PC.objObjInstanciation.GetInstantiatedObjects().Last();
+    }
+
+    /// <summary>Clicks the configuration menu's button whose function name starts with privateName.</summary>
+    private static void ClickConfigButton(string privateName)
+    {
+        var config = MontageManager.Instance.CanvasMontage.ConfigurationMenu;
+        Column(config.transform);
+        var item = config.GetComponentsInChildren<ConfigurationButton>().First(b => b.privateName.StartsWith(privateName));
+        TestScene.Click(item.Button.gameObject);
+    }
+
+    [Fact]
+    public void Lamp_ConfigurationMenu_SwitchesItsLightOn_ThenSetsItsPowerAndColour()
+    {
+        var lamp = PlacedWithMenus("lamp");
+        var config = MontageManager.Instance.CanvasMontage.ConfigurationMenu;
+        var light = lamp.transform.Find("light").GetComponent<Light>();
+        Assert.True(config.IsOpened());
+        Assert.False(light.enabled);
+
+        ClickConfigButton("Function.Light.SwitchOn");
+        EngineHost.RunFrames(1);
+        Assert.True(light.enabled);
+        Assert.True(lamp.GetComponent<Function_SwitchLight>().Switch);
+        Assert.Equal(DayNightModeEnum.Night, PC.objMontage.GetSM().DayNightMode);
+
+        ClickConfigButton("Function.Light.AdjustRangeAndColor");
+        EngineHost.RunFrames(2);
+        var lightUi = MontageManager.Instance.CanvasMontage.AdjustingLightUI;
+        Assert.True(lightUi.IsOpened());
+        Assert.False(config.IsOpened());
+
+        lightUi.SliderControllerLightPower.SetValueFromRange(100f);
+        lightUi.ColorPickerSlider.SliderValue = 0.5f;
+        EngineHost.RunFrames(1);
+        Assert.Equal(100f / 500f * 254.9f, lamp.GetComponent<Function_SwitchLight>().RangeLight, 3);
+        Assert.Equal(100f / 500f * 254.9f * lamp.transform.localScale.x, light.range, 3);
+        Color purple = HueTexture().GetPixel(50, 1);
+        Assert.Equal(purple, light.color);
+
+        TestScene.Click(lightUi.transform.Find("okButton").gameObject);
+        EngineHost.RunFrames(1);
+        Assert.False(lightUi.IsOpened());
+        Assert.True(config.IsOpened());
+        Assert.Equal(purple, light.color);
+    }
+
+    /// <summary>The modals manager with its confirm/cancel box (buttons first = confirm, second = cancel).</summary>
+    private static RentaRa.UI.ConfirmCancelModal AddConfirmModal()
+    {
+        var canvas = GameObject.Find("Canvas").transform;
+        var go = TestScene.UI("ConfirmCancelModal", canvas, 0, 0, 600, 400, typeof(Animator));
+        go.SetActive(false);
+        var modal = go.AddComponent<RentaRa.UI.ConfirmCancelModal>();
+        TestScene.Set(modal, "animator", go.GetComponent<Animator>());
+        TestScene.Set(modal, "headerText", TestScene.UI("Header", go.transform, 0, 150, 400, 40, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
+        TestScene.Set(modal, "infoText", TestScene.UI("Info", go.transform, 0, 50, 400, 100, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
+        int x = -150;
+        foreach (var name in new[] { "first", "second", "third" })
+        {
+            var button = TestScene.UI(name, go.transform, x, -150, 120, 40, typeof(Image), typeof(Button));
+            TestScene.Set(modal, name + "Button", button.GetComponent<Button>());
+            TestScene.Set(modal, name + "ButtonText", TestScene.UI("Text", button.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
+            x += 150;
+        }
+        var managerGo = new GameObject("ModalsManager");
+        managerGo.SetActive(false);
+        TestScene.Set(managerGo.AddComponent<RentaRa.UI.ModalsManager>(), "confirmCancelModal", modal);
+        managerGo.SetActive(true);
+        return modal;
+    }
+
+    private static void PressKey(KeyCode key)
+    {
+        EngineHost.SetKey(key, true);
+        EngineHost.RunFrames(1);
+        EngineHost.SetKey(key, false);
+        EngineHost.RunFrames(1);
+    }
+
+    [Fact]
+    public void ContextMenu_ClonesTheObject_DeleteKeyRemovesItOnceConfirmed_EscapeUnselects()
+    {
+        var lounger = PlacedWithMenus("lounger");
+        var modal = AddConfirmModal();
+        var menu = MontageManager.Instance.CanvasMontage.InteractionMenu;
+        Assert.True(menu.IsOpened());
+
+        TestScene.Click(menu.GetCloneButton());
+        EngineHost.RunFrames(2);
+        var clone = PC.objObjInteraction.SelectedObject;
+        Assert.NotSame(lounger, clone);
+        Assert.Same(lounger.GetComponent<ObjData>().ObjectModel, clone.GetComponent<ObjData>().ObjectModel);
+        Assert.Equal(2, PC.objObjInstanciation.GetInstantiatedObjects().Count);
+        Assert.NotEqual(lounger.transform.position, clone.transform.position);
+
+        PressKey(KeyCode.Delete);
+        Assert.True(modal.gameObject.activeSelf);
+        TestScene.Click(modal.transform.Find("first").gameObject);
+        EngineHost.RunFrames(3);
+        Assert.True(clone == null);
+        Assert.Null(PC.objObjInteraction.SelectedObject);
+        Assert.Same(lounger, PC.objObjInstanciation.GetInstantiatedObjects().Single());
+
+        ClickAt(OnScreen(lounger));
+        Assert.Same(lounger, PC.objObjInteraction.SelectedObject);
+        PressKey(KeyCode.Escape);
+        Assert.Null(PC.objObjInteraction.SelectedObject);
+        Assert.True(lounger != null);
+    }
+
+    [Fact]
+    public void VariantSwapper_ConfigurationButtonGivesTheNextVariant_AndBack()
+    {
+        PlayerPrefs.SetString("language", "en");
+        var lounger = PlacedWithMenus("lounger");
+        var backrest = lounger.transform.Find("backrest");
+        Assert.True(MontageManager.Instance.CanvasMontage.ConfigurationMenu.IsOpened());
+
+        ClickConfigButton("Switch.backrest");
+        Assert.Equal(8, backrest.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Equal(80f, backrest.localEulerAngles.x, 1);
+        var button = MontageManager.Instance.CanvasMontage.ConfigurationMenu.GetComponentsInChildren<ConfigurationButton>().Single(b => b.privateName.StartsWith("Switch."));
+        Assert.Equal("Flat", button.Text.text);
+
+        ClickConfigButton("Switch.backrest");
+        Assert.Equal(4, backrest.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        Assert.Equal(0f, backrest.localEulerAngles.x, 1);
+        Assert.Equal("Upright", button.Text.text);
+        PlayerPrefs.DeleteKey("language");
+    }
+
+    [Fact]
+    public void ShowHideButton_CoversTheObjectsWithThePhoto_AndBlocksTheirSelection_UntilPressedAgain()
+    {
+        var lounger = PlacedWithMenus("lounger");
+        lounger.transform.position = new Vector3(-3f, 0f, 8.66f);
+        var showHide = MontageManager.Instance.CanvasMontage.ShowHideObjects;
+        var photo = showHide.transform.Find("imageBackground").GetComponent<Image>();
+        var blocker = showHide.transform.Find("imageBlokcer").GetComponent<Image>();
+        photo.raycastTarget = blocker.raycastTarget = false;
+        Place(blocker.transform, 0f, 0f, 1920f, 1080f);
+        showHide.GetShowHideButton().transform.SetAsLastSibling();
+        PressKey(KeyCode.Escape);
+        Assert.Null(PC.objObjInteraction.SelectedObject);
+
+        TestScene.Click(showHide.GetShowHideButton().gameObject);
+        EngineHost.RunFrames(90);
+        Assert.Equal(1f, photo.fillAmount, 3);
+        Assert.True(blocker.raycastTarget);
+        ClickAt(OnScreen(lounger));
+        Assert.Null(PC.objObjInteraction.SelectedObject);
+
+        TestScene.Click(showHide.GetShowHideButton().gameObject);
+        EngineHost.RunFrames(90);
+        Assert.Equal(0f, photo.fillAmount, 3);
+        Assert.False(blocker.raycastTarget);
+        ClickAt(OnScreen(lounger));
+        Assert.Same(lounger, PC.objObjInteraction.SelectedObject);
+    }
+
+    [Fact]
+    public void DeleteCancelled_KeepsTheObject_AndALockedObjectIsNotDragged()
+    {
+        var lounger = PlacedWithMenus("lounger");
+        lounger.transform.position = new Vector3(-3f, 0f, 8.66f);
+        var modal = AddConfirmModal();
+
+        PressKey(KeyCode.Delete);
+        TestScene.Click(modal.transform.Find("second").gameObject);
+        EngineHost.RunFrames(3);
+        Assert.True(lounger != null);
+        Assert.Same(lounger, PC.objObjInteraction.SelectedObject);
+
+        PC.objObjInteraction.LockObject(true);
+        Vector2 start = OnScreen(lounger);
+        Drag(start, start + new Vector2(150f, 0f));
+        Assert.Equal(-3f, lounger.transform.position.x, 3);
     }
 }

@@ -1,7 +1,15 @@
+using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using RentaRa.Managers;
+using RentaRa.UI.Montage;
+using RentaRa.UI.Montage.Pergola;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using Zalnorel.Global;
 
 public class PergolaTests
 {
@@ -35,6 +43,146 @@ public class PergolaTests
 
     static FunctionConf_PergolaAutoFeet first, second;
 
+    // The designer window of the montage canvas (CanvasMontage > PergolaDesigner) with its panels, as the prefab holds it.
+    static PergolaDesigner Designer(Transform canvasMontage)
+    {
+        var ui = TestScene.UI("PergolaDesigner", canvasMontage, 0, 0, 1600, 800);
+        ui.SetActive(false);
+        var designer = ui.AddComponent<PergolaDesigner>();
+        TestScene.Set(designer, "rectExpandlable", TestScene.UI("Expandable", ui.transform, 0, -380, 1600, 88).transform);
+        TestScene.Set(designer, "buttonAction", TestScene.UI("buttonAction", ui.transform, 700, -350, 80, 40, typeof(Image), typeof(Button)).GetComponent<Button>());
+        int n = 0;
+        FillUI(designer, designer, ref n);
+        ui.SetActive(true);
+        return designer;
+    }
+
+    // Gives each empty inspector field of a designer part its object: panels and buttons of the project's types
+    // get their own child (filled the same way), the rest as MontageTests.Fill does; buttons are laid out apart.
+    static void FillUI(Component c, PergolaDesigner designer, ref int n)
+    {
+        for (var t = c.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.GetValue(c) is UnityEngine.Object o && o != null) continue;
+                var ft = f.FieldType;
+                if (ft == typeof(PergolaDesigner)) { f.SetValue(c, designer); continue; }
+                if (!(ft.Assembly == typeof(PergolaDesigner).Assembly && typeof(MonoBehaviour).IsAssignableFrom(ft)) && ft != typeof(RawImage) && ft != typeof(Transform)) continue;
+                bool panel = typeof(PergolaUIFunctionsBase).IsAssignableFrom(ft);
+                var go = panel ? TestScene.UI(f.Name, c.transform, 0, 0, 1600, 800)
+                    : TestScene.UI(f.Name, c.transform, -750 + 100 * (n % 16), 350 - 60 * (n++ / 16), 80, 40);
+                go.SetActive(false);
+                var value = ft == typeof(Transform) ? go.transform : go.AddComponent(ft);
+                if (value is MonoBehaviour child)
+                {
+                    FillUI(child, designer, ref n);
+                    if (panel) { var g = go.GetComponent<CanvasGroup>(); g.alpha = 0; g.blocksRaycasts = false; }
+                }
+                go.SetActive(true);
+                f.SetValue(c, value);
+            }
+        MontageTests.Fill(c);
+        if (c is SliderController)
+            foreach (var arrow in new[] { "leftButton", "rightButton" })
+                ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c)).gameObject.AddComponent<ArrowSliderButton>();
+        if (c is PergolaItemButton item)
+            item.Button.transform.SetAsLastSibling();
+        if (c is PergolaUIFunctionsBase p)
+            p.LayoutElement.preferredHeight = 300;
+    }
+
+    // A spot or LED prefab: a "LED" plane and a light.
+    static GameObject Lamp(string name, string plane)
+    {
+        var go = new GameObject(name);
+        var led = Part(plane, 1f);
+        led.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "matLED" };
+        led.transform.SetParent(go.transform);
+        led.SetActive(true);
+        new GameObject("light", typeof(Light)).transform.SetParent(go.transform);
+        return go;
+    }
+
+    // Every option of the pergola library model (blades, blind, glass, trellis, fanlight, window box, tube spots,
+    // peripheral spots, strip LED) with its prefabs, as the library prefab holds them.
+    static void Equip(FunctionConf_PergolaAutoFeet p)
+    {
+        var go = p.gameObject;
+        var blades = go.AddComponent<Blade_PAF>();
+        blades.meshRefS = Part("bladeS"); blades.meshRefP = Part("bladeP");
+        blades.refMat = new Material(Shader.Find("Standard")) { name = "matBlade" };
+        blades.bladeS = 4.5f; blades.bladeP = 4.5f; blades.bladeW = 0.2f; blades.angleOpenMax = 120;
+        go.AddComponent<Function_PergolaDesigner>().FunctionName = "Blade";
+        var blind = go.AddComponent<Blind_PAF>();
+        blind.meshRef = Part("blind", 1f); blind.extensionRef = Part("box"); blind.ballastRef = Part("ballast");
+        blind.trackIntRef = Part("trackInt"); blind.trackExtRef = Part("trackExt");
+        blind.meshRef.SetActive(true);
+        blind.MatBlind = new Material(Shader.Find("Standard")) { name = "matBlind" };
+        blind.unwinderH = 0.2f; blind.widthMax = 6; blind.widthMinT = 0.5f; blind.widthMinC = 0.5f; blind.heightMax = 3;
+        go.AddComponent<Function_PergolaDesigner>().FunctionName = "Blind";
+        var glass = go.AddComponent<Glass_PAF>();
+        glass.MeshGlass = Part("glassDoor", 1f); glass.MeshHandle = Part("handle");
+        glass.MeshTrack3SwingDoorsUp = Part("trackUp", 1f); glass.MeshTrack3SwingDoorsDown = Part("trackDown", 1f);
+        glass.MaxHeight = 2.6f;
+        var trellis = go.AddComponent<Trellised_PAF>();
+        trellis.meshRef = Part("claustra", 1f); trellis.mountingRef = Part("mounting", 1f);
+        var fanlight = go.AddComponent<Fanlight_PAF>();
+        fanlight.meshRef = Part("fanlight", 1f);
+        var box = go.AddComponent<WindowBox_PAF>();
+        box.meshRef = new GameObject("windowbox");
+        Part("pot", 0.8f).transform.SetParent(box.meshRef.transform);
+        Part("flower").transform.SetParent(box.meshRef.transform);
+        foreach (var o in new[] { glass.MeshGlass, glass.MeshHandle, glass.MeshTrack3SwingDoorsUp, glass.MeshTrack3SwingDoorsDown, trellis.meshRef, trellis.mountingRef, fanlight.meshRef, box.meshRef.transform.Find("pot").gameObject })
+            o.SetActive(true);
+        var spots = go.AddComponent<TubeSpot_PAF>();
+        spots.MeshBeam = Part("tube");
+        spots.MeshSpot = Lamp("spot", "LED");
+        go.AddComponent<Peripheral_PAF>().meshRef = Lamp("peripheral", "LED");
+        var strip = go.AddComponent<StripLed_PAF>();
+        strip.fakeLightRef = Lamp("stripLight", "Plane");
+        strip.fakeLightMat = new Material(Shader.Find("Standard")) { name = "matStripLed" };
+    }
+
+    // Two configurations are the same: values equal, option lists alike, materials of the same name.
+    static void AssertSameConfig(ArrayList expected, ArrayList actual)
+    {
+        Assert.Equal(expected.Count, actual.Count);
+        for (int i = 0; i < expected.Count; i++)
+        {
+            if (expected[i] is ArrayList list) AssertSameConfig(list, (ArrayList)actual[i]);
+            else if (expected[i] is Material m) Assert.Equal(m.name, ((Material)actual[i]).name);
+            else Assert.Equal(expected[i], actual[i]);
+        }
+    }
+
+    static PergolaDesigner designer;
+
+    // The Montage scene with the pergola designer, and a pergola of the pergola library placed and selected.
+    static void BuildDesignerScene()
+    {
+        MontageTests.BuildMontageScene();
+        GameObject.Find("MainScene").AddComponent<NewPergolaDesignerUI>();
+        var cm = UnityEngine.Object.FindObjectOfType<CanvasMontage>();
+        designer = Designer(cm.transform);
+        TestScene.Set(cm, "pergolaDesigner", designer);
+        first = Pergola("Pergola(Clone)");
+        first.transform.SetParent(GameObject.Find("MainNode").transform);
+        first.gameObject.AddComponent<ObjBehav>();
+        var library = new OSLib(1, "1", "", "pergolas", Path.Combine(TestScene.DataPath, "StreamingAssets", "os3d_pergola"));
+        first.GetComponent<ObjData>().ObjectModel = new OSLibObject(7, "pergola", "", "", library, null, null, null, false);
+        first.GetComponent<Function_PergolaDesigner>().ConfigurationName = "Pergola_conf";
+    }
+
+    // Clicks a button of the designer's open panel.
+    static void Press(Component panel, string field)
+    {
+        object v = null;
+        for (var t = panel.GetType(); v == null && t != null; t = t.BaseType)
+            v = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)?.GetValue(panel);
+        TestScene.Click(v is PergolaItemButton b ? b.Button.gameObject : ((Component)v).gameObject);
+        EngineHost.RunFrames(2);
+    }
+
     static void BuildScene()
     {
         new GameObject("MainScene");
@@ -44,17 +192,231 @@ public class PergolaTests
     }
 
     [Fact]
-    public void SaveLoad_PergolaComesBackFromTheProjectFile()
+    public void Designer_OpensOnThePergola_ModifyGivesTheFramePanel_OkAndValidateCloseIt()
     {
-        TestScene.Load(BuildScene);
+        TestScene.Load(() => MontageTests.BuildGameManager());
+        TestScene.Reload(BuildDesignerScene);
+        EngineHost.RunFrames(3);
+        PC.objObjInteraction.SetSelected(first.gameObject);
+        var function = first.GetComponent<Function_PergolaDesigner>();
+
+        Assert.True(function.DoAction((ConfigurationButton)null));
+        EngineHost.RunFrames(30);
+        Assert.True(designer.IsOpened());
+        Assert.IsType<PergolaDefaultMainControlsUI>(designer.OpenedFunction);
+
+        Press(designer, "buttonAction");
+        EngineHost.RunFrames(30);
+        Assert.True(designer.ModifyMode);
+        var frame = designer.PergolaStructureFrameUI;
+        Assert.Same(frame, designer.OpenedFunction);
+
+        Press(frame, "doubleBayButton");
+        EngineHost.RunFrames(3);
+        var bay = first.GetBayByIndex(0);
+        Assert.Equal(FunctionConf_PergolaAutoFeet.PergolaMode.DoubleBay, first.Mode);
+        Assert.Equal(5.5f, bay.Width);
+        Assert.Equal(5.5f, bay.Depth);
+        Assert.Equal((5.5f - 2 * first.beamSizeW) * 10, first.RootFrame.Find(bay.Name + "_beam_N").localScale.x, 1);
+        Assert.Equal(8, first.FeetsDict.Count);
+        Assert.Equal(4, first.FeetsDict.Values.Count(f => !f.Hidden));
+        var nw = first.GetFeetBySide(bay, FunctionConf_PergolaAutoFeet.NorthWestSide).go3D.transform;
+        var ne = first.GetFeetBySide(bay, FunctionConf_PergolaAutoFeet.NorthEastSide).go3D.transform;
+        Assert.Equal(5.5f - first.feetSize, ne.localPosition.x - nw.localPosition.x, 2);
+
+        Press(designer, "buttonAction");
+        EngineHost.RunFrames(30);
+        Assert.False(designer.ModifyMode);
+        Assert.IsType<PergolaDefaultMainControlsUI>(designer.OpenedFunction);
+
+        Assert.True(function.DoValidate());
+        EngineHost.RunFrames(30);
+        Assert.False(designer.IsOpened());
+    }
+
+    [Fact]
+    public void Accessories_GlassTrellisAndWindowBoxBuiltOnTheirSideOrCorner()
+    {
+        Glass_PAF glass = null; Trellised_PAF trellis = null; WindowBox_PAF box = null;
+        TestScene.Load(() =>
+        {
+            BuildScene();
+            glass = first.gameObject.AddComponent<Glass_PAF>();
+            glass.MeshGlass = Part("glassDoor", 1f); glass.MeshHandle = Part("handle");
+            glass.MeshTrack3SwingDoorsUp = Part("trackUp", 1f); glass.MeshTrack3SwingDoorsDown = Part("trackDown", 1f);
+            glass.MaxHeight = 2.6f;
+            trellis = first.gameObject.AddComponent<Trellised_PAF>();
+            trellis.meshRef = Part("claustra", 1f); trellis.mountingRef = Part("mounting", 1f);
+            box = first.gameObject.AddComponent<WindowBox_PAF>();
+            box.meshRef = new GameObject("windowbox");
+            Part("pot", 0.8f).transform.SetParent(box.meshRef.transform);
+            Part("flower").transform.SetParent(box.meshRef.transform);
+            foreach (var o in new[] { glass.MeshGlass, glass.MeshHandle, glass.MeshTrack3SwingDoorsUp, glass.MeshTrack3SwingDoorsDown, trellis.meshRef, trellis.mountingRef, box.meshRef.transform.Find("pot").gameObject })
+                o.SetActive(true);
+        });
+        EngineHost.RunFrames(3);
+        var bay = first.GetBayByIndex(0);
+        glass.SetGlassData(bay, FunctionConf_PergolaAutoFeet.NorthSide, new Glass_PAF.PergolaGlassData { Active = true, Opening = 0.5f });
+        trellis.SetTrellisedData(bay, FunctionConf_PergolaAutoFeet.SouthSide, new Trellised_PAF.PergolaTrellisedData { Active = true, Width = 1f, Position = 0f });
+        box.SetWindowBoxData(bay, "_NE", new WindowBox_PAF.PergolaWindowboxData { Active = true });
+        first.GenerateCR(true);
+        EngineHost.RunFrames(3);
+        var glassRoot = first.RootPivot.Find("glass");
+        float side = 3.55f - 2 * first.feetSize;
+        Assert.Equal(side * 10, glassRoot.Find(bay.Name + "_N_upperTrack").localScale.z, 3);
+        for (int i = 1; i <= 3; i++)
+        {
+            var door = glassRoot.Find(bay.Name + "_N_glass" + i);
+            Assert.Equal(side / 3, door.localScale.x, 3);
+            Assert.Equal(first.Height, door.localScale.y, 3);
+        }
+        var trellisRoot = first.RootPivot.Find("trellised");
+        Assert.Equal(side, trellisRoot.Find(bay.Name + "_S").localScale.x, 3);
+        Assert.Equal(3, trellisRoot.Cast<Transform>().Count(t => t.name.StartsWith(bay.Name + "_S_mounting")));
+        var windowBox = first.RootPivot.Find("windowbox").Find(bay.Name + "_NE");
+        Assert.True(windowBox.localPosition.x > 3.55f && windowBox.localPosition.z > 3.25f);
+        Assert.False(windowBox.Find("flower").gameObject.activeSelf);
+
+        first.Height = 2.8f;
+        first.GenerateCR(true);
+        EngineHost.RunFrames(3);
+        Assert.Equal(0, glassRoot.childCount);
+        Assert.Equal(2.8f, trellisRoot.Find(bay.Name + "_S").localScale.y, 3);
+    }
+
+    [Fact]
+    public void StripLed_AddedFromItsPanelInTheChosenHueOnAtNightOffByDay()
+    {
+        TestScene.Load(() => MontageTests.BuildGameManager());
+        TestScene.Reload(() => { BuildDesignerScene(); Equip(first); });
+        EngineHost.RunFrames(3);
+        PC.objObjInteraction.SetSelected(first.gameObject);
+        first.GetComponent<Function_PergolaDesigner>().DoAction((ConfigurationButton)null);
+        EngineHost.RunFrames(30);
+        designer.OpenFunction(RentaRa.StaticStrings.PergolaStripLed);
+        EngineHost.RunFrames(30);
+        var panel = designer.OpenedFunction;
+        Assert.IsType<PergolaLightingStripLed>(panel);
+        var picker = (ColorPickerSlider)typeof(PergolaLightingStripLed).GetField("colorPickerSlider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+        TestScene.Set(picker, "colorTexture", first.TexHueChart);
+
+        Press(panel, "addButton");
+        EngineHost.RunFrames(3);
+        picker.SliderValue = 0.5f;
+        EngineHost.RunFrames(2);
+        var bay = first.GetBayByIndex(0);
+        var led = first.GetComponent<StripLed_PAF>().RootStripLed.Find(bay.Name + "_stripled");
+        var plane = led.Find("Plane").GetComponent<MeshRenderer>();
+        var light = led.GetComponentInChildren<Light>();
+        Assert.Equal(new Vector3(3.55f - first.feetSize, 1, 3.25f - first.feetSize), led.localScale);
+        Assert.True(plane.enabled);
+        Assert.True(light.enabled);
+        Assert.Equal(new Color(0, 1, 1, 0.75f), plane.material.color);
+        Assert.Equal(new Color(0, 1, 1, 1), light.color);
+
+        Press(panel, "dayModeButton");
+        Assert.False(plane.enabled);
+        Assert.False(light.enabled);
+        Press(panel, "nightModeButton");
+        Assert.True(plane.enabled);
+        Assert.True(light.enabled);
+    }
+
+    [Fact]
+    public void PeripheralSpots_AddedFromTheirPanelLitAtNightWithThePowerAndOffByDay()
+    {
+        TestScene.Load(() => MontageTests.BuildGameManager());
+        TestScene.Reload(() => { BuildDesignerScene(); Equip(first); });
+        EngineHost.RunFrames(3);
+        PC.objObjInteraction.SetSelected(first.gameObject);
+        first.GetComponent<Function_PergolaDesigner>().DoAction((ConfigurationButton)null);
+        EngineHost.RunFrames(30);
+        designer.OpenFunction(RentaRa.StaticStrings.PergolaPeripheral);
+        EngineHost.RunFrames(30);
+        var panel = designer.OpenedFunction;
+        Assert.IsType<PergolaLightingPeripheral>(panel);
+        Assert.True(PC.objMontage.GetSM().NightMode);
+
+        Press(panel, "addButton");
+        EngineHost.RunFrames(3);
+        var bay = first.GetBayByIndex(0);
+        var root = first.GetComponent<Peripheral_PAF>().RootPeripheral;
+        Assert.Equal(8, root.childCount);
+        foreach (var side in new[] { "_N", "_S", "_E", "_W" })
+            Assert.Equal(2, root.Cast<Transform>().Count(t => t.name.StartsWith(bay.Name + "_peripheral" + side + "_")));
+        var lights = root.GetComponentsInChildren<Light>();
+        Assert.Equal(8, lights.Length);
+        Assert.All(lights, l => Assert.True(l.enabled));
+
+        var power = (SliderController)typeof(PergolaLightingPeripheral).GetField("powerSlider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+        power.SliderValue = 1f;
+        EngineHost.RunFrames(2);
+        Assert.Equal(80f, first.LightRange, 3);
+        Assert.All(lights, l => Assert.Equal(80f, l.range, 3));
+
+        Press(panel, "dayModeButton");
+        Assert.False(PC.objMontage.GetSM().NightMode);
+        Assert.All(lights, l => Assert.False(l.enabled));
+    }
+
+    [Fact]
+    public void Glass_TooWideForThreeDoorsTakesFourAndNoneBesideAShownFoot()
+    {
+        TestScene.Load(() =>
+        {
+            BuildScene();
+            Equip(first);
+            var glass = first.GetComponent<Glass_PAF>();
+            glass.MeshTrack4SwingDoorsUp = Part("trackUp4", 1f); glass.MeshTrack4SwingDoorsDown = Part("trackDown4", 1f);
+            glass.MeshTrack4SwingDoorsUp.SetActive(true); glass.MeshTrack4SwingDoorsDown.SetActive(true);
+        });
+        EngineHost.RunFrames(3);
+        var bay = first.GetBayByIndex(0);
+        first.ResizeWidthInDepth(bay.PosW, 4.2f);
+        var north = new Glass_PAF.PergolaGlassData { Active = true };
+        var south = new Glass_PAF.PergolaGlassData { Active = true };
+        first.GetComponent<Glass_PAF>().SetGlassData(bay, FunctionConf_PergolaAutoFeet.NorthSide, north);
+        first.GetComponent<Glass_PAF>().SetGlassData(bay, FunctionConf_PergolaAutoFeet.SouthSide, south);
+        first.GetFeetBySide(bay, FunctionConf_PergolaAutoFeet.SouthSide).Hidden = false;
+        first.GenerateCR(true);
+        EngineHost.RunFrames(3);
+
+        var root = first.RootPivot.Find("glass");
+        Assert.Equal(4, north.NbSwingDoors);
+        Assert.False(north.CenterOpening);
+        Assert.Equal((4.2f - 2 * first.feetSize) / 4, root.Find(bay.Name + "_N_glass4").localScale.x, 3);
+        Assert.DoesNotContain(root.Cast<Transform>(), t => t.name.StartsWith(bay.Name + "_S"));
+    }
+
+    [Fact]
+    public void SaveLoad_PergolaComesBackFromTheProjectFileWithItsAccessoriesAndLights()
+    {
+        TestScene.Load(() =>
+        {
+            BuildScene();
+            new GameObject("Montage", typeof(MontageController), typeof(SceneControl));
+            Equip(first);
+            Equip(second);
+        });
         EngineHost.RunFrames(3);
         Assert.Single(first.BaysDict);
         var bay = first.GetBayByIndex(0);
         Assert.NotNull(first.RootFrame.Find(bay.Name + "_beam_N"));
 
-        first.CreateEastBay(bay);
         first.Mode = FunctionConf_PergolaAutoFeet.PergolaMode.Expert;
-        first.Height = 2.8f;
+        var east = first.CreateEastBay(bay);
+        first.Height = 2.4f;
+        first.GetComponent<Blade_PAF>().BladesOpening = 30;
+        first.GetComponent<Glass_PAF>().SetGlassData(bay, FunctionConf_PergolaAutoFeet.NorthSide, new Glass_PAF.PergolaGlassData { Active = true, Opening = 0.5f });
+        first.GetComponent<Trellised_PAF>().SetTrellisedData(bay, FunctionConf_PergolaAutoFeet.SouthSide, new Trellised_PAF.PergolaTrellisedData { Active = true, Width = 1f });
+        first.GetComponent<Blind_PAF>().SetBlindData(east, FunctionConf_PergolaAutoFeet.SouthSide, new Blind_PAF.PergolaBlindData { Active = true, Opening = 0.5f });
+        first.GetComponent<Fanlight_PAF>().SetFanlightData(east, FunctionConf_PergolaAutoFeet.NorthSide, new Fanlight_PAF.PergolaFanlightData { Active = true });
+        first.GetComponent<WindowBox_PAF>().SetWindowBoxData(bay, "_SW", new WindowBox_PAF.PergolaWindowboxData { Active = true, ShowFlowers = true });
+        first.GetComponent<TubeSpot_PAF>().SetTubeSpotData(east, new TubeSpot_PAF.PergolaTubeSpotData { Active = true, TwoRows = true, PosTube1 = 0.3f, PosTube2 = 0.7f });
+        first.GetComponent<Peripheral_PAF>().SetPeripheralData(bay, new Peripheral_PAF.PeripheralData { Active = true });
+        first.GetComponent<StripLed_PAF>().HasStripLed = true;
+        first.GetComponent<StripLed_PAF>().StripLedHueIndex = 0.25f;
+        first.LightRange = 60;
         first.GenerateCR(true);
         EngineHost.RunFrames(3);
 
@@ -64,12 +426,14 @@ public class PergolaTests
         second.Load(new BinaryReader(stream));
         EngineHost.RunFrames(3);
 
-        Assert.Equal(FunctionConf_PergolaAutoFeet.PergolaMode.Expert, second.Mode);
-        Assert.Equal(2.8f, second.Height);
-        Assert.Equal(2, second.BaysDict.Count);
+        AssertSameConfig(first.GetConfig(), second.GetConfig());
         Assert.Equal(first.FeetsDict.Keys, second.FeetsDict.Keys);
-        foreach (var b in second.BaysDict.Values)
-            Assert.NotNull(second.RootFrame.Find(b.Name + "_beam_N"));
+        Assert.True(second.GetComponent<StripLed_PAF>().HasStripLed);
+        foreach (Transform root in first.RootPivot)
+        {
+            var other = second.RootPivot.Find(root.name);
+            Assert.Equal(root.Cast<Transform>().Select(t => t.name + t.localScale).OrderBy(n => n), other.Cast<Transform>().Select(t => t.name + t.localScale).OrderBy(n => n));
+        }
     }
 
     [Fact]
@@ -300,6 +664,8 @@ public class PergolaTests
             blades.meshRefS = Part("bladeS");
             blades.meshRefP = Part("bladeP");
             blades.bladeS = 4.5f; blades.bladeP = 4.5f; blades.bladeW = 0.2f;
+            blades.refMat = new Material(Shader.Find("Standard")) { name = "matBlade" };
+            first.gameObject.AddComponent<Function_PergolaDesigner>().FunctionName = "Blade";
             spots = first.gameObject.AddComponent<TubeSpot_PAF>();
             spots.MeshBeam = Part("tube");
             spots.MeshSpot = Part("spot");

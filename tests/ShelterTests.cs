@@ -1,7 +1,11 @@
 using System.IO;
 using System.Linq;
+using RentaRa.Scriptables;
+using RentaRa.UI.Montage;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
+using Zalnorel.Global;
 
 public class ShelterTests
 {
@@ -18,7 +22,12 @@ public class ShelterTests
         var menus = new GameObject("NewGUIMenus");
         menus.transform.SetParent(mainWithLibs.transform);
         new GameObject("ShelterDesigner").transform.SetParent(menus.transform);
+        PlaceShelter(configuration);
+    }
 
+    /// <summary>A shelter placed from the library: ObjData with its model, Function_ShelterDesigner set as in its prefab.</summary>
+    static void PlaceShelter(string configuration)
+    {
         var library = new OSLib(7, "1", "1", "Shelters", Path.Combine(Application.streamingAssetsPath, "os3d_shelter_designer"));
         var model = new OSLibObject(70, "dynamicShelter", "Valsara", "", library, null, new OSLibModules("Valsara"),
             new OSLibCategory(1, null, true, 1, ""), false);
@@ -97,5 +106,265 @@ public class ShelterTests
         Assert.Empty(shelter.ThumbnailsFrontsTitles);
         Assert.Equal(0, UsefullData.k_InitializingObject);
         Assert.Equal(shelter.transform, shelter.SELimitRight.go3D.transform.parent);
+    }
+
+    static NewShelterDesignerUI designerUI;
+    static NewGUIMenuShelterDefault menuDefault;
+    static NewGUIMenuShelterDesigner menuStrip;
+    static NewGUIMenuShelterGridFront menuFront;
+    static NewGUIMenuShelterFunctions menuFunctions;
+
+    /// <summary>The Montage scene with what the shelter designer adds to it: the designer UI on "MainScene",
+    /// the IMGUI menus under "MainWithLibs/NewGUIMenus" (disabled until the designer opens them), the selection
+    /// manager on the main camera, the canvas's interaction and configuration menus, and a shelter placed from
+    /// the library under "MainNode".</summary>
+    static void BuildDesignerScene()
+    {
+        MontageTests.BuildMontageScene();
+        Object.DestroyImmediate(GameObject.Find("Interaction"));
+        Camera.main.gameObject.AddComponent<ObjInteraction>();
+        designerUI = GameObject.Find("MainScene").AddComponent<NewShelterDesignerUI>();
+
+        var menus = new GameObject("NewGUIMenus");
+        menus.SetActive(false);
+        menus.transform.SetParent(GameObject.Find("MainWithLibs").transform);
+        menus.AddComponent<GUIMenu>();
+        menus.AddComponent<NewGUIMenuGrid>().enabled = false;
+        var shelterMenus = new GameObject("ShelterDesigner");
+        shelterMenus.transform.SetParent(menus.transform);
+        menuDefault = shelterMenus.AddComponent<NewGUIMenuShelterDefault>();
+        menuStrip = shelterMenus.AddComponent<NewGUIMenuShelterDesigner>();
+        menuFront = shelterMenus.AddComponent<NewGUIMenuShelterGridFront>();
+        menuFunctions = shelterMenus.AddComponent<NewGUIMenuShelterFunctions>();
+        foreach (var m in shelterMenus.GetComponents<NewGUIMenuBase>()) m.enabled = false;
+        menus.SetActive(true);
+
+        var cm = Object.FindObjectOfType<CanvasMontage>();
+        cm.GetComponentInParent<Canvas>().gameObject.AddComponent<CanvasScaler>();
+        TestScene.Set(cm, "interactionMenu", Panel<InteractionMenu>(cm.transform, "InteractionMenu"));
+        TestScene.Set(cm, "objectsMenuMontage", Panel<ObjectsMenuMontage>(cm.transform, "ObjectsMenuMontage"));
+        var prefabs = TestScene.UI("Prefabs", cm.transform);
+        prefabs.SetActive(false);
+        var button = TestScene.UI("ConfigurationButton", prefabs.transform, 0, 0, 200, 40);
+        MontageTests.Fill(button.AddComponent<ConfigurationButton>());
+        var icons = new IconsData();
+        icons.labelIcons = new System.Collections.Generic.List<IconsData.LabelIcons> { new IconsData.LabelIcons() };
+        var configuration = Panel<RentaRa.UI.Montage.ConfigurationMenu>(cm.transform, "ConfigurationMenu", c =>
+        {
+            TestScene.Set(c, "configurationButtonPrefab", button.GetComponent<ConfigurationButton>());
+            TestScene.Set(c, "iconsData", icons);
+        });
+        TestScene.Set(cm, "configurationMenu", configuration);
+
+        PlaceShelter("Abri");
+        shelter.transform.SetParent(GameObject.Find("MainNode").transform);
+        shelter.gameObject.AddComponent<ObjBehav>();
+    }
+
+    static T Panel<T>(Transform parent, string name, System.Action<T> set = null) where T : Component
+    {
+        var go = TestScene.UI(name, parent, 0, 0, 400, 600);
+        go.SetActive(false);
+        var c = go.AddComponent<T>();
+        set?.Invoke(c);
+        MontageTests.Fill(c);
+        go.SetActive(true);
+        return c;
+    }
+
+    /// <summary>The designer scene, with the shelter built and selected.</summary>
+    static void OpenDesignerScene()
+    {
+        TestScene.Load(() => MontageTests.BuildGameManager());
+        TestScene.Reload(BuildDesignerScene);
+        WaitGenerated();
+        PC.objObjInteraction.SetSelected(shelter.gameObject);
+        EngineHost.RunFrames(30);
+    }
+
+    /// <summary>Clicks the shelter designer's button in the configuration menu and lets the menus slide in.</summary>
+    static void OpenDesigner()
+    {
+        var button = Object.FindObjectsOfType<ConfigurationButton>().First(b => b.privateName == "ShelterDesigner.FunctionName");
+        TestScene.Click(button.Button.gameObject);
+        EngineHost.RunUntil(() => menuStrip.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
+    }
+
+    [Fact]
+    public void ConfigurationButton_OpensTheShelterDesignerStrip_ItsOkButtonClosesIt()
+    {
+        OpenDesignerScene();
+        OpenDesigner();
+
+        Assert.True(designerUI.enabled);
+        Assert.Same(shelter, designerUI.FunctionToConfigure);
+        Assert.Same(menuDefault, designerUI.MenuBase);
+        Assert.Same(menuStrip, menuDefault.LowerMenu);
+        Assert.True(menuStrip.DisplayGUI);
+        Assert.Equal(1f, menuStrip.MenuAnimation.Offset);
+        Assert.Same(shelter, menuStrip.FunctionToConfigure);
+
+        EngineHost.ClickGUI(menuStrip.RectLowerButtons.center);
+        EngineHost.RunFrames(1);
+        EngineHost.RunUntil(() => menuStrip.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
+        EngineHost.RunFrames(1);
+
+        Assert.False(menuStrip.DisplayGUI);
+        Assert.False(menuStrip.enabled);
+        Assert.True(menuDefault.DisplayGUI);
+    }
+
+    /// <summary>A left click through the pointer at a place of the IMGUI menus (GUI pixels, top-left origin).</summary>
+    static void Press(float x, float y)
+    {
+        EngineHost.SetMousePosition(new Vector2(x, Screen.height - y));
+        EngineHost.SetMouseButton(0, true);
+        EngineHost.RunFrames(1);
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.RunFrames(2);
+    }
+
+    static NewGUIItemShelterView View => menuStrip.ItemActionShelterView;
+
+    /// <summary>The top of a module's box in the strip (100 px high plus 10 a size, standing 20 px above the view's bottom).</summary>
+    static float Top(ShelterElement se) => View.RectView.yMax - 20 - (100 + se.Size * 10);
+
+    static void PressModule(int index)
+    {
+        var se = shelter.Shelter[index];
+        Press(se.PosZ2D + se.WidthZ2D / 2f, Top(se) + 50);
+    }
+
+    [Fact]
+    public void Strip_SelectTheEndFrontRemoveItThenAddABlockOfTheSameSize_RebuildsTheModules()
+    {
+        OpenDesignerScene();
+        OpenDesigner();
+
+        PressModule(3);
+        Assert.Equal(3, View.ShelterElementSelectedIndex);
+        var front = shelter.Shelter[3];
+        Press(front.PosZ2D + (front.WidthZ2D - 32) / 2f + 16, Top(front) - 32 / 3f + 16);   // the remove button above it
+        WaitGenerated();
+        Assert.Equal("f1.1 b1.1 b1.1", Modules(shelter));
+        Assert.Equal(2, View.ShelterElementSelectedIndex);
+
+        PressModule(2);
+        Assert.Equal(2, View.ShelterElementSelectedIndex);
+        var block = shelter.Shelter[2];
+        Press(block.PosZ2D + block.WidthZ2D - 10 + 16, View.RectView.yMax - 20 - (110 + 32) / 2f + 16);   // add a block of the same size
+        WaitGenerated();
+
+        Assert.Equal("f1.1 b1.1 b1.1 b1.1", Modules(shelter));
+        Assert.Equal(3, View.ShelterElementSelectedIndex);
+        Assert.Equal("b_01_01_Valsara", shelter.Shelter[3].go3D.name.Replace("(Clone)", ""));
+        Assert.Equal(4, shelter.transform.Cast<Transform>().Count(t => t.name.Contains("_Valsara")));
+    }
+
+    [Fact]
+    public void FrontGrid_ChoosingTheSecondFront_SwapsTheSelectedFront()
+    {
+        OpenDesignerScene();
+        OpenDesigner();
+
+        PressModule(0);
+        EngineHost.RunUntil(() => menuFront.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
+        Assert.True(menuFront.DisplayGUI);
+        Assert.Same(menuFront, menuStrip.LowerMenu);
+        var grid = menuFront.ItemActionGrid;
+        Assert.Equal(0, grid.SelectedIndex);
+
+        float cadre = grid.NbColumnsOfThumbnailsWindow * (grid.SizeThumbnail + grid.SizeSeparator) - grid.SizeSeparator;
+        float x = grid.JustifyH == NewGUIItemGrid.JustifyStyle.left ? grid.RectView.x + grid.SizeButtonX + grid.SizeSeparator
+            : grid.RectView.x + (grid.RectView.width - cadre) / 2f;
+        EngineHost.ClickGUI(new Vector2(x + grid.SizeThumbnail + grid.SizeSeparator + grid.SizeThumbnail / 2f,
+            grid.RectView.y + grid.SizeSeparator + grid.SizeThumbnail / 2f));
+        EngineHost.RunFrames(1);
+        WaitGenerated();
+
+        Assert.Equal(1, grid.SelectedIndex);
+        Assert.Equal("f1.2 b1.1 b1.1 f1.2", Modules(shelter));
+        Assert.Equal("f_01_02_Valsara", shelter.Shelter[0].go3D.name.Replace("(Clone)", ""));
+    }
+
+    /// <summary>The middle of a horizontal slider's track (its title takes the first 100 px).</summary>
+    static Vector2 SliderMiddle(NewGUIItemSliderHorizontal slider) =>
+        new Vector2(slider.RectView.x + 100 + (slider.RectView.width - 110) / 2f, slider.RectView.y + slider.Height / 2f);
+
+    [Fact]
+    public void AnimationSlider_DraggedToTheMiddle_SetsTheShelterAnimationPosition()
+    {
+        OpenDesignerScene();
+        OpenDesigner();
+        // Added once the configuration menu is built: it takes every "Function*" component for a Function_OS3D.
+        shelter.gameObject.AddComponent<Function_NewMenuAnimation>();
+        menuStrip.SetLowerMenu(menuFunctions, true);
+        EngineHost.RunFrames(1);
+        EngineHost.RunUntil(() => menuFunctions.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
+        var slider = (NewGUIItemSliderHorizontal)typeof(NewGUIMenuShelterFunctions).GetField("ItemSliderAnimShelter",
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menuFunctions);
+
+        var p = SliderMiddle(slider);
+        EngineHost.SetMousePosition(new Vector2(p.x, Screen.height - p.y));
+        EngineHost.SetMouseButton(0, true);
+        EngineHost.ClickGUI(p);
+        EngineHost.RunFrames(2);
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.RunFrames(2);
+
+        Assert.Equal(0.5f, shelter.PosAnimation, 1);
+        Assert.Equal("Opening", slider.Text);
+        Assert.True(shelter.Shelter.Count == 4 && designerUI.enabled);
+    }
+
+    [Fact]
+    public void DefaultMenu_RotationSliderClickedInTheMiddle_TurnsTheShelter()
+    {
+        OpenDesignerScene();
+        OpenDesigner();
+        EngineHost.ClickGUI(menuStrip.RectLowerButtons.center);
+        EngineHost.RunFrames(1);
+        EngineHost.RunUntil(() => menuDefault.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
+        Assert.True(menuDefault.DefaultMode);
+
+        EngineHost.ClickGUI(SliderMiddle(menuDefault.ItemSliderMiddle));
+        EngineHost.RunFrames(2);
+
+        Assert.Equal(180f, shelter.transform.eulerAngles.y, 0);
+        Assert.Equal(menuDefault.ItemSliderMiddle.Pos, shelter.transform.eulerAngles.y, 3);
+        Assert.Equal(0f, shelter.GetComponent<ObjBehav>().RealHeight, 3);
+    }
+
+    [Fact]
+    public void Strip_PressingTheSelectedFrontAgain_UnselectsItAndClosesTheFrontGrid()
+    {
+        OpenDesignerScene();
+        OpenDesigner();
+        PressModule(0);
+        Assert.Equal(0, View.ShelterElementSelectedIndex);
+        Assert.True(menuFront.DisplayGUI);
+
+        PressModule(0);
+
+        Assert.Equal(NewGUIItemShelterView.CELEM_NONE, View.ShelterElementSelectedIndex);
+        Assert.False(menuFront.DisplayGUI);
+        Assert.True(menuStrip.DisplayGUI);
+        Assert.Equal("f1.1 b1.1 b1.1 f1.2", Modules(shelter));
+    }
+
+    [Fact]
+    public void Strip_PressingTheLockBetweenTwoBlocks_LocksThemOnceWhileTheCursorStaysOnIt()
+    {
+        OpenDesignerScene();
+        OpenDesigner();
+        var block = shelter.Shelter[1];
+
+        Press(block.PosZ2D + block.WidthZ2D - 3, View.RectView.yMax - (100 + block.Size * 10) / 2f);
+        EngineHost.RunFrames(3);
+        WaitGenerated();
+
+        Assert.True(block.LockedToNext);
+        Assert.True(shelter.Shelter[2].LockedToPrevious);
+        Assert.False(shelter.Shelter[0].LockedToNext);
     }
 }

@@ -55,61 +55,27 @@ public class SurfaceTests
 
     static readonly Vector2[] Square = { new Vector2(0, 0), new Vector2(200, 0), new Vector2(200, 100), new Vector2(0, 100) };
 
-    /// <summary>The Montage scene's objects the designer works with (as MontageTests builds them; the designer UI on
-    /// MainScene), with the canvas's surface designer panel and objects menu, and the flag prefab.</summary>
+    /// <summary>The Montage scene's objects (as MontageTests builds them), with the canvas's surface designer panel and
+    /// objects menu, and the flag prefab.</summary>
     static void BuildDesignerScene()
     {
-        var main = new GameObject("MainWithLibs");
-        var scene = new GameObject("MainScene") { tag = "MainScene" };
-        scene.transform.SetParent(main.transform);
-        var pivot = new GameObject("camPivot");
-        pivot.transform.SetParent(scene.transform);
-        var cam = new GameObject("mainCam", typeof(Camera), typeof(MainCamManager)) { tag = "MainCamera" };
-        cam.transform.SetParent(pivot.transform);
-        var effects = new GameObject("lightEffects");
-        effects.transform.SetParent(scene.transform);
-        new GameObject("floorShadows").transform.SetParent(effects.transform);
-        new GameObject("SpecLight", typeof(Light));
-        new GameObject("MainNode");
-        scene.SetActive(false);
-        scene.AddComponent<SurfaceDesignerUI>().enabled = false;
-        scene.SetActive(true);
-
-        var canvas = TestScene.Canvas();
-        TestScene.UI("backgroundImage", canvas, width: 1920, height: 1080, components: new[] { typeof(RawImage), typeof(BgImgManager) });
-        var montageUi = TestScene.UI("CanvasMontage", canvas, width: 1920, height: 1080);
-        montageUi.SetActive(false);
-        var cm = montageUi.AddComponent<CanvasMontage>();
-        TestScene.Set(cm, "canvas", canvas.GetComponent<Canvas>());
-        TestScene.Set(cm, "uiBlockerObject", TestScene.UI("UiBlocker", montageUi.transform));
-        TestScene.Set(cm, "buttonsHolder", montageUi.AddComponent<CanvasGroup>());
-
-        var panel = TestScene.UI("SurfaceDesignerPanel", montageUi.transform, 0, -400, 800, 200);
+        MontageTests.BuildMontageScene();
+        var cm = Object.FindObjectOfType<CanvasMontage>();
+        var panel = TestScene.UI("SurfaceDesignerPanel", cm.transform, 0, -400, 800, 200);
         panel.SetActive(false);
         var sdp = panel.AddComponent<SurfaceDesignerPanel>();
         TestScene.Set(sdp, "sliderControllerRotation", AddSlider(panel.transform));
         var x = -350;
-        foreach (var button in new[] { "confirmButton", "undoButton", "redoButton", "lockUnlockButton", "deleteButton" })
+        foreach (var button in new[] { "confirmButton", "undoButton", "redoButton", "lockUnlockButton", "deleteButton", "newButton" })
             TestScene.Set(sdp, button, TestScene.UI(button, panel.transform, x += 70, 60, 60, 60, typeof(Image), typeof(Button)).GetComponent<Button>());
         MontageTests.Fill(sdp);
         TestScene.Set(cm, "surfaceDesignerPanel", sdp);
-        var menu = TestScene.UI("ObjectsMenu", montageUi.transform, 500, 0, 300, 600);
+        var menu = TestScene.UI("ObjectsMenu", cm.transform, 500, 0, 300, 600);
         menu.SetActive(false);
         var omm = menu.AddComponent<ObjectsMenuMontage>();
         MontageTests.Fill(omm);
         menu.SetActive(true);
         TestScene.Set(cm, "objectsMenuMontage", omm);
-
-        new GameObject("Interaction", typeof(ObjInteraction));
-        var montage = new GameObject("Montage");
-        montage.SetActive(false);
-        montage.AddComponent<UndoRedo>();
-        montage.AddComponent<LightConfiguration>();
-        montage.AddComponent<GUIMenuMain>();
-        montage.AddComponent<GUIMenu>();
-        montage.AddComponent<MontageManager>();
-        montageUi.SetActive(true);
-        montage.SetActive(true);
 
         var flag = new GameObject("FLAG_VERTEX");
         var pole = new GameObject("pole", typeof(MeshFilter), typeof(MeshRenderer));
@@ -297,6 +263,40 @@ public class SurfaceTests
         Assert.Equal(degrees * Mathf.PI / 180 * 57.3f, material.GetFloat("_Diffuserotation"), 2);
         TestScene.Click(Button(panel, "undoButton"));
         Assert.Equal(0f, material.GetFloat("_Diffuserotation"), 2);
+    }
+
+    [Fact]
+    public void NewSurface_FromThePanel_PlacesAnotherTerraceFromTheLibrary_UndoRemovesIt()
+    {
+        TestScene.Load(() => MontageTests.BuildGameManager());
+        TestScene.Reload(() =>
+        {
+            BuildDesignerScene();
+            var bundle = new GameObject("sampleBundle"); // the library's terrace model, as its bundle holds it
+            bundle.SetActive(false);
+            BuildSurface("terrace", Square).transform.SetParent(bundle.transform, false);
+            EngineHost.RegisterAsset("sample/terrace", bundle.transform.GetChild(0).gameObject);
+        });
+        MontageTests.LoadSampleLibrary();
+        Zalnorel.Global.PC.objObjInstanciation.AddObject(GameManager.Instance.ObjLibManager.objDictionary["terrace"]);
+        EngineHost.RunFrames(30);
+        var ui = Zalnorel.Global.PC.ObjSurfaceDesignerUI;
+        Assert.True(ui.enabled); // a surface placed opens the designer on it
+        var first = ui.SurfaceToConfigure;
+        Assert.NotNull(first);
+
+        var panel = MontageManager.Instance.CanvasMontage.SurfaceDesignerPanel;
+        TestScene.Click(Button(panel, "newButton"));
+        EngineHost.RunFrames(30);
+        Assert.Equal(2, ui.CurrentLevel.StackFunctions.Count);
+        Assert.NotSame(first, ui.SurfaceToConfigure);
+        Assert.Equal(4, ui.FunctionToConfigure.PointsData.Length);
+
+        TestScene.Click(Button(panel, "undoButton"));
+        EngineHost.RunFrames(30);
+        Assert.Equal(1, ui.CurrentLevel.StackFunctions.Count);
+        Assert.Same(first, ui.SurfaceToConfigure);
+        Assert.Equal(1, GameObject.Find("MainNode").transform.childCount);
     }
 
     static GameObject Button(Component c, string field) =>

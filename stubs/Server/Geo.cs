@@ -1,7 +1,10 @@
 // Stand-in for the geolocation services: the Géoplateforme geocoding search (municipalities by postal
 // code, parcels by commune, section and number) answering from Data/geo/*.json, and the WMS GetMap of
-// the orthophoto (/wms-r) and of the cadastre (/scpc/<citycode>.wms): a generated PNG of the asked size.
+// the orthophoto (/wms-r) and of the cadastre (/scpc/<citycode>.wms): a generated PNG of the asked size
+// drawn from the asked window. Each GetMap asked is kept in WmsRequests, as a server's access log.
 using System;
+using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
@@ -10,6 +13,9 @@ namespace Server
 {
     public static partial class Services
     {
+        /// <summary>The path and query of each WMS request received, oldest first.</summary>
+        public static readonly ConcurrentQueue<string> WmsRequests = new ConcurrentQueue<string>();
+
         const string NoFeatures = "{\"type\":\"FeatureCollection\",\"features\":[]}";
 
         /// <summary>/geocodage/search?q=POSTCODE&amp;type=municipality, or index=parcel with the parcel's codes:
@@ -31,22 +37,31 @@ namespace Server
         [Route("/scpc/")]
         static void Cadastre(HttpListenerContext context) => WmsGetMap(context, 250, 245, 235);
 
-        // A WIDTH x HEIGHT PNG of the layer's colour with a dark grid line every 50 pixels.
+        // A WIDTH x HEIGHT PNG of the layer's colour over the BBOX window (minX,minY,maxX,maxY, top row at maxY),
+        // with a dark grid line on every multiple of GridStep in the window's units (100 m in EPSG:3857).
+        const double GridStep = 100;
+
         static void WmsGetMap(HttpListenerContext context, byte r, byte g, byte b)
         {
+            WmsRequests.Enqueue(context.Request.Url.PathAndQuery);
             var q = context.Request.QueryString;
+            var box = (q["BBOX"] ?? "").Split(',');
+            var w = new double[4];
             if (!"GetMap".Equals(q["REQUEST"], StringComparison.OrdinalIgnoreCase)
-                || !int.TryParse(q["WIDTH"], out int width) || !int.TryParse(q["HEIGHT"], out int height) || width <= 0 || height <= 0)
+                || !int.TryParse(q["WIDTH"], out int width) || !int.TryParse(q["HEIGHT"], out int height) || width <= 0 || height <= 0
+                || box.Length != 4 || !Array.TrueForAll(new[] { 0, 1, 2, 3 }, i => double.TryParse(box[i], NumberStyles.Float, CultureInfo.InvariantCulture, out w[i])))
             {
-                Reply(context, 400, "text/plain", "GetMap with WIDTH and HEIGHT expected");
+                Reply(context, 400, "text/plain", "GetMap with BBOX, WIDTH and HEIGHT expected");
                 return;
             }
+            double dx = (w[2] - w[0]) / width, dy = (w[3] - w[1]) / height;
+            bool Crosses(double from, double to) => Math.Floor(from / GridStep) != Math.Floor(to / GridStep);
             var raw = new byte[(width * 3 + 1) * height];
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                 {
                     int i = y * (width * 3 + 1) + 1 + x * 3;
-                    bool line = x % 50 == 0 || y % 50 == 0;
+                    bool line = Crosses(w[0] + x * dx, w[0] + (x + 1) * dx) || Crosses(w[3] - y * dy, w[3] - (y + 1) * dy);
                     raw[i] = line ? (byte)30 : r; raw[i + 1] = line ? (byte)30 : g; raw[i + 2] = line ? (byte)30 : b;
                 }
             Reply(context, 200, "image/png", Png(width, height, raw));

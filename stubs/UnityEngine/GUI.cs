@@ -69,18 +69,21 @@ namespace UnityEngine
 
     /// <summary>
     /// A skin is a set of named styles. The project's skin assets are not available, so a style asked
-    /// for by name is created blank on first use and kept.
+    /// for by name is created blank (with the skin's font) on first use and kept.
     /// </summary>
     public class GUISkin : ScriptableObject
     {
         readonly Dictionary<string, GUIStyle> styles = new Dictionary<string, GUIStyle>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>The skin's font, which its styles are created with.</summary>
+        public Font font { get; set; } = new Font("Arial");
 
         public GUIStyle GetStyle(string styleName) => FindStyle(styleName) ?? new GUIStyle();
 
         public GUIStyle FindStyle(string styleName)
         {
             if (styleName == null) return null;
-            if (!styles.TryGetValue(styleName, out var s)) styles[styleName] = s = new GUIStyle { name = styleName };
+            if (!styles.TryGetValue(styleName, out var s)) styles[styleName] = s = new GUIStyle { name = styleName, font = font };
             return s;
         }
     }

@@ -63,7 +63,8 @@ namespace UnityEngine
         /// <summary>Turns the mouse wheel for the next frame.</summary>
         public static void SetScroll(Vector2 delta) => Input.SetScroll(delta);
 
-        /// <summary>Registers an asset built in code (e.g. a prefab GameObject) under a Resources path (no extension).</summary>
+        /// <summary>Registers an asset built in code (e.g. a prefab GameObject) under a Resources path (no extension), or a
+        /// bundle's prefab under "<bundle folder name>/<asset name>".</summary>
         public static void RegisterAsset(string path, Object asset) => Resources.AddAsset(path, asset);
 
         /// <summary>Queues a click for the IMGUI buttons of the next frame (GUI pixels, origin at the top left).</summary>

@@ -48,7 +48,8 @@ namespace UnityEngine
     /// <summary>
     /// An asset bundle is a folder of files. LoadAsset finds a file by its path in the folder, its file name or
     /// its name without extension (ignoring case): text files -> TextAsset, images -> Texture2D, anything asked
-    /// as a Material -> a Material named after it; a model or prefab (GameObject) is a blank placeholder object.
+    /// as a Material -> a Material named after it; a model or prefab (GameObject) is the prefab the host registered
+    /// under "<bundle name>/<asset name>", else a blank placeholder object.
     /// </summary>
     public class AssetBundle : Object
     {
@@ -107,7 +108,11 @@ namespace UnityEngine
             else if (type == typeof(Material))
                 asset = new Material(Shader.Find("Standard")) { name = assetName };
             else if (type == typeof(GameObject))
+            {
+                // A prefab the host registered as "<bundle name>/<asset name>" (EngineHost.RegisterAsset) is the asset itself.
+                if (Resources.FindRegistered(this.name + "/" + assetName) is GameObject prefab) return prefab;
                 asset = new GameObject(assetName);
+            }
             else if (file != null && type.IsAssignableFrom(typeof(TextAsset)) && !imageExtensions.Contains(ext))
                 asset = new TextAsset(File.ReadAllText(file)) { name = assetName };
             if (asset != null) loaded.Add(asset);

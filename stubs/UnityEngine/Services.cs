@@ -208,10 +208,10 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
     }
 
-    /// <summary>Read from the machine where easy. No gyroscope on a desktop.</summary>
+    /// <summary>Read from the machine where easy. No gyroscope on a desktop, unless the host plays a device that has one (UNITY_SUPPORTS_GYROSCOPE=1).</summary>
     public static class SystemInfo
     {
-        public static bool supportsGyroscope => false;
+        public static bool supportsGyroscope => Environment.GetEnvironmentVariable("UNITY_SUPPORTS_GYROSCOPE") == "1";
 
         public static string processorType
         {

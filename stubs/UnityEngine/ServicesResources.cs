@@ -63,6 +63,12 @@ namespace UnityEngine
             lock (gate) registered[Normalize(path)] = asset;
         }
 
+        /// <summary>The object the host registered under path, or null.</summary>
+        internal static Object FindRegistered(string path)
+        {
+            lock (gate) return registered.TryGetValue(Normalize(path), out Object asset) && asset != null ? asset : null;
+        }
+
         public static Object Load(string path) => Load(path, typeof(Object));
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;

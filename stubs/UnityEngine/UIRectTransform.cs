@@ -263,6 +263,9 @@ namespace UnityEngine
 
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
+            // A rect scaled to nothing (its own or a parent's scale is 0 in x or y) has no area, as in Unity.
+            var s = rect.lossyScale;
+            if (s.x == 0f || s.y == 0f) return false;
             if (!ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out var p)) return false;
             var r = rect.rect;
             return p.x >= r.x && p.x <= r.x + r.width && p.y >= r.y && p.y <= r.y + r.height;

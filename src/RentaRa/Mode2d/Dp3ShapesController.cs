@@ -107,7 +107,7 @@ namespace RentaRa.Mode2d
                 var floatValue = value.Replace(',', '.');
                 Debug.Log("Front Tn1: " + floatValue);
                 float val = float.Parse(floatValue, CultureInfo.InvariantCulture);
-                float poolDepth = float.Parse(depthIF.text, CultureInfo.InvariantCulture) * 100;
+                float poolDepth = float.Parse(depthIF.text.Replace(',', '.'), CultureInfo.InvariantCulture) * 100;
                 if(val > poolDepth)
                 {
                     val = poolDepth;
@@ -121,7 +121,7 @@ namespace RentaRa.Mode2d
                 var floatValue = value.Replace(',', '.');
                 Debug.Log("Front Tn2: " + floatValue);
                 float val = float.Parse(floatValue, CultureInfo.InvariantCulture);
-                float poolDepth = float.Parse(depthIF.text, CultureInfo.InvariantCulture) * 100;
+                float poolDepth = float.Parse(depthIF.text.Replace(',', '.'), CultureInfo.InvariantCulture) * 100;
                 if(val > poolDepth)
                 {
                     val = poolDepth;
@@ -135,7 +135,7 @@ namespace RentaRa.Mode2d
                 var floatValue = value.Replace(',', '.');
                 Debug.Log("Side Tn1: " + floatValue);
                 float val = float.Parse(floatValue, CultureInfo.InvariantCulture);
-                float poolDepth = float.Parse(depthIF.text, CultureInfo.InvariantCulture) * 100;
+                float poolDepth = float.Parse(depthIF.text.Replace(',', '.'), CultureInfo.InvariantCulture) * 100;
                 if (val > poolDepth)
                 {
                     val = poolDepth;
@@ -149,7 +149,7 @@ namespace RentaRa.Mode2d
                 var floatValue = value.Replace(',', '.');
                 Debug.Log("Side Tn2: " + floatValue);
                 float val = float.Parse(floatValue, CultureInfo.InvariantCulture);
-                float poolDepth = float.Parse(depthIF.text, CultureInfo.InvariantCulture) * 100;
+                float poolDepth = float.Parse(depthIF.text.Replace(',', '.'), CultureInfo.InvariantCulture) * 100;
                 if (val > poolDepth)
                 {
                     val = poolDepth;

@@ -24,7 +24,7 @@ namespace RentaRa.Mode2d
             thicknessIF.onValueChanged.AddListener((value) =>
             {
                 if (string.IsNullOrEmpty(value)) return;
-                if (!float.TryParse(value.Replace(',', '.'), out float floatValue)) return;
+                if (!float.TryParse(value.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float floatValue)) return;
                 float newValue = Mathf.Clamp(floatValue, thicknessRange.x, thicknessRange.y);
                 if (newValue > 0)
                 {
@@ -65,7 +65,7 @@ namespace RentaRa.Mode2d
             LineShape lineShape = shapeDP.GetComponent<LineShape>();
             if (lineShape != null)
             {
-                if (!float.TryParse(thicknessIF.text.Replace(',', '.'), out float linethickness)) return;
+                if (!float.TryParse(thicknessIF.text.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float linethickness)) return;
                 linethickness = Mathf.Clamp(linethickness, thicknessRange.x, thicknessRange.y);
                 lineShape.SetLineThickness(linethickness);
             }

@@ -35,7 +35,7 @@ namespace RentaRa.Mode2d
                     var measureArrowShape = shapeDP.GetComponent<MeasureArrowShape>();
                     if (measureArrowShape != null)
                     {
-                        if (float.TryParse(value.Replace(',', '.'), out float result))
+                        if (float.TryParse(value.Replace(',', '.'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float result))
                         {
                             if (!_isFlashing)
                             {

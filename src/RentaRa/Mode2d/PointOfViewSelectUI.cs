@@ -34,7 +34,7 @@ namespace RentaRa.Mode2d
             {
                 if (_isSelected)
                 {
-                    ShapeDP shapeDP = Tab_DP2.Instance.GetSelectedShape();
+                    ShapeDP shapeDP = dpShapeSpawner.GetSelectedShape();
                     if (shapeDP != null)
                     {
                         float roValue = Mathf.Lerp(-180f, 180f, rotationSlider.value);

@@ -92,8 +92,8 @@ namespace RentaRa.Mode2d
             var standardShape = shapeDP.GetComponent<StandardShape>();
             if (standardShape != null)
             {
-                float width = float.Parse(widthIF.text);
-                float length = float.Parse(lengthIF.text);
+                float width = float.Parse(widthIF.text.Replace(',', '.'), CultureInfo.InvariantCulture);
+                float length = float.Parse(lengthIF.text.Replace(',', '.'), CultureInfo.InvariantCulture);
 
                 standardShape.SetWidthLength(width, length);
 

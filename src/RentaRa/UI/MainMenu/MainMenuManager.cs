@@ -62,6 +62,7 @@ namespace RentaRa.UI.MainMenu
         {
             StartCoroutine(InitPopupMaj());
             StartCoroutine(InitPopupAnnonce());
+            CheckForUpdates();
 
             ModalsManager.Instance.SettingsModal.ApplySettings();
         }

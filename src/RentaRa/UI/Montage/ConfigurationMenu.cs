@@ -495,7 +495,7 @@ namespace RentaRa.UI.Montage
                         if (currentItemButton.RelateItemString != null && usefullStrings.Contains(currentItemButton.Text.text) == false && currentItemButton.isHideObject == false)
                         {
                             _buttons.RemoveAt(bttnIndex);
-                            _buttons.Insert(GetNewItemIndex(currentItemButton.RelateItemString) + 1, currentItemButton);
+                            _buttons.Insert(Mathf.Min(GetNewItemIndex(currentItemButton.RelateItemString) + 1, _buttons.Count), currentItemButton);
                             usefullStrings.Add(currentItemButton.Text.text);
                         }
 
@@ -586,7 +586,7 @@ namespace RentaRa.UI.Montage
                     {
                         hashcodeCurrentFunctionOS3D = f.GetHashCode();
 
-                        if (f.HasNewUIReference() ? f.DoAction(item) : f.DoAction(new GUIItemV2()))
+                        if (f.HasNewUIReference() ? f.DoAction(item) : f.DoAction(new GUIItemV2() { Text = item.Text.text }))
                         {
                             if (f.GetType().ToString().Equals("Function_hideObject"))
                             {
