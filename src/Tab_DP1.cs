@@ -174,6 +174,7 @@ public class Tab_DP1 : DpShapeSpawner
 
     public void Clear()
     {
+        pdfInnerRect.ClearShapesList();
         customRawImage.texture = null;
         SetBottomText("");
         circleToggle.isOn = true;

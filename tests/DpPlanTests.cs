@@ -397,6 +397,7 @@ public class DpPlanTests
         public TMP_InputField povText;
         public Slider povRotation;
         public Camera camera;
+        public Dp2Scene dp2;
     }
 
     /// <summary>A point-of-view marker prefab: its icon, its label and the four label anchors around it.</summary>
@@ -440,7 +441,7 @@ public class DpPlanTests
         new GameObject("Mode2D", typeof(Mode2D));
         var dp2 = BuildDp2();
         dp2.tab.gameObject.SetActive(false);
-        var d = new Dp1Scene { camera = dp2.camera };
+        var d = new Dp1Scene { camera = dp2.camera, dp2 = dp2 };
         var canvas = dp2.tab.transform.parent;
         var prefabs = canvas.Find("Prefabs");
 
@@ -1035,5 +1036,67 @@ public class DpPlanTests
         Assert.Equal(new Vector2(100, 100), s.compass.sizeDelta);
         Near(new Vector2(214.1f, 237.7f), s.compass.anchoredPosition);
         Assert.Same(s.pool, s.tab.GetSelectedShape());
+    }
+
+    // ---------------------------------------------------------------- F7 DP file round trip of the plans
+
+    /// <summary>The DP project's save/load controller above the DP1 and DP2 tabs' savers, with the data container.</summary>
+    static SaveLoadDataController PlansSaveLoad(Dp1Scene d)
+    {
+        new GameObject("DataContainer").AddComponent<DataContainer>();
+        var root = TestScene.UI("SaveLoad", d.tab.transform.parent);
+        root.SetActive(false);
+        var controller = root.AddComponent<SaveLoadDataController>();
+        TestScene.Set(controller, "newDpButton", NewButton("NewDp", root.transform, -900, 500));
+        var dp1 = TestScene.UI("SaveLoadDP1", root.transform).AddComponent<SaveLoadDP1>();
+        TestScene.Set(dp1, "tabDP1", d.tab);
+        TestScene.Set(dp1, "circleSlider", d.circleSlider);
+        TestScene.Set(dp1, "circleTransform", d.circle.parent);
+        TestScene.Set(dp1, "circleMoveScripts", d.circle.parent.GetComponent<MovableObjectScript>());
+        var dp2 = TestScene.UI("SaveLoadDP2", root.transform).AddComponent<SaveLoadDP2>();
+        TestScene.Set(dp2, "tabDP2", d.dp2.tab);
+        TestScene.Set(dp2, "poolSlider", d.dp2.tab.transform.Find("SidePanel/PoolSlider").GetComponent<Slider>());
+        root.SetActive(true);
+        return controller;
+    }
+
+    [Fact]
+    public void DpFile_SaveClearLoadGivesBackTheDp2RectangleAndTheDp1PointOfView()
+    {
+        Dp1Scene d = null;
+        SaveLoadDataController controller = null;
+        TestScene.Load(() => { d = BuildDp1(); controller = PlansSaveLoad(d); });
+        EngineHost.RunFrames(2);
+        d.povText.TypeText("Vue 1");
+        AddOnPlan(d.povUi, d.inner, new Vector2(100, 150), d.camera);
+        d.tab.gameObject.SetActive(false);
+        d.dp2.tab.gameObject.SetActive(true);
+        EngineHost.RunFrames(2);
+        AddOnPlan(d.dp2.rectangleUi, d.dp2.inner, new Vector2(-60, -40), d.camera);
+        Assert.Single(d.dp2.tab.GetShapes());
+        d.tab.gameObject.SetActive(true);
+        Assert.Single(d.tab.GetPointOfViewShapes());
+
+        string file = System.IO.Path.Combine(TestScene.DataPath, "plans.cubdp");
+        SFB.StandaloneFileBrowser.NextPaths = new[] { file };
+        controller.SaveData();
+        controller.NewMode2D();
+        EngineHost.RunFrames(2);
+        Assert.Empty(d.dp2.tab.GetShapes());
+        Assert.Empty(d.tab.GetPointOfViewShapes());
+
+        controller.LoadData(file);
+        EngineHost.RunFrames(3);
+
+        var rectangle = Assert.IsType<StandardShape>(Assert.Single(d.dp2.tab.GetShapes()));
+        Assert.Equal(ShapeType.Rectangle, rectangle.shapeType);
+        Near(new Vector2(-60, -40), rectangle.transform.localPosition);
+        Assert.Equal((8f, 5f), (rectangle.GetWidth(), rectangle.GetLength()));
+        Near(new Vector2(80, 50), rectangle.GetSizeDelta());
+        Assert.Equal(new Color(1f, 0.5f, 0f, 0.7f), rectangle.transform.Find("Image").GetComponent<Image>().color);
+        var pov = (PointOfViewObject)Assert.Single(d.tab.GetPointOfViewShapes());
+        Near(new Vector2(100, 150), pov.transform.localPosition);
+        Assert.Equal("Vue 1", pov.GetSaveData().text);
+        Assert.Equal(Color.black, pov.GetColor());
     }
 }
