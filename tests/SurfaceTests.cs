@@ -158,20 +158,26 @@ public class SurfaceTests
         EngineHost.RunFrames(1);
     }
 
-    [Fact]
-    public void Designer_MouseAddsAndDragsAFlag_PanelUndoRedo()
+    /// <summary>A 2 x 1 m terrace in the designer, seen by a camera 60 degrees down from above its near edge.</summary>
+    static Function_SurfaceDesigner OpenDesignerOnATerrace()
     {
         GameObject go = null;
         TestScene.Load(() => { BuildDesignerScene(); go = BuildSurface("Terrasse", Square); });
         var fsd = go.GetComponent<Function_SurfaceDesigner>();
-        var ui = Zalnorel.Global.PC.ObjSurfaceDesignerUI;
-        ui.GetLevel(0).AddSurface(fsd);
-        var cam = Camera.main.transform;
-        cam.position = new Vector3(1, 5, -4);
-        cam.rotation = Quaternion.Euler(60, 0, 0);
+        Zalnorel.Global.PC.ObjSurfaceDesignerUI.GetLevel(0).AddSurface(fsd); // as ObjInstanciation does for a new surface
+        Camera.main.transform.position = new Vector3(1, 5, -4);
+        Camera.main.transform.rotation = Quaternion.Euler(60, 0, 0);
         EngineHost.RunFrames(2);
         fsd.DoAction(null);
         EngineHost.RunFrames(30);
+        return fsd;
+    }
+
+    [Fact]
+    public void Designer_MouseAddsAndDragsAFlag_PanelUndoRedo()
+    {
+        var fsd = OpenDesignerOnATerrace();
+        var go = fsd.gameObject;
 
         // A click just inside the far edge, between points 1 and 2 (x = 2 m), adds a flag on it.
         Mouse(new Vector3(1.98f, 0, 0.5f), 0, false);
@@ -220,15 +226,8 @@ public class SurfaceTests
     [Fact]
     public void Panel_LockKeepsTheSurfaceInPlace_DeleteRemovesTheFlag_SliderTurnsTheTexture()
     {
-        GameObject go = null;
-        TestScene.Load(() => { BuildDesignerScene(); go = BuildSurface("Terrasse", Square); });
-        var fsd = go.GetComponent<Function_SurfaceDesigner>();
-        Zalnorel.Global.PC.ObjSurfaceDesignerUI.GetLevel(0).AddSurface(fsd);
-        Camera.main.transform.position = new Vector3(1, 5, -4);
-        Camera.main.transform.rotation = Quaternion.Euler(60, 0, 0);
-        EngineHost.RunFrames(2);
-        fsd.DoAction(null);
-        EngineHost.RunFrames(30);
+        var fsd = OpenDesignerOnATerrace();
+        var go = fsd.gameObject;
         var panel = MontageManager.Instance.CanvasMontage.SurfaceDesignerPanel;
 
         // Locked, a drag on the surface does not move it; a flag still moves, and the lock stays shown.
