@@ -7,79 +7,12 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Program;
 
 public class AppStartTests
 {
-    CanvasActivation activation;
-    ChooseLanguagePanel languagePanel;
-    LicenseActivationPanel licencePanel;
-    Button continueButton, connectButton;
-    TMP_InputField login, password;
-    TMP_Text errorText, activationErrorText;
-    GameObject errorContent;
-
-    static Button NewButton(string name, Transform parent, float x, float y)
-        => TestScene.UI(name, parent, x, y, 160, 40, typeof(Image), typeof(Button)).GetComponent<Button>();
-
-    static TMP_Text NewText(string name, Transform parent, float y)
-        => TestScene.UI(name, parent, 0, y, 400, 40, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>();
-
-    /// <summary>The activation scene: the GameManager with its settings loader and shared data, and the activation canvas with its panels (hidden until shown).</summary>
-    void BuildActivationScene()
-    {
-        var managerGo = new GameObject("GameManager");
-        managerGo.SetActive(false);
-        var manager = managerGo.AddComponent<GameManager>();
-        TestScene.Set(manager, "appSettingsLoader", managerGo.AddComponent<AppSettingsLoader>());
-        TestScene.Set(manager, "usefullData", managerGo.AddComponent<UsefullData>());
-        TestScene.Set(manager, "objLibManager", managerGo.AddComponent<ObjLibManager>());
-        managerGo.SetActive(true);
-
-        var canvas = TestScene.Canvas();
-        var root = TestScene.UI("CanvasActivation", canvas, 0, 0, 1920, 1080);
-        activation = root.AddComponent<CanvasActivation>();
-        var splash = TestScene.UI("Splash", root.transform, 0, 0, 1920, 1080, typeof(CanvasGroup));
-        TestScene.Set(activation, "splashScreenHolder", splash);
-
-        var languageGo = TestScene.UI("ChooseLanguagePanel", root.transform, 0, 0, 800, 600, typeof(CanvasGroup));
-        languageGo.SetActive(false);
-        languagePanel = languageGo.AddComponent<ChooseLanguagePanel>();
-        TestScene.Set(languagePanel, "canvasGroup", languageGo.GetComponent<CanvasGroup>());
-        string[] toggles = { "englishToggle", "frenchToggle", "germanToggle", "italianToggle", "spanishToggle" };
-        for (int i = 0; i < toggles.Length; i++)
-            TestScene.Set(languagePanel, toggles[i], TestScene.UI(toggles[i], languageGo.transform, 0, 200 - 50 * i, 200, 40, typeof(Image), typeof(Toggle)).GetComponent<Toggle>());
-        continueButton = NewButton("Continue", languageGo.transform, 0, -200);
-        TestScene.Set(languagePanel, "continueButton", continueButton);
-        TestScene.Set(activation, "chooseLanguagePanel", languagePanel);
-
-        var licenceGo = TestScene.UI("LicenseActivationPanel", root.transform, 0, 0, 800, 600, typeof(CanvasGroup));
-        licenceGo.SetActive(false);
-        licencePanel = licenceGo.AddComponent<LicenseActivationPanel>();
-        TestScene.Set(licencePanel, "canvasGroup", licenceGo.GetComponent<CanvasGroup>());
-        var input = TestScene.UI("InputContent", licenceGo.transform, 0, 0, 800, 600);
-        errorContent = TestScene.UI("ErrorContent", licenceGo.transform, 0, 0, 800, 600);
-        TestScene.Set(licencePanel, "inputContent", input);
-        TestScene.Set(licencePanel, "errorContent", errorContent);
-        login = TestScene.UI("LicenseNumber", input.transform, 0, 150, 400, 40, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
-        password = TestScene.UI("Password", input.transform, 0, 100, 400, 40, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
-        TestScene.Set(licencePanel, "licenseNumberInputFiled", login);
-        TestScene.Set(licencePanel, "passwordInputFiled", password);
-        TestScene.Set(licencePanel, "pastePasswordButton", NewButton("PastePassword", input.transform, 300, 100));
-        errorText = NewText("ErrorText", input.transform, 50);
-        TestScene.Set(licencePanel, "errorText", errorText);
-        connectButton = NewButton("Connect", input.transform, 0, -100);
-        TestScene.Set(licencePanel, "connectButton", connectButton);
-        var loading = connectButton.gameObject.AddComponent<LoadingButton>();
-        TestScene.Set(loading, "button", connectButton);
-        TestScene.Set(loading, "normalContent", TestScene.UI("Label", connectButton.transform));
-        TestScene.Set(loading, "loadingContent", TestScene.UI("Spinner", connectButton.transform));
-        TestScene.Set(licencePanel, "loadingButton", loading);
-        activationErrorText = NewText("ActivationError", errorContent.transform, 100);
-        TestScene.Set(licencePanel, "activationErrorText", activationErrorText);
-        TestScene.Set(licencePanel, "backButton", NewButton("Back", errorContent.transform, -100, -100));
-        TestScene.Set(licencePanel, "contactUsButton", NewButton("ContactUs", errorContent.transform, 100, -100));
-        TestScene.Set(activation, "licenseActivationPanel", licencePanel);
-    }
+    // The activation scene is the one the start builds: Program.BuildActivationScene (player/Program.cs),
+    // with the objects the user's input reaches (languagePanel, licencePanel, loginField, connectButton...).
 
     [Fact]
     public void Start_FirstRunShowsLanguageChoiceThenLicencePanel()
@@ -99,7 +32,7 @@ public class AppStartTests
         Assert.False(languagePanel.gameObject.activeSelf);
         Assert.True(licencePanel.gameObject.activeSelf);
         Assert.Equal("en", PlayerPrefs.GetString(StaticStrings.languageSaveId));
-        Assert.Equal("", login.text);
+        Assert.Equal("", loginField.text);
     }
 
     [Fact]
@@ -116,8 +49,8 @@ public class AppStartTests
             Assert.True(licencePanel.gameObject.activeSelf);
             Assert.Equal("Échelle", TextManager.GetText("GUIMenuRight.Scale"));
 
-            login.TypeText("LIC-0042");
-            password.TypeText("secret");
+            loginField.TypeText("LIC-0042");
+            passwordField.TypeText("secret");
             TestScene.Click(connectButton.gameObject);
 
             // the frames are paced (2 ms each) so that the service answers before the panel's 8.5 s timeout
@@ -137,7 +70,7 @@ public class AppStartTests
         PlayerPrefs.SetString(UsefullData.k_logIn, "LIC-0042");
         TestScene.Reload(BuildActivationScene);
         EngineHost.RunFrames(5);
-        Assert.Equal("LIC-0042", login.text);
+        Assert.Equal("LIC-0042", loginField.text);
 
         TestScene.Click(connectButton.gameObject);
 
@@ -353,7 +286,7 @@ public class AppStartTests
         Assert.False(PlayerPrefs.HasKey(UsefullData.k_password));
         Assert.Equal(StaticStrings.SceneNames.Activation, SceneManager.GetActiveScene().name);
         Assert.True(licencePanel.gameObject.activeSelf);
-        Assert.Equal("", login.text);
+        Assert.Equal("", loginField.text);
     }
 
     [Fact]

@@ -208,13 +208,15 @@ public class GeoTests
         return server;
     }
 
-    void SearchParcel()
+    /// <summary>Searches the parcel 13100 AB 0042 and waits until the given maps have their image.</summary>
+    void SearchParcel(params GeoMapUiController[] maps)
     {
         postalCode.TypeText("13100");
         Assert.True(EngineHost.RunUntil(() => town.options.Count == 2, 200000));
         section.TypeText("ab\n");
         number.TypeText("0042\n");
         TestScene.Click(search.gameObject);
+        Assert.True(EngineHost.RunUntil(() => maps.All(Loaded), 200000));
     }
 
     static bool Loaded(GeoMapUiController map) => map.GetImageTexture() != null;
@@ -267,8 +269,7 @@ public class GeoTests
     {
         using (LoadWithServer(Build))
         {
-            SearchParcel();
-            Assert.True(EngineHost.RunUntil(() => Loaded(mainDp1) && Loaded(dp1Map) && Loaded(dp2Map), 200000));
+            SearchParcel(mainDp1, dp1Map, dp2Map);
             var dp1 = (Texture2D)dp1Map.GetImageTexture();
             var dp2 = (Texture2D)dp2Map.GetImageTexture();
             Assert.Equal((2191, 2375), (dp1.width, dp1.height));
@@ -313,8 +314,7 @@ public class GeoTests
     {
         using (LoadWithServer(Build))
         {
-            SearchParcel();
-            Assert.True(EngineHost.RunUntil(() => Loaded(mainDp1), 200000));
+            SearchParcel(mainDp1);
             var corners = new Vector3[4];
             ((RectTransform)mainDp1.transform).GetWorldCorners(corners);
             var centre = (Vector2)((corners[0] + corners[2]) * 0.5f);
@@ -376,8 +376,7 @@ public class GeoTests
         using (LoadWithServer(Build))
         {
             TestScene.Set(mainDp1, "zoomEnabled", true);
-            SearchParcel();
-            Assert.True(EngineHost.RunUntil(() => Loaded(mainDp1), 200000));
+            SearchParcel(mainDp1);
             var corners = new Vector3[4];
             ((RectTransform)mainDp1.transform).GetWorldCorners(corners);
             EngineHost.SetMousePosition((Vector2)((corners[0] + corners[2]) * 0.5f));
@@ -414,8 +413,7 @@ public class GeoTests
     {
         using (LoadWithServer(Build))
         {
-            SearchParcel();
-            Assert.True(EngineHost.RunUntil(() => Loaded(mainDp1) && Loaded(dp2Map), 200000));
+            SearchParcel(mainDp1, dp2Map);
             var before = mainDp1.GetImageTexture();
             var window = LastWindow("/wms-r");
             int requests = Requests("/wms-r");
@@ -440,8 +438,7 @@ public class GeoTests
     {
         using (LoadWithServer(Build))
         {
-            SearchParcel();
-            Assert.True(EngineHost.RunUntil(() => Loaded(mainDp1) && Loaded(dp2Map), 200000));
+            SearchParcel(mainDp1, dp2Map);
             var window = LastWindow("/wms-r");
 
             dp1View.value = dp1View.options.FindIndex(o => o.text == "Vue cadastrale");
@@ -457,8 +454,7 @@ public class GeoTests
     {
         using (LoadWithServer(Build))
         {
-            SearchParcel();
-            Assert.True(EngineHost.RunUntil(() => Loaded(mainDp1) && Loaded(dp2Map), 200000));
+            SearchParcel(mainDp1, dp2Map);
             var window = LastWindow("/scpc/13001.wms");
             float drawingScale = 0;
             Action<float> scaleChanged = scale => drawingScale = scale;

@@ -284,8 +284,8 @@ public class PergolaTests
         Assert.Equal(2.8f, trellisRoot.Find(bay.Name + "_S").localScale.y, 3);
     }
 
-    [Fact]
-    public void StripLed_AddedFromItsPanelInTheChosenHueOnAtNightOffByDay()
+    /// <summary>The equipped pergola selected, its designer opened and the given lighting panel shown.</summary>
+    PergolaUIFunctionsBase OpenLightingPanel(string function)
     {
         TestScene.Load(() => MontageTests.BuildGameManager());
         TestScene.Reload(() => { BuildDesignerScene(); Equip(first); });
@@ -293,9 +293,15 @@ public class PergolaTests
         PC.objObjInteraction.SetSelected(first.gameObject);
         first.GetComponent<Function_PergolaDesigner>().DoAction((ConfigurationButton)null);
         EngineHost.RunFrames(30);
-        designer.OpenFunction(RentaRa.StaticStrings.PergolaStripLed);
+        designer.OpenFunction(function);
         EngineHost.RunFrames(30);
-        var panel = designer.OpenedFunction;
+        return designer.OpenedFunction;
+    }
+
+    [Fact]
+    public void StripLed_AddedFromItsPanelInTheChosenHueOnAtNightOffByDay()
+    {
+        var panel = OpenLightingPanel(RentaRa.StaticStrings.PergolaStripLed);
         Assert.IsType<PergolaLightingStripLed>(panel);
         var picker = (ColorPickerSlider)typeof(PergolaLightingStripLed).GetField("colorPickerSlider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
         TestScene.Set(picker, "colorTexture", first.TexHueChart);
@@ -325,15 +331,7 @@ public class PergolaTests
     [Fact]
     public void PeripheralSpots_AddedFromTheirPanelLitAtNightWithThePowerAndOffByDay()
     {
-        TestScene.Load(() => MontageTests.BuildGameManager());
-        TestScene.Reload(() => { BuildDesignerScene(); Equip(first); });
-        EngineHost.RunFrames(3);
-        PC.objObjInteraction.SetSelected(first.gameObject);
-        first.GetComponent<Function_PergolaDesigner>().DoAction((ConfigurationButton)null);
-        EngineHost.RunFrames(30);
-        designer.OpenFunction(RentaRa.StaticStrings.PergolaPeripheral);
-        EngineHost.RunFrames(30);
-        var panel = designer.OpenedFunction;
+        var panel = OpenLightingPanel(RentaRa.StaticStrings.PergolaPeripheral);
         Assert.IsType<PergolaLightingPeripheral>(panel);
         Assert.True(PC.objMontage.GetSM().NightMode);
 

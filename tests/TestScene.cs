@@ -87,17 +87,7 @@ public static class TestScene
     }
 
     /// <summary>Sets an inspector field, public or [SerializeField] private, declared here or in a base class.</summary>
-    public static void Set(object target, string field, object value)
-    {
-        for (var t = target.GetType(); t != null; t = t.BaseType)
-        {
-            var f = t.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (f == null) continue;
-            f.SetValue(target, value);
-            return;
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
+    public static void Set(object target, string field, object value) => Program.Set(target, field, value);
 
     /// <summary>A screen-space canvas with an EventSystem.</summary>
     public static Transform Canvas()
@@ -108,25 +98,8 @@ public static class TestScene
 
     /// <summary>A UI object under parent, centred at (x, y) from the parent's centre, of the given size.</summary>
     public static GameObject UI(string name, Transform parent, float x = 0, float y = 0, float width = 100, float height = 40, params Type[] components)
-    {
-        var go = new GameObject(name, typeof(RectTransform));
-        var rt = (RectTransform)go.transform;
-        rt.SetParent(parent, false);
-        rt.sizeDelta = new Vector2(width, height);
-        rt.anchoredPosition = new Vector2(x, y);
-        foreach (var c in components) go.AddComponent(c);
-        return go;
-    }
+        => Program.UI(name, parent, x, y, width, height, components);
 
     /// <summary>A left click at the centre of a UI object, through the pointer, over two frames.</summary>
-    public static void Click(GameObject target)
-    {
-        var corners = new Vector3[4];
-        ((RectTransform)target.transform).GetWorldCorners(corners);
-        EngineHost.SetMousePosition((Vector2)((corners[0] + corners[2]) * 0.5f));
-        EngineHost.SetMouseButton(0, true);
-        EngineHost.RunFrames(1);
-        EngineHost.SetMouseButton(0, false);
-        EngineHost.RunFrames(1);
-    }
+    public static void Click(GameObject target) => Program.Click(target);
 }

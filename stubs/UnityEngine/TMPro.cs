@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine (TextMesh Pro): only the types and members the project calls.
 // Plain: text is not drawn; its settings are kept and its preferred size is estimated from the
-// characters and the font size. Real: TMP_InputField's text and events (as UnityEngine.UI.InputField
-// in UISelectables.cs, plus a TMP_InputValidator applied to typed characters), TMP_Dropdown's options, value, caption and event.
+// characters and the font size. Real: TMP_InputField's text and events (UnityEngine.UI.TextInputBase in
+// UISelectables.cs, plus a TMP_InputValidator applied to typed characters), TMP_Dropdown's options, value, caption and event.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -45,85 +45,23 @@ namespace TMPro
         public abstract char Validate(ref string text, ref int pos, char ch);
     }
 
-    public class TMP_InputField : Selectable, IPointerClickHandler
+    public class TMP_InputField : TextInputBase
     {
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-
-        string value = "";
-        int caret, limit;
-
-        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public TMP_InputValidator inputValidator { get; set; }
         public TMP_Text textComponent { get; set; }
-        public Graphic placeholder { get; set; }
-        public bool isFocused { get; private set; }
 
-        public int characterLimit
+        protected override void ShowText(string shown) { if (textComponent != null) textComponent.text = shown; }
+
+        /// <summary>A typed character goes through the inputValidator if set, which edits the text itself.</summary>
+        protected override bool Validate(char ch)
         {
-            get => limit;
-            set { limit = Math.Max(0, value); if (limit > 0 && this.value.Length > limit) text = this.value.Substring(0, limit); }
-        }
-
-        public string text { get => value; set => SetText(value, true); }
-
-        void SetText(string input, bool sendCallback)
-        {
-            input = input ?? "";
-            if (limit > 0 && input.Length > limit) input = input.Substring(0, limit);
-            if (input == value) return;
-            value = input;
-            caret = Math.Min(caret, value.Length);
-            if (textComponent != null) textComponent.text = value;
-            if (placeholder != null) placeholder.enabled = value.Length == 0;
-            if (sendCallback) onValueChanged.Invoke(value);
-        }
-
-        public void ActivateInputField()
-        {
-            if (isFocused || !IsActive() || !IsInteractable()) return;
-            isFocused = true;
-            caret = value.Length;
-        }
-
-        public void DeactivateInputField()
-        {
-            if (!isFocused) return;
-            isFocused = false;
-            onEndEdit.Invoke(value);
-        }
-
-        public override void OnSelect(BaseEventData eventData) => ActivateInputField();
-        public override void OnDeselect(BaseEventData eventData) => DeactivateInputField();
-
-        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
-
-        /// <summary>The host types: each character goes through the inputValidator if set (which edits the text
-        /// itself), else is inserted at the caret (at the end of the text on focus); '\b' erases the one before
-        /// the caret; '\n' ends the edit (onEndEdit).</summary>
-        public void TypeText(string characters)
-        {
-            ActivateInputField();
-            foreach (var ch in characters)
-            {
-                if (!isFocused) return;
-                if (ch == '\n' || ch == '\r') { DeactivateInputField(); continue; }
-                if (ch == '\b') { if (caret > 0) { caret--; text = value.Remove(caret, 1); } continue; }
-                if (inputValidator != null)
-                {
-                    string edited = value;
-                    int pos = caret;
-                    if (inputValidator.Validate(ref edited, ref pos, ch) == '\0') continue;
-                    text = edited;
-                    caret = Math.Min(pos, value.Length);
-                    continue;
-                }
-                if (limit > 0 && value.Length >= limit) continue;
-                int at = caret;
-                text = value.Insert(at, ch.ToString());
-                caret = at + 1;
-            }
+            if (inputValidator == null) return false;
+            string edited = text;
+            int pos = caret;
+            if (inputValidator.Validate(ref edited, ref pos, ch) == '\0') return true;
+            text = edited;
+            caret = Math.Min(pos, text.Length);
+            return true;
         }
     }
 

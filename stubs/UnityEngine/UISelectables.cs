@@ -170,17 +170,18 @@ namespace UnityEngine.UI
         }
     }
 
-    public class InputField : Selectable, IPointerClickHandler
+    /// <summary>What InputField and TMP_InputField share: the text, caret, limit, focus and the host's typing.</summary>
+    public abstract class TextInputBase : Selectable, IPointerClickHandler
     {
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         string value = "";
-        int caret, limit;
+        int limit;
+        protected int caret;
 
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
-        public Text textComponent { get; set; }
         public Graphic placeholder { get; set; }
         public bool isFocused { get; private set; }
 
@@ -192,6 +193,12 @@ namespace UnityEngine.UI
 
         public string text { get => value; set => SetText(value, true); }
 
+        /// <summary>Shows the text in the field's text component.</summary>
+        protected abstract void ShowText(string shown);
+
+        /// <summary>Handles a typed character itself (a validator) and returns true, or returns false to insert it.</summary>
+        protected virtual bool Validate(char ch) => false;
+
         void SetText(string input, bool sendCallback)
         {
             input = input ?? "";
@@ -199,7 +206,7 @@ namespace UnityEngine.UI
             if (input == value) return;
             value = input;
             caret = Math.Min(caret, value.Length);
-            if (textComponent != null) textComponent.text = value;
+            ShowText(value);
             if (placeholder != null) placeholder.enabled = value.Length == 0;
             if (sendCallback) onValueChanged.Invoke(value);
         }
@@ -223,7 +230,7 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) ActivateInputField(); }
 
         /// <summary>The host types: each character is inserted at the caret (at the end of the
-        /// text on focus); '\b' erases the one before the caret; '\n' ends the edit (onEndEdit).</summary>
+        /// text on focus), unless Validate takes it; '\b' erases the one before the caret; '\n' ends the edit (onEndEdit).</summary>
         public void TypeText(string characters)
         {
             ActivateInputField();
@@ -232,12 +239,20 @@ namespace UnityEngine.UI
                 if (!isFocused) return;
                 if (ch == '\n' || ch == '\r') { DeactivateInputField(); continue; }
                 if (ch == '\b') { if (caret > 0) { caret--; text = value.Remove(caret, 1); } continue; }
+                if (Validate(ch)) continue;
                 if (limit > 0 && value.Length >= limit) continue;
                 int at = caret;
                 text = value.Insert(at, ch.ToString());
                 caret = at + 1;
             }
         }
+    }
+
+    public class InputField : TextInputBase
+    {
+        public Text textComponent { get; set; }
+
+        protected override void ShowText(string shown) { if (textComponent != null) textComponent.text = shown; }
     }
 
     public class Dropdown : Selectable
