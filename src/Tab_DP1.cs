@@ -554,7 +554,7 @@ public class Tab_DP1 : DpShapeSpawner
 
     public ShapeDP[] GetPointOfViewShapes()
     {
-        return pdfInnerRect.pointOfViewSpawnParent.GetComponentsInChildren<ShapeDP>();
+        return pdfInnerRect.pointOfViewSpawnParent.GetComponentsInChildren<ShapeDP>(true);
     }
 
     public void SpawnPointOfViewShapes(DataContainer.PointOfViewData[] pointOfViewData)

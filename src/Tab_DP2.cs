@@ -683,22 +683,22 @@ public class Tab_DP2 : DpShapeSpawner
 
   public ReSizableInputTextRect[] GetFloatingTextTrans()
   {
-    return pdfInnerRect.textSpawnParent.GetComponentsInChildren<ReSizableInputTextRect>();
+    return pdfInnerRect.textSpawnParent.GetComponentsInChildren<ReSizableInputTextRect>(true);
   }
 
   public ShapeDP[] GetShapes()
   {
-    return pdfInnerRect.shapesSpawnParent.GetComponentsInChildren<ShapeDP>();
+    return pdfInnerRect.shapesSpawnParent.GetComponentsInChildren<ShapeDP>(true);
   }
   
   public ShapeDP[] GetPointOfViewShapes()
   {
-    return pdfInnerRect.pointOfViewSpawnParent.GetComponentsInChildren<ShapeDP>();
+    return pdfInnerRect.pointOfViewSpawnParent.GetComponentsInChildren<ShapeDP>(true);
   }
   
   public ShapeDP[] GetMeasuringArrowShapes()
   {
-    return pdfInnerRect.arrowsSpawnParent.GetComponentsInChildren<ShapeDP>();
+    return pdfInnerRect.arrowsSpawnParent.GetComponentsInChildren<ShapeDP>(true);
   }
   
   public void SpawnFloatingText(FloatingTextData[] floatingTextData)

@@ -247,7 +247,7 @@ public class DpPlanTests
         return ui;
     }
 
-    class Dp2Scene
+    internal class Dp2Scene
     {
         public Tab_DP2 tab;
         public GeoLocationView geo;
@@ -268,7 +268,7 @@ public class DpPlanTests
 
     /// <summary>The DP2 mass-plan tab: the plan's inner rectangle (map, shapes), the pool footprint, the palettes and the
     /// geolocation panel that gives the scale.</summary>
-    static Dp2Scene BuildDp2()
+    internal static Dp2Scene BuildDp2()
     {
         var s = new Dp2Scene();
         var canvas = Mode2DCanvas(out s.camera);
@@ -552,7 +552,7 @@ public class DpPlanTests
         return view;
     }
 
-    class Dp3Scene
+    internal class Dp3Scene
     {
         public Dp3ShapesController controller;
         public TopPoolImage top;
@@ -565,7 +565,7 @@ public class DpPlanTests
 
     /// <summary>The DP3 section-plan tab: the pool inputs, the top view and the front and side sections with their ground
     /// markers, the metre indicator, the two view tabs, the section texts and extra pages; the montage's DP exporter.</summary>
-    static Dp3Scene BuildDp3()
+    internal static Dp3Scene BuildDp3()
     {
         var d = new Dp3Scene();
         var exporter = new GameObject("ExportDPManager");
@@ -735,6 +735,28 @@ public class DpPlanTests
         Assert.Equal(Color.black, pov.GetColor());
     }
 
+
+    [Fact]
+    public void Dp1_CircleDraggedWithTheMouseStaysOnThePlanAndTheWheelSizesIt()
+    {
+        Dp1Scene d = null;
+        TestScene.Load(() => d = BuildDp1());
+        EngineHost.RunFrames(2);
+        var circle = d.circle.parent;
+        var start = RectTransformUtility.WorldToScreenPoint(d.camera, circle.position);
+
+        DragThrough(start, start + new Vector2(30, 20));
+        Near(new Vector2(-270, -50), circle.position);
+        // pulled to the plan's top right corner: held inside its borders (x: 250 / 1.5, y: 300 / 2.9 from its centre)
+        DragThrough(start + new Vector2(30, 20), start + new Vector2(100, 200), start + new Vector2(200, 340));
+        Near(new Vector2(-300 + 250 / 1.5f, 300 / 2.9f), circle.position);
+
+        // the wheel turns the size slider 150 a second: 2.5 in one frame, the circle scale is its value / 25
+        EngineHost.SetScroll(new Vector2(0, 1));
+        EngineHost.RunFrames(1);
+        Assert.Equal(42.5f, d.circleSlider.value, 3);
+        Assert.Equal(1.7f, d.circle.localScale.x, 3);
+    }
 
     [Fact]
     public void Dp1_PictureChosenInTheFileDialogReplacesTheMapFittedToThePlan()
@@ -1074,8 +1096,8 @@ public class DpPlanTests
         EngineHost.RunFrames(2);
         AddOnPlan(d.dp2.rectangleUi, d.dp2.inner, new Vector2(-60, -40), d.camera);
         Assert.Single(d.dp2.tab.GetShapes());
-        d.tab.gameObject.SetActive(true);
-        Assert.Single(d.tab.GetPointOfViewShapes());
+        // the user goes on to another page (one page is shown at a time): neither plan is shown when the file is saved
+        d.dp2.tab.gameObject.SetActive(false);
 
         string file = System.IO.Path.Combine(TestScene.DataPath, "plans.cubdp");
         SFB.StandaloneFileBrowser.NextPaths = new[] { file };
@@ -1087,6 +1109,8 @@ public class DpPlanTests
 
         controller.LoadData(file);
         EngineHost.RunFrames(3);
+        d.dp2.tab.gameObject.SetActive(true);
+        EngineHost.RunFrames(2);
 
         var rectangle = Assert.IsType<StandardShape>(Assert.Single(d.dp2.tab.GetShapes()));
         Assert.Equal(ShapeType.Rectangle, rectangle.shapeType);
@@ -1094,6 +1118,9 @@ public class DpPlanTests
         Assert.Equal((8f, 5f), (rectangle.GetWidth(), rectangle.GetLength()));
         Near(new Vector2(80, 50), rectangle.GetSizeDelta());
         Assert.Equal(new Color(1f, 0.5f, 0f, 0.7f), rectangle.transform.Find("Image").GetComponent<Image>().color);
+        d.dp2.tab.gameObject.SetActive(false);
+        d.tab.gameObject.SetActive(true);
+        EngineHost.RunFrames(2);
         var pov = (PointOfViewObject)Assert.Single(d.tab.GetPointOfViewShapes());
         Near(new Vector2(100, 150), pov.transform.localPosition);
         Assert.Equal("Vue 1", pov.GetSaveData().text);

@@ -21,6 +21,18 @@ public class DpTests
         return modal;
     }
 
+    /// <summary>A modal with its header and its message text.</summary>
+    static T TextModal<T>(Transform canvas, string name) where T : ModalBase
+    {
+        var modal = Modal<T>(canvas, name);
+        TestScene.Set(modal, "headerText", TestScene.UI("Header", modal.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
+        var text = TestScene.UI("Info", modal.transform, components: typeof(TextMeshProUGUI));
+        TestScene.Set(modal, "infoText", text.GetComponent<TMP_Text>());
+        TestScene.Set(modal, "textRect", text.transform);
+        TestScene.Set(modal, "scrollLayoutElement", modal.gameObject.AddComponent<LayoutElement>());
+        return modal;
+    }
+
     // F8: the export panel of the DP pages, with its screenshot camera, capture rectangle and page toggles.
     static ExportDPController BuildExport(out Button unique, out Button multiple, out GameObject loading)
     {
@@ -43,13 +55,7 @@ public class DpTests
         TestScene.Set(export, "loadingText", TestScene.UI("LoadingText", loading.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
         TestScene.Set(export, "cerfaNumberText", TestScene.UI("CerfaNumber", root.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
         TestScene.Set(export, "nameInputfield", TestScene.UI("Name", root.transform, components: typeof(TMP_InputField)).GetComponent<TMP_InputField>());
-        var info = Modal<InfoBoxModal>(canvas, "InfoBox");
-        TestScene.Set(info, "headerText", TestScene.UI("Header", info.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
-        var text = TestScene.UI("Info", info.transform, components: typeof(TextMeshProUGUI));
-        TestScene.Set(info, "infoText", text.GetComponent<TMP_Text>());
-        TestScene.Set(info, "textRect", text.transform);
-        TestScene.Set(info, "scrollLayoutElement", info.gameObject.AddComponent<LayoutElement>());
-        TestScene.Set(export, "infoBoxModal", info);
+        TestScene.Set(export, "infoBoxModal", TextModal<InfoBoxModal>(canvas, "InfoBox"));
         TestScene.Set(export, "popUp", Modal<ModalBase>(canvas, "ExportPopUp"));
         var pages = TestScene.UI("Pages", canvas, width: 1000, height: 800);
         foreach (var page in new[] { "pdfIntro", "pdf1", "pdf2", "pdf3", "pdf6", "pdf7", "pdf8" })
@@ -67,6 +73,15 @@ public class DpTests
         TestScene.Set(export, "exportMultipleActionButton", multiple);
         root.SetActive(true);
         return export;
+    }
+
+    /// <summary>A fresh scene holding the export panel: its two export buttons and its loading screen.</summary>
+    static (Button unique, Button multiple, GameObject loading) LoadExport()
+    {
+        Button unique = null, multiple = null;
+        GameObject loading = null;
+        TestScene.Load(() => BuildExport(out unique, out multiple, out loading));
+        return (unique, multiple, loading);
     }
 
     static int PageCount(string path)
@@ -96,9 +111,7 @@ public class DpTests
     [Fact]
     public void ExportPdf_CombinedFileHoldsIntroAndTheTickedPages()
     {
-        Button unique = null, multiple = null;
-        GameObject loading = null;
-        TestScene.Load(() => BuildExport(out unique, out multiple, out loading));
+        var (unique, _, loading) = LoadExport();
         string folder = Path.Combine(TestScene.DataPath, "export");
         Directory.CreateDirectory(folder);
         string final = Path.Combine(folder, "Declaration de travaux.pdf");
@@ -115,9 +128,7 @@ public class DpTests
     [Fact]
     public void ExportPdf_OnePerPageWritesEachTickedPage()
     {
-        Button unique = null, multiple = null;
-        GameObject loading = null;
-        TestScene.Load(() => BuildExport(out unique, out multiple, out loading));
+        var (_, multiple, _) = LoadExport();
         string folder = Path.Combine(TestScene.DataPath, "export");
         Directory.CreateDirectory(folder);
 
@@ -135,9 +146,7 @@ public class DpTests
     [Fact]
     public void ExportPdf_CancelledFolderDialogWritesNothing()
     {
-        Button unique = null, multiple = null;
-        GameObject loading = null;
-        TestScene.Load(() => BuildExport(out unique, out multiple, out loading));
+        var (unique, _, loading) = LoadExport();
 
         SFB.StandaloneFileBrowser.NextPaths = null;
         TestScene.Click(unique.gameObject);
@@ -258,12 +267,7 @@ public class DpTests
     {
         var canvas = TestScene.Canvas();
         mode2D = new GameObject("Mode2D").AddComponent<Mode2D>();
-        modal = Modal<YesNoModal>(canvas, "YesNo");
-        TestScene.Set(modal, "headerText", TestScene.UI("Header", modal.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
-        var text = TestScene.UI("Info", modal.transform, components: typeof(TextMeshProUGUI));
-        TestScene.Set(modal, "infoText", text.GetComponent<TMP_Text>());
-        TestScene.Set(modal, "textRect", text.transform);
-        TestScene.Set(modal, "scrollLayoutElement", modal.gameObject.AddComponent<LayoutElement>());
+        modal = TextModal<YesNoModal>(canvas, "YesNo");
         TestScene.Set(modal, "yesButton", TestScene.UI("Yes", modal.transform, -100, -150, 80, 40, typeof(Image), typeof(Button)).GetComponent<Button>());
         TestScene.Set(modal, "noButton", TestScene.UI("No", modal.transform, 100, -150, 80, 40, typeof(Image), typeof(Button)).GetComponent<Button>());
         var root = TestScene.UI("Mode2DPages", canvas, width: 1000, height: 800);
@@ -279,8 +283,8 @@ public class DpTests
         return controller;
     }
 
-    [Fact]
-    public void NewDp_YesClearsThePartsAndDeletesTheAutoSave()
+    /// <summary>A fresh scene holding the save/load controller, with "Piscine Dupont" typed as the logo text.</summary>
+    static (Button newDp, YesNoModal modal, InputField logo, Mode2D mode2D) LoadSaveLoad()
     {
         Button newDp = null;
         YesNoModal modal = null;
@@ -288,6 +292,13 @@ public class DpTests
         Mode2D mode2D = null;
         TestScene.Load(() => BuildSaveLoad(out newDp, out modal, out logo, out mode2D));
         logo.text = "Piscine Dupont";
+        return (newDp, modal, logo, mode2D);
+    }
+
+    [Fact]
+    public void NewDp_YesClearsThePartsAndDeletesTheAutoSave()
+    {
+        var (newDp, modal, logo, _) = LoadSaveLoad();
         string autoSave = Application.persistentDataPath + "/AutoSaveDP.cubdp";
         File.WriteAllBytes(autoSave, new byte[] { 1, 2, 3 });
         int cleared = 0;
@@ -314,12 +325,7 @@ public class DpTests
     [Fact]
     public void OpenMode2D_WithoutAutoSaveLoadsNothing()
     {
-        Button newDp = null;
-        YesNoModal modal = null;
-        InputField logo = null;
-        Mode2D mode2D = null;
-        TestScene.Load(() => BuildSaveLoad(out newDp, out modal, out logo, out mode2D));
-        logo.text = "Piscine Dupont";
+        var (_, _, logo, mode2D) = LoadSaveLoad();
         int loaded = 0;
         System.Action onLoad = () => loaded++;
         SaveLoadDataController.OnLoadData += onLoad;
@@ -694,15 +700,22 @@ public class DpTests
         root.SetActive(true);
     }
 
+    /// <summary>A fresh scene holding the DP6 and DP7 tabs.</summary>
+    static (Tab_DP6, Tab_DP7) LoadPictureTabs()
+    {
+        Tab_DP6 dp6 = null;
+        Tab_DP7 dp7 = null;
+        TestScene.Load(() => BuildPictureTabs(out dp6, out dp7));
+        return (dp6, dp7);
+    }
+
     static T Field<T>(object target, string name) where T : class
         => (T)target.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(target);
 
     [Fact]
     public void DpPictures_ChosenFilesReplaceTheSimulationAndTheDp7Photo()
     {
-        Tab_DP6 dp6 = null;
-        Tab_DP7 dp7 = null;
-        TestScene.Load(() => BuildPictureTabs(out dp6, out dp7));
+        var (dp6, dp7) = LoadPictureTabs();
         var simulationToggle = Field<Toggle>(dp6, "simulation3dToggle");
         var simulationImage = Field<RawImage>(dp6, "simulationImage");
         var dp7Toggle = Field<Toggle>(dp7, "beforeSimulationToggle");
@@ -729,9 +742,7 @@ public class DpTests
     [Fact]
     public void DpPictures_CancelledDialogKeepsTheOriginalPhotoShown()
     {
-        Tab_DP6 dp6 = null;
-        Tab_DP7 dp7 = null;
-        TestScene.Load(() => BuildPictureTabs(out dp6, out dp7));
+        var (dp6, _) = LoadPictureTabs();
         var beforeToggle = Field<Toggle>(dp6, "beforeSimulationToggle");
         beforeToggle.isOn = true;
 

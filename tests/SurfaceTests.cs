@@ -426,17 +426,26 @@ public class SurfaceTests
         Assert.Equal("", stairs.GetStairs()[1].GetThumbnailPath());
     }
 
+    /// <summary>The montage's roots with a square terrace added to the designer's first level.</summary>
+    static Function_SurfaceDesigner TerraceInTheMontage(out SurfaceDesignerUI ui)
+    {
+        SurfaceDesignerUI built = null;
+        GameObject go = null;
+        TestScene.Load(() => { built = BuildMontageRoots(); go = BuildSurface("Terrasse", Square); });
+        ui = built;
+        var fsd = go.GetComponent<Function_SurfaceDesigner>();
+        ui.GetLevel(0).AddSurface(fsd); // as ObjInstanciation does for a new surface
+        EngineHost.RunFrames(2);
+        return fsd;
+    }
+
     static Mesh SurfaceMesh(GameObject go) => go.transform.Find("surface").GetComponent<MeshFilter>().mesh;
 
     [Fact]
     public void Flags_AddMoveUndoRedo_EditThePointsAndTheMesh()
     {
-        SurfaceDesignerUI ui = null;
-        GameObject go = null;
-        TestScene.Load(() => { ui = BuildMontageRoots(); go = BuildSurface("Terrasse", Square); });
-        var fsd = go.GetComponent<Function_SurfaceDesigner>();
-        ui.GetLevel(0).AddSurface(fsd); // as ObjInstanciation does for a new surface
-        EngineHost.RunFrames(2);
+        var fsd = TerraceInTheMontage(out var ui);
+        var go = fsd.gameObject;
         ui.SetSelectedSurface(go);
         Assert.Equal(4, go.transform.Find("flags").childCount);
 
@@ -476,12 +485,8 @@ public class SurfaceTests
     [Fact]
     public void ScaleAndMoveSurface_AreAppliedAndUndone()
     {
-        SurfaceDesignerUI ui = null;
-        GameObject go = null;
-        TestScene.Load(() => { ui = BuildMontageRoots(); go = BuildSurface("Terrasse", Square); });
-        var fsd = go.GetComponent<Function_SurfaceDesigner>();
-        ui.GetLevel(0).AddSurface(fsd);
-        EngineHost.RunFrames(2);
+        var fsd = TerraceInTheMontage(out var ui);
+        var go = fsd.gameObject;
 
         // The scale slider asks for an absolute scale of 1.5, about the points' centre (100, 50).
         fsd.ScalePointsDataAbsolute(1.5f);

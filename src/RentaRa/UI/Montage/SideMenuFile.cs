@@ -61,6 +61,7 @@ namespace RentaRa.UI.Montage
 
         public void CheckToActivateExportDpButton()
         {
+            exportDpButton.gameObject.SetActive(PC.objObjInstanciation.enableExportDPButton);
         }
 
         #region Callback Button
