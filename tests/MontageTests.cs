@@ -411,6 +411,8 @@ public class MontageTests : IDisposable
             new SwapObjStruct { replaceObj = Part("flat", bundle.transform, 8), en = "Flat", childrenObjs = new System.Collections.Generic.List<GameObject>() },
         };
         swapper.replaceObjs[1].replaceObj.transform.localRotation = Quaternion.Euler(80f, 0f, 0f);
+        Part("cushion", lounger.transform, 4).GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "cushion" };
+        lounger.AddComponent<Function_hideObject>()._nameObjectToHide = "cushion";
         EngineHost.RegisterAsset("sample/lounger", lounger);
     }
 
@@ -545,7 +547,22 @@ public class MontageTests : IDisposable
         TestScene.Set(cm, "configurationMenu", config);
 
         var objects = AddSideMenu<ObjectsMenuMontage>(ui, "ObjectsMenu");
-        Place(objects.transform, -400f, -150f, 500f, 150f);
+        var strip = (RectTransform)objects.transform;
+        strip.anchorMin = new Vector2(0f, 1f);
+        strip.anchorMax = Vector2.one;
+        strip.pivot = new Vector2(0.5f, 1f);
+        strip.sizeDelta = new Vector2(0f, 150f);
+        strip.anchoredPosition = new Vector2(0f, 150f);
+        var content = TestScene.UI("Content", objects.transform, 0, 0, 1400, 150);
+        TestScene.UI("Title", content.transform);
+        var holder = TestScene.UI("ObjectHolder", prefabs.transform, 0, 0, 100, 100, typeof(RawImage)).AddComponent<ObjectHolder>();
+        TestScene.Set(holder, "itemImage", holder.GetComponent<RawImage>());
+        Fill(holder);
+        var scroll = objects.gameObject.AddComponent<ScrollRect>();
+        scroll.content = (RectTransform)content.transform;
+        TestScene.Set(objects, "scrollRect", scroll);
+        TestScene.Set(objects, "objectsHolderParent", content.transform);
+        TestScene.Set(objects, "objectHolderPrefab", holder);
         TestScene.Set(cm, "objectsMenuMontage", objects);
 
         var lightGo = TestScene.UI("AdjustingLightUI", ui, 0, 0, 600, 150);
@@ -809,5 +826,47 @@ public class MontageTests : IDisposable
         Vector2 start = OnScreen(lounger);
         Drag(start, start + new Vector2(150f, 0f));
         Assert.Equal(-3f, lounger.transform.position.x, 3);
+    }
+
+    [Fact]
+    public void MaterialModule_ConfigurationButtonShowsItsColours_AndTheOnePickedPaintsThePart()
+    {
+        var lounger = PlacedWithMenus("lounger");
+        var cushion = lounger.transform.Find("cushion").GetComponent<MeshRenderer>();
+        Assert.Equal(Color.white, cushion.sharedMaterial.color);
+
+        ClickConfigButton("Level3_matiere");
+        EngineHost.RunFrames(30);
+        var menu = MontageManager.Instance.CanvasMontage.ObjectsMenuMontage;
+        Assert.True(menu.IsOpened() && menu.ColorSelectionIsOpen);
+        var thumbnails = menu.GetObjectsParent().GetComponentsInChildren<ObjectHolder>();
+        Assert.Equal(new[] { "White", "Blue" }, thumbnails.Select(h => h.GetComponentInChildren<TMP_Text>().text));
+        for (int i = 0; i < thumbnails.Length; i++)
+            thumbnails[i].RectTransform.anchoredPosition = new Vector2(-600f + 120f * i, 0f);
+
+        TestScene.Click(thumbnails[1].GetComponentInChildren<Button>().gameObject);
+        Assert.Equal((Color)new Color32(51, 102, 153, 255), cushion.sharedMaterial.color);
+        Assert.Equal(1, lounger.GetComponent<ObjData>().GetCurrentConfiguration()["cushion"]);
+    }
+
+    [Fact]
+    public void HideCheckbox_HidesThePart_AndDisablesItsMaterialButton_UntilTickedAgain()
+    {
+        var lounger = PlacedWithMenus("lounger");
+        var cushion = lounger.transform.Find("cushion").gameObject;
+        var config = MontageManager.Instance.CanvasMontage.ConfigurationMenu;
+        var checkbox = config.GetComponentsInChildren<ConfigurationButton>().Single(b => b.isHideObject);
+        var material = config.GetComponentsInChildren<ConfigurationButton>().Single(b => b.privateName == "Level3_matiere");
+        Assert.True(checkbox.CheckboxValue);
+
+        ClickConfigButton("Function.Hide.cushion");
+        Assert.False(cushion.activeSelf);
+        Assert.False(checkbox.CheckboxValue);
+        Assert.False(material.Button.interactable);
+
+        ClickConfigButton("Function.Hide.cushion");
+        Assert.True(cushion.activeSelf);
+        Assert.True(checkbox.CheckboxValue);
+        Assert.True(material.Button.interactable);
     }
 }
