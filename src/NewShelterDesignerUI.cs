@@ -98,6 +98,10 @@ public class NewShelterDesignerUI : NewDesignerUI
                 {
                     lowerMenu = objDesignerMenus.GetComponent<NewGUIMenuShelterDesigner>();
                 }
+                else if (item != null && item.Text.Equals(TextManager.GetText("NewGUIMenuShelterFunctions.ShelterAnim")))
+                {
+                    lowerMenu = objDesignerMenus.GetComponent<NewGUIMenuShelterFunctions>();
+                }
 
                 MenuBase.SetLowerMenu(lowerMenu, false);
             }

@@ -36,6 +36,7 @@ public class ShelterTests
         var go = new GameObject("Abri");
         go.AddComponent<ObjData>().ObjectModel = model;
         shelter = go.AddComponent<Function_ShelterDesigner>();
+        go.AddComponent<Function_NewMenuAnimation>();
         TestScene.Set(shelter, "ConfigurationName", configuration);
         TestScene.Set(shelter, "Limit", limit);
         TestScene.Set(shelter, "Id", 3);
@@ -182,12 +183,17 @@ public class ShelterTests
         EngineHost.RunFrames(30);
     }
 
-    /// <summary>Clicks the shelter designer's button in the configuration menu and lets the menus slide in.</summary>
-    static void OpenDesigner()
+    /// <summary>Clicks a function's button in the configuration menu (the shelter designer's by default) and lets its menu slide in.</summary>
+    static void OpenDesigner() => OpenDesigner("ShelterDesigner.FunctionName", menuStrip);
+
+    static void OpenDesigner(string function, NewGUIMenuBase menu)
     {
-        var button = Object.FindObjectsOfType<ConfigurationButton>().First(b => b.privateName == "ShelterDesigner.FunctionName");
+        var buttons = Object.FindObjectsOfType<ConfigurationButton>();
+        for (int i = 0; i < buttons.Length; i++)   // stacked as the menu's layout group does
+            ((RectTransform)buttons[i].transform).anchoredPosition = new Vector2(0f, 250f - 45f * i);
+        var button = buttons.First(b => b.privateName == function);
         TestScene.Click(button.Button.gameObject);
-        EngineHost.RunUntil(() => menuStrip.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
+        EngineHost.RunUntil(() => menu.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
     }
 
     [Fact]
@@ -295,12 +301,9 @@ public class ShelterTests
     public void AnimationSlider_DraggedToTheMiddle_SetsTheShelterAnimationPosition()
     {
         OpenDesignerScene();
-        OpenDesigner();
-        // Added once the configuration menu is built: it takes every "Function*" component for a Function_OS3D.
-        shelter.gameObject.AddComponent<Function_NewMenuAnimation>();
-        menuStrip.SetLowerMenu(menuFunctions, true);
-        EngineHost.RunFrames(1);
-        EngineHost.RunUntil(() => menuFunctions.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
+        OpenDesigner("NewGUIMenuShelterFunctions.ShelterAnim", menuFunctions);
+        Assert.Same(menuFunctions, menuDefault.LowerMenu);
+        Assert.True(menuFunctions.DisplayGUI);
         var slider = (NewGUIItemSliderHorizontal)typeof(NewGUIMenuShelterFunctions).GetField("ItemSliderAnimShelter",
             System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(menuFunctions);
 
