@@ -2,7 +2,8 @@
  * Selection and direct manipulation of the placed objects, on the main camera. A left click on an
  * object under "MainNode" selects it (Shift adds it to or removes it from the multiple selection),
  * a click on nothing clears the selection, and dragging a selected, unlocked object slides it on
- * the horizontal plane at its height. The selection drives the interaction menu, and raises
+ * the horizontal plane at its height; a right-drag started on it turns it about the vertical, while
+ * MouseInput allows mouse drags. The selection drives the interaction menu, and raises
  * OnObjectSelect. Also runs the context-menu commands: clone, lock, reset, delete, and the swap of
  * an object for another (ReferenceObject* keep what the new object must inherit).
  */
@@ -58,6 +59,8 @@ public class ObjInteraction : MonoBehaviour
     private Vector3 _pressScreenPos;
     private Vector3 _dragOffset;
     private Vector3 _dragStartPos;
+    private bool _rotating;
+    private Vector3 _rotatePos;
 
     private void Awake()
     {
@@ -66,9 +69,21 @@ public class ObjInteraction : MonoBehaviour
 
     private void Update()
     {
-        if (!Active || isTutorial || IsConfiguring) return;
+        if (!Active || IsConfiguring) return;
         Camera cam = Camera.main;
         if (cam == null) return;
+
+        if (Input.GetMouseButtonDown(1) && !IsPointerOverUI())
+        {
+            _rotating = SelectedObject != null && PickObject(cam, Input.mousePosition, out _) == SelectedObject
+                && Zalnorel.InputEvents.MouseInput.GetInstance().IsMouseDragEnabled;
+            _rotatePos = Input.mousePosition;
+        }
+        else if (_rotating && Input.GetMouseButton(1) && SelectedObject != null)
+        {
+            SelectedObject.transform.rotation = Quaternion.Euler(0f, Input.mousePosition.x - _rotatePos.x, 0f) * SelectedObject.transform.rotation;
+            _rotatePos = Input.mousePosition;
+        }
 
         if (PC.In.Click1Down() && !IsPointerOverUI())
         {
@@ -94,6 +109,7 @@ public class ObjInteraction : MonoBehaviour
     {
         GameObject hitPart;
         GameObject root = PickObject(cam, Input.mousePosition, out hitPart);
+        if (isTutorial && root != SelectedObject) return;
         bool additive = Input.GetKey(KeyCode.LeftShift);
 
         if (root == null)

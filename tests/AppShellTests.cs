@@ -569,12 +569,8 @@ public class AppShellTests
         MontageTests.BuildMontageScene();
         GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
         var canvasMontage = MontageManager.Instance != null ? MontageManager.Instance.CanvasMontage : UnityEngine.Object.FindObjectOfType<RentaRa.UI.Montage.CanvasMontage>();
-        var lightUi = Cell("AdjustingLightUI", canvasMontage.transform, typeof(CanvasGroup));
-        lightUi.SetActive(false);
-        TestScene.Set(canvasMontage, "adjustingLightUI", Fill(lightUi.AddComponent<RentaRa.UI.Montage.AdjustingLightUI>()));
-        var leftMenu = Cell("LeftMenuHolder", canvasMontage.transform, typeof(CanvasGroup));
-        leftMenu.SetActive(false);
-        TestScene.Set(canvasMontage, "leftMenuHolderMontage", Fill(leftMenu.AddComponent<RentaRa.UI.Montage.LeftMenuHolderMontage>()));
+        typeof(MontageTests).GetMethod("BuildObjectMenus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        AddLibraryMenus(canvasMontage);
 
         var go = new GameObject("CanvasTutorial", typeof(RectTransform));
         go.SetActive(false);
@@ -600,6 +596,89 @@ public class AppShellTests
         TestScene.Set(manager, "gridControl", UnityEngine.Object.FindObjectOfType<GridControl>());
         TestScene.Set(manager, "mainNode", GameObject.Find("MainNode").transform);
         go.SetActive(true);
+    }
+
+    /// <summary>The left menu with its library tree (category button and side menu prefabs: buttons, then each one's
+    /// sub-menu, in one column) and the thumbnails menu's object holder prefab.</summary>
+    static void AddLibraryMenus(RentaRa.UI.Montage.CanvasMontage cm)
+    {
+        var prefabs = new GameObject("LibraryPrefabs");
+        prefabs.SetActive(false);
+        var button = TestScene.UI("CategoryButton", prefabs.transform, 0, 0, 240, 50, typeof(Image), typeof(Button)).AddComponent<ButtonInfo>();
+        TestScene.Set(button, "button", button.GetComponent<Button>());
+        MontageTests.Fill(button);
+        var icons = new IconsData { labelIcons = new List<IconsData.LabelIcons> { new IconsData.LabelIcons() } };
+        RentaRa.UI.Montage.LibrarySideMenu SideMenu(string name)
+        {
+            var menu = TestScene.UI(name, prefabs.transform, 0, 0, 240, 200, typeof(LayoutElement)).AddComponent<RentaRa.UI.Montage.LibrarySideMenu>();
+            var buttons = TestScene.UI("Buttons", menu.transform, 0, 0, 240, 200, typeof(CanvasGroup));
+            TestScene.Set(menu, "canvasGroup", buttons.GetComponent<CanvasGroup>());
+            foreach (var field in new[] { "holder", "spawnParent" }) TestScene.Set(menu, field, buttons.transform);
+            TestScene.Set(menu, "buttonPrefab", button);
+            TestScene.Set(menu, "iconsData", icons);
+            MontageTests.Fill(menu);
+            return menu;
+        }
+        var objectsMenu = SideMenu("ObjectsSideMenu");
+        var categoryMenu = SideMenu("CategorySideMenu");
+        TestScene.Set(categoryMenu, "libraryCategorySideMenuPrefab", categoryMenu);
+        TestScene.Set(categoryMenu, "libraryObjectsSideMenuPrefab", objectsMenu);
+
+        var left = TestScene.UI("LeftMenuHolder", cm.transform, -800, 0, 250, 900, typeof(CanvasGroup));
+        left.SetActive(false);
+        var holder = left.AddComponent<RentaRa.UI.Montage.LeftMenuHolderMontage>();
+        TestScene.Set(holder, "spawnParent", left.transform);
+        TestScene.Set(holder, "categoryButtonPrefab", button);
+        TestScene.Set(holder, "libraryCategorySideMenuPrefab", categoryMenu);
+        TestScene.Set(holder, "libraryObjectsSideMenuPrefab", objectsMenu);
+        TestScene.Set(holder, "iconsData", icons);
+        MontageTests.Fill(holder);
+        TestScene.Set(cm, "leftMenuHolderMontage", holder);
+        left.SetActive(true);
+
+        var objectHolder = TestScene.UI("ObjectHolder", prefabs.transform, 0, 0, 100, 100, typeof(RawImage), typeof(Button)).AddComponent<RentaRa.UI.Montage.ObjectHolder>();
+        TestScene.Set(objectHolder, "itemImage", objectHolder.GetComponent<RawImage>());
+        TestScene.Set(objectHolder, "button", objectHolder.GetComponent<Button>());
+        MontageTests.Fill(objectHolder);
+        var objects = cm.ObjectsMenuMontage;
+        TestScene.Set(objects, "objectHolderPrefab", objectHolder);
+        var content = TestScene.UI("Content", objects.transform, 0, 0, 500, 150);
+        TestScene.UI("Spacer", content.transform, -240, 0, 10, 150); // the row's first child, before the thumbnails
+        TestScene.Set(objects, "objectsHolderParent", content.transform);
+        var scroll = objects.gameObject.AddComponent<ScrollRect>();
+        scroll.content = (RectTransform)objects.GetObjectsParent();
+        scroll.viewport = (RectTransform)objects.transform;
+        TestScene.Set(objects, "scrollRect", scroll);
+        // the configuration menu's button prefab is clicked as a whole
+        var configButton = (Component)typeof(RentaRa.UI.Montage.ConfigurationMenu).GetField("configurationButtonPrefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cm.ConfigurationMenu);
+        TestScene.Set(configButton, "button", configButton.gameObject.AddComponent<Button>());
+    }
+
+    /// <summary>The tutorial's library, as the product ships it: equipment, its pools, the covered pools (a pool with
+    /// nine parts of two colours each).</summary>
+    static void WriteTutorialLibrary()
+    {
+        var folder = Path.Combine(TestScene.DataPath, "StreamingAssets", "Libraries", "tutorial");
+        Directory.CreateDirectory(folder);
+        var modules = "";
+        for (int m = 0; m < 9; m++)
+            modules += $"<module type='part{m}' nom='part{m}'><couleurs><couleur id='{2 * m + 1}' type='part{m}' R='0' G='0' B='255' A='255'/><couleur id='{2 * m + 2}' type='part{m}' R='255' G='255' B='255' A='255'/></couleurs></module>";
+        File.WriteAllText(Path.Combine(folder, "library.xml"), @"<bibliotheque id=""2"" nom=""tutorial"" version=""1.0"">
+  <objets id=""1"" icon=""equipment""><nom><text lang=""en"" defaut=""true"">Pool equipment</text></nom>
+    <categorie id=""2""><nom><text lang=""en"" defaut=""true"">Pools</text></nom>
+      <categorie id=""3""><nom><text lang=""en"" defaut=""true"">Covered pools</text></nom>
+        <objet id=""1"" type=""pool"" marque=""tutorial""><nom><text lang=""en"" defaut=""true"">Covered pool</text></nom><model fichier=""pool""/><modules>" + modules + @"</modules></objet>
+      </categorie>
+    </categorie>
+  </objets>
+</bibliotheque>");
+        var bundle = new GameObject("tutorialBundle");
+        bundle.SetActive(false);
+        UnityEngine.Object.DontDestroyOnLoad(bundle);
+        var pool = new GameObject("pool", typeof(BoxCollider));
+        pool.transform.SetParent(bundle.transform, false);
+        pool.GetComponent<BoxCollider>().size = new Vector3(80f, 1f, 100f);
+        EngineHost.RegisterAsset("tutorial/pool", pool);
     }
 
     /// <summary>The library photos: photo 0 (the tutorial's) with its thumbnail.</summary>
@@ -665,7 +744,7 @@ public class AppShellTests
         Assert.Equal("Welcome to the montage. Let's place a pool on this photo.", montageCanvas.transform.Find("messageText").GetComponent<TMP_Text>().text);
     }
     [Fact]
-    public void Tutorial_MontagePartWaitsForTheUsersCalibrationOfTheScene()
+    public void Tutorial_MontagePartWaitsForTheUsersCalibrationPoolAndMaterials()
     {
         using (TestScene.StartServer(out string baseUrl))
         {
@@ -675,6 +754,8 @@ public class AppShellTests
             WritePhototheque();
             TestScene.Reload(BuildGameManagerWithTutorial);
             EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.Tutorial, BuildTutorialScene);
+            WriteTutorialLibrary();
+            MontageTests.LoadSampleLibrary();
             TestScene.Reload(BuildMainMenuScene);
             EngineHost.RunFrames(5);
         }
@@ -733,17 +814,7 @@ public class AppShellTests
         // the user drags the figure to the marked place
         var avatar = MontageManager.Instance.GetAvatar().transform;
         var target = GameObject.Find("AvatarTarget").transform;
-        Vector2 from = Camera.main.WorldToScreenPoint(avatar.position + Vector3.up * 0.5f);
-        Vector2 to = Camera.main.WorldToScreenPoint(target.position + Vector3.up * 0.5f);
-        EngineHost.SetMousePosition(from);
-        EngineHost.SetMouseButton(0, true);
-        EngineHost.RunFrames(1);
-        for (int k = 1; k <= 10; k++)
-        {
-            EngineHost.SetMousePosition(Vector2.Lerp(from, to, k / 10f));
-            EngineHost.RunFrames(1);
-        }
-        EngineHost.SetMouseButton(0, false);
+        Drag(0, OnScreen(avatar), OnScreen(target));
         EngineHost.RunFrames(30);
         Assert.Equal("Open the scale setting.", Message());
         Assert.True(Vector3.Distance(avatar.position, target.position) < 2f);
@@ -760,5 +831,99 @@ public class AppShellTests
         Assert.True(avatar.GetComponent<ObjBehav>().Lock);
         Assert.True(cm.ObjectManipulationPanel.OkButton.gameObject.activeSelf);
         Assert.Equal(cm.ObjectManipulationPanel.OkButton.transform.position, hand.position);
+
+        // the pool: the left menu, the library's equipment, its pools, the covered pools
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Place the pool in the scene.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("The left menu holds the object library.", Message());
+        for (int i = 0; i < 4; i++)
+        {
+            TestScene.Click(hand.gameObject);
+            EngineHost.RunFrames(30);
+        }
+        Assert.Equal("Covered pool", cm.ObjectsMenuMontage.GetObjectHolderWithIndex(0).GetComponentInChildren<TMP_Text>().text);
+        Assert.Equal(cm.ObjectsMenuMontage.GetObjectHolderWithIndex(0).transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(60);
+        var pool = Zalnorel.Global.PC.objObjInteraction.SelectedObject;
+        Assert.Equal("Covered pool", pool.GetComponent<ObjData>().ObjectModel.GetText("en"));
+        Assert.Equal("Choose a pool in the library.", Message());
+
+        // the user drags the pool aside, then turns it with the right button
+        EngineHost.RunFrames(60);
+        Vector3 placedAt = pool.transform.position;
+        Drag(0, OnScreen(pool.transform), OnScreen(pool.transform) + new Vector2(150f, 0f));
+        Assert.True(Vector3.Distance(pool.transform.position, placedAt) > 0.5f);
+        Assert.Equal("The pool is in place.", Message());
+        var placedTurn = pool.transform.rotation;
+        Drag(1, OnScreen(pool.transform), OnScreen(pool.transform) + new Vector2(40f, 0f));
+        EngineHost.RunFrames(60);
+        Assert.Equal(40f, Quaternion.Angle(pool.transform.rotation, placedTurn), 1);
+        Assert.Same(pool, Zalnorel.Global.PC.objObjInteraction.SelectedObject);
+        Assert.Equal(cm.InteractionMenu.GetResetButton().transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal(Quaternion.identity, pool.transform.rotation);
+        Assert.Equal("Configure the pool.", Message());
+
+        // its materials: a part's colours, then the user picks one
+        var parts = cm.ConfigurationMenu.GetSpawnParent();
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Now configure the pool.", Message());
+        Assert.Equal(parts.GetChild(2).position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Open the configuration menu.", Message());
+        var thumbnails = cm.ObjectsMenuMontage.GetObjectsParent();
+        Assert.Equal(3, thumbnails.childCount);
+        EngineHost.RunFrames(60);
+        Assert.Equal("Open the configuration menu.", Message());
+        TestScene.Click(thumbnails.GetChild(2).gameObject);
+        Assert.True(EngineHost.RunUntil(() => Message() == "Choose the liner.", 300));
+        Assert.Equal(1, pool.GetComponent<ObjData>().GetCurrentConfiguration()["part2"]);
+
+        // the other parts the tutorial shows, a second colour picked, then the light settings
+        foreach (int part in new[] { 8, 8, 3 })
+        {
+            Assert.Equal(parts.GetChild(part).position, hand.position);
+            TestScene.Click(hand.gameObject);
+            EngineHost.RunFrames(30);
+        }
+        Assert.Equal("Pick a material.", Message());
+        EngineHost.RunFrames(60);
+        TestScene.Click(thumbnails.GetChild(2).gameObject);
+        Assert.True(EngineHost.RunUntil(() => Message() == "Close the configuration menu.", 300));
+        Assert.Equal(1, pool.GetComponent<ObjData>().GetCurrentConfiguration()["part3"]);
+        foreach (int part in new[] { 0, 1 })
+        {
+            Assert.Equal(parts.GetChild(part).position, hand.position);
+            TestScene.Click(hand.gameObject);
+            EngineHost.RunFrames(30);
+        }
+        Assert.Equal("You can change these settings at any time.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Let's continue.", Message());
+    }
+
+    static Vector2 OnScreen(Transform t) => Camera.main.WorldToScreenPoint(t.position + Vector3.up * 0.5f);
+
+    /// <summary>A press of the mouse button at from, the pointer moved to to over ten frames, and the release.</summary>
+    static void Drag(int button, Vector2 from, Vector2 to)
+    {
+        EngineHost.SetMousePosition(from);
+        EngineHost.SetMouseButton(button, true);
+        EngineHost.RunFrames(1);
+        for (int k = 1; k <= 10; k++)
+        {
+            EngineHost.SetMousePosition(Vector2.Lerp(from, to, k / 10f));
+            EngineHost.RunFrames(1);
+        }
+        EngineHost.SetMouseButton(button, false);
+        EngineHost.RunFrames(1);
     }
 }
