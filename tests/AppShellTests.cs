@@ -197,7 +197,7 @@ public class AppShellTests
         Assert.Equal("cancel", chosen);
         Assert.False(modal.gameObject.activeSelf);
     }
-    static int cell;
+    internal static int cell;
 
     // A UI object in its own place of a grid over the screen, so that clicks reach it alone.
     static GameObject Cell(string name, Transform parent, params Type[] components)
@@ -207,7 +207,7 @@ public class AppShellTests
     }
 
     // Creates the inspector objects a settings component refers to, as the prefab holds them.
-    static T Fill<T>(T target) where T : Component
+    internal static T Fill<T>(T target) where T : Component
     {
         for (var type = target.GetType(); type != typeof(MonoBehaviour); type = type.BaseType)
             foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
@@ -238,7 +238,8 @@ public class AppShellTests
                 else if (f.FieldType == typeof(SliderButton)) value = Fill(Cell(f.Name, parent, typeof(SliderButton)).GetComponent<SliderButton>());
                 else if (f.FieldType == typeof(TMP_InputField)) value = Cell(f.Name, parent, typeof(Image), typeof(TMP_InputField)).GetComponent<TMP_InputField>();
                 else if (f.FieldType == typeof(InputField)) value = Cell(f.Name, parent, typeof(Image), typeof(InputField)).GetComponent<InputField>();
-                else if (f.FieldType == typeof(RawImage)) value = Cell(f.Name, parent, typeof(RawImage)).GetComponent<RawImage>();
+                else if (f.FieldType == typeof(RawImage) || f.FieldType == typeof(Image) || f.FieldType == typeof(LayoutElement)) value = Cell(f.Name, parent, f.FieldType).GetComponent(f.FieldType);
+                else if (f.FieldType == typeof(Animator)) value = target.gameObject.AddComponent<Animator>();
                 else if (f.FieldType == typeof(AspectRatioFitter)) value = parent.gameObject.AddComponent<AspectRatioFitter>();
                 else if (f.FieldType == typeof(ExplorerSaveItem)) value = Fill(Cell(f.Name, parent, typeof(ExplorerSaveItem)).GetComponent<ExplorerSaveItem>());
                 if (value != null) f.SetValue(target, value);

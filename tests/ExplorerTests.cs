@@ -22,31 +22,7 @@ public class ExplorerTests : IDisposable
             File.Delete(path);
     }
 
-    static int cell;
-
-    /// <summary>Gives each empty inspector field of a modal its own object, each in its own place of a grid so
-    /// that clicks reach it alone.</summary>
-    static T Fill<T>(T c) where T : Component
-    {
-        for (var t = c.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
-            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-            {
-                if (f.GetValue(c) is object v && !(v is UnityEngine.Object o && o == null)) continue;
-                var ft = f.FieldType;
-                int n = cell++ % 120;
-                Func<Type[], GameObject> at = types => TestScene.UI(f.Name, c.transform, -880 + n % 14 * 125, 480 - n / 14 * 55, 100, 40, types);
-                object value = null;
-                if (ft == typeof(UISettings)) value = new UISettings();
-                else if (ft == typeof(CanvasGroup) || ft == typeof(Animator)) value = c.gameObject.AddComponent(ft);
-                else if (ft == typeof(GameObject)) value = at(new Type[0]);
-                else if (ft == typeof(RectTransform) || ft == typeof(Transform)) value = at(new Type[0]).transform;
-                else if (ft == typeof(Button) || ft == typeof(TMP_InputField)) value = at(new[] { typeof(Image), ft }).GetComponent(ft);
-                else if (ft == typeof(TMP_Text)) value = at(new[] { typeof(TextMeshProUGUI) }).GetComponent<TMP_Text>();
-                else if (ft == typeof(RawImage) || ft == typeof(Image) || ft == typeof(AspectRatioFitter) || ft == typeof(LayoutElement)) value = at(new[] { ft }).GetComponent(ft);
-                if (value != null) f.SetValue(c, value);
-            }
-        return c;
-    }
+    static T Fill<T>(T c) where T : Component => AppShellTests.Fill(c);
 
     static T Modal<T>(Transform canvas, string name) where T : Component
     {
@@ -58,7 +34,7 @@ public class ExplorerTests : IDisposable
     /// <summary>The modals manager with the browser (a row prefab, its rename box), the info and confirm boxes.</summary>
     static void BuildModals()
     {
-        cell = 0;
+        AppShellTests.cell = 0;
         var canvas = GameObject.Find("Canvas")?.transform ?? TestScene.Canvas();
         var managerGo = new GameObject("ModalsManager");
         managerGo.SetActive(false);
