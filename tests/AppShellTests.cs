@@ -315,6 +315,12 @@ public class AppShellTests
         var canvas = TestScene.Canvas();
         var manager = new GameObject("ModalsManager").AddComponent<ModalsManager>();
         TestScene.Set(manager, "confirmCancelModal", BuildConfirmCancelModal(canvas));
+        AddExplorerWindow(manager, canvas);
+    }
+
+    /// <summary>The modals' explorer window (its save item prefab and rows).</summary>
+    static void AddExplorerWindow(ModalsManager manager, Transform canvas)
+    {
         var prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);
         var row = Fill(TestScene.UI("ExplorerSaveItem", prefabs.transform, 0, 0, 600, 100, typeof(ExplorerSaveItem)).GetComponent<ExplorerSaveItem>());
@@ -572,6 +578,7 @@ public class AppShellTests
         var canvasMontage = MontageManager.Instance != null ? MontageManager.Instance.CanvasMontage : UnityEngine.Object.FindObjectOfType<RentaRa.UI.Montage.CanvasMontage>();
         typeof(MontageTests).GetMethod("BuildObjectMenus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         AddLibraryMenus(canvasMontage);
+        SurfaceTests.AddDesignerPanelAndFlag(canvasMontage);
 
         var go = new GameObject("CanvasTutorial", typeof(RectTransform));
         go.SetActive(false);
@@ -587,8 +594,11 @@ public class AppShellTests
         TestScene.Set(manager, "rightMenuHolderMontage", canvasMontage.RightMenuHolderMontage);
         TestScene.Set(manager, "leftMenuHolderMontage", canvasMontage.LeftMenuHolderMontage);
         TestScene.Set(manager, "rightMenuItems", new GameObject("RightMenuItems"));
+        AddExplorerWindow(UnityEngine.Object.FindObjectOfType<ModalsManager>() ?? new GameObject("ModalsManager").AddComponent<ModalsManager>(), canvasMontage.transform.parent);
         var target = new GameObject("AvatarTarget");
-        // the figure and its mark, on the ground in front of the camera once the grid is set (pan 57.5°)
+        // the figure and its mark (MainNode's first child, taken out before the save), on the ground in front of the
+        // camera once the grid is set (pan 57.5°)
+        target.transform.SetParent(GameObject.Find("MainNode").transform, false);
         target.transform.position = new Vector3(75.9f, 0f, 48.3f);
         GameObject.Find("_avatar").transform.position = new Vector3(59.0f, 0f, 37.6f);
         target.SetActive(false);
@@ -608,6 +618,16 @@ public class AppShellTests
         var button = TestScene.UI("CategoryButton", prefabs.transform, 0, 0, 240, 50, typeof(Image), typeof(Button)).AddComponent<ButtonInfo>();
         TestScene.Set(button, "button", button.GetComponent<Button>());
         MontageTests.Fill(button);
+        var uiButton = button.gameObject.AddComponent<UiButton>(); // its hover highlight and click ripple
+        TestScene.Set(uiButton, "button", button.GetComponent<Button>());
+        TestScene.Set(uiButton, "hightlightHolder", TestScene.UI("Highlight", button.transform, 0, 0, 240, 50, typeof(CanvasGroup)).GetComponent<CanvasGroup>());
+        var ripple = TestScene.UI("Ripple", button.transform, 0, 0, 240, 50).AddComponent<Ripple>();
+        var rippleImage = TestScene.UI("RippleImage", ripple.transform, 0, 0, 10, 10, typeof(Image)).GetComponent<Image>();
+        rippleImage.raycastTarget = false;
+        rippleImage.gameObject.SetActive(false);
+        TestScene.Set(ripple, "rippleImage", rippleImage);
+        TestScene.Set(uiButton, "ripple", ripple);
+        MontageTests.Fill(uiButton);
         var icons = new IconsData { labelIcons = new List<IconsData.LabelIcons> { new IconsData.LabelIcons() } };
         RentaRa.UI.Montage.LibrarySideMenu SideMenu(string name)
         {
@@ -664,6 +684,10 @@ public class AppShellTests
         var modules = "";
         for (int m = 0; m < 9; m++)
             modules += $"<module type='part{m}' nom='part{m}'><couleurs><couleur id='{2 * m + 1}' type='part{m}' R='0' G='0' B='255' A='255'/><couleur id='{2 * m + 2}' type='part{m}' R='255' G='255' B='255' A='255'/></couleurs></module>";
+        // its hardscape: paving, then furniture with chairs, tables, benches (a bench each)
+        string Leaf(int id, string name) => $"<categorie id='{id}'><nom><text lang='en' defaut='true'>{name}</text></nom><objet id='{id}' type='bench'><nom><text lang='en' defaut='true'>{name}</text></nom><model fichier='bench'/></objet></categorie>";
+        var hardscape = "<categorie id='7'><nom><text lang='en' defaut='true'>Paving</text></nom>" + Leaf(8, "Slabs") + "</categorie>"
+            + "<categorie id='9'><nom><text lang='en' defaut='true'>Furniture</text></nom>" + Leaf(10, "Chairs") + Leaf(11, "Tables") + Leaf(12, "Benches") + "</categorie>";
         File.WriteAllText(Path.Combine(folder, "library.xml"), @"<bibliotheque id=""2"" nom=""tutorial"" version=""1.0"">
   <objets id=""1"" icon=""equipment""><nom><text lang=""en"" defaut=""true"">Pool equipment</text></nom>
     <categorie id=""2""><nom><text lang=""en"" defaut=""true"">Pools</text></nom>
@@ -671,6 +695,14 @@ public class AppShellTests
         <objet id=""1"" type=""pool"" marque=""tutorial""><nom><text lang=""en"" defaut=""true"">Covered pool</text></nom><model fichier=""pool""/><modules>" + modules + @"</modules></objet>
       </categorie>
     </categorie>
+  </objets>
+  <objets id=""4"" icon=""designer""><nom><text lang=""en"" defaut=""true"">Designer</text></nom>
+    <categorie id=""5""><nom><text lang=""en"" defaut=""true"">Surfaces</text></nom>
+      <objet id=""2"" type=""carre""><nom><text lang=""en"" defaut=""true"">Square</text></nom><model fichier=""CTRsol_square""/></objet>
+      <objet id=""3"" type=""carre""><nom><text lang=""en"" defaut=""true"">Pentagon</text></nom><model fichier=""CTRsol_pentagon""/><modules><module type='sol' nom='sol'/><module type='mod.surface' nom='surface'><couleurs><couleur id='19' type='mod.surface' R='128' G='128' B='128' A='255'/><couleur id='20' type='mod.surface' R='200' G='180' B='150' A='255'/></couleurs></module></modules></objet>
+    </categorie>
+  </objets>
+  <objets id=""6"" icon=""hardscape""><nom><text lang=""en"" defaut=""true"">Hardscape</text></nom>" + hardscape + @"
   </objets>
 </bibliotheque>");
         var bundle = new GameObject("tutorialBundle");
@@ -680,6 +712,18 @@ public class AppShellTests
         pool.transform.SetParent(bundle.transform, false);
         pool.GetComponent<BoxCollider>().size = new Vector3(80f, 1f, 100f);
         EngineHost.RegisterAsset("tutorial/pool", pool);
+        var bench = new GameObject("bench", typeof(BoxCollider));
+        bench.transform.SetParent(bundle.transform, false);
+        bench.GetComponent<BoxCollider>().size = new Vector3(2f, 0.5f, 0.5f);
+        EngineHost.RegisterAsset("tutorial/bench", bench);
+        foreach (var (name, corners) in new[] { ("CTRsol_square", 4), ("CTRsol_pentagon", 5) })
+        {
+            var points = new Vector2[corners];
+            for (int c = 0; c < corners; c++) points[c] = 300f * new Vector2(Mathf.Cos(2 * Mathf.PI * c / corners), Mathf.Sin(2 * Mathf.PI * c / corners));
+            var surface = SurfaceTests.BuildSurface(name, points);
+            surface.transform.SetParent(bundle.transform, false);
+            EngineHost.RegisterAsset("tutorial/" + name, surface);
+        }
     }
 
     /// <summary>The library photos: photo 0 (the tutorial's) with its thumbnail.</summary>
@@ -745,7 +789,7 @@ public class AppShellTests
         Assert.Equal("Welcome to the montage. Let's place a pool on this photo.", montageCanvas.transform.Find("messageText").GetComponent<TMP_Text>().text);
     }
     [Fact]
-    public void Tutorial_MontagePartWaitsForTheUsersCalibrationPoolAndMaterials()
+    public void Tutorial_MontagePartWaitsForEachUserStep_ThenSavesAndReopensTheMontage()
     {
         using (TestScene.StartServer(out string baseUrl))
         {
@@ -909,6 +953,165 @@ public class AppShellTests
         TestScene.Click(canvas.actionButton.gameObject);
         EngineHost.RunFrames(30);
         Assert.Equal("Let's continue.", Message());
+
+        // the surface: the designer's surfaces, the pentagon
+        EngineHost.SetKey(KeyCode.Escape, true);
+        EngineHost.RunFrames(1);
+        EngineHost.SetKey(KeyCode.Escape, false);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Add a ground surface.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        for (int i = 0; i < 3; i++)
+        {
+            TestScene.Click(hand.gameObject);
+            EngineHost.RunFrames(30);
+        }
+        EngineHost.RunFrames(30);
+        Assert.Equal("Pentagon", cm.ObjectsMenuMontage.GetObjectHolderWithIndex(1).GetComponentInChildren<TMP_Text>().text);
+        Assert.Equal("Choose a surface in the library.", Message());
+        Assert.Equal(cm.ObjectsMenuMontage.GetObjectHolderWithIndex(1).transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(60);
+        var designer = GameObject.Find("MainNode").GetComponentInChildren<Function_SurfaceDesigner>();
+        Assert.Equal("Place the surface.", Message());
+        Assert.False(canvas.actionButton.gameObject.activeSelf);
+
+        // the step waits until the user drags a point of the surface
+        var flag = designer.transform.Find("flags").GetChild(0).position;
+        var corner = designer.PointsData[0].position;
+        SurfaceTests.Drag(flag, flag + new Vector3(1f, 0f, 0f), true);
+        Assert.Equal(100f, Vector2.Distance(corner, designer.PointsData[0].position), 0);
+        EngineHost.RunFrames(60);
+        Assert.True(canvas.actionButton.gameObject.activeSelf);
+
+        // then until the user adds a point on an edge
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.Equal("Move the points of the surface.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        var flags = designer.transform.Find("flags");
+        var edge = Vector3.Lerp((flags.GetChild(1).position + flags.GetChild(2).position) / 2, designer.transform.position, 0.02f);
+        foreach (var pressed in new[] { false, true, false }) SurfaceTests.Mouse(edge, 0, pressed);
+        EngineHost.RunFrames(60);
+        Assert.Equal(6, designer.PointsData.Length);
+        Assert.True(canvas.actionButton.gameObject.activeSelf);
+
+        // its material, then the confirmation
+        var panel = cm.SurfaceDesignerPanel;
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(60);
+        Assert.Equal(panel.MaterialButton.transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(60);
+        Assert.Equal("Validate the surface.", Message());
+        Assert.Equal(3, thumbnails.childCount);
+        TestScene.Click(thumbnails.GetChild(2).gameObject);
+        EngineHost.RunFrames(120);
+        Assert.Equal(panel.ConfirmButton.transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(60);
+        Assert.Equal(1, designer.GetComponent<ObjData>().GetCurrentConfiguration()["mod.surface"]);
+        Assert.False(Zalnorel.Global.PC.ObjSurfaceDesignerUI.enabled);
+
+        // more objects: the hardscape's furniture, its benches
+        Assert.Equal("Add other objects.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        for (int i = 0; i < 4; i++)
+        {
+            TestScene.Click(hand.gameObject);
+            EngineHost.RunFrames(60);
+        }
+        Assert.Equal("Benches", cm.ObjectsMenuMontage.GetObjectHolderWithIndex(0).GetComponentInChildren<TMP_Text>().text);
+        // (the avatar the open scale menu keeps selected already ends the wait for a new object)
+        TestScene.Click(thumbnails.GetChild(1).gameObject);
+        EngineHost.RunFrames(60);
+        var bench = Zalnorel.Global.PC.objObjInteraction.SelectedObject;
+        Assert.Equal("Benches", bench.GetComponent<ObjData>().ObjectModel.GetText("en"));
+        Assert.Equal("Place it in the scene.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(60);
+        Assert.Equal("Choose an object.", Message());
+        Assert.Equal(cm.InteractionMenu.GetCloneButton().transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(60);
+        Assert.Equal(2, System.Linq.Enumerable.Count(GameObject.Find("MainNode").GetComponentsInChildren<ObjData>(), d => d.ObjectModel == bench.GetComponent<ObjData>().ObjectModel));
+        Assert.Equal("Place it in the scene.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(60);
+
+        // the atmosphere: the time of day, then the orientation
+        Assert.Equal("Set the time of day and the orientation.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        for (int i = 0; i < 3; i++)
+        {
+            TestScene.Click(hand.gameObject);
+            EngineHost.RunFrames(60);
+        }
+        var light = Zalnorel.Global.PC.objLightConfiguration;
+        float time = light.LightTime, azimuth = light.LightAzimut;
+        Assert.Equal("Open the atmosphere menu.", Message());
+        Assert.False(canvas.actionButton.gameObject.activeSelf);
+        var slider = cm.ObjectManipulationPanel.SliderController1.GetComponentInChildren<Slider>();
+        slider.value = 0.3f;
+        EngineHost.RunFrames(90);
+        Assert.NotEqual(time, light.LightTime);
+        Assert.True(canvas.actionButton.gameObject.activeSelf);
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(60);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(60);
+        Assert.Equal("Change the luminosity.", Message());
+        slider.value = 0.3f;
+        EngineHost.RunFrames(90);
+        Assert.NotEqual(azimuth, light.LightAzimut);
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(60);
+
+        // before and after: the objects hidden and shown again
+        Assert.Equal("Compare before and after.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        var showHide = cm.ShowHideObjects;
+        var photo = showHide.transform.Find("imageBackground").GetComponent<Image>();
+        Assert.Equal(showHide.GetShowHideButton().transform.position, hand.position);
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(120);
+        Assert.Equal(1f, photo.fillAmount, 3);
+        Assert.Equal("Show or hide the objects to compare before and after.", Message());
+        TestScene.Click(hand.gameObject);
+        EngineHost.RunFrames(90);
+        Assert.Equal(0f, photo.fillAmount, 3);
+
+        // the save: the file menu's Save button, then the explorer's
+        Assert.Equal("Save your project.", Message());
+        TestScene.Click(canvas.actionButton.gameObject);
+        EngineHost.RunFrames(30);
+        for (int i = 0; i < 3; i++)
+        {
+            TestScene.Click(hand.gameObject);
+            EngineHost.RunFrames(60);
+        }
+        var explorer = ModalsManager.Instance.ExplorerWindow;
+        Assert.True(explorer.gameObject.activeInHierarchy);
+        TestScene.Click(explorer.GetSaveButton().gameObject);
+        EngineHost.RunFrames(60);
+        Assert.False(explorer.gameObject.activeInHierarchy);
+        Assert.Equal("The tutorial is over. Enjoy!", Message());
+
+        // the end: the montage saved as the tutorial's file and opened again, with the pool, the surface and the benches
+        EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.Montage, MontageTests.BuildMontageScene);
+        TestScene.Click(canvas.actionButton.gameObject);
+        Assert.True(EngineHost.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == RentaRa.StaticStrings.SceneNames.Montage
+            && GameManager.Instance.appState == AppState.Montage, 300));
+        Assert.True(EngineHost.RunUntil(() => !Zalnorel.Global.PC.objMontage.IsLoadingObjects, 300));
+        EngineHost.RunFrames(30);
+        Assert.True(File.Exists(RentaRa.StaticStrings.saveFolderPath + "TutorialSaveFile.cub"));
+        Assert.Equal(new[] { "Covered pool", "Pentagon", "Benches", "Benches" },
+            System.Linq.Enumerable.Select(GameObject.Find("MainNode").GetComponentsInChildren<ObjData>(), d => d.ObjectModel.GetText("en")));
     }
 
     static Vector2 OnScreen(Transform t) => Camera.main.WorldToScreenPoint(t.position + Vector3.up * 0.5f);

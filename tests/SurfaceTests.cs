@@ -41,7 +41,7 @@ public class SurfaceTests
 
     /// <summary>A surface object as its prefab holds it: a "surface" child with its mesh (and CSG component), the
     /// function's points (cm).</summary>
-    static GameObject BuildSurface(string name, params Vector2[] points)
+    internal static GameObject BuildSurface(string name, params Vector2[] points)
     {
         var go = new GameObject(name);
         go.AddComponent<ObjBehav>();
@@ -61,6 +61,18 @@ public class SurfaceTests
     {
         MontageTests.BuildMontageScene();
         var cm = Object.FindObjectOfType<CanvasMontage>();
+        AddDesignerPanelAndFlag(cm);
+        var menu = TestScene.UI("ObjectsMenu", cm.transform, 500, 0, 300, 600);
+        menu.SetActive(false);
+        var omm = menu.AddComponent<ObjectsMenuMontage>();
+        MontageTests.Fill(omm);
+        menu.SetActive(true);
+        TestScene.Set(cm, "objectsMenuMontage", omm);
+    }
+
+    /// <summary>The canvas's surface designer panel and the flag prefab.</summary>
+    internal static void AddDesignerPanelAndFlag(CanvasMontage cm)
+    {
         var panel = TestScene.UI("SurfaceDesignerPanel", cm.transform, 0, -400, 800, 200);
         panel.SetActive(false);
         var sdp = panel.AddComponent<SurfaceDesignerPanel>();
@@ -70,12 +82,6 @@ public class SurfaceTests
             TestScene.Set(sdp, button, TestScene.UI(button, panel.transform, x += 70, 60, 60, 60, typeof(Image), typeof(Button)).GetComponent<Button>());
         MontageTests.Fill(sdp);
         TestScene.Set(cm, "surfaceDesignerPanel", sdp);
-        var menu = TestScene.UI("ObjectsMenu", cm.transform, 500, 0, 300, 600);
-        menu.SetActive(false);
-        var omm = menu.AddComponent<ObjectsMenuMontage>();
-        MontageTests.Fill(omm);
-        menu.SetActive(true);
-        TestScene.Set(cm, "objectsMenuMontage", omm);
 
         var flag = new GameObject("FLAG_VERTEX");
         var pole = new GameObject("pole", typeof(MeshFilter), typeof(MeshRenderer));
@@ -137,7 +143,7 @@ public class SurfaceTests
         Assert.True(Zalnorel.Global.PC.objObjInteraction.Active);
     }
 
-    static void Mouse(Vector3 world, int button, bool pressed)
+    internal static void Mouse(Vector3 world, int button, bool pressed)
     {
         EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(world));
         EngineHost.SetMouseButton(button, pressed);
@@ -146,7 +152,7 @@ public class SurfaceTests
 
     /// <summary>Drags with the left button from one ground point to another, in steps; with grabFlag, by the flag's
     /// picture, drawn 75 px above its point.</summary>
-    static void Drag(Vector3 from, Vector3 to, bool grabFlag)
+    internal static void Drag(Vector3 from, Vector3 to, bool grabFlag)
     {
         var lift = new Vector3(0, grabFlag ? 75 : 0);
         Vector3 a = Camera.main.WorldToScreenPoint(from) + lift, b = Camera.main.WorldToScreenPoint(to) + lift;
