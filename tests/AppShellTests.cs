@@ -576,7 +576,7 @@ public class AppShellTests
         MontageTests.BuildMontageScene();
         GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
         var canvasMontage = MontageManager.Instance != null ? MontageManager.Instance.CanvasMontage : UnityEngine.Object.FindObjectOfType<RentaRa.UI.Montage.CanvasMontage>();
-        typeof(MontageTests).GetMethod("BuildObjectMenus", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        MontageTests.BuildObjectMenus();
         AddLibraryMenus(canvasMontage);
         SurfaceTests.AddDesignerPanelAndFlag(canvasMontage);
 
@@ -611,7 +611,7 @@ public class AppShellTests
 
     /// <summary>The left menu with its library tree (category button and side menu prefabs: buttons, then each one's
     /// sub-menu, in one column) and the thumbnails menu's object holder prefab.</summary>
-    static void AddLibraryMenus(RentaRa.UI.Montage.CanvasMontage cm)
+    internal static void AddLibraryMenus(RentaRa.UI.Montage.CanvasMontage cm)
     {
         var prefabs = new GameObject("LibraryPrefabs");
         prefabs.SetActive(false);

@@ -52,6 +52,9 @@ public class MontageTests : IDisposable
         effects.transform.SetParent(scene.transform);
         new GameObject("floorShadows").transform.SetParent(effects.transform);
         new GameObject("SpecLight", typeof(Light));
+        var ambient = new GameObject("AmbientLight", typeof(Light));
+        var gizmo = new GameObject("OrientationGizmo");
+        gizmo.SetActive(false);
         new GameObject("MainNode");
 
         var canvas = TestScene.Canvas();
@@ -84,7 +87,9 @@ public class MontageTests : IDisposable
         montage.AddComponent<MontageController>();
         montage.AddComponent<MemoryController>();
         montage.AddComponent<SceneControl>();
-        montage.AddComponent<LightConfiguration>();
+        var lights = montage.AddComponent<LightConfiguration>();
+        TestScene.Set(lights, "ambientLight", ambient.GetComponent<Light>());
+        TestScene.Set(lights, "orientationGizmo", gizmo);
         montage.AddComponent<GUIMenuMain>();
         montage.AddComponent<GUIMenu>();
         montage.AddComponent<UndoRedo>();
@@ -324,6 +329,109 @@ public class MontageTests : IDisposable
         Assert.Equal(40f, PC.objSceneControl.GetTilt(), 2);
     }
 
+    /// <summary>Opens the right menu with its button, then the side menu behind menuButton; the menus' buttons laid
+    /// out in columns as their layout groups do, the side menu's beside the main ones.</summary>
+    private static void OpenRightSideMenu(string menuButton, Component sideMenu)
+    {
+        var holder = MontageManager.Instance.CanvasMontage.RightMenuHolderMontage;
+        Column(holder.transform);
+        Place(sideMenu.transform, 100f, 0f, 100f, 600f);
+        Column(sideMenu.transform);
+        TestScene.Click(GameObject.Find("rightMenuButton"));
+        EngineHost.RunFrames(60);
+        TestScene.Click(holder.transform.Find(menuButton).gameObject);
+    }
+
+    private static void ClickMenuButton(Component sideMenu, string button)
+    {
+        TestScene.Click(sideMenu.transform.Find(button).gameObject);
+        EngineHost.RunFrames(1);
+    }
+
+    [Fact]
+    public void SideMenu3D_ScalePerspectiveAndRollSliders_CalibrateTheScene_AndResetGoesBackToTheOpenedCalibration()
+    {
+        SaveAndOpenGarden();
+        var menu = (SideMenu3D)MontageManager.Instance.CanvasMontage.RightMenuHolderMontage.threeDSideMenu;
+        var panel = MontageManager.Instance.CanvasMontage.ObjectManipulationPanel;
+        var cam = Camera.main;
+        OpenRightSideMenu("threeDButton", menu);
+        Assert.True(menu.MenuOpened);
+
+        ClickMenuButton(menu, "scaleButton");
+        Assert.True(MontageManager.Instance.DisplayAvatar);
+        var avatar = PC.objObjInteraction.SelectedObject;
+        Assert.Equal("_avatar", avatar.name);
+        panel.SliderController1.SetValueFromRange(2f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(2f, PC.objSceneControl.GetScale(), 3);
+        Assert.Equal(2f, GameObject.Find("floorShadows").transform.localScale.x, 3);
+
+        ClickMenuButton(menu, "prespectiveButton");
+        Assert.False(MontageManager.Instance.DisplayAvatar);
+        panel.SliderController2.SetValueFromRange(80f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(80f, cam.fieldOfView, 2);
+
+        ClickMenuButton(menu, "rollButton");
+        panel.SliderController1.SetValueFromRange(-10f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(350f, cam.transform.localEulerAngles.z, 1);
+        Assert.Equal(12f, cam.transform.localEulerAngles.x, 1);
+
+        avatar.transform.position = new Vector3(3f, 0f, 5f);
+        ClickMenuButton(menu, "resetButton");
+        Assert.Equal(1f, PC.objSceneControl.GetScale(), 3);
+        Assert.Equal(55f, cam.fieldOfView, 2);
+        Assert.Equal(0f, cam.transform.localEulerAngles.z, 1);
+        Assert.Equal(12f, PC.objSceneControl.GetTilt(), 3);
+        Assert.Equal(55f, PC.objSceneControl.Model.perspective, 3);
+        Assert.Equal(Vector3.zero, avatar.transform.position);
+        Assert.Equal(RightMenuMontageActions.None, MontageManager.Instance.CanvasMontage.RightMenuHolderMontage.rightMenuMontageActions);
+    }
+
+    [Fact]
+    public void SideMenuAtmosphere_TimeOrientationLuminosityAndPowerSliders_DriveTheSunAndTheLights()
+    {
+        var lamp = PlacedWithMenus("lamp");
+        var light = lamp.transform.Find("light").GetComponent<Light>();
+        var menu = (SideMenuAtmosphere)MontageManager.Instance.CanvasMontage.RightMenuHolderMontage.AtmosphereSideMenu;
+        var panel = MontageManager.Instance.CanvasMontage.ObjectManipulationPanel;
+        var sun = GameObject.Find("SpecLight").GetComponent<Light>();
+        OpenRightSideMenu("atmosphereButton", menu);
+        Assert.True(menu.MenuOpened);
+
+        ClickMenuButton(menu, "timeButton");
+        panel.SliderController1.SliderValue = 0.75f;
+        EngineHost.RunFrames(1);
+        Assert.Equal(39f, PC.objLightConfiguration.LightTime, 2);
+        Assert.Equal("16 h 30", panel.transform.Find("Slider1/valueText").GetComponent<TMP_Text>().text);
+
+        ClickMenuButton(menu, "orientationButton");
+        Assert.True(PC.objLightConfiguration.IsOrientationShown());
+        panel.SliderController1.SetValueFromRange(200f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(51f, sun.transform.eulerAngles.x, 1);
+        Assert.Equal(239f, sun.transform.eulerAngles.y, 1);
+        Assert.Equal(200f, GameObject.Find("OrientationGizmo").transform.eulerAngles.y, 1);
+
+        float range = light.range;
+        Assert.True(range > 0f);
+        ClickMenuButton(menu, "lightPowerButton");
+        Assert.Equal(DayNightModeEnum.Night, PC.objLightConfiguration.DayNightMode);
+        Assert.False(sun.enabled);
+        panel.SliderController1.SetValueFromRange(50f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(range / 2f, light.range, 3);
+
+        ClickMenuButton(menu, "luminostyButton");
+        Assert.Equal(DayNightModeEnum.Day, PC.objLightConfiguration.DayNightMode);
+        Assert.True(sun.enabled);
+        panel.SliderController1.SetValueFromRange(0.9f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(0.9f, GameObject.Find("AmbientLight").GetComponent<Light>().intensity, 3);
+    }
+
     [Fact]
     public void QuickSaveButton_ShownForAnOpenedProject_WritesItOverTheProjectFile()
     {
@@ -517,7 +625,7 @@ public class MontageTests : IDisposable
 
     /// <summary>The montage's object menus, as the Montage scene holds them: the interaction (context) menu, the
     /// configuration menu with its button prefab, the thumbnails menu and the light panel.</summary>
-    private static void BuildObjectMenus()
+    internal static void BuildObjectMenus()
     {
         var canvas = GameObject.Find("Canvas");
         canvas.AddComponent<CanvasScaler>().referenceResolution = new Vector2(1920f, 1080f);
@@ -638,12 +746,16 @@ public class MontageTests : IDisposable
     }
 
     /// <summary>A montage with its object menus, where the user has placed the library object of that name (it is selected).</summary>
-    private static GameObject PlacedWithMenus(string name)
+    private static GameObject PlacedWithMenus(string name, bool libraryMenus = false)
     {
         TestScene.Load(() => BuildGameManager());
-        TestScene.Reload(() => { BuildMontageScene(); BuildObjectMenus(); RegisterLoungerModel(); RegisterLampModel(); });
-        GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
         LoadSampleLibrary();
+        TestScene.Reload(() =>
+        {
+            BuildMontageScene(); BuildObjectMenus(); RegisterLoungerModel(); RegisterLampModel();
+            if (libraryMenus) AppShellTests.AddLibraryMenus(UnityEngine.Object.FindObjectOfType<CanvasMontage>());
+        });
+        GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
         PC.objSceneControl.SetTiltAbsolute(60f);
         PC.objObjInstanciation.AddObject(GameManager.Instance.ObjLibManager.objDictionary[name]);
         EngineHost.RunFrames(30);
@@ -868,5 +980,35 @@ public class MontageTests : IDisposable
         Assert.True(cushion.activeSelf);
         Assert.True(checkbox.CheckboxValue);
         Assert.True(material.Button.interactable);
+    }
+
+    [Fact]
+    public void Replace_ChosenLibraryObjectTakesThePlaceOfTheSelectedOne()
+    {
+        var lounger = PlacedWithMenus("lounger", true);
+        var place = lounger.transform.position;
+        var cm = MontageManager.Instance.CanvasMontage;
+        TestScene.Click(((Button)typeof(InteractionMenu).GetField("replaceButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cm.InteractionMenu)).gameObject);
+        EngineHost.RunFrames(30);
+        Assert.True(PC.objObjInteraction.IsSwapping);
+
+        // the left menu's categories (in a column, as its layout group places them), then the lighting
+        Column(cm.LeftMenuHolderMontage.transform);
+        TestScene.Click(cm.LeftMenuHolderMontage.GetButtonWithText("Lighting").Button.gameObject);
+        EngineHost.RunFrames(30);
+        // its side menu (the open one below the categories; closed ones have no height): the lighting objects,
+        // whose thumbnails the objects menu shows
+        var opened = cm.LeftMenuHolderMontage.GetComponentsInChildren<RentaRa.UI.Montage.LibrarySideMenu>().Single(m => m.MenuOpened);
+        ((RectTransform)opened.transform).anchoredPosition = new Vector2(0f, -100f);
+        TestScene.Click(cm.LeftMenuHolderMontage.GetComponentsInChildren<RentaRa.UI.ButtonInfo>().Single(b => b.GetText() == "Lighting" && b.transform.parent.name == "Buttons").Button.gameObject);
+        EngineHost.RunFrames(30);
+        TestScene.Click(cm.ObjectsMenuMontage.GetObjectHolderWithIndex(0).gameObject);
+        EngineHost.RunFrames(60);
+
+        var lamp = PC.objObjInstanciation.GetInstantiatedObjects().Single();
+        Assert.True(lounger == null);
+        Assert.Equal("lamp", lamp.GetComponent<ObjData>().ObjectModel.GetModel().GetPath());
+        Assert.Equal(place, lamp.transform.position);
+        Assert.Same(lamp, PC.objObjInteraction.SelectedObject);
     }
 }
