@@ -83,8 +83,7 @@ public class AppShellTests
         Assert.Equal(1f, modal.GetComponent<CanvasGroup>().alpha);
         Assert.Equal(216f, modal.transform.Find("Content").GetComponent<LayoutElement>().minHeight);
 
-        TestScene.Click(yes.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(yes.gameObject);
 
         Assert.True(yesDone);
         Assert.False(noDone);
@@ -139,8 +138,7 @@ public class AppShellTests
         Assert.Equal("Pools", GameManager.Instance.ObjLibManager.libRootItems[0].Name);
 
         TestScene.Click(french.gameObject);
-        TestScene.Click(next.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(next.gameObject);
 
         Assert.Equal("fr", LocalizationSettings.SelectedLocale.Identifier.Code);
         Assert.Equal("fr", PlayerPrefs.GetString("language"));
@@ -191,12 +189,18 @@ public class AppShellTests
         Assert.Equal(new[] { "Oui", "Non", "Annuler" }, System.Array.ConvertAll(texts, n => modal.transform.Find(n + "/Text").GetComponent<TMP_Text>().text));
         Assert.Equal("Enregistrer le projet ?", modal.transform.Find("Info").GetComponent<TMP_Text>().text);
 
-        TestScene.Click(modal.transform.Find("third").gameObject);
-        EngineHost.RunFrames(2);
+        ClickAndRun(modal.transform.Find("third").gameObject, 2);
 
         Assert.Equal("cancel", chosen);
         Assert.False(modal.gameObject.activeSelf);
     }
+    /// <summary>A click on the UI object, then the frames its animation takes.</summary>
+    static void ClickAndRun(GameObject target, int frames = 30)
+    {
+        TestScene.Click(target);
+        EngineHost.RunFrames(frames);
+    }
+
     internal static int cell;
 
     // A UI object in its own place of a grid over the screen, so that clicks reach it alone.
@@ -355,8 +359,7 @@ public class AppShellTests
         TestScene.Click(rows.GetChild(1).Find("deleteButton").gameObject);
         var confirm = UnityEngine.Object.FindObjectOfType<ConfirmCancelModal>();
         Assert.Contains("'Garden'", confirm.transform.Find("Info").GetComponent<TMP_Text>().text);
-        TestScene.Click(confirm.transform.Find("first").gameObject);
-        EngineHost.RunFrames(2);
+        ClickAndRun(confirm.transform.Find("first").gameObject, 2);
 
         Assert.False(File.Exists(RentaRa.StaticStrings.saveFolderPath + "Garden.cub"));
         Assert.True(File.Exists(RentaRa.StaticStrings.saveFolderPath + "Terrace.cub"));
@@ -754,8 +757,7 @@ public class AppShellTests
             var yesNo = mainMenuYesNo;
             Assert.Equal(1, PlayerPrefs.GetInt(RentaRa.StaticStrings.isFirstTimeOpenSaveId));
             EngineHost.RunFrames(30);
-            TestScene.Click(yesNo.transform.Find("yesButton").gameObject);
-            EngineHost.RunFrames(30);
+            ClickAndRun(yesNo.transform.Find("yesButton").gameObject);
         }
         var tutorial = RentaRa.Tutorial.TutorialMainMenuManger.Instance;
         var canvas = tutorial.GetComponent<RentaRa.Tutorial.CanvasTutorial>();
@@ -763,15 +765,13 @@ public class AppShellTests
         var hand = canvas.transform.Find("clickHandButton");
         Assert.Equal("Welcome! This tutorial shows you how to make your first photo montage.", Message().text);
 
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         var newButton = RentaRa.UI.MainMenu.MainMenuManager.Instance.CanvasMainMenu.RightMenuHolderMainMenu.newButton;
         Assert.Equal("From the main menu you start a new montage from a photo.", Message().text);
         Assert.True(hand.gameObject.activeSelf);
         Assert.Equal(newButton.transform.position, hand.position);
 
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(hand.gameObject, 60);
         var library = newButton.transform.parent.Find("NewSideMenu/Buttons/libraryButton");
         Assert.True(((RentaRa.UI.SideMenu)library.parent.parent.GetComponent<RentaRa.UI.SideMenu>()).MenuOpened);
         Assert.Equal("Pick a photo from the library to start.", Message().text);
@@ -814,24 +814,19 @@ public class AppShellTests
         var cm = MontageManager.Instance.CanvasMontage;
         Assert.Equal(18f, Zalnorel.Global.PC.objSceneControl.GetTilt(), 3);
 
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         Assert.Equal("Adjust the tilt of the grid to the ground.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         Assert.Equal("First, match the grid to the ground of the photo.", Message());
         Assert.Equal(cm.rightMenuButton.transform.position, hand.position);
 
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(hand.gameObject);
         Assert.Equal(cm.RightMenuHolderMontage.threeDButton.transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(hand.gameObject);
         var tiltButton = ((RentaRa.UI.Montage.SideMenu3D)cm.RightMenuHolderMontage.threeDSideMenu).tiltButton;
         Assert.True(cm.RightMenuHolderMontage.threeDSideMenu.MenuOpened);
         Assert.Equal(tiltButton.transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(hand.gameObject);
         Assert.Equal("Open the tilt setting.", Message());
 
         // the step waits until the user lays the grid on the ground
@@ -849,11 +844,9 @@ public class AppShellTests
         // the scale part starts from the rotation the user reached, at most 57.5°
         Assert.Equal(57.5f, Zalnorel.Global.PC.objSceneControl.GetPan(), 3);
         Assert.Equal("Adjust the scale of the scene.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         Assert.Equal("Now set the scale of the scene.", Message());
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(hand.gameObject);
         Assert.Equal("Well done: the scene is calibrated.", Message());
 
         // the user drags the figure to the marked place
@@ -878,21 +871,15 @@ public class AppShellTests
         Assert.Equal(cm.ObjectManipulationPanel.OkButton.transform.position, hand.position);
 
         // the pool: the left menu, the library's equipment, its pools, the covered pools
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(hand.gameObject);
         Assert.Equal("Place the pool in the scene.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         Assert.Equal("The left menu holds the object library.", Message());
         for (int i = 0; i < 4; i++)
-        {
-            TestScene.Click(hand.gameObject);
-            EngineHost.RunFrames(30);
-        }
+            ClickAndRun(hand.gameObject);
         Assert.Equal("Covered pool", cm.ObjectsMenuMontage.GetObjectHolderWithIndex(0).GetComponentInChildren<TMP_Text>().text);
         Assert.Equal(cm.ObjectsMenuMontage.GetObjectHolderWithIndex(0).transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(hand.gameObject, 60);
         var pool = Zalnorel.Global.PC.objObjInteraction.SelectedObject;
         Assert.Equal("Covered pool", pool.GetComponent<ObjData>().ObjectModel.GetText("en"));
         Assert.Equal("Choose a pool in the library.", Message());
@@ -909,19 +896,16 @@ public class AppShellTests
         Assert.Equal(40f, Quaternion.Angle(pool.transform.rotation, placedTurn), 1);
         Assert.Same(pool, Zalnorel.Global.PC.objObjInteraction.SelectedObject);
         Assert.Equal(cm.InteractionMenu.GetResetButton().transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(hand.gameObject);
         Assert.Equal(Quaternion.identity, pool.transform.rotation);
         Assert.Equal("Configure the pool.", Message());
 
         // its materials: a part's colours, then the user picks one
         var parts = cm.ConfigurationMenu.GetSpawnParent();
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         Assert.Equal("Now configure the pool.", Message());
         Assert.Equal(parts.GetChild(2).position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(hand.gameObject);
         Assert.Equal("Open the configuration menu.", Message());
         var thumbnails = cm.ObjectsMenuMontage.GetObjectsParent();
         Assert.Equal(3, thumbnails.childCount);
@@ -935,8 +919,7 @@ public class AppShellTests
         foreach (int part in new[] { 8, 8, 3 })
         {
             Assert.Equal(parts.GetChild(part).position, hand.position);
-            TestScene.Click(hand.gameObject);
-            EngineHost.RunFrames(30);
+            ClickAndRun(hand.gameObject);
         }
         Assert.Equal("Pick a material.", Message());
         EngineHost.RunFrames(60);
@@ -946,12 +929,10 @@ public class AppShellTests
         foreach (int part in new[] { 0, 1 })
         {
             Assert.Equal(parts.GetChild(part).position, hand.position);
-            TestScene.Click(hand.gameObject);
-            EngineHost.RunFrames(30);
+            ClickAndRun(hand.gameObject);
         }
         Assert.Equal("You can change these settings at any time.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         Assert.Equal("Let's continue.", Message());
 
         // the surface: the designer's surfaces, the pentagon
@@ -960,19 +941,14 @@ public class AppShellTests
         EngineHost.SetKey(KeyCode.Escape, false);
         EngineHost.RunFrames(30);
         Assert.Equal("Add a ground surface.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         for (int i = 0; i < 3; i++)
-        {
-            TestScene.Click(hand.gameObject);
-            EngineHost.RunFrames(30);
-        }
+            ClickAndRun(hand.gameObject);
         EngineHost.RunFrames(30);
         Assert.Equal("Pentagon", cm.ObjectsMenuMontage.GetObjectHolderWithIndex(1).GetComponentInChildren<TMP_Text>().text);
         Assert.Equal("Choose a surface in the library.", Message());
         Assert.Equal(cm.ObjectsMenuMontage.GetObjectHolderWithIndex(1).transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(hand.gameObject, 60);
         var designer = GameObject.Find("MainNode").GetComponentInChildren<Function_SurfaceDesigner>();
         Assert.Equal("Place the surface.", Message());
         Assert.False(canvas.actionButton.gameObject.activeSelf);
@@ -986,11 +962,9 @@ public class AppShellTests
         Assert.True(canvas.actionButton.gameObject.activeSelf);
 
         // then until the user adds a point on an edge
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         Assert.Equal("Move the points of the surface.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         var flags = designer.transform.Find("flags");
         var edge = Vector3.Lerp((flags.GetChild(1).position + flags.GetChild(2).position) / 2, designer.transform.position, 0.02f);
         foreach (var pressed in new[] { false, true, false }) SurfaceTests.Mouse(edge, 0, pressed);
@@ -1000,57 +974,41 @@ public class AppShellTests
 
         // its material, then the confirmation
         var panel = cm.SurfaceDesignerPanel;
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(canvas.actionButton.gameObject, 60);
         Assert.Equal(panel.MaterialButton.transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(hand.gameObject, 60);
         Assert.Equal("Validate the surface.", Message());
         Assert.Equal(3, thumbnails.childCount);
-        TestScene.Click(thumbnails.GetChild(2).gameObject);
-        EngineHost.RunFrames(120);
+        ClickAndRun(thumbnails.GetChild(2).gameObject, 120);
         Assert.Equal(panel.ConfirmButton.transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(hand.gameObject, 60);
         Assert.Equal(1, designer.GetComponent<ObjData>().GetCurrentConfiguration()["mod.surface"]);
         Assert.False(Zalnorel.Global.PC.ObjSurfaceDesignerUI.enabled);
 
         // more objects: the hardscape's furniture, its benches
         Assert.Equal("Add other objects.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         for (int i = 0; i < 4; i++)
-        {
-            TestScene.Click(hand.gameObject);
-            EngineHost.RunFrames(60);
-        }
+            ClickAndRun(hand.gameObject, 60);
         Assert.Equal("Benches", cm.ObjectsMenuMontage.GetObjectHolderWithIndex(0).GetComponentInChildren<TMP_Text>().text);
         // (the avatar the open scale menu keeps selected already ends the wait for a new object)
-        TestScene.Click(thumbnails.GetChild(1).gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(thumbnails.GetChild(1).gameObject, 60);
         var bench = Zalnorel.Global.PC.objObjInteraction.SelectedObject;
         Assert.Equal("Benches", bench.GetComponent<ObjData>().ObjectModel.GetText("en"));
         Assert.Equal("Place it in the scene.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(canvas.actionButton.gameObject, 60);
         Assert.Equal("Choose an object.", Message());
         Assert.Equal(cm.InteractionMenu.GetCloneButton().transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(hand.gameObject, 60);
         Assert.Equal(2, System.Linq.Enumerable.Count(GameObject.Find("MainNode").GetComponentsInChildren<ObjData>(), d => d.ObjectModel == bench.GetComponent<ObjData>().ObjectModel));
         Assert.Equal("Place it in the scene.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(canvas.actionButton.gameObject, 60);
 
         // the atmosphere: the time of day, then the orientation
         Assert.Equal("Set the time of day and the orientation.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         for (int i = 0; i < 3; i++)
-        {
-            TestScene.Click(hand.gameObject);
-            EngineHost.RunFrames(60);
-        }
+            ClickAndRun(hand.gameObject, 60);
         var light = Zalnorel.Global.PC.objLightConfiguration;
         float time = light.LightTime, azimuth = light.LightAzimut;
         Assert.Equal("Open the atmosphere menu.", Message());
@@ -1060,45 +1018,34 @@ public class AppShellTests
         EngineHost.RunFrames(90);
         Assert.NotEqual(time, light.LightTime);
         Assert.True(canvas.actionButton.gameObject.activeSelf);
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(60);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(canvas.actionButton.gameObject, 60);
+        ClickAndRun(hand.gameObject, 60);
         Assert.Equal("Change the luminosity.", Message());
         slider.value = 0.3f;
         EngineHost.RunFrames(90);
         Assert.NotEqual(azimuth, light.LightAzimut);
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(canvas.actionButton.gameObject, 60);
 
         // before and after: the objects hidden and shown again
         Assert.Equal("Compare before and after.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         var showHide = cm.ShowHideObjects;
         var photo = showHide.transform.Find("imageBackground").GetComponent<Image>();
         Assert.Equal(showHide.GetShowHideButton().transform.position, hand.position);
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(120);
+        ClickAndRun(hand.gameObject, 120);
         Assert.Equal(1f, photo.fillAmount, 3);
         Assert.Equal("Show or hide the objects to compare before and after.", Message());
-        TestScene.Click(hand.gameObject);
-        EngineHost.RunFrames(90);
+        ClickAndRun(hand.gameObject, 90);
         Assert.Equal(0f, photo.fillAmount, 3);
 
         // the save: the file menu's Save button, then the explorer's
         Assert.Equal("Save your project.", Message());
-        TestScene.Click(canvas.actionButton.gameObject);
-        EngineHost.RunFrames(30);
+        ClickAndRun(canvas.actionButton.gameObject);
         for (int i = 0; i < 3; i++)
-        {
-            TestScene.Click(hand.gameObject);
-            EngineHost.RunFrames(60);
-        }
+            ClickAndRun(hand.gameObject, 60);
         var explorer = ModalsManager.Instance.ExplorerWindow;
         Assert.True(explorer.gameObject.activeInHierarchy);
-        TestScene.Click(explorer.GetSaveButton().gameObject);
-        EngineHost.RunFrames(60);
+        ClickAndRun(explorer.GetSaveButton().gameObject, 60);
         Assert.False(explorer.gameObject.activeInHierarchy);
         Assert.Equal("The tutorial is over. Enjoy!", Message());
 
