@@ -364,6 +364,7 @@ public class AppShellTests
         Assert.False(File.Exists(RentaRa.StaticStrings.saveFolderPath + "Garden.cub"));
         Assert.True(File.Exists(RentaRa.StaticStrings.saveFolderPath + "Terrace.cub"));
         Assert.Equal(1, rows.childCount);
+        File.Delete(RentaRa.StaticStrings.saveFolderPath + "Terrace.cub"); // the save folder is shared with other tests
     }
     [Fact]
     public void ClientAndLogoInfo_AreMirroredAndComeBackFromTheDpData()
