@@ -148,7 +148,7 @@ public class AppShellTests
         Assert.True(continued);
         Assert.False(panel.gameObject.activeSelf);
     }
-    static ConfirmCancelModal BuildConfirmCancelModal(Transform canvas)
+    internal static ConfirmCancelModal BuildConfirmCancelModal(Transform canvas)
     {
         var go = TestScene.UI("ConfirmCancelModal", canvas, 0, 0, 600, 400, typeof(Animator));
         go.SetActive(false);
@@ -739,18 +739,24 @@ public class AppShellTests
         File.WriteAllBytes(Path.Combine(folder, "thumbs", "pool_garden.png"), MontageTests.Photo(16, 12).EncodeToPNG());
     }
 
+    /// <summary>The GameManager with the tutorial prefab, its services at baseUrl and the library photos; the tutorial scene registered.</summary>
+    static void StartTutorialHost(string baseUrl)
+    {
+        TestScene.Load(() => { });
+        TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
+        TestScene.SetSetting("UpdateService.Url", baseUrl + "/none");
+        WritePhototheque();
+        TestScene.Reload(BuildGameManagerWithTutorial);
+        EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.Tutorial, BuildTutorialScene);
+    }
+
     [Fact]
     public void Tutorial_MainMenuPartGuidesToTheLibraryAndOpensTheMontageTutorial()
     {
         using (TestScene.StartServer(out string baseUrl))
         {
-            TestScene.Load(() => { });
-            TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
-            TestScene.SetSetting("UpdateService.Url", baseUrl + "/none");
-            WritePhototheque();
-            TestScene.Reload(BuildGameManagerWithTutorial);
+            StartTutorialHost(baseUrl);
             EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.MainMenu, BuildMainMenuScene);
-            EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.Tutorial, BuildTutorialScene);
 
             // after the activation: the libraries load, then the main menu offers the tutorial on the first run
             GameManager.Instance.LoadMainMenuSceneFromActivation();
@@ -794,12 +800,7 @@ public class AppShellTests
     {
         using (TestScene.StartServer(out string baseUrl))
         {
-            TestScene.Load(() => { });
-            TestScene.SetSetting("ConfigService.Url", baseUrl + "/activationOneshot");
-            TestScene.SetSetting("UpdateService.Url", baseUrl + "/none");
-            WritePhototheque();
-            TestScene.Reload(BuildGameManagerWithTutorial);
-            EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.Tutorial, BuildTutorialScene);
+            StartTutorialHost(baseUrl);
             WriteTutorialLibrary();
             MontageTests.LoadSampleLibrary();
             TestScene.Reload(BuildMainMenuScene);

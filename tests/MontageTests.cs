@@ -731,7 +731,7 @@ public class MontageTests : IDisposable
     }
 
     /// <summary>The sample library's lamp as its bundle holds it: its light, the switch and range functions.</summary>
-    private static void RegisterLampModel()
+    internal static void RegisterLampModel()
     {
         var bundle = new GameObject("sampleLampBundle");
         bundle.SetActive(false);
@@ -810,21 +810,7 @@ public class MontageTests : IDisposable
     /// <summary>The modals manager with its confirm/cancel box (buttons first = confirm, second = cancel).</summary>
     private static RentaRa.UI.ConfirmCancelModal AddConfirmModal()
     {
-        var canvas = GameObject.Find("Canvas").transform;
-        var go = TestScene.UI("ConfirmCancelModal", canvas, 0, 0, 600, 400, typeof(Animator));
-        go.SetActive(false);
-        var modal = go.AddComponent<RentaRa.UI.ConfirmCancelModal>();
-        TestScene.Set(modal, "animator", go.GetComponent<Animator>());
-        TestScene.Set(modal, "headerText", TestScene.UI("Header", go.transform, 0, 150, 400, 40, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
-        TestScene.Set(modal, "infoText", TestScene.UI("Info", go.transform, 0, 50, 400, 100, typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
-        int x = -150;
-        foreach (var name in new[] { "first", "second", "third" })
-        {
-            var button = TestScene.UI(name, go.transform, x, -150, 120, 40, typeof(Image), typeof(Button));
-            TestScene.Set(modal, name + "Button", button.GetComponent<Button>());
-            TestScene.Set(modal, name + "ButtonText", TestScene.UI("Text", button.transform, components: typeof(TextMeshProUGUI)).GetComponent<TMP_Text>());
-            x += 150;
-        }
+        var modal = AppShellTests.BuildConfirmCancelModal(GameObject.Find("Canvas").transform);
         var managerGo = new GameObject("ModalsManager");
         managerGo.SetActive(false);
         TestScene.Set(managerGo.AddComponent<RentaRa.UI.ModalsManager>(), "confirmCancelModal", modal);
