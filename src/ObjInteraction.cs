@@ -73,13 +73,13 @@ public class ObjInteraction : MonoBehaviour
         Camera cam = Camera.main;
         if (cam == null) return;
 
-        if (Input.GetMouseButtonDown(1) && !IsPointerOverUI())
+        if (PC.In.Click2Down() && !IsPointerOverUI())
         {
             _rotating = SelectedObject != null && PickObject(cam, Input.mousePosition, out _) == SelectedObject
                 && Zalnorel.InputEvents.MouseInput.GetInstance().IsMouseDragEnabled;
             _rotatePos = Input.mousePosition;
         }
-        else if (_rotating && Input.GetMouseButton(1) && SelectedObject != null)
+        else if (_rotating && PC.In.Click2Hold() && SelectedObject != null)
         {
             SelectedObject.transform.rotation = Quaternion.Euler(0f, Input.mousePosition.x - _rotatePos.x, 0f) * SelectedObject.transform.rotation;
             _rotatePos = Input.mousePosition;
