@@ -1061,6 +1061,7 @@ public class AppShellTests
         Assert.True(File.Exists(RentaRa.StaticStrings.saveFolderPath + "TutorialSaveFile.cub"));
         Assert.Equal(new[] { "Covered pool", "Pentagon", "Benches", "Benches" },
             System.Linq.Enumerable.Select(GameObject.Find("MainNode").GetComponentsInChildren<ObjData>(), d => d.ObjectModel.GetText("en")));
+        File.Delete(RentaRa.StaticStrings.saveFolderPath + "TutorialSaveFile.cub"); // the save folder is shared with other tests
     }
 
     static Vector2 OnScreen(Transform t) => Camera.main.WorldToScreenPoint(t.position + Vector3.up * 0.5f);
