@@ -297,6 +297,20 @@ public class AppShellTests
         Assert.Equal(FullScreenMode.MaximizedWindow, Screen.fullScreenMode);
         Assert.Equal(10f, GameManager.Instance.minutesToCallAutoSave);
     }
+
+    [Fact]
+    public void Settings_FirstStartAppliesTheAutosaveTheGeneralTabShows()
+    {
+        Screen.fullScreenMode = FullScreenMode.FullScreenWindow;  // the player's own at its first start (the engine keeps it between tests)
+        TestScene.Load(BuildSettingsScene);
+        ModalsManager.Instance.SettingsModal.ApplySettings();
+        Assert.Equal(5f, GameManager.Instance.minutesToCallAutoSave);
+
+        ModalsManager.Instance.ShowModalType(ModalType.SettingsModal);
+        EngineHost.RunFrames(30);
+        TestScene.Click(ModalsManager.Instance.SettingsModal.transform.Find("generalToggle").gameObject);
+        Assert.Equal("5 mn", ModalsManager.Instance.SettingsModal.transform.Find("general/autoSaveIntervalSelection/Value").GetComponent<TMP_Text>().text);
+    }
     static void WriteCub(string name, DateTime lastWrite)
     {
         // the save folder the application names (fixed at its first use, as persistentDataPath is in a player)
@@ -794,6 +808,26 @@ public class AppShellTests
         Assert.Equal(64, MontageController.sm.Background.width);
         var montageCanvas = RentaRa.Tutorial.TutorialMontageManger.Instance.GetComponent<RentaRa.Tutorial.CanvasTutorial>();
         Assert.Equal("Welcome to the montage. Let's place a pool on this photo.", montageCanvas.transform.Find("messageText").GetComponent<TMP_Text>().text);
+    }
+
+    [Fact]
+    public void Tutorial_NoThenOkOnTheHintOnlyClosesIt()
+    {
+        using (TestScene.StartServer(out string baseUrl))
+        {
+            StartTutorialHost(baseUrl);
+            EngineHost.RegisterScene(RentaRa.StaticStrings.SceneNames.MainMenu, BuildMainMenuScene);
+            GameManager.Instance.LoadMainMenuSceneFromActivation();
+            Assert.True(EngineHost.RunUntil(() => mainMenuYesNo != null && mainMenuYesNo.IsOpened, 300));
+            EngineHost.RunFrames(30);
+            ClickAndRun(mainMenuYesNo.transform.Find("noButton").gameObject);
+        }
+        var canvas = RentaRa.Tutorial.TutorialMainMenuManger.Instance.GetComponent<RentaRa.Tutorial.CanvasTutorial>();
+        Assert.Equal("You can run the tutorial again at any time from the main menu.", canvas.transform.Find("messageText").GetComponent<TMP_Text>().text);
+
+        ClickAndRun(canvas.actionButton.gameObject, 120);
+        Assert.True(canvas == null);
+        Assert.Equal(RentaRa.StaticStrings.SceneNames.MainMenu, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
     [Fact]
     public void Tutorial_MontagePartWaitsForEachUserStep_ThenSavesAndReopensTheMontage()

@@ -253,6 +253,21 @@ public class GeoTests
         return (Texture2D)map.GetImageTexture();
     }
 
+    // A left-button drag from the centre of the map's container, by the given screen offset.
+    static void Drag(GeoMapUiController map, Vector2 by)
+    {
+        var corners = new Vector3[4];
+        ((RectTransform)map.transform).GetWorldCorners(corners);
+        var centre = (Vector2)((corners[0] + corners[2]) * 0.5f);
+        EngineHost.SetMousePosition(centre);
+        EngineHost.SetMouseButton(0, true);
+        EngineHost.RunFrames(1);
+        EngineHost.SetMousePosition(centre + by);
+        EngineHost.RunFrames(1);
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.RunFrames(1);
+    }
+
     [Fact]
     public void PostalCode_ListsItsTowns()
     {
@@ -310,21 +325,29 @@ public class GeoTests
     }
 
     [Fact]
+    public void SavedMapPosition_IsKeptOnceTheLoadedSearchShowsItsImages()
+    {
+        using (LoadWithServer(Build))
+        {
+            SearchParcel(mainDp1, dp1Map, dp2Map);
+            Drag(mainDp1, new Vector2(-60, 35));
+            view.Save();
+            view.Clear();
+
+            view.Load();
+            Assert.True(EngineHost.RunUntil(() => Loaded(mainDp1) && Loaded(dp1Map) && Loaded(dp2Map), 200000));
+            EngineHost.RunFrames(10);
+            Assert.Equal(new Vector2(-60, 35), mainDp1.GetImageAnchorPosition());
+        }
+    }
+
+    [Fact]
     public void LoadedMap_IsPannedByDraggingInsideItsContainer()
     {
         using (LoadWithServer(Build))
         {
             SearchParcel(mainDp1);
-            var corners = new Vector3[4];
-            ((RectTransform)mainDp1.transform).GetWorldCorners(corners);
-            var centre = (Vector2)((corners[0] + corners[2]) * 0.5f);
-            EngineHost.SetMousePosition(centre);
-            EngineHost.SetMouseButton(0, true);
-            EngineHost.RunFrames(1);
-            EngineHost.SetMousePosition(centre + new Vector2(50, -30));
-            EngineHost.RunFrames(1);
-            EngineHost.SetMouseButton(0, false);
-            EngineHost.RunFrames(1);
+            Drag(mainDp1, new Vector2(50, -30));
             Assert.Equal(new Vector2(50, -30), (Vector2)mainDp1.GetImageRect().localPosition);
 
             var tab = (RectTransform)tabButtons[1].transform;  // the DP1 page frames its map as the main-menu map

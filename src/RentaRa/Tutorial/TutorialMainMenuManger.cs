@@ -93,6 +93,8 @@ namespace RentaRa.Tutorial
 
             canvasTutorial.actionButton.onClick.RemoveAllListeners();
             canvasTutorial.actionButton.onClick.AddListener(() => { Destroy(this.gameObject); });
+            // CanvasTutorial.Start adds DoActionButton afterwards: OK only closes the hint, no step follows
+            canvasTutorial.OnActionButtonPressed -= OnActionButtonPressed;
         }
 
         private void SetUpMainMenuSteps()

@@ -64,7 +64,7 @@ namespace RentaRa.UI
             
             if (!PlayerPrefs.HasKey(StaticStrings.autoSaveIntervalSaveId))
             {
-                index = 4;
+                index = 2;
             }
             else
             {

@@ -115,6 +115,8 @@ namespace RentaRa.Mode2d.GeoLocation
         private Camera _canvasCamera;
         private bool _dp1ImageLoaded;
         private bool _dp2ImageLoaded;
+        // The map positions of a loaded project, set again once the images of its search have reset them
+        private (Vector3, Vector3)? _loadedMapLocations;
 
         #endregion
         
@@ -523,6 +525,13 @@ namespace RentaRa.Mode2d.GeoLocation
                     await PrepareDPImageAsync(dp2GeoMapType, _dp2GeoScale, new List<GeoMapUiController>{mainMenuGeoControllerDp2, dp2GeoMapUiController});
                     break;
             }
+
+            if (_loadedMapLocations.HasValue)
+            {
+                mainMenuGeoControllerDp1.SetImageAnchorPosition(_loadedMapLocations.Value.Item1);
+                mainMenuGeoControllerDp2.SetImageAnchorPosition(_loadedMapLocations.Value.Item2);
+                _loadedMapLocations = null;
+            }
         }
         
         private async Task PrepareDPImageAsync(int geoMapType, int geoScale, List<GeoMapUiController> geoMapUiController)
@@ -652,6 +661,7 @@ namespace RentaRa.Mode2d.GeoLocation
             if (!string.IsNullOrEmpty(postalCodeInput.text) && gameObject.activeInHierarchy)
             {
                 StartCoroutine(WaitToCallSearchButton(geoLocationInputs.Item2));
+                _loadedMapLocations = DataContainer.GetMapLocations();
             }
             
             // Map view
