@@ -1156,7 +1156,7 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
             var chartValue = frameMaterialFunction.ColorChart != null ? frameMaterialFunction.ColorChart.ContainsKey(matsConfig["frame"]) ? frameMaterialFunction.ColorChart[matsConfig["frame"]] : null : null;
             if (chartValue != null)
             {
-                if (!MatFrame.name.StartsWith(chartValue.FileName))
+                if (chartValue.Type == Function_PergolaDesigner.ColorChartType.Material && !MatFrame.name.StartsWith(chartValue.FileName))
                 {
                     switch (chartValue.Type)
                     {

@@ -130,6 +130,11 @@ public class ObjInteraction : MonoBehaviour
 
         if (root != SelectedObject) SetSelected(root);
         SelectedSubObject = hitPart;
+        // A part of the pergola the open designer configures: the designer's panel takes the click.
+        if (PC.ObjNewPergolaDesignerUi != null && PC.ObjNewPergolaDesignerUi.enabled && PC.ObjNewPergolaDesignerUi.PergolaToConfigure == root)
+        {
+            PC.ObjNewPergolaDesignerUi.ExecuteAction(NewGUIItemAction.SelectedSubObject, null);
+        }
 
         ObjBehav behav = root.GetComponent<ObjBehav>();
         _pressOnObject = behav == null || !behav.Lock;

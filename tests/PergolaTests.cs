@@ -41,6 +41,19 @@ public class PergolaTests
         return paf;
     }
 
+    // The frame's part prefabs as the library prefab holds them: active, with their colliders, under an inactive holder.
+    static void LibraryParts(FunctionConf_PergolaAutoFeet p)
+    {
+        var holder = new GameObject("parts");
+        holder.SetActive(false);
+        foreach (var part in new[] { p.MeshBeam, p.MeshCorner, p.MeshFeet, p.MeshGizmo })
+        {
+            part.AddComponent<MeshCollider>();
+            part.transform.SetParent(holder.transform);
+            part.SetActive(true);
+        }
+    }
+
     static FunctionConf_PergolaAutoFeet first, second;
 
     // The designer window of the montage canvas (CanvasMontage > PergolaDesigner) with its panels, as the prefab holds it.
@@ -284,11 +297,11 @@ public class PergolaTests
         Assert.Equal(2.8f, trellisRoot.Find(bay.Name + "_S").localScale.y, 3);
     }
 
-    /// <summary>The equipped pergola selected, its designer opened and the given lighting panel shown.</summary>
-    PergolaUIFunctionsBase OpenLightingPanel(string function)
+    /// <summary>The equipped pergola (its frame parts as the library holds them, if asked) selected, its designer opened and the given panel shown.</summary>
+    PergolaUIFunctionsBase OpenPanel(string function, bool libraryParts = false)
     {
         TestScene.Load(() => MontageTests.BuildGameManager());
-        TestScene.Reload(() => { BuildDesignerScene(); Equip(first); });
+        TestScene.Reload(() => { BuildDesignerScene(); Equip(first); if (libraryParts) LibraryParts(first); });
         EngineHost.RunFrames(3);
         PC.objObjInteraction.SetSelected(first.gameObject);
         first.GetComponent<Function_PergolaDesigner>().DoAction((ConfigurationButton)null);
@@ -301,7 +314,7 @@ public class PergolaTests
     [Fact]
     public void StripLed_AddedFromItsPanelInTheChosenHueOnAtNightOffByDay()
     {
-        var panel = OpenLightingPanel(RentaRa.StaticStrings.PergolaStripLed);
+        var panel = OpenPanel(RentaRa.StaticStrings.PergolaStripLed);
         Assert.IsType<PergolaLightingStripLed>(panel);
         var picker = (ColorPickerSlider)typeof(PergolaLightingStripLed).GetField("colorPickerSlider", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
         TestScene.Set(picker, "colorTexture", first.TexHueChart);
@@ -331,7 +344,7 @@ public class PergolaTests
     [Fact]
     public void PeripheralSpots_AddedFromTheirPanelLitAtNightWithThePowerAndOffByDay()
     {
-        var panel = OpenLightingPanel(RentaRa.StaticStrings.PergolaPeripheral);
+        var panel = OpenPanel(RentaRa.StaticStrings.PergolaPeripheral);
         Assert.IsType<PergolaLightingPeripheral>(panel);
         Assert.True(PC.objMontage.GetSM().NightMode);
 
@@ -355,6 +368,45 @@ public class PergolaTests
         Press(panel, "dayModeButton");
         Assert.False(PC.objMontage.GetSM().NightMode);
         Assert.All(lights, l => Assert.False(l.enabled));
+    }
+
+    [Fact]
+    public void Feet_AHiddenFootClickedInTheFeetPanelIsShownAndChosen()
+    {
+        var panel = OpenPanel(RentaRa.StaticStrings.PergolaFeet, true);
+        Assert.IsType<PergolaStructureFeetUI>(panel);
+        GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
+        var north = first.GetFeetBySide(first.GetBayByIndex(0), FunctionConf_PergolaAutoFeet.NorthSide);
+        Assert.True(north.Hidden);
+
+        EngineHost.SetMousePosition(Camera.main.WorldToScreenPoint(north.go3D.GetComponent<Collider>().bounds.center));
+        EngineHost.SetMouseButton(0, true);
+        EngineHost.RunFrames(1);
+        EngineHost.SetMouseButton(0, false);
+        EngineHost.RunFrames(3);
+
+        Assert.False(north.Hidden);
+        Assert.Equal(north.Name, first.SelectedFeet);
+        Assert.True(north.go3D.GetComponent<Renderer>().enabled);
+    }
+
+    [Fact]
+    public void FrameColour_ChosenFromTheShippedChart_TheFrameTakesItAndStillRebuilds()
+    {
+        var frame = OpenPanel(RentaRa.StaticStrings.PergolaFrame, true);
+        Press(frame, "mattColorButton");
+        var grid = (Component)typeof(PergolaStructureFrameUI).GetField("pergolaGridColorChart", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(frame);
+        var grey = grid.GetComponentsInChildren<PergolaItemButton>().Single(b => b.GetID() == 2);
+        TestScene.Click(grey.Button.gameObject);
+        EngineHost.RunFrames(3);
+        var name = first.GetBayByIndex(0).Name + "_beam_N";
+        Assert.Equal(new Color32(56, 62, 66, 255), (Color32)first.RootFrame.Find(name).GetComponent<Renderer>().material.color);
+
+        Press(frame, "doubleBayButton");
+        EngineHost.RunFrames(3);
+        var beam = first.RootFrame.Find(name);
+        Assert.NotNull(beam);
+        Assert.Equal((5.5f - 2 * first.beamSizeW) * 10, beam.localScale.x, 1);
     }
 
     [Fact]
