@@ -2,7 +2,7 @@
  * Base behaviour for a designer that opens through DoActionUI and closes through DoValidateUI,
  * with virtual hooks that subclasses fill in for starting, showing, generating and stopping. While
  * the component is enabled, FixedUpdate keeps the montage canvas's interaction and configuration
- * menus in step with MenuBase. It clears the base menu's DisplayGUI once nothing is selected, and
+ * menus in step with MenuBase. It validates the designer once nothing is selected, and
  * it opens the configuration menu when any menu in the LowerMenu chain wants to display.
  * ExecuteAction is the channel menus use to report actions; the base handles only MenuValidate,
  * which closes the designer.
@@ -23,7 +23,7 @@ public class NewDesignerUI : MonoBehaviour, FunctionUI_OS3D
     {
         if (MenuBase != null)
         {
-            // Computed before DisplayGUI may be cleared below, so it reflects the state at the
+            // Computed before the designer may be validated below, so it reflects the state at the
             // start of this frame.
             bool bInteractionMenuDisplayNeeded = MenuBase.DisplayGUI && !Zalnorel.Global.PC.objObjInteraction.IsSwapping;
             if (MontageManager.Instance.CanvasMontage.InteractionMenu.IsOpened() != bInteractionMenuDisplayNeeded)
@@ -37,9 +37,9 @@ public class NewDesignerUI : MonoBehaviour, FunctionUI_OS3D
             }
 
             bool bConfigMenuDisplayNeeded = false;
-            if ((Zalnorel.Global.PC.objObjInteraction.SelectedObject == null) && MenuBase.DisplayGUI)
+            if (Zalnorel.Global.PC.objObjInteraction.SelectedObject == null)
             {
-                MenuBase.DisplayGUI = false;
+                DoValidateUI();
             }
             // The configuration menu is needed if any menu in the chain displays; for example, a
             // hidden base menu with a visible lower menu still keeps it open.

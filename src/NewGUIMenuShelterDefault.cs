@@ -97,6 +97,9 @@ public class NewGUIMenuShelterDefault : NewGUIMenuDefault
 
 
             case NewGUIItemAction.MenuOK:
+                // OK closes the menu and clears the selection, which validates the designer (NewDesignerUI.FixedUpdate)
+                if (action == NewGUIItemAction.MenuOK)
+                    base.ExecuteAction(action, item);
                 return false;
 
 

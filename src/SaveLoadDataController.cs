@@ -65,6 +65,8 @@ public class SaveLoadDataController : MonoBehaviour
 
     public void LoadData(string userPath="")
     {
+        if (string.IsNullOrEmpty(userPath))
+            userPath = AskPathDialogToLoad();
         if (!string.IsNullOrEmpty(userPath))
         {
             using (var fs = new FileStream(userPath, FileMode.Open, FileAccess.Read))

@@ -839,6 +839,26 @@ public class DpTests
     }
 
     [Fact]
+    public void DpFile_OpenWithoutPathAsksForTheFile_CancelledLoadsNothing()
+    {
+        DpScene d = null;
+        TestScene.Load(() => d = BuildDpProject());
+        d.LogoText.text = "Piscine Dupont";
+        string file = Path.Combine(TestScene.DataPath, "projet.cubdp");
+        SFB.StandaloneFileBrowser.NextPaths = new[] { file };
+        d.Controller.SaveData();
+        d.LogoText.text = "Piscine Martin";
+
+        d.Controller.LoadData();
+        Assert.Equal("Piscine Martin", d.LogoText.text);
+
+        SFB.StandaloneFileBrowser.NextPaths = new[] { file };
+        d.Controller.LoadData();
+        EngineHost.RunFrames(5);
+        Assert.Equal("Piscine Dupont", d.LogoText.text);
+    }
+
+    [Fact]
     public void DpFile_CancelledSaveDialogWritesNoFile()
     {
         DpScene d = null;

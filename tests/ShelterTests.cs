@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using RentaRa.Managers;
 using RentaRa.Scriptables;
 using RentaRa.UI.Montage;
 using UnityEngine;
@@ -218,6 +219,32 @@ public class ShelterTests
         Assert.False(menuStrip.DisplayGUI);
         Assert.False(menuStrip.enabled);
         Assert.True(menuDefault.DisplayGUI);
+    }
+
+    [Fact]
+    public void Designer_LeftByTheDefaultMenuOkOrByUnselecting_IsValidatedAndOpensAgain()
+    {
+        OpenDesignerScene();
+        GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
+        OpenDesigner();
+        EngineHost.ClickGUI(menuStrip.RectLowerButtons.center);
+        EngineHost.RunFrames(1);
+        EngineHost.RunUntil(() => menuDefault.MenuAnimation.Status == MenuAnimationMode.Idle, 200);
+
+        EngineHost.ClickGUI(menuDefault.RectLowerButtons.center);
+        EngineHost.RunFrames(3);
+        Assert.False(designerUI.enabled);
+        Assert.Null(PC.objObjInteraction.SelectedObject);
+
+        PC.objObjInteraction.SetSelected(shelter.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.True(MontageManager.Instance.CanvasMontage.ConfigurationMenu.IsOpened());
+        OpenDesigner();
+        Assert.True(designerUI.enabled && menuStrip.DisplayGUI);
+
+        Press(100, 900);   // a click on empty ground, away from the menus
+        Assert.Null(PC.objObjInteraction.SelectedObject);
+        Assert.False(designerUI.enabled);
     }
 
     /// <summary>A left click through the pointer at a place of the IMGUI menus (GUI pixels, top-left origin).</summary>
