@@ -59,7 +59,8 @@ public class ObjBehav : MonoBehaviour
 
     /// <summary>
     /// Makes the object see-through (materials at 30 % alpha) and moves it to the given raycast
-    /// layer, so the surface designer can work under it. UnsetTransparent restores both.
+    /// layer, so the surface designer can work under it; with None it keeps its layers, where the
+    /// designer still picks it. UnsetTransparent restores both.
     /// </summary>
     public void SetTransparent(RaycastLayer layer)
     {
@@ -82,6 +83,7 @@ public class ObjBehav : MonoBehaviour
             }
             r.materials = faded;
         }
+        if (layer == RaycastLayer.None) return;
         foreach (Transform t in GetComponentsInChildren<Transform>())
         {
             _savedLayers[t] = t.gameObject.layer;

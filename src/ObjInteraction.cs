@@ -568,6 +568,7 @@ public class ObjInteraction : MonoBehaviour
             RemoveObject(go);
         }
         RemoveSelectedObjects();
+        UsefullEvents.LaunchOnDeleteObjectCB(toDelete.Count > 0);
         StartCoroutine(RefreshInstantiatedList());
         if (rebuildCsg && PC.ObjSurfaceDesignerUI != null)
         {

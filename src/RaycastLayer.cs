@@ -3,8 +3,8 @@ public enum RaycastLayer
 {
     /// <summary>Default layer.</summary>
     Default = 0,
-    /// <summary>Ignored by the object ray casts.</summary>
-    None = 2,
+    /// <summary>No layer: the object keeps its own.</summary>
+    None = -1,
     /// <summary>Placed objects.</summary>
     Objects = 9
 }

@@ -270,8 +270,8 @@ public class SurfaceTests
         Assert.Equal(0f, material.GetFloat("_Diffuserotation"), 2);
     }
 
-    [Fact]
-    public void NewSurface_FromThePanel_PlacesAnotherTerraceFromTheLibrary_UndoRemovesIt()
+    /// <summary>The sample library's terrace (a brand's paving) placed in the montage, which opens the designer on it.</summary>
+    static SurfaceDesignerUI PlaceTheLibraryTerrace()
     {
         TestScene.Load(() => MontageTests.BuildGameManager());
         TestScene.Reload(() =>
@@ -285,7 +285,13 @@ public class SurfaceTests
         MontageTests.LoadSampleLibrary();
         Zalnorel.Global.PC.objObjInstanciation.AddObject(GameManager.Instance.ObjLibManager.objDictionary["terrace"]);
         EngineHost.RunFrames(30);
-        var ui = Zalnorel.Global.PC.ObjSurfaceDesignerUI;
+        return Zalnorel.Global.PC.ObjSurfaceDesignerUI;
+    }
+
+    [Fact]
+    public void NewSurface_FromThePanel_PlacesAnotherTerraceFromTheLibrary_UndoRemovesIt()
+    {
+        var ui = PlaceTheLibraryTerrace();
         Assert.True(ui.enabled); // a surface placed opens the designer on it
         var first = ui.SurfaceToConfigure;
         Assert.NotNull(first);
@@ -302,6 +308,55 @@ public class SurfaceTests
         Assert.Equal(1, ui.CurrentLevel.StackFunctions.Count);
         Assert.Same(first, ui.SurfaceToConfigure);
         Assert.Equal(1, GameObject.Find("MainNode").transform.childCount);
+    }
+
+    [Fact]
+    public void LibraryTerrace_TheMouseAddsAFlagAndSwitchesSurface_ConfirmLeavesThemOnTheObjectsLayer()
+    {
+        var ui = PlaceTheLibraryTerrace();
+        var first = ui.SurfaceToConfigure;
+        Camera.main.transform.position = new Vector3(0, 5, -2); // the terraces below the designer panel
+        Camera.main.transform.rotation = Quaternion.Euler(60, 0, 0);
+        void Click(Vector3 local)
+        {
+            var p = first.transform.TransformPoint(local);
+            Mouse(p, 0, false); Mouse(p, 0, true); Mouse(p, 0, false);
+        }
+
+        // A click just inside its edge between points 1 and 2 adds a flag there.
+        Click(new Vector3(1.98f, 0, 0.5f));
+        Assert.Equal(5, ui.FunctionToConfigure.PointsData.Length);
+
+        // With a new terrace placed beside it, a click on the first switches back to it.
+        var panel = MontageManager.Instance.CanvasMontage.SurfaceDesignerPanel;
+        TestScene.Click(Button(panel, "newButton"));
+        EngineHost.RunFrames(30);
+        var second = ui.SurfaceToConfigure;
+        Assert.NotSame(first, second);
+        Click(new Vector3(1, 0, 0.5f));
+        Assert.Same(first, ui.SurfaceToConfigure);
+
+        TestScene.Click(panel.ConfirmButton.gameObject);
+        EngineHost.RunFrames(2);
+        Assert.Equal(9, first.transform.Find("surface").gameObject.layer);
+        Assert.Equal(9, second.transform.Find("surface").gameObject.layer);
+    }
+
+    [Fact]
+    public void NewThenDelete_BothUndoneAndRedoneFromThePanel_KeepTheCount()
+    {
+        var ui = PlaceTheLibraryTerrace();
+        var panel = MontageManager.Instance.CanvasMontage.SurfaceDesignerPanel;
+        var mainNode = GameObject.Find("MainNode").transform;
+        foreach (var (button, surfaces) in new[] { ("newButton", 2), ("deleteButton", 1), ("undoButton", 2), ("undoButton", 1), ("redoButton", 2), ("redoButton", 1) })
+        {
+            TestScene.Click(Button(panel, button));
+            EngineHost.RunFrames(30);
+            Assert.Equal(surfaces, ui.CurrentLevel.StackFunctions.Count);
+            Assert.Equal(surfaces, mainNode.childCount);
+        }
+        // Each deletion ran the callback its undo or redo waited for.
+        Assert.Null(typeof(UsefullEvents).GetField("OnDeleteObjectCB", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));
     }
 
     static GameObject Button(Component c, string field) =>

@@ -21,6 +21,11 @@ public class UR_CreateSurface : IUndoable
     public int NewOrder = -1;
 
     Dictionary<string, int> _newConfig;
+
+    // A surface deleted by one of these commands and made again when that is undone is a new object: the id of
+    // the one deleted gives the one made in its place, for the other commands that still hold the deleted one.
+    static readonly Dictionary<int, GameObject> s_madeAgain = new Dictionary<int, GameObject>();
+    int _deletedId;
 	#endregion
 
 	#region Method
@@ -41,6 +46,7 @@ public class UR_CreateSurface : IUndoable
 
     void UR_CreateSurfaceCB(GameObject go)
     {
+        if (_deletedId != 0) s_madeAgain[_deletedId] = go;
         NewSurfaceToConfigure = go;
 
         Function_SurfaceDesigner fsd = go.GetComponent<Function_SurfaceDesigner>();
@@ -73,12 +79,15 @@ public class UR_CreateSurface : IUndoable
 	{
         UsefullEvents.OnDeleteObjectCB += UR_DeleteSurfaceCB;
 
+        while (NewSurfaceToConfigure == null && (object)NewSurfaceToConfigure != null && s_madeAgain.ContainsKey(NewSurfaceToConfigure.GetInstanceID()))
+            NewSurfaceToConfigure = s_madeAgain[NewSurfaceToConfigure.GetInstanceID()];
         if (NewSurfaceToConfigure == null)
         {
             Debug.LogError("Surface to configure is null");
             return false;
         }
 
+        _deletedId = NewSurfaceToConfigure.GetInstanceID();
         Transform tr = NewSurfaceToConfigure.transform;
         NewPosition = tr.position;
         NewRotation = tr.eulerAngles;
