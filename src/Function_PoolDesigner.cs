@@ -22,6 +22,12 @@ public class Function_PoolDesigner : MonoBehaviour, Function_OS3D
 
     public Point2Data[] Points => points;
 
+    /// <summary>The montage's pool designer is this function's UI (DoAction opens it, DoValidate closes it).</summary>
+    private void Awake()
+    {
+        SetUI(RentaRa.Managers.MontageManager.Instance.CanvasMontage.PoolDesignerUI);
+    }
+
     /// <summary>Takes a new outline and rebuilds the surface from it.</summary>
     public void RegenerateFromPoints(Point2Data[] newPoints)
     {

@@ -337,7 +337,7 @@ public class AppShellTests
     }
 
     /// <summary>The modals' explorer window (its save item prefab and rows).</summary>
-    static void AddExplorerWindow(ModalsManager manager, Transform canvas)
+    internal static void AddExplorerWindow(ModalsManager manager, Transform canvas)
     {
         var prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,6 +19,7 @@ public class MontageTests : IDisposable
     {
         File.Delete(StaticStrings.saveFolderPath + "Garden.cub");
         File.Delete(StaticStrings.autoSaveFilePath);
+        File.Delete(StaticStrings.customPoolSaveFilePath + "Lagoon.bin");
     }
 
     /// <summary>The persistent GameManager (the activation scene's), with its loading indicator and library manager.</summary>
@@ -120,18 +122,22 @@ public class MontageTests : IDisposable
         panel.SetActive(false);
         var omp = panel.AddComponent<ObjectManipulationPanel>();
         for (int n = 1; n <= 3; n++)
-        {
-            var sc = TestScene.UI("Slider" + n, panel.transform, 0, 60 - 50 * n, 600, 40).AddComponent<SliderController>();
-            Fill(sc);
-            foreach (var arrow in new[] { "leftButton", "rightButton" })
-                ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sc)).gameObject.AddComponent<ArrowSliderButton>();
-            TestScene.Set(omp, "sliderController" + n, sc);
-        }
+            TestScene.Set(omp, "sliderController" + n, AddSlider("Slider" + n, panel.transform, 0, 60 - 50 * n));
         Fill(omp);
         TestScene.Set(omp, "_gameObjectToConfigure", null);
         TestScene.Set(omp, "_localSO", null);
         panel.SetActive(true);
         TestScene.Set(cm, "objectManipulationPanel", omp);
+    }
+
+    /// <summary>A slider controller with its arrow buttons, as its prefab holds it.</summary>
+    private static SliderController AddSlider(string name, Transform parent, float x, float y)
+    {
+        var sc = TestScene.UI(name, parent, x, y, 600, 40).AddComponent<SliderController>();
+        Fill(sc);
+        foreach (var arrow in new[] { "leftButton", "rightButton" })
+            ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sc)).gameObject.AddComponent<ArrowSliderButton>();
+        return sc;
     }
 
     private static T AddSideMenu<T>(Transform parent, string name) where T : Component
@@ -433,6 +439,24 @@ public class MontageTests : IDisposable
     }
 
     [Fact]
+    public void SideMenuAtmosphere_AWheelStepOverThePowerSlider_MovesThePowerFromItsValue()
+    {
+        TestScene.Load(() => BuildGameManager());
+        TestScene.Reload(BuildMontageScene);
+        var menu = (SideMenuAtmosphere)MontageManager.Instance.CanvasMontage.RightMenuHolderMontage.AtmosphereSideMenu;
+        var slider = MontageManager.Instance.CanvasMontage.ObjectManipulationPanel.SliderController1;
+        OpenRightSideMenu("atmosphereButton", menu);
+        ClickMenuButton(menu, "lightPowerButton");
+        slider.SetValueFromRange(100f);
+        EngineHost.RunFrames(1);
+
+        EngineHost.SetMousePosition(slider.transform.position);
+        EngineHost.SetScroll(new Vector2(0f, 1f));
+        EngineHost.RunFrames(2);
+        Assert.Equal(100.01f, PC.objLightConfiguration.LightPower, 2);
+    }
+
+    [Fact]
     public void QuickSaveButton_ShownForAnOpenedProject_WritesItOverTheProjectFile()
     {
         SaveAndOpenGarden();
@@ -512,11 +536,11 @@ public class MontageTests : IDisposable
         var swapper = lounger.AddComponent<Function_itemSwapper>();
         swapper.objName = "backrest";
         swapper.swapType = Function_itemSwapper.SwapType.InstanceSwapper;
-        swapper.privateNames = new System.Collections.Generic.List<string>();
-        swapper.replaceObjs = new System.Collections.Generic.List<SwapObjStruct>
+        swapper.privateNames = new List<string>();
+        swapper.replaceObjs = new List<SwapObjStruct>
         {
-            new SwapObjStruct { replaceObj = Part("upright", bundle.transform, 4), en = "Upright", childrenObjs = new System.Collections.Generic.List<GameObject>() },
-            new SwapObjStruct { replaceObj = Part("flat", bundle.transform, 8), en = "Flat", childrenObjs = new System.Collections.Generic.List<GameObject>() },
+            new SwapObjStruct { replaceObj = Part("upright", bundle.transform, 4), en = "Upright", childrenObjs = new List<GameObject>() },
+            new SwapObjStruct { replaceObj = Part("flat", bundle.transform, 8), en = "Flat", childrenObjs = new List<GameObject>() },
         };
         swapper.replaceObjs[1].replaceObj.transform.localRotation = Quaternion.Euler(80f, 0f, 0f);
         Part("cushion", lounger.transform, 4).GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { name = "cushion" };
@@ -642,7 +666,7 @@ public class MontageTests : IDisposable
         var button = TestScene.UI("ConfigurationButton", prefabs.transform, 0, 0, 250, 40).AddComponent<ConfigurationButton>();
         Fill(button);
         var icons = new RentaRa.Scriptables.IconsData();
-        icons.labelIcons = new System.Collections.Generic.List<RentaRa.Scriptables.IconsData.LabelIcons> { new RentaRa.Scriptables.IconsData.LabelIcons() };
+        icons.labelIcons = new List<RentaRa.Scriptables.IconsData.LabelIcons> { new RentaRa.Scriptables.IconsData.LabelIcons() };
         var configGo = TestScene.UI("ConfigurationMenu", ui, 0, 0, 250, 600);
         Dock(configGo.transform, 1f, 250f, 600f);
         configGo.SetActive(false);
@@ -746,7 +770,7 @@ public class MontageTests : IDisposable
     }
 
     /// <summary>A montage with its object menus, where the user has placed the library object of that name (it is selected).</summary>
-    private static GameObject PlacedWithMenus(string name, bool libraryMenus = false)
+    private static GameObject PlacedWithMenus(string name, bool libraryMenus = false, Action scene = null)
     {
         TestScene.Load(() => BuildGameManager());
         LoadSampleLibrary();
@@ -754,6 +778,7 @@ public class MontageTests : IDisposable
         {
             BuildMontageScene(); BuildObjectMenus(); RegisterLoungerModel(); RegisterLampModel();
             if (libraryMenus) AppShellTests.AddLibraryMenus(UnityEngine.Object.FindObjectOfType<CanvasMontage>());
+            scene?.Invoke();
         });
         GameObject.Find("backgroundImage").GetComponent<RawImage>().raycastTarget = false;
         PC.objSceneControl.SetTiltAbsolute(60f);
@@ -996,5 +1021,97 @@ public class MontageTests : IDisposable
         Assert.Equal("lamp", lamp.GetComponent<ObjData>().ObjectModel.GetModel().GetPath());
         Assert.Equal(place, lamp.transform.position);
         Assert.Same(lamp, PC.objObjInteraction.SelectedObject);
+    }
+
+    /// <summary>The pool designer's part of the Montage scene: the sample free-shape pool as its bundle holds it (water, the
+    /// designer function with an 8 x 4 m outline), the designer and its resize panel (left strip: the save action and
+    /// back; top strip: length and width sliders), the objects menu's custom pool holder and the browser.</summary>
+    private static void AddPoolDesigner()
+    {
+        var bundle = new GameObject("samplePoolBundle");
+        bundle.SetActive(false);
+        var pool = new GameObject("dp005Ref", typeof(BoxCollider));
+        pool.transform.SetParent(bundle.transform, false);
+        pool.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
+        pool.GetComponent<BoxCollider>().size = new Vector3(8f, 1f, 4f);
+        new GameObject("water", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(pool.transform, false);
+        TestScene.Set(pool.AddComponent<Function_PoolDesigner>(), "points", new[] { new Vector2(0, 0), new Vector2(800, 0), new Vector2(800, 400), new Vector2(0, 400) }
+            .Select(p => new Point2Data { position = p }).ToArray());
+        EngineHost.RegisterAsset("sample/dp005Ref", pool);
+
+        var cm = UnityEngine.Object.FindObjectOfType<CanvasMontage>();
+        var go = TestScene.UI("PoolResizeUIPanel", cm.transform, 0, 0, 1920, 1080);
+        go.SetActive(false);
+        var panel = go.AddComponent<PoolResizeUIPanel>();
+        var left = TestScene.UI("Left", go.transform, 0, 0, 200, 600, typeof(CanvasGroup));
+        Dock(left.transform, 0f, 200f, 600f);
+        var top = TestScene.UI("Top", go.transform, 0, 0, 1300, 100, typeof(CanvasGroup));
+        TestScene.Set(panel, "canvasGroupLeft", left.GetComponent<CanvasGroup>());
+        TestScene.Set(panel, "rectTransformLeft", left.transform);
+        TestScene.Set(panel, "canvasGroupTop", top.GetComponent<CanvasGroup>());
+        TestScene.Set(panel, "rectTransformTop", top.transform);
+        var save = TestScene.UI("saveButton", left.transform, 0, 100, 40, 40, typeof(Image), typeof(Button));
+        panel.actionButtons = new List<Button> { save.GetComponent<Button>() };
+        panel.backButton = TestScene.UI("backButton", left.transform, 0, -100, 40, 40, typeof(Image), typeof(Button)).GetComponent<Button>();
+        var marker = TestScene.UI("selected", save.transform);
+        marker.SetActive(false);
+        TestScene.Set(panel, "selectedMarkers", new List<GameObject> { marker });
+        panel.sliderControllerLeft = AddSlider("Length", top.transform, -320, 0);
+        panel.sliderControllerRight = AddSlider("Width", top.transform, 320, 0);
+        Fill(panel);
+        left.SetActive(false);
+        top.SetActive(false);
+        go.SetActive(true);
+        TestScene.Set(cm, "poolResizeUIPanel", panel);
+        TestScene.Set(cm, "poolDesignerUI", new GameObject("PoolDesignerUI").AddComponent<PoolDesignerUI>());
+
+        var prefabs = new GameObject("PoolPrefabs");
+        prefabs.SetActive(false);
+        var holder = TestScene.UI("CustomPoolObjectHolder", prefabs.transform, 0, 0, 100, 100, typeof(RawImage)).AddComponent<CustomPoolObjectHolder>();
+        TestScene.Set(holder, "itemImage", holder.GetComponent<RawImage>());
+        Fill(holder);
+        TestScene.Set(cm.ObjectsMenuMontage, "customPoolObjectHolderPrefab", holder);
+
+        AppShellTests.AddExplorerWindow(new GameObject("ModalsManager").AddComponent<RentaRa.UI.ModalsManager>(), GameObject.Find("Canvas").transform);
+    }
+
+    [Fact]
+    public void PoolDesigner_FromTheConfigurationButton_ResizesTheOutline_SavesItAsACustomPool_AndBackCloses()
+    {
+        var pool = PlacedWithMenus("dp005Ref", scene: AddPoolDesigner).GetComponent<Function_PoolDesigner>();
+        var cm = MontageManager.Instance.CanvasMontage;
+        var panel = cm.PoolResizeUIPanel;
+        var buttons = cm.transform.Find("ButtonsHolder").GetComponent<CanvasGroup>();
+        Assert.Equal(new Vector2(8f, 4f), pool.GetSizeInMeter());
+
+        ClickAt(OnScreen(pool.gameObject));
+        ClickConfigButton("Function.PoolDesigner");
+        EngineHost.RunFrames(30);
+        Assert.True(panel.IsOpened() && PC.DesigningPool);
+        Assert.Equal("Free shape", panel.nameText.text);
+        Assert.False(buttons.interactable);
+
+        panel.sliderControllerLeft.SetValueFromRange(10f);
+        EngineHost.RunFrames(1);
+        Assert.Equal(10f, pool.GetSizeInMeter().x, 3);
+        Assert.Equal(4f, pool.GetSizeInMeter().y, 3);
+        Assert.Equal(10f, pool.transform.Find("water").GetComponent<MeshFilter>().sharedMesh.bounds.size.x, 3);
+
+        TestScene.Click(panel.actionButtons[0].gameObject);
+        EngineHost.RunFrames(30);
+        Assert.True(panel.actionButtons[0].transform.Find("selected").gameObject.activeSelf);
+        var explorer = RentaRa.UI.ModalsManager.Instance.ExplorerWindow;
+        explorer.transform.Find("saveNameInput").GetComponent<TMP_InputField>().TypeText("Lagoon");
+        TestScene.Click(explorer.GetSaveButton().gameObject);
+        EngineHost.RunFrames(30);
+        Assert.True(File.Exists(StaticStrings.customPoolSaveFilePath + "Lagoon.bin"));
+        cm.ObjectsMenuMontage.SetUp(new List<OSLibObject> { pool.GetComponent<ObjData>().ObjectModel }, new List<int> { 2, 0, -1, -1 });
+        EngineHost.RunFrames(30);
+        Assert.Contains("Lagoon", cm.ObjectsMenuMontage.GetComponentsInChildren<CustomPoolObjectHolder>().Select(h => h.GetComponentInChildren<TMP_Text>().text));
+
+        TestScene.Click(panel.backButton.gameObject);
+        EngineHost.RunFrames(30);
+        Assert.False(panel.IsOpened() || PC.DesigningPool);
+        Assert.True(buttons.interactable);
     }
 }

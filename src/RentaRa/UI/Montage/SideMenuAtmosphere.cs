@@ -150,7 +150,7 @@ namespace RentaRa.UI.Montage
 
                     if (!deltaScale.Equals(0))
                     {
-                        PC.objLightConfiguration.ChangeLightPower(deltaScale / 10f);
+                        PC.objLightConfiguration.ChangeLightPower(PC.objLightConfiguration.LightPower + deltaScale / 10f);
                         objectManipulationPanel.SliderController1.SetSliderFromRange(PC.objLightConfiguration
                             .LightPower);
                     }
