@@ -131,9 +131,9 @@ public class MontageTests : IDisposable
     }
 
     /// <summary>A slider controller with its arrow buttons, as its prefab holds it.</summary>
-    private static SliderController AddSlider(string name, Transform parent, float x, float y)
+    private static SliderController AddSlider(string name, Transform parent, float x, float y, float width = 600, float height = 40)
     {
-        var sc = TestScene.UI(name, parent, x, y, 600, 40).AddComponent<SliderController>();
+        var sc = TestScene.UI(name, parent, x, y, width, height).AddComponent<SliderController>();
         Fill(sc);
         foreach (var arrow in new[] { "leftButton", "rightButton" })
             ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(sc)).gameObject.AddComponent<ArrowSliderButton>();
@@ -703,11 +703,7 @@ public class MontageTests : IDisposable
         lightRect.anchoredPosition = new Vector2(0f, 182f);
         lightGo.SetActive(false);
         var lightUi = lightGo.AddComponent<AdjustingLightUI>();
-        var power = TestScene.UI("PowerSlider", lightGo.transform, 0, 40, 500, 30).AddComponent<SliderController>();
-        Fill(power);
-        foreach (var arrow in new[] { "leftButton", "rightButton" })
-            ((Button)typeof(SliderController).GetField(arrow, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(power)).gameObject.AddComponent<ArrowSliderButton>();
-        TestScene.Set(lightUi, "sliderControllerLightPower", power);
+        TestScene.Set(lightUi, "sliderControllerLightPower", AddSlider("PowerSlider", lightGo.transform, 0, 40, 500, 30));
         var picker = TestScene.UI("ColorPicker", lightGo.transform, 0, 0, 500, 30).AddComponent<ColorPickerSlider>();
         Fill(picker);
         TestScene.Set(picker, "colorTexture", HueTexture());
