@@ -523,15 +523,23 @@ public class MontageTests : IDisposable
         Assert.Same(lounger, mainNode.GetChild(0).GetComponent<ObjData>().ObjectModel);
     }
 
+    /// <summary>A library model as its bundle holds it: under an inactive bundle, with a box collider of that size on the ground.</summary>
+    private static GameObject BundledModel(string name, Vector3 size)
+    {
+        var bundle = new GameObject(name + "Bundle");
+        bundle.SetActive(false);
+        var model = new GameObject(name, typeof(BoxCollider));
+        model.transform.SetParent(bundle.transform, false);
+        model.GetComponent<BoxCollider>().center = new Vector3(0f, size.y / 2f, 0f);
+        model.GetComponent<BoxCollider>().size = size;
+        return model;
+    }
+
     /// <summary>The sample library's lounger as its bundle holds it: a model with a box collider.</summary>
     private static void RegisterLoungerModel()
     {
-        var bundle = new GameObject("sampleBundle");
-        bundle.SetActive(false);
-        var lounger = new GameObject("lounger", typeof(BoxCollider));
-        lounger.transform.SetParent(bundle.transform, false);
-        lounger.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
-        lounger.GetComponent<BoxCollider>().size = new Vector3(2f, 1f, 1f);
+        var lounger = BundledModel("lounger", new Vector3(2f, 1f, 1f));
+        var bundle = lounger.transform.parent.gameObject;
         var backrest = Part("backrest", lounger.transform, 4);
         var swapper = lounger.AddComponent<Function_itemSwapper>();
         swapper.objName = "backrest";
@@ -1024,12 +1032,7 @@ public class MontageTests : IDisposable
     /// back; top strip: length and width sliders), the objects menu's custom pool holder and the browser.</summary>
     private static void AddPoolDesigner()
     {
-        var bundle = new GameObject("samplePoolBundle");
-        bundle.SetActive(false);
-        var pool = new GameObject("dp005Ref", typeof(BoxCollider));
-        pool.transform.SetParent(bundle.transform, false);
-        pool.GetComponent<BoxCollider>().center = new Vector3(0f, 0.5f, 0f);
-        pool.GetComponent<BoxCollider>().size = new Vector3(8f, 1f, 4f);
+        var pool = BundledModel("dp005Ref", new Vector3(8f, 1f, 4f));
         new GameObject("water", typeof(MeshFilter), typeof(MeshRenderer)).transform.SetParent(pool.transform, false);
         TestScene.Set(pool.AddComponent<Function_PoolDesigner>(), "points", new[] { new Vector2(0, 0), new Vector2(800, 0), new Vector2(800, 400), new Vector2(0, 400) }
             .Select(p => new Point2Data { position = p }).ToArray());
