@@ -101,7 +101,7 @@ public class Blade_PAF : MonoBehaviour, IPergolaAutoFeet
 	{
 		_paf = origin;
 		ObjData.FixShader(refMat, null);
-		_bladesOpening = (angleOpenMax - angleOpenMin) / 2;
+		_bladesOpening = (angleOpenMax + angleOpenMin) / 2;
 	}
 
 	List<Vector3> blPos = new List<Vector3>();
@@ -232,18 +232,18 @@ public class Blade_PAF : MonoBehaviour, IPergolaAutoFeet
 					blade.localScale = new Vector3(sca, 0.6f, 0.6f);
 				}
 			}
-			for (int i = numBlade; i < 100; ++i)
+			for (int i = 0; i < 100; ++i)
 			{
 				string bladeName = bay.Name + "_blade_" + i.ToString("00");
 				Transform blade = RootBlade.Find(bladeName);
-				if (blade != null)
-					Destroy(blade.gameObject);
+				if (blade != null && (i >= numBlade || bay.Width > len))
+					DestroyImmediate(blade.gameObject);
 				blade = RootBlade.Find(bladeName + "a");
-				if (blade != null)
-					Destroy(blade.gameObject);
+				if (blade != null && (i >= numBlade || bay.Width <= len))
+					DestroyImmediate(blade.gameObject);
 				blade = RootBlade.Find(bladeName + "b");
-				if (blade != null)
-					Destroy(blade.gameObject);
+				if (blade != null && (i >= numBlade || bay.Width <= len))
+					DestroyImmediate(blade.gameObject);
 			}
 		}
 		else
@@ -329,18 +329,18 @@ public class Blade_PAF : MonoBehaviour, IPergolaAutoFeet
 					blade.localScale = new Vector3(sca, 0.6f, 0.6f);
 				}
 			}
-			for (int i = numBlade; i < 100; ++i)
+			for (int i = 0; i < 100; ++i)
 			{
 				string bladeName = bay.Name + "_blade_" + i.ToString("00");
 				Transform blade = RootBlade.Find(bladeName);
-				if (blade != null)
-					Destroy(blade.gameObject);
+				if (blade != null && (i >= numBlade || bay.Depth > len))
+					DestroyImmediate(blade.gameObject);
 				blade = RootBlade.Find(bladeName + "a");
-				if (blade != null)
-					Destroy(blade.gameObject);
+				if (blade != null && (i >= numBlade || bay.Depth <= len))
+					DestroyImmediate(blade.gameObject);
 				blade = RootBlade.Find(bladeName + "b");
-				if (blade != null)
-					Destroy(blade.gameObject);
+				if (blade != null && (i >= numBlade || bay.Depth <= len))
+					DestroyImmediate(blade.gameObject);
 			}
 		}
 
@@ -433,7 +433,7 @@ public class Blade_PAF : MonoBehaviour, IPergolaAutoFeet
 				float max = _maxBladePos.z - sign * counter;
 				if (pos.z > max)
 					pos.z = max;
-				float min = _minBladePos.z + sign * (childCounter - counter);
+				float min = _minBladePos.z + sign * (childCounter - 1 - counter);
 				if (pos.z < min)
 					pos.z = min;
 				t.localPosition = pos;
@@ -452,7 +452,7 @@ public class Blade_PAF : MonoBehaviour, IPergolaAutoFeet
 			{
 				Vector3 pos = t.localPosition;
 				pos.x -= move;
-				float max = _maxBladePos.x - sign * (childCounter - counter);
+				float max = _maxBladePos.x - sign * (childCounter - 1 - counter);
 				if (pos.x > max)
 					pos.x = max;
 				float min = _minBladePos.x + sign * counter;

@@ -83,7 +83,7 @@ public class Blade_PAF2 : MonoBehaviour, IPergolaAutoFeet
     {
         _paf = origin;
         ObjData.FixShader(refMat);
-        _bladesOpening = (angleOpenMax - angleOpenMin) / 2f;
+        _bladesOpening = (angleOpenMax + angleOpenMin) / 2f;
 
     }
 
@@ -221,23 +221,23 @@ public class Blade_PAF2 : MonoBehaviour, IPergolaAutoFeet
             }
 
             // destroy past blades
-            for (int ix = countX; ix < 100; ix++)
+            for (int ix = 0; ix < 100; ix++)
             {
                 string n = bay.Name + "_blade_" + ix.ToString("00");
                 Transform blade = RootBlade.Find(n);
-                if (blade != null)
+                if (blade != null && (ix >= countX || bay.Width > usedBladeLimit))
                 {
-                    Destroy(blade.gameObject);
+                    DestroyImmediate(blade.gameObject);
                 }
                 blade = RootBlade.Find(n + "a");
-                if (blade != null)
+                if (blade != null && (ix >= countX || bay.Width <= usedBladeLimit))
                 {
-                    Destroy(blade.gameObject);
+                    DestroyImmediate(blade.gameObject);
                 }
                 blade = RootBlade.Find(n + "b");
-                if (blade != null)
+                if (blade != null && (ix >= countX || bay.Width <= usedBladeLimit))
                 {
-                    Destroy(blade.gameObject);
+                    DestroyImmediate(blade.gameObject);
                 }
             }
         }
@@ -325,23 +325,23 @@ public class Blade_PAF2 : MonoBehaviour, IPergolaAutoFeet
             }
 
             // destroy past blades
-            for (int ix = countX; ix < 100; ix++)
+            for (int ix = 0; ix < 100; ix++)
             {
                 string n = bay.Name + "_blade_" + ix.ToString("00");
                 Transform blade = RootBlade.Find(n);
-                if (blade != null)
+                if (blade != null && (ix >= countX || bay.Depth > usedBladeLimit))
                 {
-                    Destroy(blade.gameObject);
+                    DestroyImmediate(blade.gameObject);
                 }
                 blade = RootBlade.Find(n + "a");
-                if (blade != null)
+                if (blade != null && (ix >= countX || bay.Depth <= usedBladeLimit))
                 {
-                    Destroy(blade.gameObject);
+                    DestroyImmediate(blade.gameObject);
                 }
                 blade = RootBlade.Find(n + "b");
-                if (blade != null)
+                if (blade != null && (ix >= countX || bay.Depth <= usedBladeLimit))
                 {
-                    Destroy(blade.gameObject);
+                    DestroyImmediate(blade.gameObject);
                 }
             }
         }
@@ -435,7 +435,7 @@ public class Blade_PAF2 : MonoBehaviour, IPergolaAutoFeet
                 pos.z -= xWLen;
                 float max = _maxBladePos.z - singleBLength * it;
                 if (pos.z > max) pos.z = max;
-                float min = _minBladePos.z + singleBLength * (cnt - it);
+                float min = _minBladePos.z + singleBLength * (cnt - 1 - it);
                 if (pos.z < min) pos.z = min;
                 bTr.localPosition = pos;
                 it++;
@@ -452,7 +452,7 @@ public class Blade_PAF2 : MonoBehaviour, IPergolaAutoFeet
             {
                 Vector3 pos = bTr.localPosition;
                 pos.x -= xWLen;
-                float max = _maxBladePos.x - singleBLength * (cnt - it);
+                float max = _maxBladePos.x - singleBLength * (cnt - 1 - it);
                 if (pos.x > max) pos.x = max;
                 float min = _minBladePos.x + singleBLength * it;
                 if (pos.x < min) pos.x = min;
