@@ -105,7 +105,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
         _paf = origin;
         ObjData.FixShader(refMat);
 
-        _bladesOpening = (angleOpenMax - angleOpenMin) / 2;
+        _bladesOpening = (angleOpenMax + angleOpenMin) / 2;
     }
 
     public IEnumerator Build(FunctionConf_PergolaAutoFeet.Bay bay, Vector4 nsew)
@@ -196,6 +196,10 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
 
                     tr.GetComponent<Renderer>().material = refMat;
                     tr.localPosition = new Vector3(0, innerH, start - i * bladeW) + bay.Pos3D + offset;
+                    Transform old = RootBlade.Find(name + "a");
+                    if (old != null) DestroyImmediate(old.gameObject);
+                    old = RootBlade.Find(name + "b");
+                    if (old != null) DestroyImmediate(old.gameObject);
                     tr.localRotation = Quaternion.identity;
                     tr.Rotate(new Vector3(BladesOpening, 0, 0));
                     tr.localScale = new Vector3(innerW, 0.6f, 0.6f);
@@ -223,6 +227,8 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
 
                     tr.GetComponent<Renderer>().material = refMat;
                     tr.localPosition = new Vector3(-rangeX, innerH, start - i * bladeW) + bay.Pos3D + offset;
+                    Transform old = RootBlade.Find(name);
+                    if (old != null) DestroyImmediate(old.gameObject);
                     tr.localRotation = Quaternion.identity;
                     tr.Rotate(new Vector3(BladesOpening, 0, 0));
                     tr.localScale = new Vector3(scaleX, 0.6f, 0.6f);
@@ -250,17 +256,17 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                 Transform tr = RootBlade.Find(name);
                 if (tr != null)
                 {
-                    Destroy(tr.gameObject);
+                    DestroyImmediate(tr.gameObject);
                 }
                 tr = RootBlade.Find(name + "a");
                 if (tr != null)
                 {
-                    Destroy(tr.gameObject);
+                    DestroyImmediate(tr.gameObject);
                 }
                 tr = RootBlade.Find(name + "b");
                 if (tr != null)
                 {
-                    Destroy(tr.gameObject);
+                    DestroyImmediate(tr.gameObject);
                 }
             }
         }
@@ -289,6 +295,10 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
 
                     tr.GetComponent<Renderer>().material = refMat;
                     tr.localPosition = new Vector3(i * bladeW - start, innerH, 0) + bay.Pos3D + offset;
+                    Transform old = RootBlade.Find(name + "a");
+                    if (old != null) DestroyImmediate(old.gameObject);
+                    old = RootBlade.Find(name + "b");
+                    if (old != null) DestroyImmediate(old.gameObject);
                     tr.localRotation = Quaternion.identity;
                     tr.Rotate(new Vector3(BladesOpening, 90, 0));
                     tr.localScale = new Vector3(innerD, 0.6f, 0.6f);
@@ -316,6 +326,8 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
 
                     tr.GetComponent<Renderer>().material = refMat;
                     tr.localPosition = new Vector3(i * bladeW - start, innerH, rangeZ) + bay.Pos3D + offset;
+                    Transform old = RootBlade.Find(name);
+                    if (old != null) DestroyImmediate(old.gameObject);
                     tr.localRotation = Quaternion.identity;
                     tr.Rotate(new Vector3(BladesOpening, 90, 0));
                     tr.localScale = new Vector3(scaleZ, 0.6f, 0.6f);
@@ -343,17 +355,17 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                 Transform tr = RootBlade.Find(name);
                 if (tr != null)
                 {
-                    Destroy(tr.gameObject);
+                    DestroyImmediate(tr.gameObject);
                 }
                 tr = RootBlade.Find(name + "a");
                 if (tr != null)
                 {
-                    Destroy(tr.gameObject);
+                    DestroyImmediate(tr.gameObject);
                 }
                 tr = RootBlade.Find(name + "b");
                 if (tr != null)
                 {
-                    Destroy(tr.gameObject);
+                    DestroyImmediate(tr.gameObject);
                 }
             }
         }
@@ -458,7 +470,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                     localPos.z = newMax;
                 }
 
-                float newMin = _minBladePos.z + moveDistanceElem * (count-compt);
+                float newMin = _minBladePos.z + moveDistanceElem * (count - 1 - compt);
                 if (localPos.z < newMin)
                 {
                     localPos.z = newMin;
@@ -479,7 +491,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
             {
                 Vector3 localPos = t.localPosition;
                 localPos.x -= moveDistance;
-                float newMax = _maxBladePos.x - moveDistanceElem * (count-compt);
+                float newMax = _maxBladePos.x - moveDistanceElem * (count - 1 - compt);
                 if (localPos.x > newMax)
                 {
                     localPos.x = newMax;
