@@ -937,8 +937,8 @@ public class Blind_PAF : MonoBehaviour, IPergolaAutoFeet
                 case "_E":
                     test |= _paf.GetBay(bay.PosW + 1, bay.PosD, true) != null;
 
-                    var f4 = _paf.GetFeetBySide(bay, "_NE");
-                    var f5 = _paf.GetFeetBySide(bay, "_SE");
+                    var f4 = _paf.GetFeetBySide(bay, "_SE");
+                    var f5 = _paf.GetFeetBySide(bay, "_NE");
 
                     if (middleFeet != null && !middleFeet.Hidden && f4 != null && f5 != null && bd != null && !blindMode)
                     {
@@ -966,8 +966,8 @@ public class Blind_PAF : MonoBehaviour, IPergolaAutoFeet
                 case "_W":
                     test |= _paf.GetBay(bay.PosW - 1, bay.PosD, true) != null;
 
-                    var f6 = _paf.GetFeetBySide(bay, "_NW");
-                    var f7 = _paf.GetFeetBySide(bay, "_SW");
+                    var f6 = _paf.GetFeetBySide(bay, "_SW");
+                    var f7 = _paf.GetFeetBySide(bay, "_NW");
 
                     if (middleFeet != null && !middleFeet.Hidden && f6 != null && f7 != null && bd != null && !blindMode)
                     {
