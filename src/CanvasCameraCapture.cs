@@ -216,14 +216,21 @@ public class CanvasCameraCapture : MonoBehaviour
         photo.Apply();
 
         // The returned texture replaces photo, so the flip and the PNG both use the scaled image.
-        photo = CropScale.ScaleTexture(photo, referenceResolution.x, referenceResolution.y, 1.1f);
+        Texture2D scaled = CropScale.ScaleTexture(photo, referenceResolution.x, referenceResolution.y, 1.1f);
+        if (scaled != photo)
+        {
+            Destroy(photo);
+        }
+        photo = scaled;
 
         switch (screenOrientation)
         {
             case ScreenOrientation.LandscapeLeft:
                 break;
             case ScreenOrientation.LandscapeRight:
-                photo = FlipTexture(photo);
+                Texture2D flipped = FlipTexture(photo);
+                Destroy(photo);
+                photo = flipped;
                 break;
         }
 
