@@ -36,7 +36,7 @@ public class CircleBlinker : MonoBehaviour
     {
         // Unity cannot start a coroutine on an inactive GameObject, so in that case this takes the
         // stop path instead.
-        if (isActive && gameObject.activeSelf)
+        if (isActive && gameObject.activeInHierarchy)
         {
             StartBlinking();
         }
