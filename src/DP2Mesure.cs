@@ -152,7 +152,10 @@ public class DP2Mesure : MonoBehaviour
 
     private void ActivateButton() 
     {
-        arrowButton.GetComponent<Image>().color = isActive ? buttonColor.Item1 : buttonColor.Item2;
+        if (arrowButton != null)
+        {
+            arrowButton.GetComponent<Image>().color = isActive ? buttonColor.Item1 : buttonColor.Item2;
+        }
     }
 
     public void ActivateArrow(bool _isActive) 
@@ -177,7 +180,7 @@ public class DP2Mesure : MonoBehaviour
             rightArrow.sprite = Resources.Load<Sprite>("Mode2D/RIGHT_arrowImg_OFF");
             arrowBody.sprite = Resources.Load<Sprite>("Mode2D/MeasureBody_OFF");
 
-            if (mesureToggle.isOn)
+            if (mesureToggle != null && mesureToggle.isOn)
             {
                 arrowInput.interactable = true;
             }
