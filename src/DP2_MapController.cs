@@ -130,7 +130,8 @@ public class DP2_MapController : MonoBehaviour
     private IEnumerator MousePressed()
     {
         yield return null;
-        if (RectTransformUtility.RectangleContainsScreenPoint(mapContainer, Input.mousePosition, parentCanvas.worldCamera) && tab_DP2.IsObjectSelectionFree())
+        if (RectTransformUtility.RectangleContainsScreenPoint(mapContainer, Input.mousePosition, parentCanvas.worldCamera) && tab_DP2.IsObjectSelectionFree()
+            && (Input.GetMouseButton(0) || Input.GetMouseButton(1)))
         {
             this._isMouseDown = true;
             this._lastMousePosition = Input.mousePosition;
@@ -175,9 +176,9 @@ public class DP2_MapController : MonoBehaviour
                 RectTransformUtility.ScreenPointToLocalPointInRectangle(mapRect, Input.mousePosition,
                     parentCanvas.worldCamera, out Vector2 mouseCanvasPostion);
 
-                // The wheel step is scaled by zoomSpeed and frame time; with zoomSpeed 0.5, a
-                // wheel value of 0.1 at 60 fps adds about 0.0008 to the factor.
-                float scaleValue = Mathf.Clamp(currentScaleValue + (wheelValue * this.zoomSpeed * Time.deltaTime), minZoom,
+                // The wheel step is scaled by zoomSpeed; with zoomSpeed 0.5, a
+                // wheel value of 0.1 adds 0.05 to the factor.
+                float scaleValue = Mathf.Clamp(currentScaleValue + (wheelValue * this.zoomSpeed), minZoom,
                     maxZoom);
 
                 // Zoom about the cursor: the cursor point in map-local space is pushed outward by
