@@ -32,7 +32,7 @@ public class DispertionMapper : BaseMapper
         for (int i = 0; i < _mesh.vertexCount; i++)
         {
             // Example: bounds min y 0 and size 10, vertex y 5, range 0 to 1 gives 0.5.
-            float z = ((vertices[i].y - meshBounds.min.y) / meshBounds.size.y) * (_uvMax - _uvMin) + _uvMin;
+            float z = (meshBounds.size.y > 0 ? (vertices[i].y - meshBounds.min.y) / meshBounds.size.y : 0f) * (_uvMax - _uvMin) + _uvMin;
             // Keeps every value 0.01 inside each end of the range.
             z = Mathf.Clamp(z, _uvMin + 0.01f, _uvMax - 0.01f);
             uv[i] = new Vector2(z, z);
