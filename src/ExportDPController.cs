@@ -76,6 +76,7 @@ public class ExportDPController : MonoBehaviour
     private Vector2 _screenSize = Vector2.zero;
 
     private string _finalPdfPath = "";
+    private bool _exportFailed = false;
 
     readonly string _introPathFileName = "Page1.pdf";
 
@@ -166,6 +167,7 @@ public class ExportDPController : MonoBehaviour
     public IEnumerator ExportPDFs(bool combined)
     {
         bool createPDf = !combined;
+        _exportFailed = false;
 
         for (int i = 0; i < Display.displays.Length; i++)
         {
@@ -319,6 +321,8 @@ public class ExportDPController : MonoBehaviour
 
         string infoBoxMessage =
             combined ? "Le PDF a été généré.\n Vous pouvez compléter le CERFA" : "Les PDF ont été générés";
+        if (_exportFailed)
+            infoBoxMessage = "Erreur lors de la génération du PDF";
         infoBoxModal.ShowInfo("EXPORT DP", infoBoxMessage, () => { Application.OpenURL(_finalPdfPath); }, TextAlignmentOptions.Center);
 
         loadingCanvas.SetActive(false);
@@ -516,6 +520,7 @@ public class ExportDPController : MonoBehaviour
         catch (Exception e)
         {
             Debug.LogError("Error saving PDF: " + e.Message);
+            _exportFailed = true;
         }
 
     }
@@ -626,7 +631,12 @@ public class ExportDPController : MonoBehaviour
         }
 
         _finalPdfPath = Path.Combine(userPath, pdfName);
-        CombinePdfs(mergedPdfs.ToArray(), _finalPdfPath);
+        if (!CombinePdfs(mergedPdfs.ToArray(), _finalPdfPath))
+        {
+            _exportFailed = true;
+            _finalPdfPath = userPath;
+            yield break;
+        }
 
         // clear intro and pdfs
         if (File.Exists(introPath))
