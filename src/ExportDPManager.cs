@@ -326,6 +326,9 @@ public class ExportDPManager : MonoBehaviour
                     ShowMessageBox(_stringMontageTable.TryGetLocalizedValue(StaticStrings.HeaderError),
                     _stringMontageTable.TryGetLocalizedValue(StaticStrings.MessageLinerNull) + " " + pool.name);
                     Debug.LogError("Error: Liner is null for " + pool.name);
+                    ReEnableObjectsInScene();
+                    exportCamera.targetTexture = null;
+                    exportCamera.gameObject.SetActive(false);
                     pleaseWaitUI.enabled = false;
                     pleaseWaitUI.SetDisplayIcon(false);
                     yield break;
@@ -343,7 +346,7 @@ public class ExportDPManager : MonoBehaviour
                 if (_isCsvDataReady && !isDesignerPool)
                 {
                     var poolNameLength = pool.name.LastIndexOf("_ref");
-                    string poolName = pool.name.Substring(0, poolNameLength);
+                    string poolName = poolNameLength >= 0 ? pool.name.Substring(0, poolNameLength) : pool.name;
                     if (_poolsData.ContainsKey(poolName))
                     {
                         var poolData = _poolsData[poolName];
@@ -390,7 +393,11 @@ public class ExportDPManager : MonoBehaviour
 
     public IEnumerator ExportForMode2d()
     {
-        CheckThereIsPoolInScene();
+        if (!CheckThereIsPoolInScene())
+        {
+            Debug.LogError("Error: No Pools in the scene");
+            yield break;
+        }
 
         string designerFileName = "mode2d";
         var exportPath = Application.persistentDataPath;
@@ -473,6 +480,9 @@ public class ExportDPManager : MonoBehaviour
                 ShowMessageBox(_stringMontageTable.TryGetLocalizedValue(StaticStrings.HeaderError),
                 _stringMontageTable.TryGetLocalizedValue(StaticStrings.MessageLinerNull) + " " + pool.name);
                 Debug.LogError("Error: Liner is null for " + pool.name);
+                ReEnableObjectsInScene();
+                exportCamera.targetTexture = null;
+                exportCamera.gameObject.SetActive(false);
                 yield break;
             }
 
@@ -488,7 +498,7 @@ public class ExportDPManager : MonoBehaviour
             if (_isCsvDataReady && !isDesignerPool)
             {
                 var poolNameLength = pool.name.LastIndexOf("_ref");
-                string poolName = pool.name.Substring(0, poolNameLength);
+                string poolName = poolNameLength >= 0 ? pool.name.Substring(0, poolNameLength) : pool.name;
                 if (_poolsData.ContainsKey(poolName))
                 {
                     var poolData = _poolsData[poolName];
