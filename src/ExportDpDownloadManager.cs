@@ -49,6 +49,7 @@ public class ExportDpDownloadManager : MonoBehaviour
     bool _poolDataLoaded;
     string _poolDownloadedData;
     bool _cerfaPdfLoaded;
+    bool _cerfaPdfDownloading;
     bool _cerfaNumberLoaded;
 
     /// <summary>
@@ -99,6 +100,8 @@ public class ExportDpDownloadManager : MonoBehaviour
     }
     async void DownloadCerfaPdf()
     {
+        if (_cerfaPdfDownloading) return;
+        _cerfaPdfDownloading = true;
         string fastestUrl = await CheckUrlToDownload(_cerfaPdfUrls);
         if (!string.IsNullOrEmpty(fastestUrl))
         {
@@ -107,6 +110,7 @@ public class ExportDpDownloadManager : MonoBehaviour
         }
         else
         {
+            _cerfaPdfDownloading = false;
             Debug.LogError("Error failed to get faster url for Cerfa pdf.");
         }
     }
@@ -237,6 +241,7 @@ public class ExportDpDownloadManager : MonoBehaviour
         // in memory.
         webRequest.downloadHandler = new DownloadHandlerFile(savePath);
         yield return webRequest.SendWebRequest();
+        _cerfaPdfDownloading = false;
 
         // The flag is set only on Success, so a connection or HTTP error leaves
         // CheckCerfaDownloadedData returning false.
