@@ -395,8 +395,8 @@ public class Fanlight_PAF: MonoBehaviour, IPergolaAutoFeet {
                 FunctionConf_PergolaAutoFeet.Feet feetNE = _paf.GetFeetBySide(bay, "_NE");
                 FunctionConf_PergolaAutoFeet.Feet feetSE = _paf.GetFeetBySide(bay, "_SE");
                 if (feetE != null && !feetE.Hidden && feetNE != null && feetSE != null) {
-                    w = feetE.go3D.transform.localPosition.z - feetNE.go3D.transform.localPosition.z;
-                    d = feetSE.go3D.transform.localPosition.z - feetE.go3D.transform.localPosition.z;
+                    w = feetNE.go3D.transform.localPosition.z - feetE.go3D.transform.localPosition.z;
+                    d = feetE.go3D.transform.localPosition.z - feetSE.go3D.transform.localPosition.z;
                 } else {
                     w = bay.Depth;
                 }
@@ -406,8 +406,8 @@ public class Fanlight_PAF: MonoBehaviour, IPergolaAutoFeet {
                 FunctionConf_PergolaAutoFeet.Feet feetNW = _paf.GetFeetBySide(bay, "_NW");
                 FunctionConf_PergolaAutoFeet.Feet feetSW = _paf.GetFeetBySide(bay, "_SW");
                 if (feetW != null && !feetW.Hidden && feetNW != null && feetSW != null) {
-                    w = feetW.go3D.transform.localPosition.z - feetNW.go3D.transform.localPosition.z;
-                    d = feetSW.go3D.transform.localPosition.z - feetW.go3D.transform.localPosition.z;
+                    w = feetNW.go3D.transform.localPosition.z - feetW.go3D.transform.localPosition.z;
+                    d = feetW.go3D.transform.localPosition.z - feetSW.go3D.transform.localPosition.z;
                 } else {
                     w = bay.Depth;
                 }
