@@ -593,7 +593,11 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
             }
 
             if (!GetComponent(optName))
+            {
                 Debug.LogError("TODO: AddComponent " + optName);
+                i++;
+                continue;
+            }
 
             ((IPergolaAutoFeet)GetComponent(optName)).SetConfig((ArrayList)config[i++]);
         }
@@ -679,7 +683,8 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
             bayNorth.PosW = bay.PosW;
             bayNorth.PosD = bay.PosD + 1;
             bayNorth.Width = GetWidthValueInDepth(bay.PosW);
-            bayNorth.Depth = bay.Depth;
+            float northRowDepth = GetDepthValueInWidth(bayNorth.PosD);
+            bayNorth.Depth = northRowDepth > 0 ? northRowDepth : bay.Depth;
             BaysDict[bayNorth.Name] = bayNorth;
         }
         return bayNorth;
@@ -695,7 +700,8 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
             baySouth.PosW = bay.PosW;
             baySouth.PosD = bay.PosD - 1;
             baySouth.Width = GetWidthValueInDepth(bay.PosW);
-            baySouth.Depth = bay.Depth;
+            float southRowDepth = GetDepthValueInWidth(baySouth.PosD);
+            baySouth.Depth = southRowDepth > 0 ? southRowDepth : bay.Depth;
             BaysDict[baySouth.Name] = baySouth;
         }
         return baySouth;
@@ -710,7 +716,8 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
             bayEast.Index = BaysDict.Count;
             bayEast.PosW = bay.PosW + 1;
             bayEast.PosD = bay.PosD;
-            bayEast.Width = GetWidthValueInDepth(bay.PosW);
+            float eastColumnWidth = GetWidthValueInDepth(bayEast.PosW);
+            bayEast.Width = eastColumnWidth > 0 ? eastColumnWidth : GetWidthValueInDepth(bay.PosW);
             bayEast.Depth = bay.Depth;
             BaysDict[bayEast.Name] = bayEast;
         }
@@ -726,7 +733,8 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
             bayWest.Index = BaysDict.Count;
             bayWest.PosW = bay.PosW - 1;
             bayWest.PosD = bay.PosD;
-            bayWest.Width = GetWidthValueInDepth(bay.PosW);
+            float westColumnWidth = GetWidthValueInDepth(bayWest.PosW);
+            bayWest.Width = westColumnWidth > 0 ? westColumnWidth : GetWidthValueInDepth(bay.PosW);
             bayWest.Depth = bay.Depth;
             BaysDict[bayWest.Name] = bayWest;
         }
@@ -798,10 +806,10 @@ public partial class FunctionConf_PergolaAutoFeet : MonoBehaviour, Function_OS3D
         if (int.TryParse(sw, out int posW) && int.TryParse(sd, out int posD))
         {
             if (posW >= 5000) posW -= 10000;
-            float deltaW = posW - bay.PosW;
+            float deltaW = posW - bay.PosW * 10;
 
             if (posD >= 5000) posD -= 10000;
-            float deltaD = posD - bay.PosD;
+            float deltaD = posD - bay.PosD * 10;
 
             if (deltaW.Equals(-5) && deltaD.Equals(5))
             {
