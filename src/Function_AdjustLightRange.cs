@@ -91,8 +91,14 @@ public class Function_AdjustLightRange : MonoBehaviour, Function_OS3D
         Init();
     }
 
+    private void OnDestroy()
+    {
+        Function_SwitchLight.SwitchAction-=ChangeSwitchBoolState;
+    }
+
     private void Init()
     {
+        Function_SwitchLight.SwitchAction-=ChangeSwitchBoolState;
         Function_SwitchLight.SwitchAction+=ChangeSwitchBoolState;
 
         lights = GetComponentsInChildren<Light>();
@@ -254,7 +260,7 @@ public class Function_AdjustLightRange : MonoBehaviour, Function_OS3D
     public System.Collections.ArrayList GetConfig()
     {
         ArrayList l = new ArrayList();
-        l.Add(_color);
+        l.Add(ledColor);
         return l;
     }
 
