@@ -566,7 +566,7 @@ public class Function_PergolaDesigner : MonoBehaviour, Function_OS3D
         if (bundle != null)
         {
             mat = bundle.LoadAsset<Material>(materialName);
-            if (mat.name.StartsWith("mat") && target.name.Equals("frame"))
+            if (mat != null && mat.name.StartsWith("mat") && target.name.Equals("frame"))
             {
                 if (FuncPAF != null)
                 {
@@ -574,7 +574,7 @@ public class Function_PergolaDesigner : MonoBehaviour, Function_OS3D
                     ObjData.FixShader(FuncPAF.MatFrame);
                 }
             }
-            if (target.name.Equals("blind"))
+            if (mat != null && target.name.Equals("blind"))
             {
                 if (FuncPAF != null)
                 {
