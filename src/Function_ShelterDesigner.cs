@@ -649,12 +649,13 @@ public class Function_ShelterDesigner : MonoBehaviour, Function_OS3D
 
         if (_initializing)
         {
-
+                IsGenerating = false;
                 yield break;
         }
 
         if (Shelter.Count == 0)
         {
+                IsGenerating = false;
                 yield break;
         }
 
@@ -884,6 +885,10 @@ public class Function_ShelterDesigner : MonoBehaviour, Function_OS3D
         for (int i = 0; i < Shelter.Count; i++)
         {
             ShelterElement se = Shelter[i];
+            if (se.go3D == null)
+            {
+                continue;
+            }
             Vector3 pos = se.go3D.transform.localPosition;
 
             pos.z = se.PosZ3D + (se.Type.Equals("f") ? 0 : se.BBox.extents.z);
