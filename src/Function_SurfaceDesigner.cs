@@ -21,6 +21,7 @@ public class Function_SurfaceDesigner : MonoBehaviour, Function_OS3D
     private SurfaceGenerator _surfaceGen;
 
     private LineRenderer _lrSurface;
+    private Material _selectionMaterial;
     private bool _refreshRenderer;
 
     private GameObject _prefabFlag;
@@ -145,7 +146,7 @@ public class Function_SurfaceDesigner : MonoBehaviour, Function_OS3D
             int id = 0;
             for (int i = 0; i < _goFlags.Length; ++i)
             {
-                float maxDepth = 0;
+                float maxDepth = float.MinValue;
                 for (int j = 0; j < _goFlags.Length; ++j)
                 {
                     var d = screenPoint[j].z;
@@ -251,7 +252,8 @@ public class Function_SurfaceDesigner : MonoBehaviour, Function_OS3D
         }
         Level = (float)buf.ReadDouble();
         Order = buf.ReadInt32();
-        UVRotation = (float)buf.ReadDouble() / deltaValue;
+        bool hasUVRotation = transform.Find("surface").GetComponent<MeshRenderer>().material.HasProperty("_UVRotation");
+        UVRotation = hasUVRotation ? (float)buf.ReadDouble() : (float)buf.ReadDouble() / deltaValue;
         if (funcVersion == 3)
         {
             buf.ReadBoolean();
@@ -323,7 +325,11 @@ public class Function_SurfaceDesigner : MonoBehaviour, Function_OS3D
             _refreshRenderer = true;
             if (PC.objObjInteraction.shaderSelection != null)
             {
-                _lrSurface.material = new Material(PC.objObjInteraction.shaderSelection);
+                if (_selectionMaterial == null)
+                {
+                    _selectionMaterial = new Material(PC.objObjInteraction.shaderSelection);
+                }
+                _lrSurface.material = _selectionMaterial;
             }
         }
         UpdateSelectionRenderer();
