@@ -49,7 +49,14 @@ public class Function_itemSwapper : MonoBehaviour, Function_OS3D
         Debug.Log("OLD: SetSwapIndex");
         meshObjIndex = ind;
         SetupMenuItemName();
-        SetupInstance();
+        if (swapType.Equals(SwapType.InstanceSwapper))
+        {
+            SetupInstance();
+        }
+        else if (swapType.Equals(SwapType.ObjectSwapper))
+        {
+            SetupObjReplace();
+        }
         Debug.Log(replaceObjs[meshObjIndex].en + " = " + objName);
 
         if (menuItem != null)
@@ -192,7 +199,7 @@ public class Function_itemSwapper : MonoBehaviour, Function_OS3D
             if (meshObjIndex > replaceObjs.Count - 1) { meshObjIndex = 0; };
             SetupMenuItemName();
             SetupInstance();
-            _configurationButton.Text.text = menuItemName;
+            _configurationButton.Text.text = TextManager.GetText(menuItemName);
             mehsIndexToParse = meshObjIndex.ToString();
             return true;
         }
@@ -237,7 +244,7 @@ public class Function_itemSwapper : MonoBehaviour, Function_OS3D
             meshObjIndex++; if (meshObjIndex > replaceObjs.Count - 1) { meshObjIndex = 0; };
             SetupObjReplace();
             SetupMenuItemName();
-            _configurationButton.Text.text = menuItemName;
+            _configurationButton.Text.text = TextManager.GetText(menuItemName);
             mehsIndexToParse = meshObjIndex.ToString();
             return true;
         }
