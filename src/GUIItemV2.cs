@@ -53,7 +53,10 @@ public class GUIItemV2
         {
             this._active = value;
 
-            this._guiStyleUnselected.hover.background = value ? this._guiStyleUnselected.onHover.background : this._guiStyleUnselected.normal.background;
+            if (this._guiStyleUnselected != null)
+            {
+                this._guiStyleUnselected.hover.background = value ? this._guiStyleUnselected.onHover.background : this._guiStyleUnselected.normal.background;
+            }
         }
     }
     public bool Grayed
@@ -130,6 +133,11 @@ public class GUIItemV2
             GUIMenu.MenuColors[] preset = Global.PC.objGUIMenu.GetPreset(GUIMenu.MenuColorsPresetEnum.Active);
 
             this._toggle = value;
+
+            if (this._guiStyleUnselected == null || this._guiStyleSelected == null)
+            {
+                return;
+            }
 
             if (this._toggle)
             {
@@ -571,7 +579,7 @@ public class GUIItemV2
                 {
                     foreach (GUIItemV2 item in this.GetSubItems())
                     {
-                        item._itmH = 50f;
+                        item._itmH = 0f;
                     }
 
                     foreach (GUIItemV2 item in this.GetSubItems())
