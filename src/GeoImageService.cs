@@ -22,6 +22,8 @@ public class GeoImageService
     private string _gdalCachePath;
     private int _gdalCacheSize;
     private string _wmsXml;
+    private int _wmsGeoMapType;
+    private string _wmsPostalCode;
     private string[] _gdalTranslateOptions;
     private List<string> CadastreLayerList { get; } = new List<string> { "AMORCES_CAD", "LIEUDIT", "CP.CadastralParcel", "SUBFISCAL", "CLOTURE", "DETAIL_TOPO", "HYDRO", "VOIE_COMMUNICATION", "BU.Building", "BORNE_REPERE" };
     private Dataset GeoPortalDatasetSource { get; set; }
@@ -59,6 +61,7 @@ public class GeoImageService
             
             GdalBase.ConfigureAll();
             
+            GeoImageModel?.Dispose();
             GeoImageModel = new GeoImageModel();
             return true;
         }
@@ -135,6 +138,7 @@ public class GeoImageService
         if (GeoPortalDatasetSource == null)
         {
             Debug.LogError("Geo Portal Dataset Source is null");
+            return null;
         }
 
         var retryPolicy = Policy.Handle<ApplicationException>()
@@ -328,6 +332,8 @@ public class GeoImageService
             _wmsXml = XDocument.Parse(resultXmlString).ToString();
 
             _wmsXml = AddXmlConfig(XDocument.Parse(_wmsXml)).ToString();
+            _wmsGeoMapType = currentGeoMapType;
+            _wmsPostalCode = currentPostalCode;
             translateDest.Dispose();
         }
         finally
@@ -376,14 +382,20 @@ public class GeoImageService
             "-projwin_srs", "EPSG:4326",
             "-outsize", "2048", "2048",
             "-of", "GTiff",
-            "-co", " NUM_THREADS=4",
+            "-co", "NUM_THREADS=4",
             "-r", "BILINEAR"
         };
 
         // init settings
-        InitSettings();
+        if (!InitSettings()) return null;
 
         // Get Geoplateform XML
+        if (!string.IsNullOrEmpty(_wmsXml) && (_wmsGeoMapType != geoMapType || _wmsPostalCode != postalCode))
+        {
+            _wmsXml = null;
+            GeoPortalDatasetSource?.Dispose();
+            GeoPortalDatasetSource = null;
+        }
         if (string.IsNullOrEmpty(_wmsXml)) GetCadastreXml(geoMapType, postalCode);
         if (GeoPortalDatasetSource == null)
             if (!OpenGeoPortalDatasetSource())
@@ -394,7 +406,7 @@ public class GeoImageService
         var ResultDataset = await Task.Run(() => LoadGeoPortalWmsData(progressReporter));
         if (ResultDataset == null) return null;
 
-        return CreateTextureFromDataset(ResultDataset);
+        using (ResultDataset) return CreateTextureFromDataset(ResultDataset);
     }
 
     public Texture2D CreateTextureFromDataset(Dataset dataset)
