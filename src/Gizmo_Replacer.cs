@@ -54,7 +54,7 @@ public class Gizmo_Replacer : MonoBehaviour
 
     public void PushGizmoButton(int gizmoInd = -1)
     {
-        if (gizmoInd > 0) { DoReplacing(gizmoInd); return; }
+        if (gizmoInd >= 0) { DoReplacing(gizmoInd); return; }
 
         RaycastHit _raycastHit;
         Physics.Raycast(Camera.main.ScreenPointToRay(Input.mousePosition), out _raycastHit);
