@@ -454,7 +454,7 @@ public class Glass_PAF : MonoBehaviour, IPergolaAutoFeet
                         tfHandleLeft.localScale = new Vector3(1f, 1f, 1f);
                     }
                     //更新x
-                    currTargetX = Mathf.Clamp(currTargetX + widthSwingDoors, _paf.feetSize, endTargetX + _paf.feetSize);
+                    currTargetX = Mathf.Clamp(currTargetX + widthSwingDoors, _paf.feetSize - l, endTargetX + _paf.feetSize - l);
                 }
             }
         }
@@ -642,7 +642,7 @@ public class Glass_PAF : MonoBehaviour, IPergolaAutoFeet
                         tfHandleLeft.localScale = new Vector3(1f, 1f, 1f);
                     }
                     //更新x
-                    currTargetX = Mathf.Clamp(currTargetX + widthSwingDoors, _paf.feetSize, endTargetX + _paf.feetSize);
+                    currTargetX = Mathf.Clamp(currTargetX + widthSwingDoors, _paf.feetSize - l, endTargetX + _paf.feetSize - l);
                 }
             }
         }
@@ -839,7 +839,7 @@ public class Glass_PAF : MonoBehaviour, IPergolaAutoFeet
                     }
                     //更新x
 
-                    currTargetX = Mathf.Clamp(currTargetX + widthSwingDoors, _paf.feetSize, endTargetX + _paf.feetSize);
+                    currTargetX = Mathf.Clamp(currTargetX + widthSwingDoors, _paf.feetSize - l, endTargetX + _paf.feetSize - l);
 
                 }
 
@@ -1038,7 +1038,7 @@ public class Glass_PAF : MonoBehaviour, IPergolaAutoFeet
                     }
                     //更新x
 
-                    currTargetX = Mathf.Clamp(currTargetX + widthSwingDoors, _paf.feetSize, endTargetX + _paf.feetSize);
+                    currTargetX = Mathf.Clamp(currTargetX + widthSwingDoors, _paf.feetSize - l, endTargetX + _paf.feetSize - l);
 
                 }
 
