@@ -3,8 +3,8 @@
  * and on regaining focus. InitGyro builds a "GyroPivot" object at the camera's position under the
  * camera's original parent, which InitGyroIPhone, InitGyroAndroid and ExitGyro then rely on.
  * CalculateFromGyroData calls InitGyro itself when needed. It then writes the yaw saved on enable
- * back into the camera's local rotation, unless Cancelled was set, and clears Cancelled after
- * every call.
+ * back into the camera's local rotation, unless Cancelled was set or the gyro could not be
+ * initialised, and clears Cancelled after every call.
  */
 using Zalnorel.Global;
 using UnityEngine;
@@ -80,7 +80,7 @@ public class GyroControl : MonoBehaviour {
         }
         Debug.Log($"Calculating from gyro attitude {gyroAttitude.eulerAngles}");
         
-        if (!Cancelled)
+        if (!Cancelled && gyroIntialized)
         {
             transform.parent = gyroPivot.transform;
             gyroActive = true;
@@ -140,6 +140,7 @@ public class GyroControl : MonoBehaviour {
 
         // Turns off the same Input.gyro that InitGyro enabled.
         gyro.enabled = false;   
+        gyroIntialized = false;
         if (gyroPivot)
         {
             Destroy(gyroPivot);
