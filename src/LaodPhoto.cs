@@ -65,12 +65,13 @@ public class LaodPhoto: MonoBehaviour, ISaveLoadInterface
     public static event Action< Vector2,Texture2D> OnChangeLogoTexture;
     public static event Action<Vector2, Texture2D> OnChangeLogoMiniTexture;
     public static event Action<int> OnChangePDFImage;
-    string defaultPDFpath = $"{Application.streamingAssetsPath}/EmptyPDF";
+    string defaultPDFpath;
     private Vector2 pdfSize;
     private float qualityLevel = 3;
     public static event Action OnClearData;
     void Start()
     {
+        defaultPDFpath = $"{Application.streamingAssetsPath}/EmptyPDF";
         aspectRatio = new Vector2(4, 3);
         size = imageWithPool.GetComponent<RectTransform>().rect.size;
         pdfSize = pdf.GetComponent<RectTransform>().rect.size;
@@ -197,8 +198,7 @@ public class LaodPhoto: MonoBehaviour, ISaveLoadInterface
         if (!string.IsNullOrEmpty(path))
         {
            
-            StartCoroutine(LoadStandaloneImg(path, imageToReplace, refRect));
-            onCompleted?.Invoke(true);
+            StartCoroutine(WaitLoadStandaloneImage(imageToReplace, path, refRect, onCompleted));
            
         }
         else
@@ -211,10 +211,11 @@ public class LaodPhoto: MonoBehaviour, ISaveLoadInterface
     /// <summary>
     /// Waits for the loading of the image and passes callback for on completion of loading
     /// </summary>
-    IEnumerator WaitLoadStandaloneImage(RawImage imageToReplace,string sOpenPath, System.Action<bool> onCompleted)
+    IEnumerator WaitLoadStandaloneImage(RawImage imageToReplace,string sOpenPath, RectTransform refRect, System.Action<bool> onCompleted)
     { 
-        yield return StartCoroutine(LoadStandaloneImg(sOpenPath, imageToReplace));
-        onCompleted?.Invoke(true);
+        Texture previous = imageToReplace.texture;
+        yield return StartCoroutine(LoadStandaloneImg(sOpenPath, imageToReplace, refRect));
+        onCompleted?.Invoke(imageToReplace.texture != previous);
     }
 
     public void ChangeImage(RawImage imageToReplace)
@@ -381,6 +382,8 @@ public class LaodPhoto: MonoBehaviour, ISaveLoadInterface
                     Zalnorel.Tools.ImgUtils.Point(_textureTemp, (int)cam.width, (int)cam.height, true);
                     _textureTemp.Apply();
                 }
+
+                ResizeImage(imageToReplace, _textureTemp);
 
                 www.Dispose();
 
