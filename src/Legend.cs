@@ -38,7 +38,7 @@ public class Legend : MonoBehaviour
     }
     public void Activate(bool _activate = true)
     {
-        if (!GetComponent<UI.Text>().gameObject.activeSelf) return;
+        if (_activate && !GetComponent<UI.Text>().gameObject.activeSelf) return;
         if (carrier) carrier.MakeRelocatable(_activate);
         if (!_activate && background)
             background.color = Color.clear;
