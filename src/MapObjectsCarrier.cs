@@ -25,7 +25,7 @@ public class MapObjectsCarrier : MonoBehaviour
 		pdfImage = transform.parent.GetComponent<UI.RawImage>();
 		pdfRect = pdfImage.rectTransform.rect;
 		pdfPos = transform.parent.localPosition;
-		itIsPool = name.StartsWith("bool");
+		itIsPool |= name.StartsWith("bool");
 	}
 
 	public void SetSlider(Slider_2D _slider)
@@ -77,7 +77,7 @@ public class MapObjectsCarrier : MonoBehaviour
 
 	Vector3 MousePos()
 	{
-		return (Input.mousePosition + new Vector3(-(Screen.width / 2), -(Screen.height / 2)) - pdfPos) / pdfImage.transform.localScale.x;
+		return (Input.mousePosition + new Vector3(-(Screen.width / 2), -(Screen.height / 2)) - transform.parent.localPosition) / pdfImage.transform.localScale.x;
 	}
 
 	void DragObject()
