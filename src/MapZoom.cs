@@ -57,7 +57,7 @@ public class MapZoom : MonoBehaviour
             }
             if(mouseScroll < 0 && uvValue < 1)
             {
-                uvValue += .05f;
+                uvValue = Mathf.Min(uvValue + .05f, 1f);
             }
             ScalePDF();
         }
@@ -126,6 +126,10 @@ public class MapZoom : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        if (Input.GetMouseButtonUp(0))
+        {
+            mousePressed = false;
+        }
         if (CursorIsOverThePDF())
         {
             TrackTheMouseWheel();
