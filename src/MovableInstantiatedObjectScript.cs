@@ -283,5 +283,5 @@ public class MovableInstantiatedObjectScript : ShapeDP
         }
     }
 
-    private void SetSliderValueForPool() => gameObject.transform.eulerAngles = new Vector3(slider.value, -90, 90);
+    private void SetSliderValueForPool() => gameObject.transform.eulerAngles = new Vector3(_rotationValue = slider.value, -90, 90);
 }
