@@ -149,7 +149,8 @@ public class MovableObjectScript : MonoBehaviour
 
     public void AllowMovement()
     {
-        if (!isMoving) EnableObjectMovement();
+        isMoving = !isMoving;
+        if (isMoving) EnableObjectMovement();
         else DisableObjectMovement();
     }
 
