@@ -435,7 +435,7 @@ public class NewGUIItemGrid : NewGUIItemBase
 
 			if (nbLines <= NbLinesOfThumbnailsWindow)
 			{
-				var nb = Mathf.CeilToInt(_gridThumbnails.Count/(float) NbLinesOfThumbnailsUser);
+				var nb = Mathf.CeilToInt(_gridThumbnails.Count/(float) NbLinesOfThumbnailsWindow);
 				NbColumnsOfThumbnailsWindow = nb;
 			}
 		}
@@ -605,7 +605,7 @@ public class NewGUIItemGrid : NewGUIItemBase
 				}
 			}
 
-			if (i%nbColumnsOfThumbnails == nbColumnsOfThumbnails - 1)
+			if (i%NbColumnsOfThumbnailsWindow == NbColumnsOfThumbnailsWindow - 1)
 			{
 				yLoop++;
 				xLoop = -1;
