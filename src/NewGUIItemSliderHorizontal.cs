@@ -137,7 +137,7 @@ public class NewGUIItemSliderHorizontal : NewGUIItemSlider
                             Pos = Max;
                         }
 						
-						Pos = SnapClamp(Pos);
+						Pos = SnapClamp(Mathf.Clamp(Pos, Min, Max));
 						
 						action = true;
 					}
@@ -175,7 +175,7 @@ public class NewGUIItemSliderHorizontal : NewGUIItemSlider
 							Pos = Min;
 						}
 						
-						Pos = SnapClamp(Pos);
+						Pos = SnapClamp(Mathf.Clamp(Pos, Min, Max));
 						
 						action = true;
 						
