@@ -82,7 +82,7 @@ public class NewGUIItemText : NewGUIItemButton
             GUI.Label(RectView, Text, style);
         } else {
             Color previusColor = style.normal.textColor;
-            style.normal.textColor = new Color(100, 100, 100, 255);
+            style.normal.textColor = new Color32(100, 100, 100, 255);
             GUI.Label(RectView, Text, style);
             style.normal.textColor = previusColor;
         }
