@@ -180,7 +180,7 @@ public class NewGUIMenuDefault : NewGUIMenuBase
                     ItemSliderLeft.Displayed = false;
                     ItemSliderMiddle.Displayed = false;
                     ItemSliderRight.Displayed = true;
-                    ItemSliderRight.XProp = 1f;
+                    ItemSliderRight.XProp = 0f;
                     ItemSliderRight.Width = 1f;
                     break;
                 case MenuSlidersMode.Two:
