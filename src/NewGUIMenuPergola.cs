@@ -23,7 +23,7 @@ public class NewGUIMenuPergola : NewGUIMenuBase
             case NewGUIItemAction.MenuFocusOn:
                 {
                     // dÃ©sactive le flash du sous objet
-                    HighlightingSystem.Highlighter highlighter = FuncPAF.GetComponent<HighlightingSystem.Highlighter>();
+                    HighlightingSystem.Highlighter highlighter = FuncPAF != null ? FuncPAF.GetComponent<HighlightingSystem.Highlighter>() : null;
                     if (highlighter != null && highlighter.isActiveAndEnabled)
                     {
                         highlighter.FlashingOff();
@@ -33,7 +33,7 @@ public class NewGUIMenuPergola : NewGUIMenuBase
             case NewGUIItemAction.MenuFocusOff:
                 {
                     // rÃ©active le flash du sous objet
-                    HighlightingSystem.Highlighter highlighter = FuncPAF.GetComponent<HighlightingSystem.Highlighter>();
+                    HighlightingSystem.Highlighter highlighter = FuncPAF != null ? FuncPAF.GetComponent<HighlightingSystem.Highlighter>() : null;
                     if (highlighter != null && highlighter.isActiveAndEnabled)
                     {
                         highlighter.FlashingOn();
