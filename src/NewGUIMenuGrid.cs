@@ -65,7 +65,7 @@ public class NewGUIMenuGrid : NewGUIMenuBase
                     // through this method, which passes it to the base.
                     if (!base.ExecuteAction(action, item))
                     {
-                        FunctionToConfigure = GameObjectToConfigure.GetComponent<Function_ShelterDesigner>();
+                        FunctionToConfigure = GameObjectToConfigure != null ? GameObjectToConfigure.GetComponent<Function_ShelterDesigner>() : null;
                         ExecuteAction(NewGUIItemAction.MenuRebuild, null);
                     }
                     break;

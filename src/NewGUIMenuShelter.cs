@@ -18,14 +18,14 @@ public class NewGUIMenuShelter : NewGUIMenuBase
 
                 base.ExecuteAction(action, item);
 
-                FunctionToConfigure = GameObjectToConfigure.GetComponent<Function_ShelterDesigner>();
+                FunctionToConfigure = GameObjectToConfigure != null ? GameObjectToConfigure.GetComponent<Function_ShelterDesigner>() : null;
                 ExecuteAction(NewGUIItemAction.MenuRebuild, null);
 
                 break;
 
             case NewGUIItemAction.MenuFocusOn:
 
-                var h1 = FuncSD.GetComponent<HighlightingSystem.Highlighter>();
+                var h1 = FuncSD != null ? FuncSD.GetComponent<HighlightingSystem.Highlighter>() : null;
                 if (h1 != null)
                     h1.FlashingOff();
 
@@ -33,7 +33,7 @@ public class NewGUIMenuShelter : NewGUIMenuBase
 
             case NewGUIItemAction.MenuFocusOff:
 
-                var h2 = FuncSD.GetComponent<HighlightingSystem.Highlighter>();
+                var h2 = FuncSD != null ? FuncSD.GetComponent<HighlightingSystem.Highlighter>() : null;
                 if (h2 != null)
                 {
                     h2.FlashingOn();
