@@ -187,7 +187,7 @@ public class NewShelterDesignerUI : NewDesignerUI
                 if (returnValue)
                     break;
 
-                NewGUIMenuDefault[] menus = GameObject.Find("MainWithLibs/NewGUIMenus").GetComponents<NewGUIMenuShelterDefault>();
+                NewGUIMenuDefault[] menus = GameObject.Find("MainWithLibs/NewGUIMenus").GetComponentsInChildren<NewGUIMenuShelterDefault>();
                 foreach (NewGUIMenuDefault menu in menus)
                 {
                     if (menu != null)
