@@ -91,7 +91,7 @@ public class ObjData : MonoBehaviour
         buf.Write(transform.localScale.x);
         buf.Write(transform.localScale.y);
         buf.Write(transform.localScale.z);
-        buf.Write(GetComponent<ObjBehav>().Lock);
+        buf.Write(objBehav != null && objBehav.Lock);
 
         // write configuration
         buf.Write(_currentConfiguration.Count);
@@ -298,6 +298,7 @@ public class ObjData : MonoBehaviour
                     if (currPath == null)
                     {
                         // material not found in object, can't go further
+                        config[moduleType] = currIndex;
                         continue;
                     }
 
