@@ -286,6 +286,7 @@ public class ObjInstanciation : MonoBehaviour
         yield return new WaitForEndOfFrame();
         if (Global.PC.objMemoryController.MemoryLimitReached) {
             ModalsManager.Instance.ShowInfoModal(_stringMontageTable.TryGetLocalizedValue(StaticStrings.HeaderMemoryLimitReached), _stringMontageTable.TryGetLocalizedValue(StaticStrings.MessageMemoryLimitReached), null, TextAlignmentOptions.Center);
+            StartMontageManager.ActivateHighlightingSystem(oldHighlighting);
             yield break;
         }
 
@@ -316,6 +317,9 @@ public class ObjInstanciation : MonoBehaviour
             if (assetBundle == null)
             {
                 Debug.Log("Failed to load AssetBundle!");
+                if (!UsefullEvents.IsOnCloneObjectCB()) _mainSceneObj.GetComponent<PleaseWaitUI>().SetDisplayIcon(false);
+                StartMontageManager.ActivateHighlightingSystem(oldHighlighting);
+                yield break;
             }
         }
         if (assetBundle != null)
@@ -564,6 +568,7 @@ public class ObjInstanciation : MonoBehaviour
         yield return new WaitForEndOfFrame();
         if (Global.PC.objMemoryController.MemoryLimitReached) {
             ModalsManager.Instance.ShowInfoModal(_stringMontageTable.TryGetLocalizedValue(StaticStrings.HeaderMemoryLimitReached), _stringMontageTable.TryGetLocalizedValue(StaticStrings.MessageMemoryLimitReached), null, TextAlignmentOptions.Center);
+            StartMontageManager.ActivateHighlightingSystem(oldHighlighting);
             yield break;
         }
 
@@ -655,6 +660,13 @@ public class ObjInstanciation : MonoBehaviour
         }
         yield return new WaitForEndOfFrame();
 
+        if (objBehav == null)
+        {
+            if (!UsefullEvents.IsOnSwapObjectCB()) _mainSceneObj.GetComponent<PleaseWaitUI>().SetDisplayIcon(false);
+            StartMontageManager.ActivateHighlightingSystem(oldHighlighting);
+            yield break;
+        }
+
         objBehav.Init();
         newObjTransform.position    = oldGO == null ? Vector3.zero : oldGO.GetComponent<ObjBehav>().CurrentPosition;
         newObjTransform.rotation    = tmpRotate;
@@ -662,8 +674,8 @@ public class ObjInstanciation : MonoBehaviour
         objBehav.RealHeight         = oldGO == null ? 0 : oldGO.GetComponent<ObjBehav>().RealHeight;
 
         //Suppression du mode2D dès le swap de l'objet (pour éviter de récupérer les meshs dans son Gameobject)
-        var oldOsLibObject = oldGO.transform.GetComponent<ObjData>().ObjectModel;
-        if (oldOsLibObject.GetObjectType() == "pergola" || oldOsLibObject.GetObjectType() == "pool" || oldOsLibObject.IsMode2D())
+        var oldOsLibObject = oldGO ? oldGO.transform.GetComponent<ObjData>().ObjectModel : null;
+        if (oldOsLibObject != null && (oldOsLibObject.GetObjectType() == "pergola" || oldOsLibObject.GetObjectType() == "pool" || oldOsLibObject.IsMode2D()))
         {
             m_mode2D.RemoveObj(oldGO.transform);
         }
