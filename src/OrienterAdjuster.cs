@@ -26,7 +26,9 @@ public class OrienterAdjuster : MonoBehaviour
 
     public void ChangeSliderValue()
     {
-        float inputValue = float.Parse(orienterInput.text);
+        float inputValue;
+        if (!float.TryParse(orienterInput.text, out inputValue))
+            return;
         inputValue += orienterOffset;
 
         if (inputValue > borderMax)
