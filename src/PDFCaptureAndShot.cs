@@ -56,9 +56,13 @@ public class PDFCaptureAndShot : MonoBehaviour
         RenderTexture.active = null;
         Destroy(rt);
         byte[] bytes= screenShot.EncodeToJPG();
+        Destroy(screenShot);
         var path = AskPathDialog();
-        System.IO.File.WriteAllBytes(path, bytes);
-        Debug.Log(string.Format("Took screenshot to: {0}", path));
+        if (!string.IsNullOrEmpty(path))
+        {
+            System.IO.File.WriteAllBytes(path, bytes);
+            Debug.Log(string.Format("Took screenshot to: {0}", path));
+        }
         
         ClearBackground(false);
         tabMasse.GetPdf().transform.localScale = new Vector3(1,1,1);
