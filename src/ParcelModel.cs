@@ -54,10 +54,23 @@ public sealed class ParcelModel : INotifyPropertyChanged
         if (coordinatesInput == null) return 0;
 
         List<Coordinate> coord = new List<Coordinate>();
+        List<List<Coordinate>> holes = new List<List<Coordinate>>();
 
         foreach (var data in coordinatesInput)
         {
-            coord.AddRange(data.Select(point => new Coordinate(point[0], point[1])));
+            List<Coordinate> ring = data.Select(point => new Coordinate(point[0], point[1])).ToList();
+            if (coord.Count == 0)
+            {
+                coord.AddRange(ring);
+            }
+            else
+            {
+                if (!ring[0].Equals(ring[ring.Count - 1]))
+                {
+                    ring.Add(new Coordinate(ring[0].X, ring[0].Y));//loop
+                }
+                holes.Add(ring);
+            }
         }
 
         if (!coord[0].Equals(coord[coord.Count - 1]))
@@ -84,6 +97,17 @@ public sealed class ParcelModel : INotifyPropertyChanged
 
         GeometryFactory geometryFactory = new GeometryFactory();
 
-        return Math.Abs(geometryFactory.CreatePolygon(utmCoordinates).Area);
+        double holeArea = 0;
+        foreach (var hole in holes)
+        {
+            Coordinate[] utmHole = hole.Select(c =>
+            {
+                double[] utmCoord = transformation.MathTransform.Transform(new double[] { c.X, c.Y });
+                return new Coordinate(utmCoord[0], utmCoord[1]);
+            }).ToArray();
+            holeArea += Math.Abs(geometryFactory.CreatePolygon(utmHole).Area);
+        }
+
+        return Math.Abs(geometryFactory.CreatePolygon(utmCoordinates).Area) - holeArea;
     }
 }
