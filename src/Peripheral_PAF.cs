@@ -253,7 +253,7 @@ public class Peripheral_PAF : MonoBehaviour, IPergolaAutoFeet
 
         foreach (Transform T in RootPeripheral)
         {
-            show = _night && !T.gameObject.activeSelf;
+            show = _night;
             T.gameObject.SetActive(show);
         }
     }
