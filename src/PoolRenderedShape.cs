@@ -59,6 +59,8 @@ public class PoolRenderedShape : ShapeDP
     /// coroutine on an inactive object; OnEnable consumes it and starts blinking then.
     /// </summary>
     private bool _blinkOnEnable;
+    private Texture2D _topTexture;
+    private Sprite _topSprite;
 
     /// <summary>
     /// The blink alternates between these two colours; Item2 is the resting colour restored
@@ -197,6 +199,7 @@ public class PoolRenderedShape : ShapeDP
         }
         else
         {
+            _blinkOnEnable = false;
             if (_blinkCoroutine != null)
             {
                 StopCoroutine(_blinkCoroutine);
@@ -360,9 +363,20 @@ public class PoolRenderedShape : ShapeDP
                 // A centred pivot places the sprite in the middle of the square image.
                 Sprite topSprite = Sprite.Create(topTexture, new Rect(0, 0, topTexture.width, topTexture.height), new Vector2(0.5f, 0.5f));
                 this.poolImage.sprite = topSprite;
+                if (_topSprite != null)
+                {
+                    Destroy(_topSprite);
+                }
+                if (_topTexture != null)
+                {
+                    Destroy(_topTexture);
+                }
+                _topSprite = topSprite;
+                _topTexture = topTexture;
             }
             else
             {
+                Destroy(topTexture);
                 Debug.LogError("Failed to load image data from path: " + imagePath);
             }
         }
