@@ -20,6 +20,8 @@ public class PreparePDF : MonoBehaviour
     
     private Vector2 A4;
     private float qualityLevel = 3;
+    private Texture2D loadedDefaultTexture;
+    private Texture2D loadedIntroTexture;
     
 
     private void Awake()
@@ -40,7 +42,9 @@ public class PreparePDF : MonoBehaviour
 
 	private void LoadPDF()
 	{
-		Texture2D defaultTexture = SetPDF(defaultPDFpathDP);
+		if (loadedDefaultTexture == null)
+			loadedDefaultTexture = SetPDF(defaultPDFpathDP);
+		Texture2D defaultTexture = loadedDefaultTexture;
 		if (pdf != null)
 			pdf.texture = defaultTexture;
 		pdf1.texture = defaultTexture;
@@ -49,7 +53,9 @@ public class PreparePDF : MonoBehaviour
 		pdf6.texture = defaultTexture;
 		pdf7.texture = defaultTexture;
 		pdf8.texture = defaultTexture;
-		introPage.texture = SetPDF(introPDFpathDP);
+		if (loadedIntroTexture == null)
+			loadedIntroTexture = SetPDF(introPDFpathDP);
+		introPage.texture = loadedIntroTexture;
 	}
 
 	private Texture2D SetPDF(string path)
