@@ -432,6 +432,12 @@ namespace RentaRa.Managers
             yield return new WaitForSeconds(0.25f);
 
             Texture2D _textureTemp = NativeGallery.LoadImageAtPath(path, -1, false, true, false);
+            if (_textureTemp == null)
+            {
+                UnityEngine.Debug.LogError("Could not load image at path: " + path);
+                SetLoadingIndicatorState(false);
+                yield break;
+            }
             yield return new WaitForEndOfFrame();
 
             UnityEngine.Debug.Log($"Texture loaded from path: {path}, width: {_textureTemp.width}, height: {_textureTemp.height}");
