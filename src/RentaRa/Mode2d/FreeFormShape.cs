@@ -114,6 +114,7 @@ namespace RentaRa.Mode2d
                 else if (_isShapeClosed)
                 {
                     _canDrag = _isSelected && RectTransformUtility.RectangleContainsScreenPoint(shapeImage.rectTransform, Input.mousePosition, modeCamera);
+                    _originalMouseDragPosition = Input.mousePosition;
 
                     RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform.parent as RectTransform, Input.mousePosition, modeCamera, out var localPoint);
                     _originalOffset = new Vector3(localPoint.x, localPoint.y, transform.localPosition.z) - transform.localPosition;
@@ -429,6 +430,11 @@ namespace RentaRa.Mode2d
 
             _textureWidth = Mathf.CeilToInt(maxX - minX);
             _textureHeight = Mathf.CeilToInt(maxY - minY);
+
+            if (_texture != null)
+            {
+                Destroy(_texture);
+            }
 
             _texture = new Texture2D(_textureWidth, _textureHeight);
             ClearTexture(Color.clear);
