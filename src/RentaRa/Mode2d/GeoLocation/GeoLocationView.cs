@@ -446,7 +446,20 @@ namespace RentaRa.Mode2d.GeoLocation
             }
             
             ToastNotification.Show("Parcelle \n Recherche en cours", 3f, "info");
-            LoadParcelAsync();
+            RunParcelSearchAsync();
+        }
+
+        private async Task RunParcelSearchAsync()
+        {
+            _isLoadingInprogress = true;
+            try
+            {
+                await LoadParcelAsync();
+            }
+            finally
+            {
+                _isLoadingInprogress = false;
+            }
         }
 
         private void ClearInputs()
@@ -477,6 +490,8 @@ namespace RentaRa.Mode2d.GeoLocation
                 catch (Exception e)
                 {
                     Debug.LogError($"Error loading parcel: {e.Message}");
+                    ToastNotification.Show("Parcel \n Erreur de chargement", 3f, "alert");
+                    return;
                 }
             }
 
@@ -551,6 +566,10 @@ namespace RentaRa.Mode2d.GeoLocation
             {
                 await LoadGeoImageAsync(geoImageService, geoMapUiController, geoMapType);
             }
+            else
+            {
+                geoImageService.Dispose();
+            }
         }
 
         private async Task LoadGeoImageAsync(GeoImageService geoImageService, List<GeoMapUiController> geoMapUiController, int geoMapType)
@@ -580,7 +599,15 @@ namespace RentaRa.Mode2d.GeoLocation
                 oldDownloadProgress = DownloadProgress;
             });
             
-            await geoImageService.GetGeoImagesAsync(true, progress);
+            try
+            {
+                await geoImageService.GetGeoImagesAsync(true, progress);
+            }
+            catch
+            {
+                geoImageService.Dispose();
+                throw;
+            }
             loadingIndicator.SetActive(false);
             
             if (geoImageService.GeoImageModel?.Dataset != null)
