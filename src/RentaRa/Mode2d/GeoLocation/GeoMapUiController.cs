@@ -165,9 +165,9 @@ namespace RentaRa.Mode2d.GeoLocation
 				float scroll = Input.GetAxis("Mouse ScrollWheel");
 				if (scroll != 0)
 				{
-					// The step scales with frame time, e.g. scroll 0.1 × zoomSpeed 0.5 × deltaTime
-					// 0.016 adds 0.0008 to the scale before it is clamped to minZoom..maxZoom.
-					currentScaleValue = Mathf.Clamp(currentScaleValue + (scroll * zoomSpeed * Time.deltaTime), minZoom, maxZoom);
+					// The step is the wheel value times zoomSpeed, e.g. scroll 0.1 × zoomSpeed 0.5
+					// adds 0.05 to the scale before it is clamped to minZoom..maxZoom.
+					currentScaleValue = Mathf.Clamp(currentScaleValue + (scroll * zoomSpeed), minZoom, maxZoom);
 					mapRect.sizeDelta = defaultImageSize * currentScaleValue;
 
 					//Centralisation
