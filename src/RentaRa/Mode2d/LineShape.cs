@@ -201,7 +201,7 @@ namespace RentaRa.Mode2d
 
         private void ResizeObjectToNewScale(float newScale)
         {
-            if (_lastScale == 0)
+            if (_lastScale == 0 || _freeFormShapePoints.Count == 0)
                 return;
             
             float relativeScale = newScale / _lastScale;
@@ -279,6 +279,8 @@ namespace RentaRa.Mode2d
         
         private void CompleteLine()
         {
+            if (_freeFormShapePoints.Count == 0)
+                return;
             if (_lastPoint != null)
             {
                 _freeFormShapePoints.RemoveAt(_freeFormShapePoints.Count - 1);
