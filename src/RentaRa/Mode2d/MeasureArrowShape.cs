@@ -355,7 +355,7 @@ namespace RentaRa.Mode2d
                 if (IsPointInSideRect(_parentRect))
                 {
                     var worldPos = _canvasCamera.ScreenToWorldPoint(new Vector2(Input.mousePosition.x, Input.mousePosition.y));
-                    rightArrow.transform.position = new Vector3(worldPos.x, worldPos.y, leftArrow.transform.position.z);
+                    rightArrow.transform.position = new Vector3(worldPos.x, worldPos.y, rightArrow.transform.position.z);
                     ResetBody();
                     UpdateText();
                 }
