@@ -64,7 +64,7 @@ public class PdfInnerRect : MonoBehaviour
                 var freeFormCsObject = freeFormObject.GetComponent<FreeFormShape>();
                 freeFormCsObject.AddPointToMousePos(Input.mousePosition);
                 freeFormCsObject.lineRendererUIMaskClipper.uiMaskRectTransform = mapHolder;
-                if (Tab_DP2.Instance)
+                if (Tab_DP2.Instance && selectObject)
                 {
                     Tab_DP2.Instance.WaitFrameToSelectShape(shapeType, freeFormObject, false);
                 }
