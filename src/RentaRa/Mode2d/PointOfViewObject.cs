@@ -66,6 +66,7 @@ namespace RentaRa.Mode2d
             //Dragging
             if (Input.GetMouseButtonDown(0))
             {
+                _originalMouseDragPosition = Input.mousePosition;
                 _canDrag = RectTransformUtility.RectangleContainsScreenPoint(rectTransform, Input.mousePosition,
                     _canvasCamera)
                     || RectTransformUtility.RectangleContainsScreenPoint(shapeImage.rectTransform, Input.mousePosition,
@@ -131,7 +132,7 @@ namespace RentaRa.Mode2d
                 float distance = Vector3.Distance(Input.mousePosition, _mouseLastRightClickPos);
                 int directionValue = Input.mousePosition.x > _mouseLastRightClickPos.x ? 1 : -1;
                 shapeImage.transform.localRotation *= Quaternion.Euler(
-                    Vector3.forward * (distance * directionValue * Time.deltaTime * rotationSpeedValue));
+                    Vector3.forward * (distance * directionValue * rotationSpeedValue / Application.targetFrameRate));
                 _mouseLastRightClickPos = Input.mousePosition;
 
                 if (shapeImage.transform.localRotation.eulerAngles.z < 0)
