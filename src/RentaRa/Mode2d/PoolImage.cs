@@ -55,7 +55,7 @@ namespace RentaRa.Mode2d
             }
             else
             {
-                _imageAspectRatio = width/length;
+                _imageAspectRatio = length/width;
                 poolImageRect.sizeDelta = CalculateMaxDimensions(_imageAspectRatio, sizeLimits.x, sizeLimits.y);
             }
         }
