@@ -140,7 +140,7 @@ public class MovableInstantiatedObjectScript : ShapeDP
             float delta = Vector3.Distance(Input.mousePosition, _mouseLastPos);
             int side = Input.mousePosition.x > _mouseLastPos.x ? 1 : -1;
 
-            _rotationValue += delta * side * Time.deltaTime * rotationSpeed;
+            _rotationValue += delta * side * rotationSpeed / Application.targetFrameRate;
 
             transform.rotation = Quaternion.Euler(_rotationValue, -90, 90);
             _mouseLastPos = Input.mousePosition;

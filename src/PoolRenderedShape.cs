@@ -171,7 +171,7 @@ public class PoolRenderedShape : ShapeDP
             var distance = Vector3.Distance(Input.mousePosition, _mouseLastRightClickPos);
             var dir = Input.mousePosition.x > _mouseLastRightClickPos.x ? 1 : -1;
             
-            transform.localRotation *= Quaternion.Euler(Vector3.forward * distance * dir * Time.deltaTime * rotationSpeedValue);
+            transform.localRotation *= Quaternion.Euler(Vector3.forward * distance * dir * rotationSpeedValue / Application.targetFrameRate);
             this._mouseLastRightClickPos = Input.mousePosition;
         }
     }

@@ -272,8 +272,7 @@ namespace RentaRa.Mode2d
                         : -1;
 
                 transform.localRotation *= Quaternion.Euler(Vector3.forward * deltaMovement * direction *
-                                                            Time.deltaTime *
-                                                            rotationSpeedValue);
+                                                            rotationSpeedValue / Application.targetFrameRate);
 
                 _mouseLastRightClickPos = Input.mousePosition;
             }
