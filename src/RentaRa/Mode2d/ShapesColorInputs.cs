@@ -47,12 +47,12 @@ namespace RentaRa.Mode2d
 
         public Color GetDefaultColor()
         {
-            return colorButtons.FirstOrDefault().color;
+            return colorButtons[defaultSelectedIndex].color;
         }
         
         public void ResetDefaultColor()
         {
-            colorButtons.FirstOrDefault().button.onClick?.Invoke();
+            colorButtons[defaultSelectedIndex].button.onClick?.Invoke();
         }
         
         public Color GetSelectedColor()
