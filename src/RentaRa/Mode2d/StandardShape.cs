@@ -204,7 +204,7 @@ namespace RentaRa.Mode2d
                 float dragSpeed = Vector3.Distance(Input.mousePosition, _mouseLastRightClickPos);
                 int isDragLeftOrRight = Input.mousePosition.x > _mouseLastRightClickPos.x ? 1 : -1;
                 transform.localRotation *=
-                    Quaternion.Euler(Vector3.forward * dragSpeed * isDragLeftOrRight * Time.deltaTime * rotationSpeedValue);
+                    Quaternion.Euler(Vector3.forward * dragSpeed * isDragLeftOrRight * rotationSpeedValue / Application.targetFrameRate);
 
                 _mouseLastRightClickPos = Input.mousePosition;
 
@@ -489,7 +489,8 @@ namespace RentaRa.Mode2d
                                    (Vector2)transform.TransformDirection(new Vector2(dragPositionDelta.x,
                                        dragPositionDelta.y) * _selectedMultiplayer));
 
-            Vector2 newSize = new Vector2(Mathf.Max(draggedSize.x, 30), Mathf.Max(draggedSize.y, 20));
+            Vector2 newSize = new Vector2(Mathf.Clamp(draggedSize.x, this.minSize.x, this.maxSize.x),
+                Mathf.Clamp(draggedSize.y, this.minSize.y, this.maxSize.y));
             if (shapeType == ShapeType.Circle)
             {
                 float maxSize = Mathf.Max(newSize.x, newSize.y);
