@@ -20,6 +20,7 @@ namespace RentaRa.Tutorial
         public void ShowClickIcon(bool leftClick)
         {
             this.gameObject.SetActive(true);
+            StopAllCoroutines();
             StartCoroutine(PlayClickEffect(leftClick));
         }
 
