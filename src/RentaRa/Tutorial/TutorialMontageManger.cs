@@ -1466,7 +1466,7 @@ namespace RentaRa.Tutorial
             Destroy(rightMenuItems.gameObject);
             Destroy(avatarTargetPos.gameObject);
             canvasTutorial.HideMessageWindow();
-            Global.PC.objLightConfiguration.ChangeAzimutAbsolute(300);
+            Global.PC.objLightConfiguration.ChangeAzimutAbsolute(_startOrientationTime);
             Global.PC.objLightConfiguration.ChangeLightTimeAbsolute(_startLightTime);
             Global.PC.objLightConfiguration.ChangeLightLuminosityAbsolute(0.4f);
             InputEvents.MouseInput.GetInstance().SetMouseDragState(true);
