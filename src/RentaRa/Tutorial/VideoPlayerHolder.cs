@@ -35,11 +35,17 @@ namespace RentaRa.Tutorial
                 videoPlayer.isLooping = true;
             
                 int width = 704; int height = 528;
+                if (videoRenderTexture != null)
+                {
+                    videoRenderTexture.Release();
+                    Destroy(videoRenderTexture);
+                }
                 videoRenderTexture = new RenderTexture(width, height, 0); // Specify width and height
                 videoPlayer.targetTexture = videoRenderTexture;
                 videoRawImage.texture = videoRenderTexture;
             
                 videoPlayer.Prepare();
+                videoPlayer.prepareCompleted -= OnVideoPrepared;
                 videoPlayer.prepareCompleted += OnVideoPrepared;
             }
             else
