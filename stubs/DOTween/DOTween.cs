@@ -20,12 +20,15 @@ namespace DG.Tweening
         }
 
         /// <summary>Kills the tweens on target that have the given id; returns how many.</summary>
-        public static int Kill(object target, object id, bool complete = false)
+        public static int Kill(object target, object id, bool complete = false) =>
+            Kill(tween => Equals(tween.target, target) && Equals(tween.id, id), complete);
+
+        internal static int Kill(System.Predicate<Tween> match, bool complete)
         {
             int killed = 0;
             foreach (Tween tween in running.ToArray())
             {
-                if (tween.active && Equals(tween.target, target) && Equals(tween.id, id))
+                if (tween.active && match(tween))
                 {
                     tween.KillTween(complete);
                     killed++;

@@ -12,6 +12,10 @@ namespace DG.Tweening
         static Tweener Make(object target, float duration, Func<Action<float>> begin) =>
             DOTween.Add(new Tweener(target, duration, begin));
 
+        /// <summary>Kills every tween on target; returns how many.</summary>
+        public static int DOKill(this Component target, bool complete = false) =>
+            DOTween.Kill(tween => Equals(tween.target, target), complete);
+
         public static Tweener DOFade(this CanvasGroup target, float endValue, float duration) =>
             Make(target, duration, () =>
             {

@@ -92,6 +92,8 @@ namespace RentaRa.UI.Activation
 
 		public void Show()
 		{
+			canvasGroup.DOKill();
+			canvasGroup.alpha = 1f;
 			canvasGroup.interactable = true;
 			gameObject.SetActive(true);
 		}
