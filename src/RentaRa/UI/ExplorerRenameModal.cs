@@ -51,7 +51,17 @@ namespace RentaRa.UI
                     inputBorderHolder.SetActive(true);
                     return;
                 }
-                RenameFile(_explorerSaveItem.FilePath, inputField.text + _fileExtension);
+                try
+                {
+                    RenameFile(_explorerSaveItem.FilePath, inputField.text + _fileExtension);
+                }
+                catch (IOException e)
+                {
+                    // A name already in use shows the input border and keeps the modal open.
+                    Debug.LogError(e.Message);
+                    inputBorderHolder.SetActive(true);
+                    return;
+                }
                 Close();
             });
         }
