@@ -141,10 +141,15 @@ namespace RentaRa.UI
             BinaryReader br = Utils.PreloadContextData(_filePath);
             if (br != null)
             {
-                cdm = new ContextDataModel();
-                cdm.LoadContextDataModelWithoutThumb(br);
-
-                br.Close();
+                try
+                {
+                    cdm = new ContextDataModel();
+                    cdm.LoadContextDataModelWithoutThumb(br);
+                }
+                finally
+                {
+                    br.Close();
+                }
             }
         }
 
