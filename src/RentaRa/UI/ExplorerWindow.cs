@@ -304,45 +304,50 @@ namespace RentaRa.UI
 
         private async void LoopOverGameObjectsAsync()
         {
+            var itemsSnapshot = items.ToList();
+            var sortedFilePaths = new List<string>();
+            var sortedFileNames = new List<string>();
+
             await Task.Run(() =>
             {
-                _sortedFilePaths.Clear();
-                _sortedFileNames.Clear();
 
                 switch (_sortType)
                 {
                     case SortType.SortByName:
                         if (_isSortAcesinding)
                         {
-                            _sortedFilePaths = _filePaths.OrderBy(filePath =>
+                            sortedFilePaths = _filePaths.OrderBy(filePath =>
                                 Path.GetFileNameWithoutExtension(filePath)).ToList();
                         }
                         else
                         {
-                            _sortedFilePaths = _filePaths.OrderByDescending(filePath =>
+                            sortedFilePaths = _filePaths.OrderByDescending(filePath =>
                                 Path.GetFileNameWithoutExtension(filePath)).ToList();
                         }
                         break;
                     case SortType.SortByDate:
                         if (_isSortAcesinding)
                         {
-                            _sortedFilePaths = _filePaths.OrderBy(filePath =>
+                            sortedFilePaths = _filePaths.OrderBy(filePath =>
                                 File.GetLastWriteTime(filePath)).ToList();
                         }
                         else
                         {
-                            _sortedFilePaths = _filePaths.OrderByDescending(filePath =>
+                            sortedFilePaths = _filePaths.OrderByDescending(filePath =>
                                 File.GetLastWriteTime(filePath)).ToList();
                         }
                         break;
                 }
 
-                for (var index = 0; index < items.Count(); index++)
+                for (var index = 0; index < itemsSnapshot.Count; index++)
                 {
-                    _sortedFileNames.Add(Path.GetFileNameWithoutExtension(_sortedFilePaths[index]));
-                    items[index].SetUpCdm(_sortedFilePaths[index], _sortedFileNames[index], _saveItemType);
+                    sortedFileNames.Add(Path.GetFileNameWithoutExtension(sortedFilePaths[index]));
+                    itemsSnapshot[index].SetUpCdm(sortedFilePaths[index], sortedFileNames[index], _saveItemType);
                 }
             });
+
+            _sortedFilePaths = sortedFilePaths;
+            _sortedFileNames = sortedFileNames;
 
             for (var index = 0; index < items.Count(); index++)
             {
@@ -366,6 +371,8 @@ namespace RentaRa.UI
             File.Delete(explorerSaveItem.FilePath);
             Destroy(explorerSaveItem.gameObject);
             items.Remove(explorerSaveItem);
+            _sortedFileNames.Remove(Path.GetFileNameWithoutExtension(explorerSaveItem.FilePath));
+            noContentMessage.SetActive(items.Count == 0);
         }
         
         public void DeleteItemAndRefresh(ExplorerSaveItem explorerSaveItem)
