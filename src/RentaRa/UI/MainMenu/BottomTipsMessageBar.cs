@@ -89,6 +89,7 @@ namespace RentaRa.UI.MainMenu
                     DbgTools.Log("InitTips", www.error + "\n" + www.url);
 
                     while (PlayerPrefs.HasKey("tips" + (++_maxSentencesCount).ToString())) ;
+                    _maxSentencesCount--;
                     if (!PlayerPrefs.HasKey("tips1"))
                     {
                         _maxSentencesCount = 0;
@@ -133,7 +134,7 @@ namespace RentaRa.UI.MainMenu
 
             _currentTimer = timerWaitTime;
             string tmp_sentence = _selectedRandomSentence;
-            _selectedRandomSentence = PlayerPrefs.GetString("tips" + Random.Range(1, _maxSentencesCount));
+            _selectedRandomSentence = PlayerPrefs.GetString("tips" + Random.Range(1, _maxSentencesCount + 1));
             ShowMessage(_selectedRandomSentence);
             if (tmp_sentence == _selectedRandomSentence && _maxSentencesCount > 2)
             {
