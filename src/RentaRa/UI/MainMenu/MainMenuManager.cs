@@ -285,7 +285,7 @@ namespace RentaRa.UI.MainMenu
 
             urlString = urlString + "_" + PlayerPrefs.GetString("language") + ".txt";
 
-            WWW www = new WWW(urlString);
+            using WWW www = new WWW(urlString);
             yield return www;
             if (www.error != null)
             {
@@ -319,7 +319,7 @@ namespace RentaRa.UI.MainMenu
 
             _stringPopupMajUrl = _stringPopupMajUrl + "_" + PlayerPrefs.GetString("language") + ".txt";
 
-            WWW www = new WWW(_stringPopupMajUrl);
+            using WWW www = new WWW(_stringPopupMajUrl);
             yield return www;
             if (www.error != null)
             {
@@ -381,7 +381,7 @@ namespace RentaRa.UI.MainMenu
 
             _stringPopupAnnonceUrl = _stringPopupAnnonceUrl + "_" + PlayerPrefs.GetString("language") + ".txt";
 
-            WWW www = new WWW(_stringPopupAnnonceUrl);
+            using WWW www = new WWW(_stringPopupAnnonceUrl);
             yield return www;
             if (www.error != null)
             {
@@ -404,11 +404,13 @@ namespace RentaRa.UI.MainMenu
 
                 _stringPopupAnnonce = line;
 
-                DateTime date = Convert.ToDateTime(_stringPopupAnnonce.Substring(0, 12)).Date;
-                var diff = (Convert.ToDateTime(DateTime.Now.ToShortDateString()) - date).TotalDays;
-                if (diff > 31)
+                if (DateTime.TryParse(_stringPopupAnnonce.Substring(0, Math.Min(12, _stringPopupAnnonce.Length)), out DateTime date))
                 {
-                    _infoSurpassed30Days = true;
+                    var diff = (Convert.ToDateTime(DateTime.Now.ToShortDateString()) - date.Date).TotalDays;
+                    if (diff > 31)
+                    {
+                        _infoSurpassed30Days = true;
+                    }
                 }
 
             }
