@@ -25,6 +25,8 @@ namespace RentaRa.UI
         public virtual void Show()
         {
             gameObject.SetActive(true);
+            canvasGroup.DOKill();
+            contentHolder.DOKill();
             contentHolder.localScale = Vector3.zero;
             canvasGroup.alpha = 0;
 
