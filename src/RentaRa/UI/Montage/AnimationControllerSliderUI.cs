@@ -94,6 +94,9 @@ namespace RentaRa.UI.Montage
 
         public void Close()
         {
+            StopAllCoroutines();
+            canvasGroup.DOKill();
+            rectTransform.DOKill();
             canvasGroup.interactable = false;
             canvasGroup.DOFade(0, uISettings.AnimeTime);
             rectTransform.DOAnchorPosY(rectTransform.sizeDelta.y + 32.0f, uISettings.AnimeTime);
