@@ -44,7 +44,7 @@ namespace RentaRa.UI.Montage
             {
                 OnValueChanged?.Invoke(value);
 
-                color = colorTexture.GetPixel((int)(value * colorTexture.width), 1);
+                color = colorTexture.GetPixel(Mathf.Min((int)(value * colorTexture.width), colorTexture.width - 1), 1);
                 OnColorChanged?.Invoke(color);
                 if (colorImage != null)
                 {
