@@ -105,6 +105,7 @@ namespace RentaRa.UI.Montage
 
         public void HideMenu()
         {
+            canvasGroup.DOKill();
             canvasGroup.interactable = false;
             rectTransform.anchoredPosition = new Vector2(0, rectTransform.anchoredPosition.y);
             rectTransform.DOAnchorPosX(rectTransform.sizeDelta.x, uISettings.AnimeTime);
@@ -240,6 +241,7 @@ namespace RentaRa.UI.Montage
                 {
                     if (classNameFunction.Equals("Function_hideObject") == false)
                     {
+                        _tempSideMenu = null;
                         string menusPath = function.GetMenuName();
                         var split = menusPath?.Split('/');
 
@@ -252,7 +254,10 @@ namespace RentaRa.UI.Montage
                                 {
                                     string menusName = TextManager.GetText(split[j]);
                                     if (_addedCategoriesNames.Contains(menusName))
+                                    {
+                                        _tempSideMenu = _subMenus[_addedCategoriesNames.IndexOf(menusName) * 2 + 1].GetComponent<ConfigurationSideMenu>();
                                         continue;
+                                    }
 
                                     _addedCategoriesNames.Add(menusName);
                                     ButtonInfo menuButton = Instantiate(categoryButtonPrefab, buttonsSpawnParent);
@@ -615,7 +620,7 @@ namespace RentaRa.UI.Montage
                             Debug.Log("Failed to do action");
                         }
 
-                        item.Text.text = f.GetFunctionName();
+                        item.Text.text = TextManager.GetText(f.GetFunctionName());
                         Debug.Log(string.Format("Get Function name {0} , {1}", f.GetFunctionName(), f.GetType()));
                     }
                 }
@@ -635,6 +640,8 @@ namespace RentaRa.UI.Montage
 
             for (int i = 0; i < modules.Count; i++)
             {
+                if (modules[i].GetColorsList().Count + modules[i].GetTexturesList().Count + modules[i].GetMaterialsList().Count <= 0)
+                    continue;
                 if (modules[i].GetModuleType() != "margelle_1")
                 {
                     modifiedModules.Add(modules[i]);
@@ -713,7 +720,7 @@ namespace RentaRa.UI.Montage
                     int selectedId = _module.GetMaterialsList()[idxItem - currentIdx].GetId2();
                     foreach (OSLibModule module in libModules.GetStandardModuleList())
                     {
-                        int index = currentIdx;
+                        int index = module.GetColorsList().Count + module.GetTexturesList().Count;
                         foreach (OSLibMaterial color in module.GetMaterialsList())
                         {
                             if (color.GetId() == selectedId)
@@ -750,6 +757,8 @@ namespace RentaRa.UI.Montage
 
             for (int i = 0; i < modules.Count; i++)
             {
+                if (modules[i].GetColorsList().Count + modules[i].GetTexturesList().Count + modules[i].GetMaterialsList().Count <= 0)
+                    continue;
                 if (modules[i].GetModuleType() != "margelle_1")
                 {
                     modifiedModules.Add(modules[i]);
