@@ -75,6 +75,8 @@ namespace RentaRa.UI.Montage
             BinaryReader binReader = Utils.PreloadContextData(_filePath);
             if (binReader != null)
             {
+                try
+                {
                 cdm = new ContextDataModel();
                 cdm.SetHasVersion(true);
                 cdm.LoadContextDataModelWithoutThumb(binReader);
@@ -88,7 +90,11 @@ namespace RentaRa.UI.Montage
                     point.radius = (float)binReader.ReadDouble();
                     _modelPoints[i] = point;
                 }
-                binReader.Close();
+                }
+                finally
+                {
+                    binReader.Close();
+                }
             }
             if (cdm == null)
             {
