@@ -67,6 +67,7 @@ namespace RentaRa.UI.MainMenu
         
         public void Hide()
         {
+            canvasGroup.DOKill();
             canvasGroup.interactable = false;
             rectTransform.anchoredPosition = new Vector2(0, rectTransform.anchoredPosition.y);
             rectTransform.DOAnchorPosY(-24, uISettings.AnimeTime);

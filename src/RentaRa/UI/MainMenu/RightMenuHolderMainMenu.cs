@@ -128,6 +128,7 @@ namespace RentaRa.UI.MainMenu
 
 		public void Hide()
 		{
+			this.canvasGroup.DOKill();
 			this.canvasGroup.interactable = false;
 			this.rectTransform.anchoredPosition = new Vector2(0f, this.rectTransform.anchoredPosition.y);
 			this.rectTransform.DOAnchorPosX(this.rectTransform.sizeDelta.x, this.uISettings.AnimeTime);

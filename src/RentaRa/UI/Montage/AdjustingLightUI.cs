@@ -181,6 +181,7 @@ namespace RentaRa.UI.Montage
             PC.objObjInteraction.Active = true;
             // Close leaves the object active; it only makes the panel non-interactable, fades it
             // out and slides it back.
+            canvasGroup.DOKill();
             canvasGroup.interactable = false;
             canvasGroup.DOFade(0, uISettings.AnimeTime);
             rectTransform.DOAnchorPosY(rectTransform.sizeDelta.y + 32, uISettings.AnimeTime);

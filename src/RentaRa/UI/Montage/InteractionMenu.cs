@@ -118,6 +118,7 @@ namespace RentaRa.UI.Montage
 
         public void HideMenu()
         {
+            canvasGroup.DOKill();
             canvasGroup.interactable = false;
             rectTransform.anchoredPosition = new Vector2(0, rectTransform.anchoredPosition.y);
             rectTransform.DOScale(Vector3.zero, uISettings.AnimeTime);

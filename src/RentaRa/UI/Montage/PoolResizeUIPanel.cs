@@ -84,6 +84,7 @@ namespace RentaRa.UI.Montage
         {
             // Turned off before the tweens start, so the panel ignores input for the whole
             // slide-out, while its object stays active.
+            canvasGroupLeft.DOKill();
             canvasGroupLeft.interactable = false;
             rectTransformLeft.anchoredPosition = new Vector2(0, rectTransformLeft.anchoredPosition.y);
             rectTransformLeft.DOAnchorPosX(rectTransformLeft.sizeDelta.x, uISettings.AnimeTime);
@@ -106,6 +107,7 @@ namespace RentaRa.UI.Montage
 
         private void HideMenuTop()
         {
+            canvasGroupTop.DOKill();
             canvasGroupTop.interactable = false;
             canvasGroupTop.DOFade(0, uISettings.AnimeTime);
             rectTransformTop.DOAnchorPosY(rectTransformTop.sizeDelta.y + 32, uISettings.AnimeTime); // with margin

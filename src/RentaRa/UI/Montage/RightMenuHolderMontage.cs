@@ -215,6 +215,7 @@ namespace RentaRa.UI.Montage
 
         public void Close()
         {
+            canvasGroup.DOKill();
             canvasGroup.interactable = false;
             rectTransform.anchoredPosition = new Vector2(0, rectTransform.anchoredPosition.y);
             transform.DOScale(Vector3.zero, uISettings.AnimeTime).SetEase(Ease.Linear);

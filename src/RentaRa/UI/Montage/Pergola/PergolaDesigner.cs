@@ -269,6 +269,7 @@ namespace RentaRa.UI.Montage.Pergola
     public void Close()
     {
       _isOpened = false;
+      canvasGroup.DOKill();
       canvasGroup.interactable = false;
       canvasGroup.blocksRaycasts = false;
       rectTransform.DOAnchorPosY(rectTransform.sizeDelta.y, uISettings.AnimeTime);

@@ -93,6 +93,7 @@ namespace RentaRa.UI.Montage.Pergola
     public virtual void Close()
     {
       isOpened = false;
+      canvasGroup.DOKill();
       canvasGroup.interactable = false;
       canvasGroup.blocksRaycasts = false;
       canvasGroup.DOFade(0.0f, uISettings.AnimeTime);
