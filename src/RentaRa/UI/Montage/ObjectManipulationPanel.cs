@@ -352,6 +352,7 @@ namespace RentaRa.UI.Montage
         /// </summary>
         public void Close()
         {
+            canvasGroup.DOKill();
             canvasGroup.interactable = false;
             canvasGroup.DOFade(0, uISettings.AnimeTime);
             rectTransform.DOAnchorPosY(rectTransform.sizeDelta.y + 32f, uISettings.AnimeTime);
