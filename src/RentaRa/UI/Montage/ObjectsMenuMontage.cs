@@ -90,6 +90,7 @@ namespace RentaRa.UI.Montage
         public void Close()
         {
             _isOpened = false;
+            canvasGroup.DOKill();
             canvasGroup.interactable = false;
             rectTransform.DOAnchorPosY(rectTransform.sizeDelta.y, uISettings.AnimeTime);
             canvasGroup.DOFade(0, uISettings.AnimeTime);
