@@ -34,6 +34,11 @@ namespace RentaRa.UI.Montage.Pergola
                     ItemActionButtonSelectE.Selected = true;
                     SelectSideButton(ItemActionButtonSelectE);
                 }
+                else if (_selectedSideButton != null)
+                {
+                    _selectedSideButton.DeSelectMark();
+                    _selectedSideButton = null;
+                }
             }
         }
 

@@ -46,6 +46,10 @@ namespace RentaRa.UI.Montage.Pergola
                     ItemActionButtonSelectE.Selected = true;
                     SelectSideButton(ItemActionButtonSelectE);
                 }
+                else
+                {
+                    ClearSelectedSide();
+                }
             }
         }
         

@@ -72,6 +72,11 @@ public class PergolaAccessoryGlass : PergolaUIFunctionsBase
                 ItemActionButtonSelectE.Selected = true;
                 SelectSideButton(ItemActionButtonSelectE);
             }
+            else if (_selectedSideButton != null)
+            {
+                _selectedSideButton.DeSelectMark();
+                _selectedSideButton = null;
+            }
         }
     }
     #endregion Properties

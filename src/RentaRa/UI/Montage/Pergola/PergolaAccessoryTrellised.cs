@@ -72,6 +72,10 @@ namespace RentaRa.UI.Montage.Pergola
                     }
                     return;
                 }
+                else
+                {
+                    ClearSelectedSide();
+                }
             }
 
             get
