@@ -44,6 +44,8 @@ namespace RentaRa.UI.Montage.Pergola
                     ItemActionButtonSelectSE.Selected = true;
                     SelectSideButton(ItemActionButtonSelectSE);
                 }
+                else
+                    ClearSelectedSide();
             }
         }
 
