@@ -65,6 +65,7 @@ namespace RentaRa.UI.Montage.Pergola
             else
             {
                 var newItem = Instantiate(objectPrefab, transform);
+                newItem.gameObject.SetActive(true);
                 
                 _spawnedItems.Add(newItem);
                 newItem.transform.position = position;
