@@ -216,6 +216,7 @@ namespace RentaRa.UI.Montage.Pergola
           canvasGroup.alpha = 0.0f;
           canvasGroup.blocksRaycasts = true;
           rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, rectTransform.sizeDelta.y);
+          _gameObjectToConfigure = PC.objObjInteraction.SelectedObject;
           _isOpened = true;
           rectTransform.DOAnchorPosY(0.0f, uISettings.AnimeTime);
           canvasGroup.DOFade(1.0f, uISettings.AnimeTime).OnComplete(() =>
