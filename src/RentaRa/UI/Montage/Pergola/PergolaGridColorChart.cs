@@ -78,6 +78,8 @@ namespace RentaRa.UI.Montage.Pergola
       if (_selectedButton != null)
       {
         _selectedButton.DeSelectMark();
+        _selectedButton = null;
+        _lastSelectedID = -1;
       }
 
       foreach (var item in items)
