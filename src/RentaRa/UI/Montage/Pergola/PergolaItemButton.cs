@@ -100,6 +100,8 @@ namespace RentaRa.UI.Montage.Pergola
 
                 yield return UsefulFunctions.UnloadAssetBundle(gModelBundle);
             }
+            else
+                _pictoIdle = Resources.Load<Texture2D>(_imageName);
 
             image.texture = _pictoIdle;
         }
