@@ -114,6 +114,8 @@ namespace UnityEngine.UI
             set => this.value = Mathf.Lerp(min, max, value);
         }
 
+        public void SetValueWithoutNotify(float input) => Set(input, false);
+
         void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, min, max);

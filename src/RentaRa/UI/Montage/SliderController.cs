@@ -255,14 +255,14 @@ namespace RentaRa.UI.Montage
         private void SliderLeft()
         {
             float v = GetRemappedValue() - _buttonMoveRange;
-            SetValueFromRange(v);
+            slider.SetValueWithoutNotify(Remap(v, _sliderRange, new Vector2(0, 1)));
             OnSliderChanged();
         }
 
         private void SliderRight()
         {
             float v = GetRemappedValue() + _buttonMoveRange;
-            SetValueFromRange(v);
+            slider.SetValueWithoutNotify(Remap(v, _sliderRange, new Vector2(0, 1)));
             OnSliderChanged();
         }
 
