@@ -99,7 +99,7 @@ namespace RentaRa.UI
                 do
                 {
                     line = reader.ReadLine();
-                    if (line != null)
+                    if (line != null && line.IndexOf("=") >= 0)
                     {
                         string prop = line.Substring(0, line.IndexOf("="));
                         float val = float.Parse(line.Substring(line.IndexOf("=") + 1),
