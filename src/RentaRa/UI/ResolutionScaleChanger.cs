@@ -31,8 +31,7 @@ namespace RentaRa.UI
             resolutionRange1 = refrenceResolution + refrenceResolution * (1 - resolutionScaleRange.y);
             if (GameManager.Instance == null)
             {
-                // On this path only the subscription happens, so the scale is applied at the next
-                // change event.
+                // On this path the subscription and the initial scale are applied after one frame.
                 StartCoroutine(WaitFrame());
                 return;
             }
@@ -52,6 +51,7 @@ namespace RentaRa.UI
         {
             yield return null;
             GameManager.Instance.OnResolutionScaleChanged.AddListener(OnResultionScaleChanged);
+            OnResultionScaleChanged(GameManager.Instance.GetGuiScaleValue());
         }
 
         private void Reset()
