@@ -75,6 +75,7 @@ namespace RentaRa.UI
             canvasGroup.interactable = false;
             // The fade-out takes half the animation time, so the content disappears before the
             // height finishes shrinking.
+            canvasGroup.DOKill();
             canvasGroup.DOFade(0, settings.AnimeTime / 2f);
             DOTween.To(() => layoutElement.preferredHeight, x => layoutElement.preferredHeight = x, 0,
                 settings.AnimeTime);

@@ -146,6 +146,7 @@ namespace RentaRa.UI.Montage
         {
             _menuOpened = false;
             
+            canvasGroup.DOKill();
             canvasGroup.DOFade(0, settings.AnimeTime/2);
             canvasGroup.interactable = false;
             
