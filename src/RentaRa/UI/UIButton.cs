@@ -53,7 +53,8 @@ namespace RentaRa.UI
             
             // A CanvasGroup at 0.6 alpha dims the whole button and blocks interaction with its
             // children.
-            var canvasGroup = gameObject.AddComponent<CanvasGroup>();
+            var canvasGroup = gameObject.GetComponent<CanvasGroup>();
+            if (canvasGroup == null) canvasGroup = gameObject.AddComponent<CanvasGroup>();
             canvasGroup.alpha = 0.6f;
             canvasGroup.interactable = false;
 
