@@ -60,7 +60,7 @@ public class Slider_2D : MonoBehaviour
         if (targetX > -sliderLength / 2f && targetX < sliderLength / 2f)
         {
             handleTr.localPosition += new Vector3(deltaX, 0f);
-            sliderValue = currentX / degreesOnSlider;
+            sliderValue = targetX / degreesOnSlider;
             startMouseXpos = Input.mousePosition.x;
         }
     }
