@@ -49,7 +49,7 @@ public class StripLed_PAF : MonoBehaviour, IPergolaAutoFeet
     {
         foreach (Transform s in RootStripLed)
         {
-            var active = _night && !s.gameObject.activeSelf;
+            var active = _night;
             s.gameObject.SetActive(active);
         }
         
