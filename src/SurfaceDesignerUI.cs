@@ -104,6 +104,7 @@ public class SurfaceDesignerUI : MonoBehaviour, FunctionUI_OS3D
     Vector2 _oldPos2D;
     bool _overrideMove;
     Vector3 _forbiddenSnap;
+    Vector3 _firstPosRotate3D;
 
     GameObject _pickedSurface;
     bool _pickedCurrentSurface;
@@ -329,12 +330,12 @@ public class SurfaceDesignerUI : MonoBehaviour, FunctionUI_OS3D
                     {
                         if (isCurr)
                         {
-                            FlagToConfigureNext = pickedGo;
+                            FlagToConfigureNext = pickedGo.transform.parent.gameObject;
                             isCurr = false;
                             break;
                         }
 
-                        if (pickedGo == FlagToConfigure)
+                        if (pickedGo.transform.parent.gameObject == FlagToConfigure)
                         {
                             isCurr = true;
                         }
@@ -350,7 +351,7 @@ public class SurfaceDesignerUI : MonoBehaviour, FunctionUI_OS3D
 
                         if (pickedGo.GetComponent<Function_SurfaceDesigner>() == null)
                         {
-                            FlagToConfigureNext = pickedGo;
+                            FlagToConfigureNext = pickedGo.transform.parent.gameObject;
                             break;
                         }
                     }
@@ -613,6 +614,7 @@ public class SurfaceDesignerUI : MonoBehaviour, FunctionUI_OS3D
             if (PC.In.Click2Down())
             {
                 _firstPos3D = SurfaceToConfigure.transform.eulerAngles;
+                _firstPosRotate3D = SurfaceToConfigure.transform.position;
                 _canMove = (!_gmdSurface.IsCursorOnGUI() && !surfaceDesignerPanel.IsCursorOnUI());
             }
             else if (_canMove)
@@ -640,7 +642,7 @@ public class SurfaceDesignerUI : MonoBehaviour, FunctionUI_OS3D
                         //FINISH Rotate
                         UR_MoveSurface undoRedoMove = new UR_MoveSurface();
                         undoRedoMove.SurfaceToConfigure = SurfaceToConfigure;
-                        undoRedoMove.OldPosition = SurfaceToConfigure.transform.position;
+                        undoRedoMove.OldPosition = _firstPosRotate3D;
                         undoRedoMove.NewPosition = SurfaceToConfigure.transform.position;
                         undoRedoMove.OldRotation = _firstPos3D;
                         undoRedoMove.NewRotation = SurfaceToConfigure.transform.eulerAngles;
@@ -1541,6 +1543,16 @@ public class SurfaceDesignerUI : MonoBehaviour, FunctionUI_OS3D
         public void ChangeSurfaceOrder(Function_SurfaceDesigner func, int order)
         {
             StackFunctions.Remove(func.Order);
+            for (int i = 0; i < StackFunctions.Count; i++)
+            {
+                Function_SurfaceDesigner current = StackFunctions.Values[i];
+                if (current.Order > func.Order)
+                {
+                    StackFunctions.Remove(current.Order);
+                    current.Order--;
+                    StackFunctions.Add(current.Order, current);
+                }
+            }
             func.Order = order;
             for (int i = StackFunctions.Count - 1; i >= 0; i--)
             {
