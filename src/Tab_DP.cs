@@ -75,7 +75,16 @@ public class Tab_DP : MonoBehaviour
         OnShowPDF?.Invoke(index);
 
         tempObj = Instantiate(pdfList[index], pdfContainer.transform);
-        Destroy(pdfQueue.Dequeue());
+        tempObj.SetActive(true);
+        GameObject previous = pdfQueue.Dequeue();
+        if (!pdfList.Contains(previous))
+        {
+            Destroy(previous);
+        }
+        else if (previous.scene.IsValid())
+        {
+            previous.SetActive(false);
+        }
         pdfQueue.Enqueue(tempObj);
     }
 

@@ -212,6 +212,7 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
+        public SceneManagement.Scene scene => new SceneManagement.Scene(sceneIndex);
         public bool activeSelf => activeSelfFlag;
         public bool activeInHierarchy => activeSelfFlag && ((object)transform.parentT == null || transform.parentT.gameObject.activeInHierarchy);
 

@@ -7,7 +7,11 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         readonly int index;
-        internal Scene(int index) { this.index = index; }
+        readonly bool valid;
+        internal Scene(int index) { this.index = index; valid = true; }
+
+        /// <summary>False only for a default Scene: the stand-in keeps no prefab assets apart from scene objects.</summary>
+        public bool IsValid() => valid;
 
         public string name => SceneManager.NameOf(index);
         public int buildIndex => index;
