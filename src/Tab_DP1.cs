@@ -209,7 +209,12 @@ public class Tab_DP1 : DpShapeSpawner
 
     void Update()
     {
-        if (Input.GetKeyUp(KeyCode.Delete))
+        GameObject focusedObject = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+        TMP_InputField focusedTmpField = focusedObject != null ? focusedObject.GetComponent<TMP_InputField>() : null;
+        InputField focusedUiField = focusedObject != null ? focusedObject.GetComponent<InputField>() : null;
+        bool isTyping = (focusedTmpField != null && focusedTmpField.isFocused) || (focusedUiField != null && focusedUiField.isFocused);
+
+        if (!isTyping && Input.GetKeyUp(KeyCode.Delete))
         {
             DeleteSelectedShape();
         }
@@ -227,14 +232,14 @@ public class Tab_DP1 : DpShapeSpawner
             }
         }
 
-        if (Input.GetKey(KeyCode.UpArrow))
+        if (!isTyping && Input.GetKey(KeyCode.UpArrow))
         {
             if (_selectedShapeDp != null)
             {
                 _selectedShapeDp.transform.localPosition += Vector3.up * shapesMoveRange;
             }
         }
-        else if (Input.GetKey(KeyCode.DownArrow))
+        else if (!isTyping && Input.GetKey(KeyCode.DownArrow))
         {
             if (_selectedShapeDp != null)
             {
@@ -243,14 +248,14 @@ public class Tab_DP1 : DpShapeSpawner
             }
         }
 
-        if (Input.GetKey(KeyCode.RightArrow))
+        if (!isTyping && Input.GetKey(KeyCode.RightArrow))
         {
             if (_selectedShapeDp != null)
             {
                 _selectedShapeDp.transform.localPosition += Vector3.right * shapesMoveRange;
             }
         }
-        else if (Input.GetKey(KeyCode.LeftArrow))
+        else if (!isTyping && Input.GetKey(KeyCode.LeftArrow))
         {
             if (_selectedShapeDp != null)
             {
