@@ -162,7 +162,7 @@ public class Tab_DP2 : DpShapeSpawner
 
   private void Update()
   {
-    if (Input.GetKeyUp(KeyCode.Delete))
+    if (Input.GetKeyUp(KeyCode.Delete) && !IsEditingInputField())
     {
       DeleteSelectedShape();
     }
@@ -180,22 +180,22 @@ public class Tab_DP2 : DpShapeSpawner
       }
     }
 
-    if (Input.GetKey(KeyCode.UpArrow))
+    if (Input.GetKey(KeyCode.UpArrow) && !IsEditingInputField())
     {
       if (_selectedShapeDp != null)
         _selectedShapeDp.transform.localPosition += Vector3.up * shapesMoveRange;
     }
-    else if (Input.GetKey(KeyCode.DownArrow))
+    else if (Input.GetKey(KeyCode.DownArrow) && !IsEditingInputField())
     {
       if (_selectedShapeDp != null)
         _selectedShapeDp.transform.localPosition -= Vector3.up * shapesMoveRange;
     }
-    if (Input.GetKey(KeyCode.RightArrow))
+    if (Input.GetKey(KeyCode.RightArrow) && !IsEditingInputField())
     {
       if (_selectedShapeDp != null)
         _selectedShapeDp.transform.localPosition += Vector3.right * shapesMoveRange;
     }
-    else if (Input.GetKey(KeyCode.LeftArrow))
+    else if (Input.GetKey(KeyCode.LeftArrow) && !IsEditingInputField())
     {
       if (_selectedShapeDp != null)
         _selectedShapeDp.transform.localPosition -= Vector3.right * shapesMoveRange;
@@ -359,6 +359,16 @@ public class Tab_DP2 : DpShapeSpawner
   private bool IsPointInSideRect(RectTransform targetRect, Vector3 point)
   {
     return RectTransformUtility.RectangleContainsScreenPoint(targetRect, point, _canvasCamera);
+  }
+
+  private bool IsEditingInputField()
+  {
+    GameObject selected = EventSystem.current != null ? EventSystem.current.currentSelectedGameObject : null;
+    if (selected == null) return false;
+    TMP_InputField tmpInput = selected.GetComponent<TMP_InputField>();
+    if (tmpInput != null) return tmpInput.isFocused;
+    InputField input = selected.GetComponent<InputField>();
+    return input != null && input.isFocused;
   }
 
   public void ClearDp2()
