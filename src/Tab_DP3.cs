@@ -2,7 +2,7 @@
  * Holds a 3D pool object for the 2D tab and reports its size from its mesh's local bounds.
  * Set2DPool destroys any previous pool and stores the new mesh bounds. It then adds a box
  * collider, activates the object, turns it 90 degrees about x and puts it on layer 5. The size
- * getters add the absolute minimum and maximum on each axis, round to one decimal and then to the
+ * getters subtract the minimum from the maximum on each axis, round to one decimal and then to the
  * nearest half unit. Before Set2DPool has run, the bounds are empty and every size is zero.
  */
 using System;
@@ -36,12 +36,12 @@ public class Tab_DP3 : MonoBehaviour
 
     public Vector2 GetPoolSizeInMeters()
     {
-        // Summing absolute values gives the extent when the bounds span the origin: min -2.1 and
+        // Subtracting the minimum from the maximum gives the extent: min -2.1 and
         // max 2.3 give 4.4, which becomes 4.5 after rounding to halves.
-        float z = (float) Math.Round(Math.Abs(boolBounds.min.z) + Math.Abs(boolBounds.max.z), 1);
+        float z = (float) Math.Round(boolBounds.max.z - boolBounds.min.z, 1);
         z = RoundToFraction(z, 0.5f);
         
-        float x = (float) Math.Round(Math.Abs(boolBounds.min.x) + Math.Abs(boolBounds.max.x), 1);
+        float x = (float) Math.Round(boolBounds.max.x - boolBounds.min.x, 1);
         x = RoundToFraction(x, 0.5f);
         
         return new Vector2(x, z);
@@ -49,13 +49,13 @@ public class Tab_DP3 : MonoBehaviour
 
     public Vector3 GetPoolBoundsInMeters()
     {
-        float depth = (float) Math.Round(Math.Abs(boolBounds.min.z) + Math.Abs(boolBounds.max.z), 1);
+        float depth = (float) Math.Round(boolBounds.max.z - boolBounds.min.z, 1);
         depth = RoundToFraction(depth, 0.5f);
         
-        float x = (float) Math.Round(Math.Abs(boolBounds.min.x) + Math.Abs(boolBounds.max.x), 1);
+        float x = (float) Math.Round(boolBounds.max.x - boolBounds.min.x, 1);
         x = RoundToFraction(x, 0.5f);
     
-        float y = (float) Math.Round(Math.Abs(boolBounds.min.y) + Math.Abs(boolBounds.max.y), 1);
+        float y = (float) Math.Round(boolBounds.max.y - boolBounds.min.y, 1);
         y = RoundToFraction(y, 0.5f);
         
         return new Vector3(x, y, depth);
