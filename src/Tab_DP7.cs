@@ -65,7 +65,7 @@ public class Tab_DP7 : MonoBehaviour
 
     public bool GetToggleValue()
     {
-        return beforeSimulationToggle.isOn;
+        return beforeSimulationToggle != null && beforeSimulationToggle.isOn;
     }
     public byte[] GetImageData()
     {
@@ -89,7 +89,10 @@ public class Tab_DP7 : MonoBehaviour
             rawImage.texture = defaultTexture;
         }
 
-        beforeSimulationToggle.isOn = toggleValue;
+        if (beforeSimulationToggle != null)
+        {
+            beforeSimulationToggle.isOn = toggleValue;
+        }
         originalImage.gameObject.SetActive(toggleValue);
         rawImage.gameObject.SetActive(!toggleValue);
     }
