@@ -40,6 +40,8 @@ public class TextureGenerator : MonoBehaviour
 
     void DrawPolygon(Vector2Int[] points, Color fillColor)
     {
+        FillShape(points, fillColor);
+
         for (int i = 0; i < points.Length; i++)
         {
             Vector2Int start = points[i];
