@@ -79,7 +79,7 @@ public class TubeSpot_PAF : MonoBehaviour, IPergolaAutoFeet {
     public void CheckLights(bool _night) {
         bool night;
         foreach (Transform child in RootTubeSpot) {
-            night = _night && !child.gameObject.activeSelf;
+            night = _night;
             child.gameObject.SetActive(night);
         }
     }
@@ -135,12 +135,12 @@ public class TubeSpot_PAF : MonoBehaviour, IPergolaAutoFeet {
         float stepSpots = size / (numSpots + 1);
         Transform trans = RootTubeSpot.Find(bay.Name + "_tubespot1");
 
-        if (numSpots == 3) {
-            Transform go = RootTubeSpot.Find(bay.Name + "_tubespot1_4"); 
+        for (int k = numSpots + 1; k <= 8; ++k) {
+            Transform go = RootTubeSpot.Find(bay.Name + "_tubespot1_" + k); 
             if (go != null) {
                 DestroyImmediate(go.gameObject);
             }
-            go = RootTubeSpot.Find(bay.Name + "_tubespot2_4"); 
+            go = RootTubeSpot.Find(bay.Name + "_tubespot2_" + k); 
             if (go != null) {
                 DestroyImmediate(go.gameObject);
             }
