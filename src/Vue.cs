@@ -12,7 +12,7 @@ public class Vue : MonoBehaviour
 
     public void ActivateThisVue(bool _activate)
     {
-        if (!gameObject.activeSelf)
+        if (_activate && !gameObject.activeSelf)
         {
             return;
         }
