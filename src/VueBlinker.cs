@@ -17,6 +17,11 @@ public class VueBlinker : MonoBehaviour
 
     private void BlinkVue(int index, bool isActive)
     {
+        if (isActive && gameObject.activeSelf)
+        {
+            StopBlinking(); // Arrêter le clignotement précédent
+        }
+
         activeIndex = index;
 
         if (isActive && gameObject.activeSelf)
