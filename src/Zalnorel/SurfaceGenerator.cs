@@ -22,7 +22,8 @@ namespace Zalnorel
             {
                 _theSurface = parentGameObject;
 
-                _surface = _theSurface.transform.Find("surface").gameObject as GameObject;
+                Transform surfaceTransform = _theSurface.transform.Find("surface");
+                _surface = surfaceTransform != null ? surfaceTransform.gameObject : null;
                 if (_surface == null)
                 {
                     _surface = new GameObject("surface");
@@ -139,6 +140,10 @@ namespace Zalnorel
                 mc = _theSurface.AddComponent<MeshCollider>() as MeshCollider;
             }
             mc.convex = true;
+            if (mc.sharedMesh != null && mc.sharedMesh.name == "collision")
+            {
+                UnityEngine.Object.Destroy(mc.sharedMesh);
+            }
             mc.sharedMesh = mesh_collision;
         }
 
