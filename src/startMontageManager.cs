@@ -216,10 +216,10 @@ public class StartMontageManager : MonoBehaviour
 		string path = NativePanels.OpenFileDialog(new[] { "jpg", "jpeg", "png", "*" });
 		
 		DbgTools.Log("GUIStart.OpenFile", path);
-		// An empty path means the dialog was cancelled; true is returned both then and after the
+		// An empty path means the dialog was cancelled and false is returned; true is returned after the
 		// load starts, and the coroutine's result is not reported back.
 		if(string.IsNullOrEmpty(path))
-			return true;
+			return false;
 		
 		StartCoroutine(LoadStandaloneImg(path));
 		
