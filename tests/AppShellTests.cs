@@ -436,6 +436,21 @@ public class AppShellTests
         Assert.True(ModalsManager.Instance.ExplorerWindow.IsOpened);
     }
     [Fact]
+    public void Explorer_OpenedAgainWhileClosing_StaysOpen()
+    {
+        TestScene.Load(BuildExplorerScene);
+        ModalsManager.Instance.ShowExplorerModal(ExplorerSaveItemType.Save);
+        EngineHost.RunFrames(30);
+
+        TestScene.Click(ModalsManager.Instance.ExplorerWindow.GetCloseButton().gameObject);
+        EngineHost.RunFrames(2);
+        ModalsManager.Instance.ShowExplorerModal(ExplorerSaveItemType.Save);
+        EngineHost.RunFrames(60);
+
+        Assert.True(ModalsManager.Instance.ExplorerWindow.IsOpened);
+        Assert.Equal(1f, ModalsManager.Instance.ExplorerWindow.GetComponent<CanvasGroup>().alpha);
+    }
+    [Fact]
     public void CameraCapture_PhotoIsSavedAndOpensANewMontageInScaleEditing()
     {
         // a tablet: camera and gyroscope

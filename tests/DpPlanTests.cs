@@ -769,7 +769,7 @@ public class DpPlanTests
 
         SFB.StandaloneFileBrowser.NextPaths = new[] { file };
         Click(d.tab.transform.Find("SidePanel/ChangeImage").gameObject);
-        Assert.True(EngineHost.RunUntil(() => d.custom.texture != null, 100));
+        Assert.True(EngineHost.RunUntil(() => d.custom.texture != null && !d.bgToggle.isOn, 100));
 
         Assert.False(d.bgToggle.isOn);
         Assert.True(d.custom.gameObject.activeSelf);
@@ -846,6 +846,32 @@ public class DpPlanTests
         Assert.Equal(90f, pov.GetSaveData().shapeRotationValue.z, 2);
     }
 
+    [Fact]
+    public void Dp1_DeleteAndArrowKeysTypedInTheLabelFieldKeepTheSelectedPointOfView()
+    {
+        Dp1Scene d = null;
+        TestScene.Load(() => d = BuildDp1());
+        EngineHost.RunFrames(2);
+        Click(AddButton(d.povUi).gameObject);
+        EngineHost.RunFrames(1);
+        ClickAt(ScreenPoint(d.inner.rectTransform, new Vector2(100, 150), d.camera));
+        EngineHost.RunFrames(3);
+        var pov = d.tab.GetSelectedShape();
+
+        Click(d.povText.gameObject);
+        d.povText.TypeText("Vue 1");
+        foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.Delete })
+        {
+            EngineHost.SetKey(key, true);
+            EngineHost.RunFrames(1);
+            EngineHost.SetKey(key, false);
+            EngineHost.RunFrames(1);
+        }
+
+        Assert.Same(pov, Assert.Single(d.tab.GetPointOfViewShapes()));
+        Near(new Vector2(100, 150), pov.transform.localPosition);
+    }
+
     // ---------------------------------------------------------------- F3 DP2 mass plan
 
     [Fact]
@@ -874,6 +900,23 @@ public class DpPlanTests
     }
 
     [Fact]
+    public void Dp2_RectangleAddedTakesThePalettesDefaultColour()
+    {
+        Dp2Scene s = null;
+        TestScene.Load(() =>
+        {
+            s = BuildDp2();
+            TestScene.Set(s.rectangleUi.GetComponentInChildren<ShapesColorInputs>(), "defaultSelectedIndex", 1);
+        });
+        EngineHost.RunFrames(2);
+
+        AddOnPlan(s.rectangleUi, s.inner, new Vector2(-60, -40), s.camera);
+
+        var rectangle = (StandardShape)s.tab.GetSelectedShape();
+        Assert.Equal(new Color(1f, 0f, 0f, 0.7f), rectangle.transform.Find("Image").GetComponent<Image>().color);
+    }
+
+    [Fact]
     public void Dp2_DraggingARectangleCornerMeasuresItsNewSizeInMetres()
     {
         Dp2Scene s = null;
@@ -890,6 +933,23 @@ public class DpPlanTests
         Assert.Equal(("10", "6"), (s.rectangleWidth.text, s.rectangleLength.text));
         Near(new Vector2(100, 60), rectangle.GetSizeDelta());
         Assert.Equal("10.0 m", rectangle.transform.Find("widthTextHolder/widthText").GetComponent<TMP_Text>().text);
+    }
+
+    [Fact]
+    public void Dp2_RectangleCornerDraggedFarOutStopsAtTheMaximumSize()
+    {
+        Dp2Scene s = null;
+        TestScene.Load(() => s = BuildDp2());
+        EngineHost.RunFrames(2);
+        AddOnPlan(s.rectangleUi, s.inner, new Vector2(-60, -40), s.camera);
+        var rectangle = (StandardShape)s.tab.GetSelectedShape();
+
+        // the bottom-right corner pulled 600 units right: the width stops at the shape's 550-unit maximum, the left side stays
+        var corner = ScreenPoint(s.inner.rectTransform, new Vector2(-20, -65), s.camera);
+        DragThrough(corner, corner + new Vector2(300, 0), corner + new Vector2(600, 0));
+
+        Near(new Vector2(550, 50), rectangle.GetSizeDelta());
+        Near(new Vector2(-100 + 275, -40), rectangle.transform.localPosition);
     }
 
     [Fact]

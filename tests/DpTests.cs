@@ -126,6 +126,23 @@ public class DpTests
     }
 
     [Fact]
+    public void ExportPdf_NameWithASlashThatCannotBeWrittenIsReportedAndKeepsThePages()
+    {
+        var (unique, _, _) = LoadExport();
+        string folder = Path.Combine(TestScene.DataPath, "export");
+        Directory.CreateDirectory(folder);
+        unique.transform.parent.Find("Name").GetComponent<TMP_InputField>().text = "Dupont/Durand";
+        var info = unique.transform.parent.parent.Find("InfoBox/Info").GetComponent<TMP_Text>();
+
+        SFB.StandaloneFileBrowser.NextPaths = new[] { folder };
+        TestScene.Click(unique.gameObject);
+        Assert.True(EngineHost.RunUntil(() => !string.IsNullOrEmpty(info.text), 2000));
+
+        Assert.Equal("Erreur lors de la génération du PDF", info.text);
+        AssertA4PagesWithAnImage(Path.Combine(folder, "DP.pdf"), 2);
+    }
+
+    [Fact]
     public void ExportPdf_OnePerPageWritesEachTickedPage()
     {
         var (_, multiple, _) = LoadExport();
@@ -725,14 +742,14 @@ public class DpTests
 
         SFB.StandaloneFileBrowser.NextPaths = new[] { WritePng("simulation.png", 30, 20, Color.green) };
         TestScene.Click(dp6.transform.Find("ChangeSimulation").gameObject);
-        Assert.True(EngineHost.RunUntil(() => simulationImage.texture != null && simulationImage.texture.width == 30, 100));
+        Assert.True(EngineHost.RunUntil(() => simulationImage.texture != null && simulationImage.texture.width == 30 && !simulationToggle.isOn, 100));
         Assert.False(simulationToggle.isOn);
         Assert.True(simulationImage.enabled);
         Assert.Equal(new Vector2(300, 200), simulationImage.rectTransform.sizeDelta);
 
         SFB.StandaloneFileBrowser.NextPaths = new[] { WritePng("dp7.png", 20, 40, Color.green) };
         TestScene.Click(dp7.transform.Find("ChangeImage").gameObject);
-        Assert.True(EngineHost.RunUntil(() => dp7Image.texture != null && dp7Image.texture.width == 20, 100));
+        Assert.True(EngineHost.RunUntil(() => dp7Image.texture != null && dp7Image.texture.width == 20 && !dp7Toggle.isOn, 100));
         Assert.False(dp7Toggle.isOn);
         Assert.True(dp7Image.gameObject.activeSelf);
         Assert.False(Field<RawImage>(dp7, "originalImage").gameObject.activeSelf);

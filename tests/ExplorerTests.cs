@@ -158,6 +158,27 @@ public class ExplorerTests : IDisposable
     }
 
     [Fact]
+    public void Explorer_DeletedProjectsNameCanBeSavedAgain()
+    {
+        StartMontage();
+        PC.objMontage.StartCoroutine(PC.objMontage.SaveInGame("Garden"));
+        var garden = StaticStrings.saveFolderPath + "Garden.cub";
+
+        ModalsManager.Instance.ShowExplorerModal(ExplorerSaveItemType.Save);
+        TestScene.Click(Row("Garden").Find("deleteButton").gameObject);
+        TestScene.Click(Part("ConfirmCancelModal/firstButton").gameObject);
+        EngineHost.RunFrames(30);
+        Assert.False(File.Exists(garden));
+
+        Window.Find("saveNameInput").GetComponent<TMP_InputField>().TypeText("Garden");
+        TestScene.Click(Window.Find("saveButton").gameObject);
+        EngineHost.RunFrames(30);
+        Assert.True(File.Exists(garden));
+        Assert.False(Part("InfoBoxModal").gameObject.activeSelf);
+        Assert.False(ModalsManager.Instance.ExplorerWindow.IsOpened);
+    }
+
+    [Fact]
     public void Explorer_ListsCustomPools_AndRenamesOneAsAPoolAfterAName()
     {
         TestScene.Load(() => { MontageTests.BuildGameManager(); BuildModals(); });

@@ -403,9 +403,9 @@ public class GeoTests
             var corners = new Vector3[4];
             ((RectTransform)mainDp1.transform).GetWorldCorners(corners);
             EngineHost.SetMousePosition((Vector2)((corners[0] + corners[2]) * 0.5f));
-            for (int i = 0; i < 60; i++)  // wheel -6 a frame: -6 × 0.1 × 0.5 × 1/60 each, zoom 0.7
+            for (int i = 0; i < 6; i++)  // wheel -1 a frame: -1 × 0.1 × 0.5 each, zoom 0.7
             {
-                EngineHost.SetScroll(new Vector2(0, -6));
+                EngineHost.SetScroll(new Vector2(0, -1));
                 EngineHost.RunFrames(1);
             }
             Assert.Equal(new Vector2(2191, 2375) * 0.7f, mainDp1.GetImageRect().sizeDelta, new Vector2Comparer(0.5f));
@@ -518,9 +518,9 @@ public class GeoTests
 
             var cursor = OnScreen(map, new Vector2(100, 50));
             EngineHost.SetMousePosition(cursor);
-            for (int i = 0; i < 60; i++)  // wheel 4 a frame for 60 frames: +4 × 0.1 × 0.5 × 1/60 each, zoom 1.2
+            for (int i = 0; i < 4; i++)  // wheel 1 a frame for 4 frames: +1 × 0.1 × 0.5 each, zoom 1.2
             {
-                EngineHost.SetScroll(new Vector2(0, 4));
+                EngineHost.SetScroll(new Vector2(0, 1));
                 EngineHost.RunFrames(1);
             }
             Assert.Equal(552.7f * 1.2f, map.rect.width * map.localScale.x, 1);

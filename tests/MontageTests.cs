@@ -836,6 +836,21 @@ public class MontageTests : IDisposable
         Assert.Equal(purple, light.color);
     }
 
+    [Fact]
+    public void Lamp_ColourPickerAtItsRightEnd_GivesTheLastColourOfTheStrip()
+    {
+        var lamp = PlacedWithMenus("lamp");
+        var light = lamp.transform.Find("light").GetComponent<Light>();
+        ClickConfigButton("Function.Light.SwitchOn");
+        EngineHost.RunFrames(1);
+        ClickConfigButton("Function.Light.AdjustRangeAndColor");
+        EngineHost.RunFrames(2);
+
+        MontageManager.Instance.CanvasMontage.AdjustingLightUI.ColorPickerSlider.SliderValue = 1f;
+        EngineHost.RunFrames(1);
+        Assert.Equal(HueTexture().GetPixel(99, 1), light.color);
+    }
+
     /// <summary>The modals manager with its confirm/cancel box (buttons first = confirm, second = cancel).</summary>
     private static RentaRa.UI.ConfirmCancelModal AddConfirmModal()
     {

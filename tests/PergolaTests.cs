@@ -297,6 +297,23 @@ public class PergolaTests
         Assert.Equal(2.8f, trellisRoot.Find(bay.Name + "_S").localScale.y, 3);
     }
 
+    [Fact]
+    public void Trellis_SideClickedTwiceInItsPanel_IsAddedThenRemovedAndLosesItsSelectedMark()
+    {
+        var panel = OpenPanel(RentaRa.StaticStrings.PergolaTrellised);
+        var north = (PergolaSideButton)typeof(PergolaAccessoryTrellised).GetField("ItemActionButtonSelectN", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(panel);
+        var mark = (GameObject)typeof(PergolaItemButton).GetField("selctedMark", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(north);
+        var trellis = first.GetComponent<Trellised_PAF>();
+
+        Press(panel, "ItemActionButtonSelectN");
+        Assert.True(trellis.GetTrellisedData(first.GetBayByIndex(0), "_N").Active);
+        Assert.True(mark.activeSelf);
+
+        Press(panel, "ItemActionButtonSelectN");
+        Assert.False(trellis.GetTrellisedData(first.GetBayByIndex(0), "_N").Active);
+        Assert.False(mark.activeSelf);
+    }
+
     /// <summary>The equipped pergola (its frame parts as the library holds them, if asked) selected, its designer opened and the given panel shown.</summary>
     PergolaUIFunctionsBase OpenPanel(string function, bool libraryParts = false)
     {
@@ -439,6 +456,27 @@ public class PergolaTests
     }
 
     [Fact]
+    public void Glass_FullyOpenedBesideAWestBayStacksItsDoors()
+    {
+        TestScene.Load(() =>
+        {
+            BuildScene();
+            Equip(first);
+        });
+        EngineHost.RunFrames(3);
+        first.Mode = FunctionConf_PergolaAutoFeet.PergolaMode.Expert;
+        var east = first.CreateEastBay(first.GetBayByIndex(0));
+        first.GetComponent<Glass_PAF>().SetGlassData(east, FunctionConf_PergolaAutoFeet.NorthSide, new Glass_PAF.PergolaGlassData { Active = true, Opening = 1f });
+        first.GenerateCR(true);
+        EngineHost.RunFrames(3);
+
+        var root = first.RootPivot.Find("glass");
+        float x = root.Find(east.Name + "_N_glass1").localPosition.x;
+        Assert.Equal(x, root.Find(east.Name + "_N_glass2").localPosition.x, 3);
+        Assert.Equal(x, root.Find(east.Name + "_N_glass3").localPosition.x, 3);
+    }
+
+    [Fact]
     public void SaveLoad_PergolaComesBackFromTheProjectFileWithItsAccessoriesAndLights()
     {
         TestScene.Load(() =>
@@ -534,6 +572,23 @@ public class PergolaTests
     }
 
     [Fact]
+    public void Frame_EastBayAddedBesideAWiderColumnTakesThatColumnsWidth()
+    {
+        TestScene.Load(BuildScene);
+        EngineHost.RunFrames(3);
+        first.Mode = FunctionConf_PergolaAutoFeet.PergolaMode.Expert;
+        var bay = first.GetBayByIndex(0);
+        var north = first.CreateNorthBay(bay);
+        first.ResizeWidthInDepth(first.CreateEastBay(bay).PosW, 4.2f);
+        var northEast = first.CreateEastBay(north);
+        first.GenerateCR(true);
+        EngineHost.RunFrames(3);
+
+        Assert.Equal(4.2f, northEast.Width);
+        Assert.Equal((4.2f - 2 * first.beamSizeW) * 10, first.RootFrame.Find(northEast.Name + "_beam_N").localScale.x, 1);
+    }
+
+    [Fact]
     public void ColorCharts_AreReadFromTheLibraryConfiguration()
     {
         TestScene.Load(() =>
@@ -604,6 +659,29 @@ public class PergolaTests
         var blade = root.Find(bay.Name + "_blade_00");
         Assert.Equal(45, blade.localEulerAngles.x, 2);
         Assert.Equal(3.45f, blade.localScale.x, 3);
+    }
+
+    [Fact]
+    public void Blades2_NotRetractedStayEvenlySpaced()
+    {
+        TestScene.Load(() =>
+        {
+            BuildScene();
+            var blades = first.gameObject.AddComponent<Blade_PAF2>();
+            blades.meshRefS = Part("bladeS");
+            blades.meshRefP = Part("bladeP");
+            blades.refMat = new Material(Shader.Find("Standard")) { name = "matBlade" };
+            blades.bladeS = 4.5f; blades.bladeP = 4.5f; blades.bladeW = 0.2f;
+            first.gameObject.AddComponent<Function_PergolaDesigner>().FunctionName = "Blade";
+        });
+        EngineHost.RunFrames(3);
+        var bay = first.GetBayByIndex(0);
+        var root = first.RootPivot.Find("blade2");
+        int count = Mathf.FloorToInt((3.55f - 0.1f) / 0.2f);
+        Assert.Equal(count, root.childCount);
+
+        float x0 = root.Find(bay.Name + "_blade_00").localPosition.x;
+        Assert.Equal(x0 + (count - 1) * 0.2f, root.Find(bay.Name + "_blade_" + (count - 1).ToString("00")).localPosition.x, 3);
     }
 
     [Fact]

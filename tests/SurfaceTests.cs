@@ -230,6 +230,27 @@ public class SurfaceTests
     }
 
     [Fact]
+    public void Designer_RightDragTurn_UndoneFromThePanel_PutsTheSurfaceBackInPlace()
+    {
+        var fsd = OpenDesignerOnATerrace();
+        var go = fsd.gameObject;
+        var panel = MontageManager.Instance.CanvasMontage.SurfaceDesignerPanel;
+
+        // Turned about its flags' centre (1, 0.5 m), which moves its origin.
+        var start = Camera.main.WorldToScreenPoint(new Vector3(1, 0, 0.5f));
+        EngineHost.SetMousePosition(start);
+        EngineHost.SetMouseButton(1, true);
+        for (int i = 1; i <= 8; i++) { EngineHost.SetMousePosition(start + new Vector3(50 * i, 0)); EngineHost.RunFrames(1); }
+        EngineHost.SetMouseButton(1, false);
+        EngineHost.RunFrames(1);
+        Assert.NotEqual(0f, go.transform.position.magnitude, 2);
+
+        TestScene.Click(Button(panel, "undoButton"));
+        Assert.Equal(0f, go.transform.eulerAngles.y, 1);
+        Assert.Equal(0f, go.transform.position.magnitude, 3);
+    }
+
+    [Fact]
     public void Panel_LockKeepsTheSurfaceInPlace_DeleteRemovesTheFlag_SliderTurnsTheTexture()
     {
         var fsd = OpenDesignerOnATerrace();
@@ -439,6 +460,31 @@ public class SurfaceTests
         var material = b.transform.Find("surface").GetComponent<MeshRenderer>().material;
         Assert.Equal(0.5f * 57.3f, material.GetFloat("_Diffuserotation"), 3);
         Assert.Equal(2f, b.transform.Find("surface").GetComponent<MeshFilter>().mesh.bounds.max.x, 3);
+    }
+
+    [Fact]
+    public void SaveLoad_UVRotationOfAMaterialWithItsOwnProperty_IsKept()
+    {
+        GameObject a = null, b = null;
+        TestScene.Load(() =>
+        {
+            BuildMontageRoots();
+            a = BuildSurface("A", Square);
+            b = BuildSurface("B", Square);
+            foreach (var go in new[] { a, b })
+                go.transform.Find("surface").GetComponent<MeshRenderer>().sharedMaterial.SetFloat("_UVRotation", 0f);
+        });
+        var source = a.GetComponent<Function_SurfaceDesigner>();
+        source.UVRotation = 0.5f;
+
+        var stream = new MemoryStream();
+        source.Save(new BinaryWriter(stream));
+        stream.Position = 0;
+        var target = b.GetComponent<Function_SurfaceDesigner>();
+        target.Load(new BinaryReader(stream));
+
+        Assert.Equal(0.5f, target.UVRotation, 3);
+        Assert.Equal(0.5f, b.transform.Find("surface").GetComponent<MeshRenderer>().material.GetFloat("_UVRotation"), 3);
     }
 
     [Fact]
