@@ -188,69 +188,69 @@ namespace RentaRa.Managers
             if (textAssetConfig != null)
             {
                 StringReader sr = new StringReader(textAssetConfig.text);
-                string lineSTn = "";
+                string line = "";
                 do
                 {
-                    lineSTn = sr.ReadLine();
-                    if (lineSTn != null)
+                    line = sr.ReadLine();
+                    if (line != null)
                     {
-                        string jjj = lineSTn.Substring(0, lineSTn.IndexOf("="));
-                        float nnn = float.Parse(lineSTn.Substring(lineSTn.IndexOf("=") + 1), CultureInfo.InvariantCulture);
-                        switch (jjj)
+                        string key = line.Substring(0, line.IndexOf("="));
+                        float value = float.Parse(line.Substring(line.IndexOf("=") + 1), CultureInfo.InvariantCulture);
+                        switch (key)
                         {
                             case "Inclinaison":
-                                PC.objSceneControl.InitTilt(nnn);
+                                PC.objSceneControl.InitTilt(value);
                                 break;
 
                             case "Echelle":
-                                PC.objSceneControl.InitScale(nnn * 10f);
+                                PC.objSceneControl.InitScale(value * 10f);
                                 break;
 
                             case "Hauteur":
-                                PC.objSceneControl.InitHeight(nnn * -10);
+                                PC.objSceneControl.InitHeight(value * -10);
                                 break;
 
                             case "Rotation":
-                                PC.objSceneControl.InitPan(nnn);
+                                PC.objSceneControl.InitPan(value);
                                 break;
 
                             case "Perspective":
-                                PC.objSceneControl.InitPerspective(nnn);
+                                PC.objSceneControl.InitPerspective(value);
                                 break;
 
                             case "Roulis":
-                                PC.objSceneControl.InitRoll(nnn);
+                                PC.objSceneControl.InitRoll(value);
                                 break;
 
                             case "Heure":
-                                PC.objLightConfiguration.InitLightTime(nnn);
+                                PC.objLightConfiguration.InitLightTime(value);
                                 break;
 
                             case "Orientation":
-                                PC.objLightConfiguration.initAzimut(nnn);
+                                PC.objLightConfiguration.initAzimut(value);
                                 break;
 
                             case "Luminosite":
-                                PC.objLightConfiguration.InitLightLuminosity(nnn);
+                                PC.objLightConfiguration.InitLightLuminosity(value);
                                 break;
 
                             case "Nuit":
-                                PC.objLightConfiguration.UpdateNightMode((nnn == 1) ? DayNightModeEnum.Night : DayNightModeEnum.Day);
+                                PC.objLightConfiguration.UpdateNightMode((value == 1) ? DayNightModeEnum.Night : DayNightModeEnum.Day);
                                 break;
 
                             case "RotationSpecLightAprem":
 
-                                if (nnn != 0)
+                                if (value != 0)
                                 {
                                     Quaternion rot = GameObject.Find("SpecLight").transform.rotation;
-                                    rot *= Quaternion.Euler(0, nnn, 0);
+                                    rot *= Quaternion.Euler(0, value, 0);
                                     GameObject.Find("SpecLight").transform.rotation = rot;
                                 }
                                 break;
                         }
                     }
                 }
-                while (lineSTn != null);
+                while (line != null);
                 sr.Close();
             }
 
@@ -345,69 +345,69 @@ namespace RentaRa.Managers
             if (textAssetConfig != null)
             {
                 StringReader sr = new StringReader(textAssetConfig.text);
-                string lineSTn = "";
+                string line = "";
                 do
                 {
-                    lineSTn = sr.ReadLine();
-                    if (lineSTn != null)
+                    line = sr.ReadLine();
+                    if (line != null)
                     {
-                        string jjj = lineSTn.Substring(0, lineSTn.IndexOf("="));
-                        float nnn = float.Parse(lineSTn.Substring(lineSTn.IndexOf("=") + 1), CultureInfo.InvariantCulture);
-                        switch (jjj)
+                        string key = line.Substring(0, line.IndexOf("="));
+                        float value = float.Parse(line.Substring(line.IndexOf("=") + 1), CultureInfo.InvariantCulture);
+                        switch (key)
                         {
                             case "Inclinaison":
-                                PC.objSceneControl.InitTilt(nnn);
+                                PC.objSceneControl.InitTilt(value);
                                 break;
 
                             case "Echelle":
-                                PC.objSceneControl.InitScale(nnn * 10f);
+                                PC.objSceneControl.InitScale(value * 10f);
                                 break;
 
                             case "Hauteur":
-                                PC.objSceneControl.InitHeight(nnn * -10);
+                                PC.objSceneControl.InitHeight(value * -10);
                                 break;
 
                             case "Rotation":
-                                PC.objSceneControl.InitPan(nnn);
+                                PC.objSceneControl.InitPan(value);
                                 break;
 
                             case "Perspective":
-                                PC.objSceneControl.InitPerspective(nnn);
+                                PC.objSceneControl.InitPerspective(value);
                                 break;
 
                             case "Roulis":
-                                PC.objSceneControl.InitRoll(nnn);
+                                PC.objSceneControl.InitRoll(value);
                                 break;
 
                             case "Heure":
-                                PC.objLightConfiguration.InitLightTime(nnn);
+                                PC.objLightConfiguration.InitLightTime(value);
                                 break;
 
                             case "Orientation":
-                                PC.objLightConfiguration.initAzimut(nnn);
+                                PC.objLightConfiguration.initAzimut(value);
                                 break;
 
                             case "Luminosite":
-                                PC.objLightConfiguration.InitLightLuminosity(nnn);
+                                PC.objLightConfiguration.InitLightLuminosity(value);
                                 break;
 
                             case "Nuit":
-                                PC.objLightConfiguration.UpdateNightMode((nnn == 1) ? DayNightModeEnum.Night : DayNightModeEnum.Day);
+                                PC.objLightConfiguration.UpdateNightMode((value == 1) ? DayNightModeEnum.Night : DayNightModeEnum.Day);
                                 break;
 
                             case "RotationSpecLightAprem":
 
-                                if (nnn != 0)
+                                if (value != 0)
                                 {
                                     Quaternion rot = GameObject.Find("SpecLight").transform.rotation;
-                                    rot *= Quaternion.Euler(0, nnn, 0);
+                                    rot *= Quaternion.Euler(0, value, 0);
                                     GameObject.Find("SpecLight").transform.rotation = rot;
                                 }
                                 break;
                         }
                     }
                 }
-                while (lineSTn != null);
+                while (line != null);
                 sr.Close();
             }
 
