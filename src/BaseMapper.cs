@@ -1,13 +1,13 @@
 /*
  * Base of the texture-coordinate mappers (SurfaceMapper, SidewalkMapper, DispertionMapper):
- * RecalculateTextureCoordinate writes the UVs of the mesh from its geometry. pz is the mesh the
+ * RecalculateTextureCoordinate writes the UVs of the mesh from its geometry. mesh is the one the
  * mapper works on, given to the constructor; a mapper built without one keeps its own.
  */
 using UnityEngine;
 
 public abstract class BaseMapper
 {
-    protected Mesh pz;
+    protected Mesh mesh;
 
     protected BaseMapper()
     {
@@ -15,7 +15,7 @@ public abstract class BaseMapper
 
     protected BaseMapper(Mesh mesh)
     {
-        pz = mesh;
+        this.mesh = mesh;
     }
 
     public abstract void RecalculateTextureCoordinate(float scale = 1);

@@ -1,7 +1,7 @@
 /*
  * Assigns texture coordinates to sidewalk triangles from each vertex's x and z. Vertices below the
  * top surface get that coordinate pushed outward by their depth, so a lowered edge continues the
- * top texture instead of repeating it. RecalculateTextureCoordinate works in place on pz, one
+ * top texture instead of repeating it. RecalculateTextureCoordinate works in place on mesh, one
  * triangle at a time, and uses each triangle's unnormalized normal to tell which side an edge
  * faces. The nested UvCalculator returns a new array instead, projecting each triangle onto the
  * plane of the axis its normal points along most.
@@ -21,28 +21,28 @@ public class SidewalkMapper : BaseMapper
     public override void RecalculateTextureCoordinate(float scale = 1.0f)
     {
         scale = 1;
-        // Returns without changing anything when pz is null.
-        if (pz == null)
+        // Returns without changing anything when mesh is null.
+        if (mesh == null)
         {
             return;
         }
-        pz.RecalculateBounds();
-        pz.RecalculateNormals();
+        mesh.RecalculateBounds();
+        mesh.RecalculateNormals();
         // The array is rebuilt when it is missing or its length differs from vertexCount, because
         // every index in triangles needs a slot.
-        if (pz.uv == null || pz.uv.Length != pz.vertexCount)
+        if (mesh.uv == null || mesh.uv.Length != mesh.vertexCount)
         {
-            pz.uv = new Vector2[pz.vertexCount];
+            mesh.uv = new Vector2[mesh.vertexCount];
         }
-        Vector2[] arr = pz.uv;
+        Vector2[] arr = mesh.uv;
         // Every slot starts at (-1000, -1000), so a vertex that no triangle references keeps that
         // value.
         for (int i = 0; i < arr.Length; i++)
         {
             arr[i] = new Vector2(-1000, -1000);
         }
-        Vector3[] v = pz.vertices;
-        int[] t = pz.triangles;
+        Vector3[] v = mesh.vertices;
+        int[] t = mesh.triangles;
         // A vertex shared between triangles is written once per triangle, so the last triangle in
         // index order sets its final coordinate.
         for (int i = 0; i < t.Length; i += 3)
@@ -159,7 +159,7 @@ public class SidewalkMapper : BaseMapper
             var vertexUV3 = new Vector2(coord1, coord2) * scale;
             arr[t3] = vertexUV3;
         }
-        pz.uv = arr;
+        mesh.uv = arr;
     }
 
     public class UvCalculator

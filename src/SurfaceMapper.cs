@@ -1,6 +1,6 @@
 /*
  * Builds texture coordinates for mesh triangles by projecting each one onto a plane.
- * RecalculateTextureCoordinate works on pz in place: it resets every UV, then drops the axis on
+ * RecalculateTextureCoordinate works on mesh in place: it resets every UV, then drops the axis on
  * which a triangle's three corners agree and keeps the other two, halved. The nested UvCalculator
  * returns a new UV array instead. It picks the dropped axis from the triangle's cross-product
  * normal and divides by scale.
@@ -21,24 +21,24 @@ public class SurfaceMapper : BaseMapper
 
     #region Coordinates Recalculations
     /// <summary>
-    /// Does nothing when pz is null. The UV array is recreated when its length differs from
+    /// Does nothing when mesh is null. The UV array is recreated when its length differs from
     /// vertexCount, so every triangle corner index stays in range.
     /// </summary>
     public override void RecalculateTextureCoordinate(float scale=0)
     {
-        if (pz == null)
+        if (mesh == null)
         {
             return;
         }
-        pz.RecalculateBounds();
-        pz.RecalculateNormals();
+        mesh.RecalculateBounds();
+        mesh.RecalculateNormals();
 
-        if (pz.uv == null || pz.uv.Length != pz.vertexCount)
+        if (mesh.uv == null || mesh.uv.Length != mesh.vertexCount)
         {
-            pz.uv = new Vector2[pz.vertexCount];
+            mesh.uv = new Vector2[mesh.vertexCount];
         }
 
-        Vector2[] new_uvs = pz.uv;
+        Vector2[] new_uvs = mesh.uv;
 
         for (int i = 0; i < new_uvs.Length; i++)
         {
@@ -46,8 +46,8 @@ public class SurfaceMapper : BaseMapper
             new_uvs[i] = new Vector2(-1000, -1000);
         }
 
-        Vector3[] vs = pz.vertices;
-        int[] indexes = pz.triangles;
+        Vector3[] vs = mesh.vertices;
+        int[] indexes = mesh.triangles;
 
         if (vs.Length > 0)
         {
@@ -103,7 +103,7 @@ public class SurfaceMapper : BaseMapper
 
             }
         }
-        pz.uv = new_uvs;
+        mesh.uv = new_uvs;
     }
 
     public class UvCalculator
