@@ -309,7 +309,7 @@ public class NewGUIMenuBase : MonoBehaviour, NewGUIMenuInterface {
 		GUI.skin=_skin;
 		// le menu doit être actif pour entrer dans cette routine?
 		if (DisplayGUI||MenuAnimation.Status!=MenuAnimationMode.Idle) {
-			if(aiScript.QCheck){
+			if(aiScript.NotDragging){
 
 				bool isOnBlinkCycle=Time.time%1.0f>0.5f;
 				

@@ -52,7 +52,7 @@ public class ObjInteraction : MonoBehaviour
     public Vector3 ReferenceObjectPos;
 
     /// <summary>True when the IMGUI menus may draw: no object is being dragged.</summary>
-    public bool QCheck => !_dragging;
+    public bool NotDragging => !_dragging;
 
     private bool _pressOnObject;
     private bool _dragging;
