@@ -409,7 +409,6 @@ public class ObjInstanciation : MonoBehaviour
 
 
         Transform glow = newObjTransform.Find("glow");
-        //S8-1738 
         if (glow != null)
         {
             glow.gameObject.SetActive(false);
@@ -712,7 +711,6 @@ public class ObjInstanciation : MonoBehaviour
 
 
         Transform glow = newObjTransform.Find("glow");
-        //S8-1738 
         if (glow != null)
         {
             glow.gameObject.SetActive(false);
