@@ -700,7 +700,7 @@ public class DpPlanTests
     static Button AddButton(SelectUiBase ui) => ui.transform.Find("Add").GetComponent<Button>();
 
 
-    // ---------------------------------------------------------------- F2 DP1 situation plan
+    // ---------------------------------------------------------------- DP1 situation plan
 
     [Fact]
     public void Dp1_BottomTextCircleBackgroundAndPointOfViewMakeTheSituationPlan()
@@ -778,7 +778,7 @@ public class DpPlanTests
         Assert.Equal(new Vector2(500, 250), d.custom.rectTransform.sizeDelta);
     }
 
-    // ---------------------------------------------------------------- F4 DP3 section plan
+    // ---------------------------------------------------------------- DP3 section plan
 
     [Fact]
     public void Dp3_PoolSizesDrawTheTopAndSectionViewsAtOneScaleWithTheGroundMarker()
@@ -872,7 +872,7 @@ public class DpPlanTests
         Near(new Vector2(100, 150), pov.transform.localPosition);
     }
 
-    // ---------------------------------------------------------------- F3 DP2 mass plan
+    // ---------------------------------------------------------------- DP2 mass plan
 
     [Fact]
     public void Dp2_RectangleAddedWithTheMouseHasThePanelSizeInMetresAtTheMapScale()
@@ -1120,7 +1120,7 @@ public class DpPlanTests
         Assert.Same(s.pool, s.tab.GetSelectedShape());
     }
 
-    // ---------------------------------------------------------------- F7 DP file round trip of the plans
+    // ---------------------------------------------------------------- DP file round trip of the plans
 
     /// <summary>The DP project's save/load controller above the DP1 and DP2 tabs' savers, with the data container.</summary>
     static SaveLoadDataController PlansSaveLoad(Dp1Scene d)

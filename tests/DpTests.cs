@@ -33,7 +33,7 @@ public class DpTests
         return modal;
     }
 
-    // F8: the export panel of the DP pages, with its screenshot camera, capture rectangle and page toggles.
+    // The export panel of the DP pages, with its screenshot camera, capture rectangle and page toggles.
     static ExportDPController BuildExport(out Button unique, out Button multiple, out GameObject loading)
     {
         var canvas = TestScene.Canvas();
@@ -279,7 +279,7 @@ public class DpTests
         Assert.NotSame(images["pdf1"].texture, images["introPage"].texture);
     }
 
-    // F7: the DP project's save/load controller above its parts (here the logo text part), with the "new DP" button and its Yes/No modal.
+    // The DP project's save/load controller above its parts (here the logo text part), with the "new DP" button and its Yes/No modal.
     static SaveLoadDataController BuildSaveLoad(out Button newDp, out YesNoModal modal, out InputField logo, out Mode2D mode2D)
     {
         var canvas = TestScene.Canvas();
@@ -358,7 +358,7 @@ public class DpTests
         finally { SaveLoadDataController.OnLoadData -= onLoad; }
     }
 
-    // F7: the DP project's parts for a round trip: the logo (LaodPhoto, Tab_DP), the logo text, the geolocation panel,
+    // The DP project's parts for a round trip: the logo (LaodPhoto, Tab_DP), the logo text, the geolocation panel,
     // and the DP8 tab with its picture, bottom text, floating texts and two extra pages.
     class DpScene
     {
@@ -380,7 +380,7 @@ public class DpTests
     static Button ButtonAt(Transform parent, string name, float x, float y)
         => TestScene.UI(name, parent, x, y, 80, 30, typeof(Image), typeof(Button)).GetComponent<Button>();
 
-    // F6: the logo and page pictures (LaodPhoto) with the pages and logo refresher (Tab_DP), above the montage's photo and camera.
+    // The logo and page pictures (LaodPhoto) with the pages and logo refresher (Tab_DP), above the montage's photo and camera.
     static LaodPhoto BuildLoadPhoto(Transform canvas, Transform root, out GameObject pages)
     {
         MontageTests.BuildGameManager();
@@ -684,7 +684,7 @@ public class DpTests
         }
     }
 
-    // F5: the DP6 tab (3D simulation and original photo) and the DP7 tab (picture over the original photo).
+    // The DP6 tab (3D simulation and original photo) and the DP7 tab (picture over the original photo).
     static void BuildPictureTabs(out Tab_DP6 dp6, out Tab_DP7 dp7)
     {
         var canvas = TestScene.Canvas();
@@ -771,7 +771,7 @@ public class DpTests
         Assert.False(Field<RawImage>(dp6, "beforeSimulationImage").enabled);
     }
 
-    // F6: the logo and its mini copy, chosen through the file dialog, kept in LogoImageDP.png, deleted back to the start logo;
+    // The logo and its mini copy, chosen through the file dialog, kept in LogoImageDP.png, deleted back to the start logo;
     // the DP6/DP7 page pictures taken from the montage two seconds after the pages open.
     [Fact]
     public void Logo_ChosenFileBecomesTheLogoAndDeleteRestoresTheStartLogo()
