@@ -187,7 +187,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                     Transform tr = RootBlade.Find(name);
                     if (tr == null)
                     {
-                        tr = ((GameObject)Instantiate(TypeBlade ? meshRefS : meshRefP)).transform;
+                        tr = Instantiate(TypeBlade ? meshRefS : meshRefP).transform;
                         tr.gameObject.AddComponent<TagSelection>();
                         tr.name = name;
                         tr.parent = RootBlade;
@@ -218,7 +218,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                     Transform tr = RootBlade.Find(name + "a");
                     if (tr == null)
                     {
-                        tr = ((GameObject)Instantiate(TypeBlade ? meshRefS : meshRefP)).transform;
+                        tr = Instantiate(TypeBlade ? meshRefS : meshRefP).transform;
                         tr.gameObject.AddComponent<TagSelection>();
                         tr.name = name + "a";
                         tr.parent = RootBlade;
@@ -236,7 +236,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                     tr = RootBlade.Find(name + "b");
                     if (tr == null)
                     {
-                        tr = ((GameObject)Instantiate(TypeBlade ? meshRefS : meshRefP)).transform;
+                        tr = Instantiate(TypeBlade ? meshRefS : meshRefP).transform;
                         tr.gameObject.AddComponent<TagSelection>();
                         tr.name = name + "b";
                         tr.parent = RootBlade;
@@ -286,7 +286,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                     Transform tr = RootBlade.Find(name);
                     if (tr == null)
                     {
-                        tr = ((GameObject)Instantiate(TypeBlade ? meshRefS : meshRefP)).transform;
+                        tr = Instantiate(TypeBlade ? meshRefS : meshRefP).transform;
                         tr.gameObject.AddComponent<TagSelection>();
                         tr.name = name;
                         tr.parent = RootBlade;
@@ -317,7 +317,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                     Transform tr = RootBlade.Find(name + "a");
                     if (tr == null)
                     {
-                        tr = ((GameObject)Instantiate(TypeBlade ? meshRefS : meshRefP)).transform;
+                        tr = Instantiate(TypeBlade ? meshRefS : meshRefP).transform;
                         tr.gameObject.AddComponent<TagSelection>();
                         tr.name = name + "a";
                         tr.parent = RootBlade;
@@ -335,7 +335,7 @@ public class Blade_PAF3 : MonoBehaviour, IPergolaAutoFeet
                     tr = RootBlade.Find(name + "b");
                     if (tr == null)
                     {
-                        tr = ((GameObject)Instantiate(TypeBlade ? meshRefS : meshRefP)).transform;
+                        tr = Instantiate(TypeBlade ? meshRefS : meshRefP).transform;
                         tr.gameObject.AddComponent<TagSelection>();
                         tr.name = name + "b";
                         tr.transform.parent = RootBlade;

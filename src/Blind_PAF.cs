@@ -518,7 +518,7 @@ public class Blind_PAF : MonoBehaviour, IPergolaAutoFeet
         }
 
         r.localRotation = Quaternion.identity;
-        ((Renderer)r.gameObject.GetComponent<MeshRenderer>()).material = _paf.MatFrame;
+        r.gameObject.GetComponent<MeshRenderer>().material = _paf.MatFrame;
 
         Transform tr = RootBlindExtension.Find(b + "_extL");
 
@@ -534,7 +534,7 @@ public class Blind_PAF : MonoBehaviour, IPergolaAutoFeet
         }
 
         tr.localRotation = Quaternion.identity;
-        ((Renderer)tr.gameObject.GetComponent<MeshRenderer>()).material = _paf.MatFrame;
+        tr.gameObject.GetComponent<MeshRenderer>().material = _paf.MatFrame;
 
         Transform tl = RootBlindExtension.Find(b + "_extR");
 
@@ -550,7 +550,7 @@ public class Blind_PAF : MonoBehaviour, IPergolaAutoFeet
         }
 
         tl.localRotation = Quaternion.identity;
-        ((Renderer)tl.gameObject.GetComponent<MeshRenderer>()).material = _paf.MatFrame;
+        tl.gameObject.GetComponent<MeshRenderer>().material = _paf.MatFrame;
 
         Transform ballast = RootBlindExtension.Find(b + "_extB");
 
@@ -566,7 +566,7 @@ public class Blind_PAF : MonoBehaviour, IPergolaAutoFeet
         }
 
         ballast.localRotation = Quaternion.identity;
-        ((Renderer)ballast.gameObject.GetComponent<MeshRenderer>()).material = _paf.MatFrame;
+        ballast.gameObject.GetComponent<MeshRenderer>().material = _paf.MatFrame;
 
         float unwinderHeight_sub = (bd.blindMode ? 0f : unwinderH);
         float targetHeight = _paf.Height - unwinderHeight_sub;

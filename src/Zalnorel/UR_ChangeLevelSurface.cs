@@ -38,7 +38,7 @@ public class UR_ChangeLevelSurface : IUndoable
 	{
 		ObjBehav obj_beh = SurfaceToConfigure.GetComponent<ObjBehav> ();
 		SurfaceDesignerUI.SurfaceLevel sl = PC.ObjSurfaceDesignerUI.GetLevel(obj_beh.RealHeight);
-		Function_SurfaceDesigner F_sd = ((Component)SurfaceToConfigure.transform).gameObject.GetComponent<Function_SurfaceDesigner>();
+		Function_SurfaceDesigner F_sd = SurfaceToConfigure.GetComponent<Function_SurfaceDesigner>();
 		Function_SurfaceDesigner F_sd2 = sl.GetSurface(F_sd.Order + direction);
 		sl.RemoveSurface(F_sd);
 		sl.RemoveSurface(F_sd2);
