@@ -402,7 +402,7 @@ public class Glass_PAF : MonoBehaviour, IPergolaAutoFeet
                             tfHandleRight = BuildSingleHandle(nameSwingDoor);
                         }
                         tfHandleRight.localPosition = bay.Pos3D + new Vector3(
-                            bay.Width - currTargetX + r + ((i == 0) ? -0.100f : (Depth4SwingDoors - widthSwingDoors)),
+                            bay.Width - currTargetX + r + ((i == 0) ? -Depth4SwingDoors : (Depth4SwingDoors - widthSwingDoors)),
                             1f,
                             bay.Depth - ((pergolaGlassData.NbSwingDoors - 1 - i) * depthSwingDoors) - depthTrack / 2f - _offsetForChild);
                         tfHandleRight.localRotation = Quaternion.identity;
@@ -590,7 +590,7 @@ public class Glass_PAF : MonoBehaviour, IPergolaAutoFeet
                             tfHandleRight = BuildSingleHandle(nameSwingDoor);
                         }
                         tfHandleRight.localPosition = bay.Pos3D + new Vector3(
-                            bay.Width + r - currTargetX + ((i == 0) ? -0.100f : (Depth4SwingDoors - widthSwingDoors)),
+                            bay.Width + r - currTargetX + ((i == 0) ? -Depth4SwingDoors : (Depth4SwingDoors - widthSwingDoors)),
                             1f,
                             ((pergolaGlassData.NbSwingDoors - 1 - i) * depthSwingDoors) + depthTrack / 2f - _offsetForChild);
                         tfHandleRight.localRotation = Quaternion.identity;
@@ -782,7 +782,7 @@ public class Glass_PAF : MonoBehaviour, IPergolaAutoFeet
                         tfHandleRight.localPosition = bay.Pos3D + new Vector3(
                             bay.Width - ((pergolaGlassData.NbSwingDoors - 1 - i) * depthSwingDoors) - depthTrack / 2f - _offsetForChild,
                             1f,
-                            bay.Depth - currTargetX + r + ((i == 0) ? -0.100f : (Depth4SwingDoors - widthSwingDoors))
+                            bay.Depth - currTargetX + r + ((i == 0) ? -Depth4SwingDoors : (Depth4SwingDoors - widthSwingDoors))
                             );
                         tfHandleRight.localRotation = Quaternion.identity;
                         tfHandleRight.localEulerAngles = new Vector3(0f, 270f, 0f);
@@ -981,7 +981,7 @@ public class Glass_PAF : MonoBehaviour, IPergolaAutoFeet
                         tfHandleRight.localPosition = bay.Pos3D + new Vector3(
                             ((pergolaGlassData.NbSwingDoors - 1 - i) * depthSwingDoors) + depthTrack / 2f - _offsetForChild,
                             1f,
-                            bay.Depth - currTargetX + r + ((i == 0) ? -0.100f : (Depth4SwingDoors - widthSwingDoors))
+                            bay.Depth - currTargetX + r + ((i == 0) ? -Depth4SwingDoors : (Depth4SwingDoors - widthSwingDoors))
                             );
                         tfHandleRight.localRotation = Quaternion.identity;
                         tfHandleRight.localEulerAngles = new Vector3(0f, 270f, 0f);

@@ -52,7 +52,7 @@ public class NewGUIItemShelterView : NewGUIItemBase
 	}
 
 	public bool ShelterElementSelectedButton = false;
-	public int ShelterElementSelectedLimit = -10;
+	public int ShelterElementSelectedLimit = CELEM_NONE;
 
 	public const int CELEM_NONE			= -10;
 	public const int CELEM_LEFTLIMIT	= -2;
