@@ -1,5 +1,5 @@
 /*
- * The namespace RentaRa.Utilities.Loader, imported by GUIObject.Button. Nothing that file uses is
+ * The namespace RentaRa.Utilities.Loader, imported by NewGUIItemButton.cs. Nothing that file uses is
  * declared in it: the asset-bundle loading it calls goes through the global UsefulFunctions.
  */
 namespace RentaRa.Utilities.Loader
