@@ -191,8 +191,7 @@ public class SurfaceMapper : BaseMapper
         {
             // Example: coordinates (3, 6) with scale 2 give (1.5, 3). A scale of 0 gives infinite
             // or NaN values.
-            var vec = new Vector2(uv1 / scale, uv2 / scale);
-            return vec;
+            return new Vector2(uv1 / scale, uv2 / scale);
         }
 
     }

@@ -154,8 +154,7 @@ public class Tab_DP1 : DpShapeSpawner
         if (texture != null)
         {
             // Serialize the Texture2D to a byte array
-            byte[] textureBytes = texture.EncodeToPNG();
-            return textureBytes;
+            return texture.EncodeToPNG();
         }
         else
         {

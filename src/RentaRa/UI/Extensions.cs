@@ -43,8 +43,7 @@ namespace RentaRa.UI
             char[] forbiddenChars = { '<', '>', ':', ';', '"', '/', '\\', '|', '?', '*', '+', '_', ')', '(', '*', '&', '^', '%', '$', '#', '@', '!', '~', '{', '}', '[', ']' };
             // Drops every listed character and keeps all others, such as letters, digits, spaces,
             // dots and dashes; for example, "A(b)_c!" becomes "Abc".
-            string result = new string(input.Where(c => !forbiddenChars.Contains(c)).ToArray());
-            return result;
+            return new string(input.Where(c => !forbiddenChars.Contains(c)).ToArray());
         }
 
         /// <summary>
