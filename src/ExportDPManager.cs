@@ -326,9 +326,7 @@ public class ExportDPManager : MonoBehaviour
                     ShowMessageBox(_stringMontageTable.TryGetLocalizedValue(StaticStrings.HeaderError),
                     _stringMontageTable.TryGetLocalizedValue(StaticStrings.MessageLinerNull) + " " + pool.name);
                     Debug.LogError("Error: Liner is null for " + pool.name);
-                    ReEnableObjectsInScene();
-                    exportCamera.targetTexture = null;
-                    exportCamera.gameObject.SetActive(false);
+                    EndExportCapture();
                     pleaseWaitUI.enabled = false;
                     pleaseWaitUI.SetDisplayIcon(false);
                     yield break;
@@ -378,10 +376,7 @@ public class ExportDPManager : MonoBehaviour
                 Destroy(duplicatedLiner.gameObject);
             }
 
-            ReEnableObjectsInScene();
-
-            exportCamera.targetTexture = null;
-            exportCamera.gameObject.SetActive(false);
+            EndExportCapture();
 
             ShowMessageBox(_stringMontageTable.TryGetLocalizedValue(StaticStrings.HeaderSuccess),
             _stringMontageTable.TryGetLocalizedValue(StaticStrings.MessageProjectDpExported));
@@ -480,9 +475,7 @@ public class ExportDPManager : MonoBehaviour
                 ShowMessageBox(_stringMontageTable.TryGetLocalizedValue(StaticStrings.HeaderError),
                 _stringMontageTable.TryGetLocalizedValue(StaticStrings.MessageLinerNull) + " " + pool.name);
                 Debug.LogError("Error: Liner is null for " + pool.name);
-                ReEnableObjectsInScene();
-                exportCamera.targetTexture = null;
-                exportCamera.gameObject.SetActive(false);
+                EndExportCapture();
                 yield break;
             }
 
@@ -540,10 +533,7 @@ public class ExportDPManager : MonoBehaviour
             Destroy(duplicatedLiner.gameObject);
         }
 
-        ReEnableObjectsInScene();
-
-        exportCamera.targetTexture = null;
-        exportCamera.gameObject.SetActive(false);
+        EndExportCapture();
     }
 
     public PoolInfoData GetPoolInfoData()
@@ -727,6 +717,14 @@ public class ExportDPManager : MonoBehaviour
         {
             sceneObject.SetActive(false);
         }
+    }
+
+    /// <summary>Shows the scene's objects again and turns the export camera off.</summary>
+    private void EndExportCapture()
+    {
+        ReEnableObjectsInScene();
+        exportCamera.targetTexture = null;
+        exportCamera.gameObject.SetActive(false);
     }
 
     private void ReEnableObjectsInScene()
