@@ -680,6 +680,17 @@ public class DpPlanTests
         EngineHost.RunFrames(2);
     }
 
+    /// <summary>The DP2 tab loaded, with the panel's rectangle added on the plan at (-60, -40); returns it, selected.</summary>
+    static StandardShape RectangleAddedOnPlan(out Dp2Scene s)
+    {
+        Dp2Scene scene = null;
+        TestScene.Load(() => scene = BuildDp2());
+        EngineHost.RunFrames(2);
+        AddOnPlan(scene.rectangleUi, scene.inner, new Vector2(-60, -40), scene.camera);
+        s = scene;
+        return (StandardShape)scene.tab.GetSelectedShape();
+    }
+
     /// <summary>A line drawn on the DP2 plan: clicks at (-150, -100), (50, -100), (50, 100), then a right click.</summary>
     static void DrawLine(Dp2Scene s)
     {
@@ -919,11 +930,7 @@ public class DpPlanTests
     [Fact]
     public void Dp2_DraggingARectangleCornerMeasuresItsNewSizeInMetres()
     {
-        Dp2Scene s = null;
-        TestScene.Load(() => s = BuildDp2());
-        EngineHost.RunFrames(2);
-        AddOnPlan(s.rectangleUi, s.inner, new Vector2(-60, -40), s.camera);
-        var rectangle = (StandardShape)s.tab.GetSelectedShape();
+        var rectangle = RectangleAddedOnPlan(out Dp2Scene s);
 
         // the bottom-right corner (20, -65) pulled 19.8 units right and 9.9 down
         var corner = ScreenPoint(s.inner.rectTransform, new Vector2(-20, -65), s.camera);
@@ -938,11 +945,7 @@ public class DpPlanTests
     [Fact]
     public void Dp2_RectangleCornerDraggedFarOutStopsAtTheMaximumSize()
     {
-        Dp2Scene s = null;
-        TestScene.Load(() => s = BuildDp2());
-        EngineHost.RunFrames(2);
-        AddOnPlan(s.rectangleUi, s.inner, new Vector2(-60, -40), s.camera);
-        var rectangle = (StandardShape)s.tab.GetSelectedShape();
+        var rectangle = RectangleAddedOnPlan(out Dp2Scene s);
 
         // the bottom-right corner pulled 600 units right: the width stops at the shape's 550-unit maximum, the left side stays
         var corner = ScreenPoint(s.inner.rectTransform, new Vector2(-20, -65), s.camera);
@@ -955,11 +958,7 @@ public class DpPlanTests
     [Fact]
     public void Dp2_NewMapScaleRedrawsTheShapesAtTheSameMetres()
     {
-        Dp2Scene s = null;
-        TestScene.Load(() => s = BuildDp2());
-        EngineHost.RunFrames(2);
-        AddOnPlan(s.rectangleUi, s.inner, new Vector2(-60, -40), s.camera);
-        var rectangle = (StandardShape)s.tab.GetSelectedShape();
+        var rectangle = RectangleAddedOnPlan(out Dp2Scene s);
 
         s.geo.transform.Find("dp2ScaleDropdown").GetComponent<TMP_Dropdown>().value = 10;
         s.tab.gameObject.SetActive(false);
