@@ -26,7 +26,9 @@ public sealed class ParcelModel : INotifyPropertyChanged
 
     public double Area
     {
-        get => CalculateArea(Parcel.properties.truegeometry.coordinates);
+        get => Parcel.properties.truegeometry.type == "MultiPolygon"
+            ? Parcel.properties.truegeometry.coordinates.ToObject<List<List<List<List<double>>>>>().Sum(CalculateArea)
+            : CalculateArea(Parcel.properties.truegeometry.coordinates?.ToObject<List<List<List<double>>>>());
     }
 
     public override string ToString()

@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 public class ParcelTrueGeometry
 {
@@ -7,6 +7,9 @@ public class ParcelTrueGeometry
     /// </summary>
     public string type { get; set; }
 
-    public List<List<List<double>>> coordinates { get; set; }
+    /// <summary>
+    /// Rings of a Polygon, or the polygons (each its rings) of a MultiPolygon
+    /// </summary>
+    public JToken coordinates { get; set; }
 
 }

@@ -300,6 +300,22 @@ public class GeoTests
     }
 
     [Fact]
+    public void ParcelSearch_ParcelInTwoParts_LoadsItsMapCentredOnIt()
+    {
+        using (LoadWithServer(Build))
+        {
+            postalCode.TypeText("13100");
+            Assert.True(EngineHost.RunUntil(() => town.options.Count == 2, 200000));
+            section.TypeText("ab\n");
+            number.TypeText("0043\n");
+            TestScene.Click(search.gameObject);
+            Assert.True(EngineHost.RunUntil(() => Loaded(dp2Map), 200000));
+            var window = LastWindow("/scpc/13001.wms");
+            Assert.Equal(MercatorX(5.4531), (window[0] + window[2]) / 2, 1);
+        }
+    }
+
+    [Fact]
     public void SavedInputs_AreClearedThenLoadedAndSearchedAgain()
     {
         using (LoadWithServer(Build))
