@@ -405,6 +405,8 @@ public class SurfaceTests
         var collider = go.GetComponent<MeshCollider>();
         Assert.Equal("collision", collider.sharedMesh.name);
         Assert.Equal(-0.06f, collider.sharedMesh.bounds.min.y, 4);
+        Assert.Equal(-0.33f, collider.sharedMesh.bounds.min.x, 4);  // the collider is the outline 0.33 m outside the surface
+        Assert.Equal(2.33f, collider.sharedMesh.bounds.max.x, 4);
     }
 
     [Fact]

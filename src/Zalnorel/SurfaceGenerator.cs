@@ -126,10 +126,10 @@ namespace Zalnorel
             Mesh mesh_collision = new Mesh();
             mesh_collision.name = "collision";
 
-            PolygonOperation.GetOutlinedPolygon(_transformedPolygon, 0.33f);
+            Polygon outlinedPolygon = PolygonOperation.GetOutlinedPolygon(_transformedPolygon, 0.33f);
 
 
-            PolygonExtruder polygonExtruder_2 = new PolygonExtruder(_transformedPolygon, mesh_collision, -0.06f, true, false, false);
+            PolygonExtruder polygonExtruder_2 = new PolygonExtruder(outlinedPolygon, mesh_collision, -0.06f, true, false, false);
             polygonExtruder_2.Generate();
             mesh_collision.RecalculateNormals();
             mesh_collision.RecalculateBounds();
