@@ -194,6 +194,25 @@ public class AppShellTests
         Assert.Equal("cancel", chosen);
         Assert.False(modal.gameObject.activeSelf);
     }
+    [Fact]
+    public void ConfirmModal_ShownAgainByItsOwnButton_StaysOpen()
+    {
+        ConfirmCancelModal modal = null;
+        TestScene.Load(() =>
+        {
+            BuildGameManager();
+            var manager = new GameObject("ModalsManager").AddComponent<ModalsManager>();
+            modal = BuildConfirmCancelModal(TestScene.Canvas());
+            TestScene.Set(manager, "confirmCancelModal", modal);
+        });
+        ModalsManager.Instance.ShowConfirmCancelModal("Export", "Exporter ?", () => ModalsManager.Instance.ShowConfirmCancelModal("Export", "Remplacer ?", null));
+        EngineHost.RunFrames(2);
+
+        ClickAndRun(modal.transform.Find("first").gameObject);
+
+        Assert.True(modal.gameObject.activeSelf);
+        Assert.Equal("Remplacer ?", modal.transform.Find("Info").GetComponent<TMP_Text>().text);
+    }
     /// <summary>A click on the UI object, then the frames its animation takes.</summary>
     static void ClickAndRun(GameObject target, int frames = 30)
     {

@@ -56,6 +56,7 @@ namespace RentaRa.UI
             firstButtonText.text = _stringTable.TryGetLocalizedValue(StaticStrings.ButtonConfirm);
             secondButtonText.text = _stringTable.TryGetLocalizedValue(StaticStrings.ButtonCancel);
 
+            StopAllCoroutines();
             gameObject.SetActive(true);
             animator.Play("Fade-in");
         }
@@ -73,6 +74,7 @@ namespace RentaRa.UI
             firstButtonText.text = _stringTable.TryGetLocalizedValue(StaticStrings.ButtonYes);
             secondButtonText.text = _stringTable.TryGetLocalizedValue(StaticStrings.ButtonNo);
 
+            StopAllCoroutines();
             gameObject.SetActive(true);
             animator.Play("Fade-in");
         }
@@ -92,6 +94,7 @@ namespace RentaRa.UI
             secondButtonText.text = _stringTable.TryGetLocalizedValue(StaticStrings.ButtonNo);
             thirdButtonText.text = _stringTable.TryGetLocalizedValue(StaticStrings.ButtonCancel);
 
+            StopAllCoroutines();
             gameObject.SetActive(true);
             animator.Play("Fade-in");
         }
