@@ -50,6 +50,7 @@ public class UR_CurveFlag : IUndoable
 
 
 			fsd.StopFlagsRenderer();
+			fsd.StartFlagsRenderer ();
 			fsd.UpdateSelectionRenderer ();
 
 
