@@ -27,13 +27,13 @@ namespace RentaRa.UI
         public void ShowLoading(string loadingMessage = "Saving...")
         {
             // With the default message, the dot animation keeps running. Any other message stops
-            // it and replaces the label text, but only once an animation has been started.
+            // it, once enabling has started it, and replaces the label text.
+            gameObject.SetActive(true);
             if (!loadingMessage.Equals("Saving...") && _loadingCoroutine != null)
             {
                 StopCoroutine(_loadingCoroutine);
                 loadingText.text = loadingMessage;
             }
-            gameObject.SetActive(true);
         }
 
         public void HideLoading()
