@@ -82,7 +82,7 @@ namespace RentaRa.Mode2d
             _width = width;
             widthText.text = width.ToString("F2") + " m";
 
-            _imageAspectRatio = _depth / _width;
+            _imageAspectRatio = _width / _depth;
             poolImageRect.sizeDelta = CalculateMaxDimensions(_imageAspectRatio, sizeLimits.x, sizeLimits.y);
         }
         
