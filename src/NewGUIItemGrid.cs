@@ -164,7 +164,7 @@ public class NewGUIItemGrid : NewGUIItemBase
 			_nbThumbsToDisplay = value;
 			SizeH = SizeStyle.Fix;
 			SetRectsOnResize();
-			Width = SizeButtonX*2 + SizeSeparator*2 + (SizeThumbnail + SizeSeparator)*_nbThumbsToDisplay - SizeSeparator;
+			Width = (SizeButtonX*2 + SizeSeparator*2 + (SizeThumbnail + SizeSeparator)*_nbThumbsToDisplay - SizeSeparator)/MenuBase.RectBackground.width;
 			SetRectsOnResize();
 		}
 	}
