@@ -220,7 +220,7 @@ public class MovableInstantiatedObjectScript : ShapeDP
         this.slider = slider;
         this.mode2DCamera = mode2DCamera;
         this.poolMeshRenderer = poolMeshRenderer;
-        dp = this.GetComponent<Tab_DP2>().gameObject;
+        dp = this.GetComponentInParent<Tab_DP2>().gameObject;
 
         SetupBorders();
         SetupEventsForPool();
