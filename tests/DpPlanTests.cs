@@ -734,10 +734,8 @@ public class DpPlanTests
         Assert.False(d.map.gameObject.activeSelf);
 
         d.povText.TypeText("Vue 1");
-        Click(AddButton(d.povUi).gameObject);
+        AddOnPlan(d.povUi, d.inner, new Vector2(100, 150), d.camera);
         EngineHost.RunFrames(1);
-        ClickAt(ScreenPoint(d.inner.rectTransform, new Vector2(100, 150), d.camera));
-        EngineHost.RunFrames(3);
 
         var pov = Assert.Single(d.tab.GetPointOfViewShapes());
         Assert.Same(pov, d.tab.GetSelectedShape());
@@ -846,10 +844,8 @@ public class DpPlanTests
         Dp1Scene d = null;
         TestScene.Load(() => d = BuildDp1());
         EngineHost.RunFrames(2);
-        Click(AddButton(d.povUi).gameObject);
+        AddOnPlan(d.povUi, d.inner, new Vector2(100, 150), d.camera);
         EngineHost.RunFrames(1);
-        ClickAt(ScreenPoint(d.inner.rectTransform, new Vector2(100, 150), d.camera));
-        EngineHost.RunFrames(3);
         var pov = (PointOfViewObject)d.tab.GetSelectedShape();
 
         d.povRotation.value = 0.75f;
@@ -863,10 +859,8 @@ public class DpPlanTests
         Dp1Scene d = null;
         TestScene.Load(() => d = BuildDp1());
         EngineHost.RunFrames(2);
-        Click(AddButton(d.povUi).gameObject);
+        AddOnPlan(d.povUi, d.inner, new Vector2(100, 150), d.camera);
         EngineHost.RunFrames(1);
-        ClickAt(ScreenPoint(d.inner.rectTransform, new Vector2(100, 150), d.camera));
-        EngineHost.RunFrames(3);
         var pov = d.tab.GetSelectedShape();
 
         Click(d.povText.gameObject);
